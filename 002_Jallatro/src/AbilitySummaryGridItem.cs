@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class AbilitySummaryGridItem : MonoBehaviour {
+	public GameObject UnitIcon;
+
+	void Start() {
+	}
+
+	void Update() {
+	}
+}

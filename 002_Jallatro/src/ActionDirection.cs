@@ -1,0 +1,6 @@
+public enum ActionDirection
+{
+	ActionCenter,
+	ActionRight,
+	ActionLeft
+}

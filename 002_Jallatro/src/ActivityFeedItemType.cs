@@ -1,0 +1,5 @@
+public enum ActivityFeedItemType
+{
+    Battle,
+    Gift
+}

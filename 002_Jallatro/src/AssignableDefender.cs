@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AssignableDefender : MonoBehaviour {
+
+    public int assignedIndex = 1;
+
+}

@@ -1,0 +1,8 @@
+public enum BuildPlatform
+{
+	WebPlayer,
+	Standalones,
+	IOS,
+	Android,
+	WP8
+}

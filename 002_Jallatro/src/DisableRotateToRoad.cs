@@ -1,0 +1,7 @@
+using UnityEngine;
+using Jallatro.Data.Items;
+
+public class DisableRotateToRoad : MonoBehaviour
+{
+
+}

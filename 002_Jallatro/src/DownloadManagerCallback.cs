@@ -1,0 +1,1 @@
+public delegate void DownloadManagerCallback(bool success, bool needsUpdate);

@@ -1,0 +1,7 @@
+public enum EquipmentSlot
+{
+	Amulet,
+	LeftRing,
+	RightRing,
+	Weapon
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+using Jallatro.Data;
+
+public delegate void MercenarySelectCallback(AllyItem[] items, System.Collections.Generic.Dictionary<ResourceType, int> cost);

@@ -1,0 +1,8 @@
+public enum GuildChatType
+{
+	None,
+	GuildMemberMockAttackVictory,
+	GuildResearchLevelUp,
+	GuildBossKickoff,
+	GuildBossComplete
+}

@@ -1,0 +1,6 @@
+[System.Flags]
+public enum GuildMemberRole
+{
+	Member			= 0, 
+	Owner			= 1
+}

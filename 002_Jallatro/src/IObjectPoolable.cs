@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface IObjectPoolable
+{
+	bool ObjectPoolInitComplete();
+
+	void RequestObjectPoolInit();
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface IObjectPoolable2
+{
+	void PoolAwake();
+
+	void PoolStart();
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IOnProjectileDamage
+{
+    void OnProjectileDidDamage(GameObject target);
+}

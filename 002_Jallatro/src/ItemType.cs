@@ -1,0 +1,16 @@
+/// <summary>
+/// Item categories numbered 0 to 9 in declaration order, so Item is the default.
+/// </summary>
+public enum ItemType
+{
+	Item,
+	RoadItem,
+	GridItem,
+	BuildingItem,
+	ExperientialItem,
+	UnitItem,
+	EquipmentItem,
+	WeaponItem,
+	AmuletItem,
+	RingItem
+}

@@ -1,0 +1,10 @@
+/*
+ * Storm kinds, where Normal is the only member and the zero value.
+ */
+namespace Jallatro.Constants
+{
+    public enum StormType
+    {
+        Normal
+    }
+}

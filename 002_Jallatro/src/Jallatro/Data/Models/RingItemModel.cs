@@ -1,0 +1,13 @@
+using System;
+
+namespace Jallatro.Data.Models
+{
+	[Serializable]
+	public class RingItemModel: EquipmentItemModel
+	{
+		public override ItemType type
+		{
+			get { return ItemType.RingItem; }
+		}
+	}
+}

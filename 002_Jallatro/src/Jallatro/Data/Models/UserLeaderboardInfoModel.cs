@@ -1,0 +1,10 @@
+using System;
+
+namespace Jallatro.Data.Models
+{
+	[Serializable]
+	public class UserLeaderboardInfoModel: UserInfoModel
+	{
+		public int points;
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using Jallatro.Utils;
+
+public class MockCityLoader : MonoBehaviourSingleton<MockCityLoader>
+{
+}
