@@ -5,7 +5,6 @@ using System.Linq;
 using Jallatro;
 using Jallatro.Helpers;
 using Jallatro.Constants;
-using Jallatro.SceneData;
 
 /// <summary>
 /// Jallatro.Data.Entry.AchievementEntry manager, used for centralizing tracking of player actions.
@@ -21,6 +20,13 @@ public class AchievementManager : MonoBehaviourSingleton<AchievementManager>
     const string UPDATE_INCREMENT       = "increment";
     const string UPDATE_SET             = "set";
     const string UPDATE_SET_MAX         = "setMax";
+
+    // Stat prefixes of the economy achievements ("Earned" + resource type, ...)
+    public static class ECONOMY_ACHIEVEMENT_TYPE
+    {
+        public const string Harvested = "Harvested";
+        public const string Earned = "Earned";
+    }
 
 	public Jallatro.Data.Config.PlatformConfig platformConfig;
 

@@ -4,15 +4,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Jallatro.Data.Loader;
 using Jallatro.Data.Models;
-using Jallatro.Data.Constants;
 using Jallatro.Data.Transactions;
 using Jallatro.Utils;
-using PlayerPrefsUtil = Jallatro.Utils.PlayerPrefsUtil;
-using Jallatro.Tutorial;
 using Jallatro.Helpers;
-using Jallatro.Data.Server.Analytics.Actions;
 
 /// <summary>
 /// Dialog for rewards that are received from ActivityFeed battle wins
@@ -104,7 +99,7 @@ public class ActivityFeedDialog : BaseDialog {
 				messageText.gameObject.SetActive( ActivityFeedManager.instance.items.Count == 0 );
 
 				foreach ( var item in ActivityFeedManager.instance.items ) {
-					if ( item.Type == ActivityFeedItemType.ActivityFeedBattleResult && item.HasCollectibleReward() ) {
+					if ( item.Type == ActivityFeedItemType.Battle && item.HasCollectibleReward() ) {
 						rewardCount++;
 					}
 				}
@@ -132,7 +127,7 @@ public class ActivityFeedDialog : BaseDialog {
 				if ( gridItemPrefab ) {
 					for ( int i = 0 ; i < ActivityFeedManager.instance.items.Count ; i++ ) {
 						var item = ActivityFeedManager.instance.items[i];
-						if ( item.Type != ActivityFeedItemType.ActivityFeedBattleResult ) {
+						if ( item.Type != ActivityFeedItemType.Battle ) {
 							continue;
 						}
 

@@ -48,7 +48,7 @@ public class ActivityFeedGridItem : MonoBehaviour {
 			}
 			
 			switch ( m_itemModel.Type ) {
-				case ActivityFeedItemType.ActivityFeedBattleResult: {
+				case ActivityFeedItemType.Battle: {
 						if (m_itemModel.Props.ContainsKey("attackerName")) {
 							attackerUsername = (string) m_itemModel.Props["attackerName"];
 						}

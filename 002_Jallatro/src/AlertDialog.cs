@@ -2,11 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Jallatro.Data.Loader;
 using Jallatro.Utils;
-using Jallatro.Data.Constants;
-using PlayerPrefsUtil = Jallatro.Utils.PlayerPrefsUtil;
-using Jallatro.Tutorial;
 using Jallatro.Helpers;
 
 public class AlertDialog : BaseDialog {

@@ -1,6 +1,7 @@
 using Jallatro.Constants;
 using Jallatro.Helpers;
 using Jallatro.Data.Models;
+using Jallatro.Data.Config;
 using Jallatro.Utils;
 using Jallatro.Serialization;
 using UnityEngine;
@@ -27,7 +28,7 @@ public class AllyGridItem : MonoBehaviour
 
 
     private MercenarySelectCallback m_callback;
-	private Dictionary<ResourceType,int> m_cost;
+	private Dictionary<string, int> m_cost;
     private List<AllyItem> m_itemList = new List<AllyItem>();
 
     public void Initialize(string unit, object data, MercenarySelectCallback callback) {
@@ -71,10 +72,10 @@ public class AllyGridItem : MonoBehaviour
 			
 			Dictionary<string, System.Object> costPropsValue = dataPropsValue["Cost"] as Dictionary<string, System.Object>;
 
-			System.ComponentModel.TypeConverter typeConverter = new EnumDictionaryTypeConverter<ResourceType, int>();
-			m_cost = typeConverter.ConvertFrom(costPropsValue) as Dictionary<ResourceType, int>;
+			System.ComponentModel.TypeConverter typeConverter = new DictionaryTypeConverter<string, int>();
+			m_cost = typeConverter.ConvertFrom(costPropsValue) as Dictionary<string, int>;
 			
-			foreach (KeyValuePair<ResourceType, int> resource in m_cost) 
+			foreach (KeyValuePair<string, int> resource in m_cost) 
     		{
     		    GameObject resourceItemGO = UIUtil.AddChild(resourceCostGrid, resourceGridItemPrefab, false);
     		

@@ -92,12 +92,12 @@ public class AllySelectDialog : BaseDialog {
 		}
 	}
 
-	public void OnMercenarySelected(AllyItem[] items, Dictionary<ResourceType,int> cost){
+	public void OnMercenarySelected(AllyItem[] items, Dictionary<string, int> cost){
 		
 		if(m_mercHasBeenSelected) return;
 		bool hasPremiumCurrency = false;
-		foreach ( KeyValuePair<ResourceType, int> resource in cost){
-		   if(resource.Key == ResourceType.Premium){
+		foreach ( KeyValuePair<string, int> resource in cost){
+		   if(resource.Key == ResourceType.PREMIUM){
 			   hasPremiumCurrency = true;
 		   }
 		}
@@ -118,7 +118,7 @@ public class AllySelectDialog : BaseDialog {
 	
 
 	
-	public void FinalizePurchase(AllyItem[] items, Dictionary<ResourceType, int> cost){
+	public void FinalizePurchase(AllyItem[] items, Dictionary<string, int> cost){
 		PurchaseHelper.Purchase(cost, () => {
 			if (m_callback != null) {
 				m_callback(items, cost);
@@ -134,8 +134,8 @@ public class AllySelectDialog : BaseDialog {
 	public void RefreshList(){
 		m_refreshCount++;
 		
-		Dictionary<ResourceType, int> cost = new Dictionary<ResourceType,int> {
-			{ResourceType.Gold, m_refreshCost}
+		Dictionary<string, int> cost = new Dictionary<string, int> {
+			{ResourceType.GOLD, m_refreshCost}
 		};
 				
 		PurchaseHelper.Purchase(cost, () => {

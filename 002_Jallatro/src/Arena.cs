@@ -139,11 +139,11 @@ public class Arena : MonoBehaviour
         foreach (GameObject defender in m_defenders)
         {
             // Change back to interactable and destructible once they're all safely in the arena.
-            defender.layer = (int)Layer.Destructible;
+            defender.layer = Layers.GUARDIANS;
         }
         foreach (GameObject attacker in m_attackers)
         {
-            attacker.layer = (int)Layer.Interactable;
+            attacker.layer = Layers.HEROES;
         }
 
         Invoke("AggroUnits", 1.0f);
@@ -155,7 +155,7 @@ public class Arena : MonoBehaviour
         m_defenders.Clear();
 
         // Create the attackers.
-        yield return StartCoroutine(CreateArenaUnits((int)Layer.Interactable));
+        yield return StartCoroutine(CreateArenaUnits(Layers.HEROES));
         
         if (SwapHero.instance)
             SwapHero.instance.SetupHeroes(m_attackers);
@@ -165,7 +165,7 @@ public class Arena : MonoBehaviour
         HUDManager.instance.ResetHeroSwapButtons();
 
         // Create the defenders.
-        yield return StartCoroutine(CreateArenaUnits((int)Layer.Destructible));
+        yield return StartCoroutine(CreateArenaUnits(Layers.GUARDIANS));
         
         SwapHero.instance.SwapInHero(m_attackerLeader);
         
@@ -197,13 +197,13 @@ public class Arena : MonoBehaviour
         List<List<UnitItemModel>> waves = null;
         string prefix = null;
 
-        if (unitLayer == (int)Layer.Destructible)
+        if (unitLayer == Layers.GUARDIANS)
         {
             items = m_defenderItems;
             waves = m_defenderWaves;
             prefix = "Defender";
         }
-        else if(unitLayer == (int)Layer.Interactable)
+        else if(unitLayer == Layers.HEROES)
         {
             items = m_attackerItems;
             waves = m_attackerWaves;
@@ -246,7 +246,7 @@ public class Arena : MonoBehaviour
 
             unitGameObject.layer = unitLayer;
 
-            if (unitLayer == (int)Layer.Destructible)
+            if (unitLayer == Layers.GUARDIANS)
             {
                 m_defenders.Add(unitGameObject);
 
@@ -257,7 +257,7 @@ public class Arena : MonoBehaviour
                 if (BattleManager.instance != null)
                     BattleManager.instance.AddUnitStatsModifiers(unitGameObject);
             }
-            else if (unitLayer == (int)Layer.Interactable)
+            else if (unitLayer == Layers.HEROES)
             {
                 m_attackers.Add(unitGameObject);
 
@@ -353,9 +353,9 @@ public class Arena : MonoBehaviour
 				continue;
 			}
 
-            if (unitStats.gameObject.layer == (int)Layer.Destructible)
+            if (unitStats.gameObject.layer == Layers.GUARDIANS)
 				defenderCount++;
-			else if (unitStats.gameObject.layer == (int)Layer.Interactable)
+			else if (unitStats.gameObject.layer == Layers.HEROES)
 				attackerCount++;
 		}
         
@@ -407,11 +407,11 @@ public class Arena : MonoBehaviour
 
 			if(winner == WaveResult.Win)
 			{
-                BattleManager.instance.PlayAnimationOnGameObjectsWithLayerAndStopMovement("Emote", (int)Layer.Interactable);
+                BattleManager.instance.PlayAnimationOnGameObjectsWithLayerAndStopMovement("Emote", Layers.HEROES);
             }
 			else if(winner == WaveResult.Loss)
 			{
-				BattleManager.instance.PlayAnimationOnGameObjectsWithLayerAndStopMovement("Emote", (int)Layer.Destructible);
+				BattleManager.instance.PlayAnimationOnGameObjectsWithLayerAndStopMovement("Emote", Layers.GUARDIANS);
 			}
         }
     }

@@ -4,9 +4,7 @@ using UnityEngine;
 using Jallatro.Constants;
 using Jallatro.Data.Models;
 using Jallatro.Data.Transactions;
-using Jallatro.Entry;
 using Jallatro.Helpers;
-using Jallatro.Manager;
 
 public class ArenaManager : MonoBehaviourSingleton<ArenaManager>
 {

@@ -12,9 +12,6 @@ using Jallatro.Utils;
 using Jallatro.Data.Models;
 using UnityEngine;
 using Jallatro.Data.Transactions;
-using MarchingBytes;
-using Jallatro.Managers;
-using Jallatro.Tutorials;
 using Jallatro.Data.Config;
 
 
@@ -160,9 +157,9 @@ public class ArenaSceneController : BaseSceneController{
             spawner.unitModel = spawnModel;
             spawner.SpawnUnit();
 
-            m_waveItems.Add(spawner.spawnedGameObject);
+            m_waveItems.Add(spawner.spawnedUnit);
 
-            Invincible inv = spawner.spawnedGameObject.AddComponent<Invincible>();
+            Invincible inv = spawner.spawnedUnit.AddComponent<Invincible>();
             inv.SetDuration(1);
 
             spawner.DetachSpawn();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Jallatro.Constants;
 using Jallatro.Data.Models;
 using Jallatro.Helpers;
-using Jallatro.Managers;
 using Jallatro.Utils;
 using UnityEngine;
 using UnityEngine.UI;

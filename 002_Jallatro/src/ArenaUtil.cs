@@ -3,7 +3,6 @@ using Jallatro.Data.Idle;
 using Jallatro;
 using Jallatro.Data.Models;
 using Jallatro.Data.Config;
-using Jallatro.Data.Plugin.Parse;
 using UnityEngine;
 
 public class ArenaUtil

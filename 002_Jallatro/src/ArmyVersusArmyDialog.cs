@@ -474,7 +474,7 @@ using Jallatro.Utils;
                             }
                         }
                     }
-                    Jallatro.Helpers.LootHelper.instance.ApplyLoots(loots, save: true);
+                    Jallatro.Helpers.LootHelper.instance.ApplyLoots(loots);
                 }
                 MonoBehaviourSingleton<UserManager>.instance.battleManifest.ApplyLoot(loots);
             }

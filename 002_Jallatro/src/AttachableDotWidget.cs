@@ -1,5 +1,4 @@
 using Jallatro.Helpers;
-using Jallatro.Managers;
 using Jallatro.Utils;
 using UnityEngine;
 using UnityEngine.UI;

@@ -103,6 +103,24 @@ public class Attack : UnitBehaviour
         }
     }
 
+    /// <summary>
+    /// Attacks the closest living target on the given layers within the unit's aggro radius, or
+    /// just swings when there is none.
+    /// </summary>
+    public void TryAttackClosestTarget(int targetMask)
+    {
+        float radius = (UnitStats != null) ? UnitStats.AggroRadius : TriggerDistance;
+        UnityEngine.Collider closest = GetClosestCollider(radius, targetMask);
+        if (closest != null)
+        {
+            Target = closest.gameObject;
+            if (m_targetting != null)
+                m_targetting.Target = Target;
+        }
+
+        Trigger();
+    }
+
     private void DoAttack()
     {
         if (BattleManager.instance == null ||

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Jallatro.Managers;
 
 public class BaseAttachableWidget : MonoBehaviour
 {

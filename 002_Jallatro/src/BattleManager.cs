@@ -207,7 +207,7 @@ public class BattleManager : MonoBehaviour {
       if (destroyedGameObject == guildBoss.leader) {
         m_isBattleComplete = true;
         ScheduleVictorySequence();
-      } else if (destroyable.IsInLayerMask(1 << LayerMask.ATTACKER) &&
+      } else if (destroyable.IsInLayerMask(1 << Layers.HEROES) &&
                  SwapHero.instance &&
                  SwapHero.instance.HasLivingHero() == false) {
         m_isBattleComplete = true;
@@ -243,7 +243,7 @@ public class BattleManager : MonoBehaviour {
 
     //Check for defeat condition
     if (m_isBattleComplete == false &&
-        destroyable.IsInLayerMask(1 << LayerMask.ATTACKER) &&
+        destroyable.IsInLayerMask(1 << Layers.HEROES) &&
         SwapHero.instance &&
         SwapHero.instance.HasLivingHero() == false) {
       m_isBattleComplete = true;
@@ -368,8 +368,8 @@ public class BattleManager : MonoBehaviour {
         guildBoss.RecordGuildBossProgress();
       }
       StartCleanup();
-      PlayAnimationOnGameObjectsWithLayerAndStopMovement("Death", LayerMask.ATTACKER);
-      PlayAnimationOnGameObjectsWithLayerAndStopMovement("Victory", LayerMask.DEFENDER);
+      PlayAnimationOnGameObjectsWithLayerAndStopMovement("Death", Layers.HEROES);
+      PlayAnimationOnGameObjectsWithLayerAndStopMovement("Victory", Layers.GUARDIANS);
       UltraSoundManager.instance.StopAllLoops();
       UltraSoundManager.instance.PlayClip(AudioClipName.Defeat);
     }
@@ -389,8 +389,8 @@ public class BattleManager : MonoBehaviour {
       m_hasStartedVictorySequence = true;
       PlayMakerUtil.SendGlobalEvent("WIN_OBJECTIVE_COMPLETE");
       StartCleanup();
-      PlayAnimationOnGameObjectsWithLayerAndStopMovement("Victory", LayerMask.ATTACKER);
-      PlayAnimationOnGameObjectsWithLayerAndStopMovement("Death", LayerMask.DEFENDER);
+      PlayAnimationOnGameObjectsWithLayerAndStopMovement("Victory", Layers.HEROES);
+      PlayAnimationOnGameObjectsWithLayerAndStopMovement("Death", Layers.GUARDIANS);
       TurnHeroesToCamera();
       UltraSoundManager.instance.StopAllLoops();
       UltraSoundManager.instance.PlayClip(AudioClipName.Victory);
@@ -459,7 +459,7 @@ public class BattleManager : MonoBehaviour {
 
   //Turns off input and melee animations for the heroes
   private void DisableHeroes() {
-    List<GameObject> heroes = GameObjectUtil.FindGameObjectsWithLayer(LayerMask.ATTACKER);
+    List<GameObject> heroes = GameObjectUtil.FindGameObjectsWithLayer(Layers.HEROES);
     for (int i = 0; i < heroes.Count; i++) {
       GameObject go = heroes[i];
       GameObjectUtil.GetOrCreateComponent<AnimationListenerSquelcher>(go);
@@ -474,7 +474,7 @@ public class BattleManager : MonoBehaviour {
 
   //Turns off input and melee animations for the guardians
   private void DisableGuards() {
-    List<GameObject> guards = GameObjectUtil.FindGameObjectsWithLayer(LayerMask.DEFENDER);
+    List<GameObject> guards = GameObjectUtil.FindGameObjectsWithLayer(Layers.GUARDIANS);
     for (int i = 0; i < guards.Count; i++) {
       GameObject go = guards[i];
       GameObjectUtil.GetOrCreateComponent<AnimationListenerSquelcher>(go);
@@ -875,7 +875,7 @@ public class BattleManager : MonoBehaviour {
       // Defender units
       ItemType type = ItemUtil.GetItemType(go, false);
       if (type == ItemType.UnitItem) {
-        go.layer = LayerMask.DEFENDER;
+        go.layer = Layers.GUARDIANS;
       }
     }
   }
@@ -892,11 +892,11 @@ public class BattleManager : MonoBehaviour {
     string source = string.Empty;
     Dictionary<WeaponType, Dictionary<ItemStat, float>> multipliers = null;
     switch (unit.layer) {
-      case LayerMask.DEFENDER:
+      case Layers.GUARDIANS:
         multipliers = defenderStatMultipliersFromBuildings;
         source = "BuffBuildingBehaviour_Defender";
         break;
-      case LayerMask.ATTACKER:
+      case Layers.HEROES:
         multipliers = attackerStatMultipliersFromBuildings;
         source = "BuffBuildingBehaviour_Attacker";
         break;
@@ -971,11 +971,11 @@ public class BattleManager : MonoBehaviour {
     string source = string.Empty;
     Dictionary<ItemStat, float> multipliers = null;
     switch (unit.layer) {
-      case LayerMask.DEFENDER:
+      case Layers.GUARDIANS:
         multipliers = defenderStatMultipliersFromBuildingResearch;
         source = "BuildingResearch_Defender";
         break;
-      case LayerMask.ATTACKER:
+      case Layers.HEROES:
         multipliers = attackerStatMultipliersFromBuildingResearch;
         source = "BuildingResearch_Attacker";
         break;
@@ -1123,7 +1123,7 @@ public class BattleManager : MonoBehaviour {
   /// DEBUG (SERVER SIDE)
   /// </summary>
   public void DestroyGuardians() {
-    List<GameObject> guards = GameObjectUtil.FindGameObjectsWithLayer(LayerMask.DEFENDER);
+    List<GameObject> guards = GameObjectUtil.FindGameObjectsWithLayer(Layers.GUARDIANS);
     for (int i = 0; i < guards.Count; i++) {
       DestroyableObject destroyable = guards[i].GetComponent<DestroyableObject>();
       if (destroyable != null) {
@@ -1136,7 +1136,7 @@ public class BattleManager : MonoBehaviour {
   /// DEBUG (SERVER SIDE)
   /// </summary>
   public void DestroyBossAndKeepSpawns() {
-    List<GameObject> guards = GameObjectUtil.FindGameObjectsWithLayer(LayerMask.DEFENDER);
+    List<GameObject> guards = GameObjectUtil.FindGameObjectsWithLayer(Layers.GUARDIANS);
     for (int i = 0; i < guards.Count; i++) {
       GameObject go = guards[i];
       if (go.GetComponent<KilledGameObjectWinObjective>() != null) {

@@ -13,6 +13,7 @@ using Jallatro;
 using Jallatro.Data.Models;
 using Jallatro.Helpers;
 using Jallatro.Utils;
+using Constants = Jallatro.Constants;
 
 /// <summary>
 /// The protected constructor and protected setters mean only subclasses create an instance and set

@@ -5,10 +5,11 @@ using Jallatro.Data.Models;
 using UnityEngine;
 using Jallatro;
 using Jallatro.Helpers;
+using Jallatro.Utils;
 using System.Collections.Generic;
 
 public static class BattleManifestFactory {
-    public static BattleManifest CreateCampaign(string campaignName, int campaignLevel, int campaignStars, Dictionary<string, int> availableResources, List<LootModel> availableLoots, string battleObjectId){
+    public static BattleManifest CreateCampaign(string campaignName, int campaignLevel, int campaignStars, Dictionary<string, int> availableResources, List<LootModel> availableLoots, string battleObjectId = null){
         return new BattleManifestCampaign(campaignName ,campaignLevel, campaignStars, availableResources, availableLoots, battleObjectId);
     }
 
@@ -20,11 +21,11 @@ public static class BattleManifestFactory {
         return new BattleManifestCampaignRaid(campaignName, campaignLevel, campaignStars, availableResources, availableLoots, raidCount);
     }
 
-    public static BattleManifest CreatePVP(UserBattleModel battleModel){
+    public static BattleManifest CreatePVP(UserBattleModel battleModel = null){
         return new BattleManifestPVP(battleModel);
     }
 
-    public static BattleManifest CreatePVPArena(UserBattleModel battleModel){
+    public static BattleManifest CreatePVPArena(UserBattleModel battleModel = null){
         return new BattleManifestPVPArena(battleModel);
     }
 
@@ -36,11 +37,11 @@ public static class BattleManifestFactory {
         return new BattleManifestAttackOwnCity();
     }
 
-    public static BattleManifest CreateGuildMemberMockBattle(ItemModelList defenderItems){
+    public static BattleManifest CreateGuildMemberMockBattle(ItemModelList defenderItems = null){
         return new BattleManifestGuildMemberMockBattle(defenderItems);
     }
 
-    public static BattleManifest CreateGuildBossBattle(GuildBossLevelEntry entry){
+    public static BattleManifest CreateGuildBossBattle(GuildBossLevelEntry entry = null){
         return new BattleManifestGuildBossBattle(entry);
     }
     

@@ -10,7 +10,6 @@
  */
 using System.Collections.Generic;
 using Jallatro.Data.Config;
-using Jallatro.Data.Managers;
 using Jallatro.Data.Models;
 using Jallatro.Data.Transactions;
 using Jallatro.Helpers;
@@ -349,7 +348,7 @@ public class BuildingCraftingInfoDialog : BaseDialog
 		}
 		else
 		{
-			DialogHelper.DisplayAlert("Crafting_NotEnoughResources", null, null, false);
+			DialogHelper.DisplayAlert("Crafting_NotEnoughResources");
 		}
 		this.Refresh();
 		this.buildingCraftingPanel.RefreshProgress();

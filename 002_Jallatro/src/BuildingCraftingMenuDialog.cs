@@ -7,7 +7,6 @@
  */
 using System.Collections.Generic;
 using Jallatro.Data.Config;
-using Jallatro.Data.Managers;
 using Jallatro.Data.Models;
 using Jallatro.Helpers;
 using Jallatro.Utils;

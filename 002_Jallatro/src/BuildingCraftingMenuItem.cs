@@ -5,8 +5,6 @@ using Jallatro;
 using Jallatro.Data.Config;
 using Jallatro.Data.Models;
 using Jallatro.Helpers;
-using Jallatro.Managers;
-using Jallatro.Managers.Instances;
 using Jallatro.Utils;
 
 public class BuildingCraftingMenuItem : MonoBehaviour

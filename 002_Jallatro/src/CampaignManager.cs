@@ -184,7 +184,7 @@ public class CampaignManager : MonoBehaviourSingleton<CampaignManager>
 					campaignModel.name,
 					string.Join(",", itemNames.ToArray()),
 					eventParameters);
-				AnalyticsHelper.TrackEconomyEventEnd(resources);
+				AnalyticsHelper.TrackEconomyEventEnd(resources, false);
 
 				RevealFlowStartDialog dialog = DialogManager.instance.StackDialog<RevealFlowStartDialog>();
 				if (dialog)

@@ -248,7 +248,7 @@ public class CampaignPanel : MonoBehaviour {
 	
 	void DisplayBattleSelectDialog(int level) {
 		BattleSelectDialog dialog = DialogManager.instance.StackDialog<BattleSelectDialog>();
-		dialog.PopulateCampaignLevel(m_campaignName, level);
+		dialog.PopulateCampaignLevelForNextDifficulty(m_campaignName, level);
 	}
 	
 }

@@ -30,7 +30,7 @@ public class CampaignUserEventInfoDialog : UserEventDialog
 
       if ((bool) userDialog)
       {
-        userDialog.Populate(eventConfig, navActionOrigin);
+        userDialog.Populate(scheduleConfig, navActionOrigin);
       }
     }
     else
@@ -49,13 +49,14 @@ public class CampaignUserEventInfoDialog : UserEventDialog
 
     if (refreshDialog)
     {
-      Populate(eventConfig, navActionOrigin);
+      Populate(scheduleConfig, navActionOrigin);
     }
   }
 
-  public override void Populate(Jallatro.Data.Config.UserEventConfig eventConfig, string navActionOrigin = "city")
+  public override void Populate(Jallatro.Data.Config.UserEventScheduleConfig scheduleConfig, string navActionOrigin = "city")
   {
-    base.Populate(eventConfig, navActionOrigin);
+    base.Populate(scheduleConfig, navActionOrigin);
+    Jallatro.Data.Config.UserEventTemplateConfig eventConfig = templateConfig;
 
     if (eventConfig != null)
     {

@@ -10,10 +10,6 @@ using Jallatro.Utils;
 
 public class CampaignUserEventPanel : UserEventPanel
 {
-  public GridLayoutGroup rewardLayout;
-
-  public GameObject rewardPrefab;
-
   /// <summary>
   /// Every reward icon opens the same event box, so the clicked item is not used.
   /// </summary>
@@ -23,7 +19,7 @@ public class CampaignUserEventPanel : UserEventPanel
 
     if (gachaBoxDialog != null)
     {
-      gachaBoxDialog.Populate(eventConfig.gachaBoxName);
+      gachaBoxDialog.Populate(templateConfig.gachaBoxName);
     }
   }
 
@@ -31,14 +27,14 @@ public class CampaignUserEventPanel : UserEventPanel
   {
     base.Refresh();
 
-    if (eventConfig != null)
+    if (templateConfig != null)
     {
       if (progressBar)
       {
         // Bar runs from 0 to the total stars the campaign can award, filled with the stars earned
         // so far.
-        progressBar.maxValue = Jallatro.Helpers.CampaignHelper.instance.GetTotalStarsAvailable(eventConfig.campaignName);
-        progressBar.currentValue = Jallatro.Helpers.CampaignHelper.instance.GetTotalStarsEarned(eventConfig.campaignName);
+        progressBar.maxValue = Jallatro.Helpers.CampaignHelper.instance.GetTotalStarsAvailable(templateConfig.campaignName);
+        progressBar.currentValue = Jallatro.Helpers.CampaignHelper.instance.GetTotalStarsEarned(templateConfig.campaignName);
       }
 
       if (rewardLayout)
@@ -48,7 +44,7 @@ public class CampaignUserEventPanel : UserEventPanel
 
         if (rewardPrefab)
         {
-          Jallatro.Helpers.RewardItem box = MonoBehaviourSingleton<GachaBoxManager>.instance.GetBoxRewardItem(eventConfig.gachaBoxName);
+          ExperientialItemModel box = MonoBehaviourSingleton<GachaBoxManager>.instance.GetBoxRewardItem(templateConfig.gachaBoxName);
 
           if (box != null)
           {

@@ -1,7 +1,6 @@
 using Jallatro.Constants;
 using Jallatro.Data.Config;
 using Jallatro.Data.Models;
-using Jallatro.Data.Response;
 using Jallatro.Data.Transactions;
 using Jallatro.Helpers;
 using Jallatro.Serialization;

@@ -1,6 +1,5 @@
 using Jallatro.Constants;
 using Jallatro.Helpers;
-using Jallatro.Json;
 using Jallatro.Serialization;
 using Jallatro.Utils;
 using UnityEngine;

@@ -480,7 +480,7 @@ public class DestroyableObject : GameBehaviour, IPFXControl {
 		return result;
 	}
 
-	public void Aggro(GameObject aggroer, bool aggroAllies, bool playAnimation) {
+	public void Aggro(GameObject aggroer, bool aggroAllies, bool playAnimation = true) {
 		if (m_aggroed) {
 			return;
 		}
@@ -856,7 +856,7 @@ public class DestroyableObject : GameBehaviour, IPFXControl {
 					// Each game object can customize the healthbar position if necessary
 					this.m_attachedHealthBar.gameObject.transform.Translate(0, this.healthBarVerticalOffset, 0);
 					this.m_attachedHealthBar.Attach(this.gameObject);
-					this.m_attachedHealthBar.healthBar.healthColor = this.gameObject.layer == 16 ? HealthBarBehaviour.HealthColor.Green : HealthBarBehaviour.HealthColor.Red;
+					this.m_attachedHealthBar.healthBar.healthColor = this.gameObject.layer == 16 ? HealthBarBehaviour.HealthColor.Friend : HealthBarBehaviour.HealthColor.Foe;
 					this.m_attachedHealthBar.healthBar.currentValue = this.MaxHealth;
 					this.m_attachedHealthBar.healthBar.maxValue = this.MaxHealth;
 					this.m_healthBar = obj.GetComponentInChildren<HealthBarBehaviour>();

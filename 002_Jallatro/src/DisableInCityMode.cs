@@ -3,12 +3,14 @@ using System.Collections;
 
 public class DisableInCityMode : MonoBehaviour, IObjectPoolable
 {
-    public IEnumerator ObjectPoolAwake()
+    private bool m_ObjectPoolInitialized;
+
+    private IEnumerator ObjectPoolAwake()
     {
-
-        gameObject.SetActive(true);
-
         bool isCity = GameHelper.GetGameManagerComponent<UserCitySceneController>() != null;
+
+        // Set before deactivating, since that stops this coroutine.
+        m_ObjectPoolInitialized = true;
 
         if (isCity)
         {
@@ -16,5 +18,20 @@ public class DisableInCityMode : MonoBehaviour, IObjectPoolable
         }
 
         yield return new WaitForEndOfFrame();
+    }
+
+    public void RequestObjectPoolInit()
+    {
+        m_ObjectPoolInitialized = false;
+        gameObject.SetActive(true);
+        if (gameObject.activeInHierarchy == true)
+        {
+            StartCoroutine(ObjectPoolAwake());
+        }
+    }
+
+    public bool ObjectPoolInitComplete()
+    {
+        return m_ObjectPoolInitialized;
     }
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Jallatro.Data.Items;
 
 public class DisableRotateToRoad : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using Jallatro.Constants;
-using Jallatro.Data.Items;
 using System.Collections.Generic;
 using Jallatro.Utils;
 using Jallatro.Helpers;

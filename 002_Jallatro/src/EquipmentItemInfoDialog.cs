@@ -111,7 +111,7 @@ public class EquipmentItemInfoDialog : ExperientialItemInfoDialog
 				var schoolWidget = schoolContainer.GetComponentInChildren<SchoolDisplayWidget>();
 				if (schoolWidget)
 				{
-					schoolWidget.Populate(m_model.name);
+					schoolWidget.Populate(m_model.name, false);
 				}
 			}
 		}

@@ -348,7 +348,7 @@ public class ExperientialItemGridItem : MonoBehaviour
     /// Populate the GridItem with the showed items properties
     /// </summary>
     /// <param name="model">Experiential item model</param>
-    public void Populate(ExperientialItemModel model)
+    public virtual void Populate(ExperientialItemModel model)
     {
         Populate(model, 0);
     }

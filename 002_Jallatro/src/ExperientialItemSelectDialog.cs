@@ -218,7 +218,7 @@ public class ExperientialItemSelectDialog : BaseDialog
                 }
 
                 filterPanel.filterId = filterId;
-                filterPanel.Refresh(filterOptions, filtered: filteredEntries.Count);
+                filterPanel.Refresh(filterOptions, filteredEntries.Count);
             }
 
             // Approximate the item load delay from how long the first grid item takes to populate

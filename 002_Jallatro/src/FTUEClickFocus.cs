@@ -17,6 +17,31 @@ public class FTUEClickFocus : MonoBehaviour
 
 	#endregion
 
+	#region Properties
+
+	/// <summary>
+	/// The FTUE manager's click focus, added to the manager when it has none yet.
+	/// </summary>
+	public static FTUEClickFocus instance
+	{
+		get
+		{
+			FTUEManager manager = FTUEManager.instance;
+			if (manager.ftueClickFocus == null)
+			{
+				manager.ftueClickFocus = manager.gameObject.AddComponent<FTUEClickFocus>();
+			}
+			return manager.ftueClickFocus;
+		}
+	}
+
+	public bool initialized
+	{
+		get { return m_ftueClickFocus != null; }
+	}
+
+	#endregion
+
 	#region Unity general methods
 
 	/// <summary>
@@ -25,11 +50,19 @@ public class FTUEClickFocus : MonoBehaviour
 	/// <param name="panel">The parent Panel GameObject of the display</param>
 	public void Populate(GameObject panel)
 	{
+		Initialize(panel, FTUEManager.FTUE_CLICK_FOCUS_INDEX);
+	}
+
+	/// <summary>
+	/// Populate the display object as a child of the panel, at the given place among its children
+	/// </summary>
+	public void Initialize(GameObject panel, int siblingIndex)
+	{
 		m_ftueClickFocus = UltraAssetManager.Instantiate("gui/FTUEClickFocus");
 		UIUtil.AttachChild(panel, m_ftueClickFocus, false);
 		
 		RectTransform rect = m_ftueClickFocus.GetComponent<RectTransform>();
-		rect.SetSiblingIndex(0);
+		rect.SetSiblingIndex(siblingIndex);
 
 		// store off the prefab sub-objects for focusing
 		GameObject focusCircle = m_ftueClickFocus.transform.Find("FocusCircle").gameObject;

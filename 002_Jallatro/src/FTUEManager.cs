@@ -24,13 +24,22 @@ public class FTUEManager : MonoBehaviourSingleton<FTUEManager>
     public FTUEClickFocus ftueClickFocus
     {
         get;
-        private set;
+        set;
     }
 
     public FTUEMessageDisplay ftueMessageDisplay
     {
         get;
-        private set;
+        set;
+    }
+
+    /// <summary>
+    /// The FTUE that a SetFTUEStart action started and no SetFTUEEnd has ended yet.
+    /// </summary>
+    public FTUEName activeFTUE
+    {
+        get;
+        set;
     }
 
     public FTUEControlsDisplay ftueControlsDisplay
@@ -184,16 +193,14 @@ public class FTUEManager : MonoBehaviourSingleton<FTUEManager>
 
     public void ReadyCurrentFTUE(GameObject ftuePanel, bool darkenScreen, bool initFTUEControlsDisplay)
     {
-        if (ftueClickFocus == null)
+        if (!FTUEClickFocus.instance.initialized)
         {
-            ftueClickFocus = gameObject.AddComponent<FTUEClickFocus>();
             ftueClickFocus.Populate(ftuePanel);
             if (darkenScreen) ftueClickFocus.ResetCircle();
         }
 
-        if (ftueMessageDisplay == null)
+        if (!FTUEMessageDisplay.instance.initialized)
         {
-            ftueMessageDisplay = gameObject.AddComponent<FTUEMessageDisplay>();
             ftueMessageDisplay.Populate(ftuePanel);
         }
 

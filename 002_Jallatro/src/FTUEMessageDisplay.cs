@@ -24,12 +24,33 @@ public class FTUEMessageDisplay : MonoBehaviour {
     private float m_currTypewriterDelay;
     private float m_typingDoneTimestamp;
 
+    /// <summary>
+    /// The FTUE manager's message display, added to the manager when it has none yet.
+    /// </summary>
+    public static FTUEMessageDisplay instance {
+        get {
+            FTUEManager manager = FTUEManager.instance;
+            if (manager.ftueMessageDisplay == null) {
+                manager.ftueMessageDisplay = manager.gameObject.AddComponent<FTUEMessageDisplay>();
+            }
+            return manager.ftueMessageDisplay;
+        }
+    }
+
+    public bool initialized {
+        get { return m_ftueMessageDisplay != null; }
+    }
+
     public void Populate(GameObject panel) {
+        Initialize(panel, FTUEManager.FTUE_MESSAGE_DISPLAY_INDEX);
+    }
+
+    public void Initialize(GameObject panel, int siblingIndex) {
         m_ftueMessageDisplay = UltraAssetManager.Instantiate("gui/FTUEMessageDisplay");
         UIUtil.AttachChild(panel, m_ftueMessageDisplay, false);
 
         RectTransform rt = m_ftueMessageDisplay.GetComponent<RectTransform>();
-        rt.SetSiblingIndex(4);
+        rt.SetSiblingIndex(siblingIndex);
 
         m_textContainer = this.m_ftueMessageDisplay.transform.Find("TextContainer").gameObject;
 

@@ -253,7 +253,7 @@ public class FeatureButtonsPanel : MonoBehaviour
     Button button = go.GetComponent<Button>();
     if (button != null)
     {
-      Shadow shadow = button.image.gameObject.AddComponent<Shadow>();
+      UnityEngine.UI.Shadow shadow = button.image.gameObject.AddComponent<UnityEngine.UI.Shadow>();
       shadow.effectDistance = new Vector2(7, -7);
     }
 

@@ -2,4 +2,4 @@ using UnityEngine;
 
 using Jallatro.Data;
 
-public delegate void MercenarySelectCallback(AllyItem[] items, System.Collections.Generic.Dictionary<ResourceType, int> cost);
+public delegate void MercenarySelectCallback(AllyItem[] items, System.Collections.Generic.Dictionary<string, int> cost);

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Jallatro.Constants;
-using Jallatro.Data.Enums;
 using Jallatro.Data.Models;
 using Jallatro.Helpers;
 using Jallatro.Utils;

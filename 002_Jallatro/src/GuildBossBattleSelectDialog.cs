@@ -105,7 +105,7 @@ public class GuildBossBattleSelectDialog : BaseDialog
                 bossPreview.onUnitGameObjectLoadCallback = () =>
                 {
                     var bossGameObject = bossPreview.unit;
-                    bossGameObject = m_entry.ApplyBossModifiers(bossGameObject);
+                    bossGameObject = m_entry.ApplyBossModifiers(bossGameObject, false);
                     bossGameObject = m_entry.AttachBossEquipment(bossGameObject);
 
                     // Show state info now, if any
@@ -114,7 +114,7 @@ public class GuildBossBattleSelectDialog : BaseDialog
                 bossPreview.Populate(bossUnitItem, false, controllerName);
                 // The school widget is filled from the leader unit's name right away, without
                 // waiting for the model.
-                bossSchoolWidget.Populate(bossUnitItem.name);
+                bossSchoolWidget.Populate(bossUnitItem.name, true);
             }
         }
     }

@@ -94,7 +94,7 @@ public class GuildBossCompleteDialog : BaseDialog
 			{
 				// Apply modifiers and attach equipment after unit object has been created
 				GameObject bossUnitGameObject = bossPreview.unit;
-				bossUnitGameObject = m_entry.ApplyBossModifiers(bossUnitGameObject);
+				bossUnitGameObject = m_entry.ApplyBossModifiers(bossUnitGameObject, false);
 				bossUnitGameObject = m_entry.AttachBossEquipment(bossUnitGameObject);
 			};
 			

@@ -6,10 +6,7 @@ using Jallatro.Data.Config;
 using Jallatro.Data.Entry;
 using Jallatro.Data.Models;
 using Jallatro.Data.Transactions;
-using Jallatro.Data.Request;
 using Jallatro.Helpers;
-using Jallatro.Helpers.Callbacks;
-using Jallatro.Localization;
 using Jallatro.Utils;
 
 public class GuildBossRewardsPanel : MonoBehaviour

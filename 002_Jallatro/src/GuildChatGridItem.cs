@@ -79,7 +79,7 @@ public class GuildChatGridItem : MonoBehaviour
             // populate username
             if (usernameText)
             {
-                if (guildChat.type == GuildChatType.Default)
+                if (guildChat.type == GuildChatType.None)
                 {
                     this.usernameText.text = senderUsername;
                     this.usernameText.color = GuildHelper.instance.GetGuildMemberNameColor(guildMember);
@@ -94,7 +94,7 @@ public class GuildChatGridItem : MonoBehaviour
             // populate message
             if (messageText)
             {
-                if (guildChat.type == GuildChatType.Default)
+                if (guildChat.type == GuildChatType.None)
                 {
 					if (this.m_pending) {
 						// chat text for chat messages that are still waiting to be confirmed

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using Jallatro.Data.Models;
-using Jallatro.Data.Request;
 using Jallatro.Data.Transactions;
 using Jallatro.Helpers;
 using Jallatro.Utils;

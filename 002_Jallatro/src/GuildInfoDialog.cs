@@ -3,60 +3,13 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using System.Collections.Generic;
 
-using Jallatro.AssetBundles;
 using Jallatro.Data;
 using Jallatro.Data.Config;
-using Jallatro.Data.Controllers;
-using Jallatro.Data.Controllers.Command;
-using Jallatro.Data.Managers.Badges;
-using Jallatro.Data.Map;
-using Jallatro.Data.Map.DataUris;
-using Jallatro.Data.Map.MapData;
 using Jallatro.Data.Models;
-using Jallatro.Data.Models.Deltas.Map;
-using Jallatro.Data.Models.Serializable;
-using Jallatro.Data.Network;
-using Jallatro.Data.Network.Responses;
-using Jallatro.Data.ParseObject;
-using Jallatro.Data.Server;
-using Jallatro.Data.Server.DataObjects;
-using Jallatro.Data.Social;
-using Jallatro.Data.Triggers.Config;
 using Jallatro.Data.Transactions;
-using Jallatro.Data.Transactions.RemoteTransactions;
-using Jallatro.Data.Transactions.RemoteTransactions.Request;
-using Jallatro.Data.Transactions.RemoteTransactions.Response;
-using Jallatro.Data.Transactions.TransactionWarningHandlers;
-using Jallatro.Data.Triggers;
-using Jallatro.Exceptions;
 using Jallatro.Helpers;
-using Jallatro.Logging;
-using Jallatro.Localization;
-using Jallatro.Localization.Resources;
-using Jallatro.Localization.ScriptKeys;
-using Jallatro.Managers;
-using Jallatro.Managers.Events.Rules;
-using Jallatro.Managers.Network.EventHandling;
-using Jallatro.Managers.Network.EventHandling.EventRequirements;
-using Jallatro.Managers.Perks;
-using Jallatro.Rules.UserAchievements.Rules;
 using Jallatro.Serialization;
-using Jallatro.Sound;
-using Jallatro.UI;
-using Jallatro.UI.LiveOps;
-using Jallatro.UI.Shop;
-using Jallatro.UI.ScriptableUI;
-using Jallatro.UI.Dialogs.Internal;
-using Jallatro.UI.Navigation;
-using Jallatro.UI.Navigation.FTUE;
-using Jallatro.UI.Leaderboards;
-using Jallatro.UI.Debug;
-using Jallatro.UI.Screens;
-using Jallatro.UI.Items;
-using Jallatro.UI.Tutorial;
-using Jallatro.UI.Tutorial.FTUE;
 using Jallatro.Utils;
-using Jallatro.TypeHandling;
 
 public class GuildInfoDialog : BaseDialog
 {
@@ -95,7 +48,7 @@ public class GuildInfoDialog : BaseDialog
     public void OnJoinButtonClick()
     {
         MonoBehaviourSingleton<GuildManager>.instance.JoinGuild(guild, OnJoinGuild);
-        DisableAllSelectableComponents(disableThis: true, includeInactive: true);
+        DisableAllSelectableComponents(true, true);
     }
 
     private void OnJoinGuild(TransactionResult result)
@@ -121,7 +74,7 @@ public class GuildInfoDialog : BaseDialog
     {
         if (guild.memberCount > 1)
         {
-            DialogHelper.DisplayAlert("GuildDestroyNotEmpty", null, null);
+            DialogHelper.DisplayAlert("GuildDestroyNotEmpty");
             return;
         }
 
@@ -152,7 +105,7 @@ public class GuildInfoDialog : BaseDialog
         else
         {
             Back();
-            DialogHelper.DisplayAlert("GuildNotFound", null, null);
+            DialogHelper.DisplayAlert("GuildNotFound");
         }
     }
 
@@ -166,13 +119,13 @@ public class GuildInfoDialog : BaseDialog
     public void OnPromoteButtonClick(GuildInfoGridItem gridItem)
     {
         MonoBehaviourSingleton<GuildManager>.instance.PromoteGuildMember(gridItem.guildMember, OnPromoteOrDemoteGuildMemberTransactionResult);
-        DisableAllSelectableComponents(disableThis: false, includeInactive: true);
+        DisableAllSelectableComponents(false, true);
     }
 
     public void OnDemoteButtonClick(GuildInfoGridItem gridItem)
     {
         MonoBehaviourSingleton<GuildManager>.instance.DemoteGuildMember(gridItem.guildMember, OnPromoteOrDemoteGuildMemberTransactionResult);
-        DisableAllSelectableComponents(disableThis: false, includeInactive: true);
+        DisableAllSelectableComponents(false, true);
     }
 
     private void OnPromoteOrDemoteGuildMemberTransactionResult(TransactionResult result)
@@ -241,7 +194,7 @@ public class GuildInfoDialog : BaseDialog
                 if (guild.guildMembers == null)
                 {
                     MonoBehaviourSingleton<GuildManager>.instance.GetGuildMembers(guild, OnGetGuildMembers);
-                    DisableAllSelectableComponents(disableThis: false, includeInactive: true);
+                    DisableAllSelectableComponents(false, true);
                 }
                 else
                 {
@@ -311,6 +264,6 @@ public class GuildInfoDialog : BaseDialog
         }
 
         MonoBehaviourSingleton<GuildManager>.instance.GetGuildInfo(guildObjectId, OnGetGuildInfo);
-        DisableAllSelectableComponents(disableThis: false, includeInactive: true);
+        DisableAllSelectableComponents(false, true);
     }
 }

@@ -3,33 +3,9 @@ using UnityEngine.UI;
 using System;
 using System.Linq;
 using Jallatro.Data;
-using Jallatro.Data.Controllers;
-using Jallatro.Data.Controllers.Command;
-using Jallatro.Data.Http;
-using Jallatro.Data.Managers.Config;
-using Jallatro.Data.Map;
 using Jallatro.Data.Models;
-using Jallatro.Data.Models.Stats;
-using Jallatro.Data.Models.Timers;
-using Jallatro.Data.Network;
-using Jallatro.Data.Network.Responses;
-using Jallatro.Data.Server;
-using Jallatro.Data.Server.DataObjects;
-using Jallatro.Data.Social;
 using Jallatro.Data.Transactions;
-using Jallatro.Exceptions;
 using Jallatro.Helpers;
-using Jallatro.Localization;
-using Jallatro.Logging;
-using Jallatro.Managers;
-using Jallatro.UI;
-using Jallatro.UI.Components.Badges;
-using Jallatro.UI.Leaderboards;
-using Jallatro.UI.LiveOps;
-using Jallatro.UI.Items;
-using Jallatro.UI.Screens;
-using Jallatro.UI.ScriptableUI;
-using Jallatro.UI.Tutorial.FTUE;
 using Jallatro.Utils;
 
 public class GuildInvitesDialog : BaseDialog
@@ -53,13 +29,13 @@ public class GuildInvitesDialog : BaseDialog
     {
         if (GuildHelper.instance.IsGuildMember())
         {
-            DialogHelper.DisplayAlert("GuildAlreadyAMember", null, null);
+            DialogHelper.DisplayAlert("GuildAlreadyAMember");
         }
         else
         {
             m_selectedGridItem = gridItem;
             MonoBehaviourSingleton<GuildManager>.instance.AcceptGuildInvite(gridItem.guildInviteModel, OnAcceptGuildInviteTransactionResult);
-            DisableAllSelectableComponents(disableThis: true, includeInactive: true);
+            DisableAllSelectableComponents(true, true);
         }
     }
 

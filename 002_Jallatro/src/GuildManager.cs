@@ -8,10 +8,8 @@ using Jallatro;
 using Jallatro.Constants;
 using Jallatro.Data;
 using Jallatro.Data.Config;
-using Jallatro.Data.Loot;
 using Jallatro.Data.Models;
 using Jallatro.Data.Transactions;
-using Jallatro.Data.Tracking;
 using Jallatro.Helpers;
 using Jallatro.Utils;
 
@@ -1211,12 +1209,12 @@ public class GuildManager : MonoBehaviourSingleton<GuildManager>
 			// Apply rewards
 			if (this.lastUserChestRewardClaim.rewards != null)
 			{
-				RewardHelper.instance.ApplyRewards(this.lastUserChestRewardClaim.rewards, stackLoots:false, forceClaimLoots:true);
+				RewardHelper.instance.ApplyRewards(this.lastUserChestRewardClaim.rewards, false);
 
 				Dictionary<string, int> resourcesReward = RewardHelper.instance.GetResourcesReward(this.lastUserChestRewardClaim.rewards);
 				if (resourcesReward != null)
 				{
-					AnalyticsHelper.TrackEconomyEvent("Guild Chest", "Guild Chat Dialog", "Rewards", resourcesReward);
+					AnalyticsHelper.TrackEconomyEvent("Guild Chest", "Guild Chat Dialog", "Rewards", resourcesReward, false);
 				}
 			}
 		}

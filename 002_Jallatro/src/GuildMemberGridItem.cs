@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Jallatro.Controllers;
 using Jallatro.Constants;
 using Jallatro.Helpers;
 using Jallatro.Data.Config;

@@ -3,9 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using Jallatro.Data.Models;
 using Jallatro.Data.Transactions;
-using Jallatro.Data.Transactions.RemoteTransactions;
-using Jallatro.UI;
-using Jallatro.UI.ScriptableUI;
 using Jallatro.Utils;
 
 public class GuildMembersDialog : BaseDialog
@@ -51,7 +48,7 @@ public class GuildMembersDialog : BaseDialog
         {
             MonoBehaviourSingleton<GuildManager>.instance.GetGuildMembersWithAllData(guild, OnGetGuildMembersWithAllDataTransactionResult);
             PopulateGuildMembers(null);
-            DisableAllSelectableComponents(disableThis: false, includeInactive: true);
+            DisableAllSelectableComponents(false, true);
             waitForRefresh = true;
         }
     }

@@ -4,30 +4,9 @@ using UnityEngine.UI;
 using System;
 using Jallatro.Data;
 using Jallatro.Data.Config;
-using Jallatro.Data.Controllers;
-using Jallatro.Data.Controllers.Command;
-using Jallatro.Data.Controllers.MapParameterGenerators;
-using Jallatro.Data.Http;
-using Jallatro.Data.Map;
-using Jallatro.Data.Map.MapData;
-using Jallatro.Data.Map.Parameters;
 using Jallatro.Data.Models;
-using Jallatro.Data.Network;
-using Jallatro.Data.Network.Responses;
-using Jallatro.Data.Server;
-using Jallatro.Data.Social;
 using Jallatro.Data.Transactions;
-using Jallatro.Exceptions;
 using Jallatro.Helpers;
-using Jallatro.Localization;
-using Jallatro.Logging;
-using Jallatro.Managers;
-using Jallatro.UI;
-using Jallatro.UI.Leaderboards;
-using Jallatro.UI.Screens;
-using Jallatro.UI.Items;
-using Jallatro.UI.ScriptableUI;
-using Jallatro.UI.Tutorial.FTUE;
 using Jallatro.Utils;
 
 public class GuildMenuDialog : GenericListDialog
@@ -103,7 +82,7 @@ public class GuildMenuDialog : GenericListDialog
 
                 if (MonoBehaviourSingleton<GuildManager>.instance.chatDisabled)
                 {
-                    DialogHelper.DisplayAlert(TransactionWarning.GuildChatDisabled.ToString(), null, null);
+                    DialogHelper.DisplayAlert(TransactionWarning.GuildChatDisabled.ToString());
                 }
                 else
                 {
@@ -198,7 +177,7 @@ public class GuildMenuDialog : GenericListDialog
             }
             else
             {
-                DialogHelper.DisplayAlert("GuildInvitesNone", null, null);
+                DialogHelper.DisplayAlert("GuildInvitesNone");
             }
 
             GuildHelper.instance.TrackNavAction("view_invites", "tap");

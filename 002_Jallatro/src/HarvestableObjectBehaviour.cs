@@ -2,18 +2,12 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Jallatro;
-using Jallatro.Client;
 using Jallatro.Constants;
-using Jallatro.Data.Mediators;
 using Jallatro.Data.Models;
 using Jallatro.Data.Transactions;
-using Jallatro.Events;
 using Jallatro.Helpers;
-using Jallatro.Managers;
 using Jallatro.Serialization;
-using Jallatro.Structs;
 using Jallatro.Utils;
-using Jallatro.Views.Items;
 
 public class HarvestableObjectBehaviour : ComponentizedObjectBehaviour, IObjectPoolable {
 
@@ -219,7 +213,7 @@ public class HarvestableObjectBehaviour : ComponentizedObjectBehaviour, IObjectP
 
                 yield return new WaitForEndOfFrame();
                 AnalyticsHelper.TrackEconomyEvent(GoogleAnalyticsConstants.EventActionValues.Harvest + " " + GoogleAnalyticsConstants.LabelValues.Resource,
-                    GoogleAnalyticsConstants.CategoryValues.City, "+" + harvestAmount + " " + Type, Type, harvestAmount);
+                    GoogleAnalyticsConstants.CategoryValues.City, "+" + harvestAmount + " " + Type, Type, harvestAmount, false);
             }
 
             // Remove the indicator.
@@ -241,7 +235,7 @@ public class HarvestableObjectBehaviour : ComponentizedObjectBehaviour, IObjectP
             HideIndicator();
 
             // Play the playmaker global event for UI feedback.
-            PlayMakerUtil.SendGlobalEvent(HomePlayMakerGlobalEventNames.RESOURCE_HARVEST);
+            PlayMakerUtil.SendGlobalEvent(BroadcastMessages.RESOURCE_HARVEST);
         }
     }
 

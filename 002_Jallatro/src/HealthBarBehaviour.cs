@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Jallatro.Scenes;
 
 public class HealthBarBehaviour : MonoBehaviour, IObjectPoolable
 {

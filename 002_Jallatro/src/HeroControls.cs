@@ -132,7 +132,7 @@ public class HeroControls : MonoBehaviour {
                 if ( FTUEManager.instance.ftueControlsDisplay != null && Jallatro.Utils.GameUtil.IsUsingMobileControls() ) {
                     FTUEManager.instance.ftueControlsDisplay.HideMoveControls();
                 }
-                PlayMakerUtil.SendGlobalEvent(BattlePlayMakerGlobalEventNames.PLAYER_HERO_MOVED);
+                PlayMakerUtil.SendGlobalEvent(BroadcastMessages.PLAYER_HERO_MOVED);
                 ResetIdleTimer();
 
                 return true;
@@ -177,7 +177,7 @@ public class HeroControls : MonoBehaviour {
             }
 
 
-            PlayMakerUtil.SendGlobalEvent(BattlePlayMakerGlobalEventNames.PLAYER_HERO_MOVED);
+            PlayMakerUtil.SendGlobalEvent(BroadcastMessages.PLAYER_HERO_MOVED);
             ResetIdleTimer();
             return true;
         }
@@ -225,7 +225,7 @@ public class HeroControls : MonoBehaviour {
                 }
  
 
-                PlayMakerUtil.SendGlobalEvent(BattlePlayMakerGlobalEventNames.PLAYER_HERO_ATTACKED);
+                PlayMakerUtil.SendGlobalEvent(BroadcastMessages.PLAYER_HERO_ATTACKED);
                 ResetIdleTimer();
                 return true;
             }
@@ -255,8 +255,8 @@ public class HeroControls : MonoBehaviour {
             // have the hero roll
             m_currHeroAnim.Play("Rolling");
             UltraSoundManager.instance.PlayClip(AudioClipName.Roll);
-            PFX.Notify(SwapHero.instance.currentHero, BattlePlayMakerGlobalEventNames.PLAYER_HERO_ROLLED);
-            PlayMakerUtil.SendGlobalEvent(BattlePlayMakerGlobalEventNames.PLAYER_HERO_ROLLED);
+            PFX.Notify(SwapHero.instance.currentHero, BroadcastMessages.PLAYER_HERO_ROLLED);
+            PlayMakerUtil.SendGlobalEvent(BroadcastMessages.PLAYER_HERO_ROLLED);
             ResetIdleTimer();
             return true;
         }

@@ -65,7 +65,7 @@ public class Impact : GameBehaviour {
   /// Applies the impact force to this object.
   /// </summary>
   /// <param name="impactVector">The vector to apply the impact to.</param>
-  private Vector3 ApplyImpact(Vector3 impactVector) {
+  public Vector3 AddImpact(Vector3 impactVector) {
     // Dettermine mass.
     float mass = 0f;
     UnitStats stats = base.gameObject.GetComponent<UnitStats>();
@@ -136,7 +136,7 @@ public class Impact : GameBehaviour {
     Vector3 impactVector = direction.normalized * distMultiplier * impactForce;
 
     // Apply force.
-    Vector3 impactResult = impactScript.ApplyImpact(impactVector);
+    Vector3 impactResult = impactScript.AddImpact(impactVector);
 
     // Knockback effects.
     target.transform.LookAt(target.transform.position - impactResult);

@@ -13,13 +13,13 @@ public class Invincible : MonoBehaviour
       destroyable.enabled = false;
     }
     ColorAnimate color = GameObjectUtil.GetOrCreateComponent<ColorAnimate>(gameObject);
-    color.PulseInvincible();
+    color.PulseInvulnerable();
   }
 
   void OnDestroy()
   {
     ColorAnimate color = GameObjectUtil.GetOrCreateComponent<ColorAnimate>(gameObject);
-    color.StopAnimation((int)Anim.PULSE_INVINCIBLE);
+    color.StopAnimation(ColorAnimate.PRIORITY_INVULNERABLE);
     DestroyableObject destroyable = GameObjectUtil.GetComponent<DestroyableObject>(gameObject);
     if (destroyable != null) {
       destroyable.enabled = true;

@@ -4,7 +4,6 @@ using Jallatro;
 using Jallatro.Data.Models;
 using Jallatro.Data.Transactions;
 using Jallatro.Helpers;
-using Jallatro.Helpers.Managers;
 using UnityEngine;
 using UnityEngine.UI;
 using Jallatro.Utils;

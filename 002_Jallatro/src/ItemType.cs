@@ -12,5 +12,7 @@ public enum ItemType
 	EquipmentItem,
 	WeaponItem,
 	AmuletItem,
-	RingItem
+	RingItem,
+	LevelFuseItem_Unit,
+	LevelFuseItem_Equipment
 }

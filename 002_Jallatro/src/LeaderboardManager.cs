@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Jallatro.Data;
 using Jallatro.Data.Transactions;
 using Jallatro.Data.Models;
-using Jallatro.DataTransform;
 using Jallatro.Helpers;
 
 /// <summary>

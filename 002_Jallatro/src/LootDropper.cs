@@ -39,7 +39,7 @@ public class LootDropper : GameBehaviour
             if (hasCurrentManifest)
             {
                 ItemRarity itemRarity = BattleManager.instance.CurrentManifest.CollectLoot(gameObject);
-                if (itemRarity != ItemRarity.NONE)
+                if (itemRarity != ItemRarity.Default)
                 {
                     SpawnLoot(BattleHelper.instance.GetLootDooberResourceName(itemRarity));
                 }
@@ -86,7 +86,7 @@ public class LootDropper : GameBehaviour
             return;
         }
 
-        GameObject doobGameObject = BattleHelper.instance.CreateDoober(resourceName);
+        GameObject doobGameObject = BattleHelper.instance.CreateDoober(resourceName, false);
         if (doobGameObject == null)
         {
             Debug.LogWarning("LootDropper.SpawnLoot: failed to create doober " + resourceName + ".", gameObject);

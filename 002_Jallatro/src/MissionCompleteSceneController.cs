@@ -49,7 +49,7 @@ public class MissionCompleteSceneController : BaseSceneController
                 && !MonoBehaviourSingleton<FTUEManager>.instance.IsFTUEDone("FTUERewardsDone")
                 && manifest.campaignName == "campaign_default"
                 && manifest.campaignLevel == 1
-                && manifest.difficultyModifier == BattleManifest.DifficultyModifier.Easy
+                && manifest.campaignStars == 1
                 && manifest.isVictory)
             {
                 fsm.enabled = true;

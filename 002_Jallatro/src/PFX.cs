@@ -40,7 +40,7 @@ public static class PFX
             {
                 foreach (PFXEntry entry in effects)
                 {
-                    if (entry.behavior == PFXBehavior.Transform)
+                    if (entry.behavior == PFXBehavior.FireInPlace)
                     {
                         controller.FireWithTransform(entry, destination.transform.position);
                     }

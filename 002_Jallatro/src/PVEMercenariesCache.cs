@@ -52,9 +52,7 @@ public class PVEMercenariesCache
                 new Transaction( 
                     "GetBattleAllies",
                     null,
-                    new Transaction.TransactionResultDelegate( OnGetBattleAlliesResult ),
-                    null,
-                    false
+                    new Transaction.TransactionResultDelegate( OnGetBattleAlliesResult )
                     )
         );
     }

@@ -4,7 +4,6 @@
  */
 using UnityEngine;
 using Parse;
-using Parse.Internal;
 using Jallatro;
 
 public class ParseAdminSceneController : ParseInitializeBehaviour 

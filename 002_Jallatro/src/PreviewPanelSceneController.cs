@@ -60,7 +60,7 @@ public class PreviewPanelSceneController : MonoBehaviour
 
         if (unitPreviewPanel)
         {
-            unitPreviewPanel.Populate(unit, null, null);
+            unitPreviewPanel.Populate(unit);
         }
 
         if (weaponPreviewPanel)

@@ -2,6 +2,7 @@ using Jallatro;
 using Jallatro.Data.Entry;
 using Jallatro.Helpers;
 using Jallatro.Utils;
+using Constants = Jallatro.Constants;
 using System.Collections.Generic;
 using UnityEngine.Events;
 

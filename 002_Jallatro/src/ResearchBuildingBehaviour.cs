@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Jallatro.Data.Config;
-using Jallatro.Data.Core;
 using Jallatro.Data.Models;
 using Jallatro.Helpers;
-using Jallatro.Deprecated;
 using Jallatro.Utils;
 using UnityEngine;
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Jallatro.Helpers;
-using Jallatro.Managers;
 using Jallatro.Constants;
-using Jallatro.Services;
 using Jallatro.Data.Models;
 using Jallatro.Data.Config;
 

@@ -19,10 +19,10 @@ public class RoadDrawTile : MonoBehaviour {
     public Sprite cornerTile;
 
 
-    private GridCoordinates m_coords = null;
+    private GridCoordinates m_coords;
     public GridCoordinates coords { get { return m_coords; } }
 
-    private GridCoordinates m_previousCoords = null;
+    private GridCoordinates m_previousCoords;
     public GridCoordinates previousCoords
     {
         get { return m_previousCoords; }
@@ -32,7 +32,7 @@ public class RoadDrawTile : MonoBehaviour {
         }
     }
 
-    private GridCoordinates m_nextCoords = null;
+    private GridCoordinates m_nextCoords;
     public GridCoordinates nextCoords
     {
         get { return m_nextCoords; }
@@ -43,7 +43,7 @@ public class RoadDrawTile : MonoBehaviour {
     }
 
 
-    public void Populate(GridCoordinates coords, GridCoordinates previousCoords=null, GridCoordinates nextCoords=null)
+    public void Populate(GridCoordinates coords, GridCoordinates previousCoords=default(GridCoordinates), GridCoordinates nextCoords=default(GridCoordinates))
     {
         m_coords = coords;
         m_previousCoords = previousCoords;

@@ -1014,7 +1014,7 @@ public class RoadManager : MonoBehaviour, IHUDContextMenuButtonHelper
 
             SetDrawTilesColor(colorIndicator);
 
-            AudioClipName audioClipName = undrew ? AudioClipName.DesignModeTileUndraw : AudioClipName.DesignModeTileDraw;
+            AudioClipName audioClipName = undrew ? AudioClipName.RoadDrawErase : AudioClipName.RoadDraw;
             MonoBehaviourSingleton<UltraSoundManager>.instance.PlayClip(audioClipName, false);
         }
     }

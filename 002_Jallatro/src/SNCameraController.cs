@@ -4,13 +4,6 @@ using System.Collections;
 using Jallatro.Constants;
 using Jallatro.Helpers;
 
-public enum ActionDirection
-{
-    ActionLeft,
-    ActionCenter,
-    ActionRight
-}
-
 public class SNCameraController : MonoBehaviour
 {
     // The direction the camera is pointed 

@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Jallatro.Helpers;
-using Jallatro.Managers;
 using Jallatro.Constants;
-using Jallatro.Services;
 using Jallatro.Data.Models;
 using Jallatro.Data.Config;
 using Jallatro.Utils;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Jallatro.Data.Config;
-using Jallatro.Data.Managers;
 using Jallatro.Data.Models;
 using Jallatro.Data.Transactions;
 using Jallatro.Constants;
@@ -662,7 +661,7 @@ public class SelectableObjectBehaviour : ComponentizedObjectBehaviour, IObjectPo
         TransactionManager.instance.AddTransaction(new ItemTransaction("ChangeGate", Model));
         RoadManager.instance.RefreshGates();
         RefreshContextMenu();
-        AudioClipName audioClip = hasGate ? AudioClipName.BuildingGateUp : AudioClipName.BuildingGateDown;
+        AudioClipName audioClip = hasGate ? AudioClipName.BuildingToggleGateOn : AudioClipName.BuildingToggleGateOff;
         UltraSoundManager.instance.PlayClip(audioClip);
     }
 

@@ -2,9 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jallatro;
 using Jallatro.Helpers;
-using Jallatro.Managers;
 using Jallatro.Constants;
-using Jallatro.Services;
 using Jallatro.Data.Models;
 using Jallatro.Data.Config;
 

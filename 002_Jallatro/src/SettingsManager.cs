@@ -1,9 +1,7 @@
 using UnityEngine;
 
 using Jallatro.Data;
-using Jallatro.Data.Models.Enum;
 using Jallatro.Data.Transactions;
-using Jallatro.DataTransform;
 using Jallatro.Utils;
 
 public class SettingsManager 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jallatro.Helpers;
 using Jallatro.Constants;
-using Jallatro.Services;
 using Jallatro.Data.Models;
 using Jallatro.Data.Config;
 using SimpleJSON;

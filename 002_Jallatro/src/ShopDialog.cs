@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Jallatro.Helpers;
-using Jallatro.Managers;
 using Jallatro.Constants;
-using Jallatro.Services;
 using Jallatro.Data.Models;
 using Jallatro.Utils;
 

@@ -10,7 +10,6 @@
 using System.Collections;
 using Jallatro.Constants;
 using Jallatro.Data.Models;
-using Jallatro.Deprecated;
 using Jallatro.Helpers;
 using Jallatro.Utils;
 using UnityEngine;
@@ -389,6 +388,14 @@ public class SpawnPoint : MonoBehaviour, IObjectPoolable
 			Object.Destroy(spawnedUnit);
 			spawnedUnit = null;
 		}
+	}
+
+	/// <summary>
+	/// Lets go of the spawned unit, so that the next spawn leaves it in the battle.
+	/// </summary>
+	public void DetachSpawn()
+	{
+		spawnedUnit = null;
 	}
 
 	public void TriggerAmbush(int frameDelay)

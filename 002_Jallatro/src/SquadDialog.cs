@@ -3,9 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jallatro.Utils;
 using Jallatro.Helpers;
-using Jallatro.Utils.Events;
 using Jallatro.Data.Models;
-using Jallatro.Network;
 
 // Manages a unit grid so that the player can review and edit their active squad of units
 public class SquadDialog : BaseDialog 

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 
 using Jallatro;
 using Jallatro.Data;
-using Jallatro.Data.World;
 using Jallatro.Data.Models;
 using Jallatro.Helpers;
 

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using Jallatro;
 using Jallatro.Utils;
-using Jallatro.Managers;
 using Jallatro.Constants;
 using Jallatro.Helpers;
 using HutongGames.PlayMaker;

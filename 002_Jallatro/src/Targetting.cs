@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Linq;
 using System;
 using System.Collections.Generic;
+using Jallatro.Utils;
 
 public class Targetting : GameBehaviour
 {

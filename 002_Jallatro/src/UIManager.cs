@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Jallatro.Constants;
-using Jallatro.Managers;
 using Jallatro.Utils;
 
 public class UIManager : MonoBehaviour

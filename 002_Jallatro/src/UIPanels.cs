@@ -1,10 +1,7 @@
 using Jallatro.Constants;
-using Jallatro.Data.Static;
 using Jallatro.Data.Models;
 using Jallatro.Helpers;
-using Jallatro.Managers;
 using Jallatro.Utils;
-using Jallatro.Data.Dynamic;
 using Parse;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,16 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.IO;
-using Jallatro.Data.Interfaces;
 using Jallatro;
-using Jallatro.Data.Downloaders;
 using Jallatro.Data;
-using JallatroDataTypes;
 using Jallatro.Data.Models;
 using Jallatro.Helpers;
 using Jallatro.Utils;
-using Jallatro.Controllers;
-using JallatroData.Controllers;
 using Object = UnityEngine.Object;
 
 public class UltraAssetManager : MonoBehaviourSingleton<UltraAssetManager> 

@@ -532,7 +532,7 @@ public class UltraLoadManager : MonoBehaviourSingleton<UltraLoadManager>
 			//Add 100 - (100/m_loadingSteps) because we know the Resource loading step is complete.
 			//So the display amount is equal to the inner step progress of 100/2 -> 50 (if there are 2 steps) + 20 / 50 for total progress of 70%
 			float displayAmount = 100 - (100 / m_loadingSteps) + (int)initializationAmount;
-			slw.UpdateLoadingPanel(displayAmount);
+			slw.UpdateLoadingPanel(displayAmount, false);
 		}
 		else
 		{

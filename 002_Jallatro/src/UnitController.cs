@@ -39,12 +39,12 @@ public class UnitController : GameBehaviour
 	}
 
 	public void OnLeftFootTouch () {
-		AudioClipName clip = m_isRockGuardian ? AudioClipName.OnRockWalk : AudioClipName.OnFootFallWalk;
+		AudioClipName clip = m_isRockGuardian ? AudioClipName.OnRockStep : AudioClipName.OnStep;
 		MonoBehaviourSingleton<UltraSoundManager>.instance.PlayClip(clip, false);
 	}
 
 	public void OnRightFootTouch () {
-		AudioClipName clip = m_isRockGuardian ? AudioClipName.OnRockWalk : AudioClipName.OnFootFallWalk;
+		AudioClipName clip = m_isRockGuardian ? AudioClipName.OnRockStep : AudioClipName.OnStep;
 		MonoBehaviourSingleton<UltraSoundManager>.instance.PlayClip(clip, false);
 	}
 

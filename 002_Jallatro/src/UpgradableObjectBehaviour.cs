@@ -5,7 +5,6 @@ using UnityEngine;
 using Jallatro.Data;
 using Jallatro.Data.Models;
 using Jallatro.Data.Transactions;
-using Jallatro.Data.Transcoders;
 using Jallatro.Helpers;
 using Jallatro.Serialization;
 using Jallatro.Utils;

@@ -284,7 +284,7 @@ public class UserCitySceneController : BaseSceneController
 		MonoBehaviourSingleton<GridDecoratorManager>.instance.UseEnvironmentTheme(EnvironmentTheme.Create("city_theme"));
 
 		Messenger.AddListener("ITEM_FINISHED_LOADING", NotifyItemLoaded);
-		yield return StartCoroutine(GridSystemManager.instance.PopulateAsync(models, syncMode:true));
+		yield return StartCoroutine(GridSystemManager.instance.PopulateAsync(models, true));
 
 		foreach (ExperientialItemModel model in experientialItemModels)
 		{
@@ -376,7 +376,7 @@ public class UserCitySceneController : BaseSceneController
 		if (UserCityControls.instance)
 		{
 			UserCityControls.instance.tapEnabled = true;
-			UserCityControls.instance.ClampPanToPopulatedGrid(snapOnly: true);
+			UserCityControls.instance.ClampPanToPopulatedGrid(enableClamp: false);
 		}
 
 		if (QualitySettingsUtil.IsLowEndDevice() && m_unitAnimationsEnabled)
@@ -464,7 +464,7 @@ public class UserCitySceneController : BaseSceneController
 				if (GridSystemManager.instance.MoveToPlacementPosition(item, targetPosition))
 				{
 					// add to grid
-					GridSystemManager.instance.AddItemToGrid(item, updateGridProps: false);
+					GridSystemManager.instance.AddItemToGrid(item, reposition: false);
 
 					// placed on road
 					if (RoadManager.instance)
@@ -757,7 +757,7 @@ public class UserCitySceneController : BaseSceneController
 			UserCityControls.instance.areItemsDraggable = false;
 			UserCityControls.instance.panEnabled = false;
 			UserCityControls.instance.zoomEnabled = false;
-			UserCityControls.instance.ClampPanToPopulatedGrid(snapOnly:false);
+			UserCityControls.instance.ClampPanToPopulatedGrid(enableClamp: true);
 
 			if (m_cameraRotate != null)
 			{
@@ -803,7 +803,7 @@ public class UserCitySceneController : BaseSceneController
 			m_cameraZoom.smoothTime = m_restoreSmoothTime;
 
 			UserCityControls.instance.zoomEnabled = true;
-			UserCityControls.instance.ClampPanToPopulatedGrid(snapOnly: true);
+			UserCityControls.instance.ClampPanToPopulatedGrid(enableClamp: false);
 
 			UseRegularModeRenderSettings();
 		}

@@ -56,7 +56,7 @@ public class UserEventPanel : MonoBehaviour
 
     if (scheduleConfig != null)
     {
-      AnalyticsHelper.TrackNavAction(navActionOrigin, "event_button", json: null, clickType: "tap", clickData: scheduleConfig.name);
+      AnalyticsHelper.TrackNavAction(navActionOrigin, "event_button", null, "tap", scheduleConfig.name);
     }
   }
 

@@ -506,7 +506,7 @@ public class UserTournamentManager : MonoBehaviourSingleton<UserTournamentManage
 				{
 					int priority = IdleActionManager.instance.GetActionPriority<DisplayGenericWelcomeDialogIdleAction>();
 				
-					IdleAction action = new DisplayGenericWelcomeDialogIdleAction();
+					DisplayGenericWelcomeDialogIdleAction action = new DisplayGenericWelcomeDialogIdleAction();
 					action.config = currentTournament;
 					action.populateCallback = PopulateWelcomeDialog;
 					action.timeRemainingCallback = GetTimeRemaining;

@@ -130,7 +130,7 @@ public class UserTournamentRewardDialog : BaseDialog
                 userTierIcon.sprite = UserTournamentHelper.instance.GetTierIcon(userTierConfig);
             }
 
-            RewardHelper.instance.PopulateRewardsLayout(userRewardsGrid, rewardItemPrefab, userTierConfig.rewards, hideUnknowns: false, addRandomChests: false, ShowVariableRewardInfo: false);
+            RewardHelper.instance.PopulateRewardsLayout(userRewardsGrid, rewardItemPrefab, userTierConfig.rewards);
         }
         if (userResultsPanel)
         {
@@ -163,7 +163,7 @@ public class UserTournamentRewardDialog : BaseDialog
                     guildTierIcon.sprite = UserTournamentHelper.instance.GetTierIcon(guildTierConfig);
                 }
 
-                RewardHelper.instance.PopulateRewardsLayout(guildRewardsGrid, rewardItemPrefab, guildTierConfig.rewards, hideUnknowns: false, addRandomChests: false, ShowVariableRewardInfo: false);
+                RewardHelper.instance.PopulateRewardsLayout(guildRewardsGrid, rewardItemPrefab, guildTierConfig.rewards);
             }
 
             if (guildResultsPanel)

@@ -3,7 +3,6 @@ using Jallatro;
 using Jallatro.Constants;
 using Jallatro.Utils;
 using System;
-using Jallatro.GameState;
 
 public class Weapon : Equipment
 {
@@ -260,8 +259,8 @@ public class Weapon : Equipment
 		}
 		
 		// only apply hit effects when the unit is a character.
-		if (this.m_owner.layer == (int)UltraLayer.Hero && damageResult.GetDefenderLayer() == (int)UltraLayer.Enemy ||
-		    this.m_owner.layer == (int)UltraLayer.Enemy && damageResult.GetDefenderLayer() == (int)UltraLayer.Hero){
+		if (this.m_owner.layer == Layers.HEROES && damageResult.GetDefenderLayer() == Layers.GUARDIANS ||
+		    this.m_owner.layer == Layers.GUARDIANS && damageResult.GetDefenderLayer() == Layers.HEROES){
 			if(this.HitEffectTarget != null && !damageResult.isKilled){
 				if(UnityEngine.Random.value < this.chanceOfHitEffectTarget){
 					EffectUtil.AttachEffect(this.m_owner, damageResult.defender, this.HitEffectTarget);
@@ -279,10 +278,10 @@ public class Weapon : Equipment
 	}
 
 	int GetEnemyLayer() {
-		if (m_owner.layer == (int)UltraLayer.Hero) {
-			return (int)UltraLayer.Enemy;
+		if (m_owner.layer == Layers.HEROES) {
+			return Layers.GUARDIANS;
 		}
-		return (int)UltraLayer.Hero;
+		return Layers.HEROES;
 	}
 
 	public void ProjectileHitTarget(DamageResult damageResult)

@@ -235,7 +235,7 @@ namespace Jallatro {
             int timeRemaining = TimeHelper.instance.GetTimeRemainingUntilEvent(UserTournamentManager.instance.expires);
             if (timeRemaining > 0)
             {
-              AddLocalNotification(LocalNotifType.Tournament, LocalizationHelper.Instance.GetText("LocalNotif_UserTournament"), DateTime.Now.AddSeconds(timeRemaining));
+              AddLocalNotification(LocalNotifType.UserTournament, LocalizationHelper.Instance.GetText("LocalNotif_UserTournament"), DateTime.Now.AddSeconds(timeRemaining));
             }
           }
 
@@ -250,7 +250,7 @@ namespace Jallatro {
           int pvpRechargeTime = EnergyHelper.instance.GetTimeRemainingUntilFullRecharge("PVPEnergy");
           if (pvpRechargeTime > 0)
           {
-            AddLocalNotification(LocalNotifType.EnergyPVP, LocalizationHelper.Instance.GetText("LocalNotif_PVPEnergy"), DateTime.Now.AddSeconds(pvpRechargeTime));
+            AddLocalNotification(LocalNotifType.PVP, LocalizationHelper.Instance.GetText("LocalNotif_PVPEnergy"), DateTime.Now.AddSeconds(pvpRechargeTime));
 
           }
         }
@@ -264,7 +264,7 @@ namespace Jallatro {
           int pveRechargeTime = EnergyHelper.instance.GetTimeRemainingUntilFullRecharge("PVEEnergy");
           if (pveRechargeTime > 0)
           {
-            AddLocalNotification(LocalNotifType.EnergyPVE, LocalizationHelper.Instance.GetText("LocalNotif_PVEEnergy"), DateTime.Now.AddSeconds(pveRechargeTime));
+            AddLocalNotification(LocalNotifType.PVE, LocalizationHelper.Instance.GetText("LocalNotif_PVEEnergy"), DateTime.Now.AddSeconds(pveRechargeTime));
           }
         }
         catch (Exception ex)
@@ -313,7 +313,7 @@ namespace Jallatro {
                         string bldgName = LocalizationHelper.Instance.GetItemName(buildingItemModel.name);
                         string message = LocalizationHelper.Instance.GetText("LocalNotif_Harvest", new Dictionary<string, string>() { { "buildingName", bldgName } });
 
-                        AddLocalNotification(LocalNotifType.Harvesting, message, DateTime.Now.AddSeconds(secondsUntilMaxHarvest));
+                        AddLocalNotification(LocalNotifType.Harvest, message, DateTime.Now.AddSeconds(secondsUntilMaxHarvest));
 
                         addedHarvestableBuildingNames.Add(harvestableBuildingName);
                       }
@@ -336,7 +336,7 @@ namespace Jallatro {
                       string level = (BuildingItemUtil.GetItemLevelFromName(buildingItemModel.name) + 1).ToString();
                       string message = LocalizationHelper.Instance.GetText("LocalNotif_Building", new Dictionary<string, string>() { { "buildingName", bldgName }, { "level", level } });
 
-                      AddLocalNotification(LocalNotifType.Buildings, message, DateTime.Now.AddSeconds(timeToFinish));
+                      AddLocalNotification(LocalNotifType.Building, message, DateTime.Now.AddSeconds(timeToFinish));
 
                     }
                   }
@@ -389,20 +389,20 @@ namespace Jallatro {
           int twoWeek = oneWeek * 2;
 
           int randIndex = (int)Mathf.Round(UnityEngine.Random.Range(0, 2));
-          AddLocalNotification(LocalNotifType.Random, LocalizationHelper.Instance.GetText(String.Format("LocalNotif_Rand{0}", randIndex)), DateTime.Now.AddSeconds(twoDays));
+          AddLocalNotification(LocalNotifType.Retention, LocalizationHelper.Instance.GetText(String.Format("LocalNotif_Rand{0}", randIndex)), DateTime.Now.AddSeconds(twoDays));
 
           randIndex = (int)Mathf.Round(UnityEngine.Random.Range(0, 2));
-          AddLocalNotification(LocalNotifType.Random, LocalizationHelper.Instance.GetText(String.Format("LocalNotif_Rand{0}", randIndex)), DateTime.Now.AddSeconds(fourDays));
+          AddLocalNotification(LocalNotifType.Retention, LocalizationHelper.Instance.GetText(String.Format("LocalNotif_Rand{0}", randIndex)), DateTime.Now.AddSeconds(fourDays));
 
           randIndex = (int)Mathf.Round(UnityEngine.Random.Range(0, 2));
-          AddLocalNotification(LocalNotifType.Random, LocalizationHelper.Instance.GetText(String.Format("LocalNotif_Rand{0}", randIndex)), DateTime.Now.AddSeconds(oneWeek));
+          AddLocalNotification(LocalNotifType.Retention, LocalizationHelper.Instance.GetText(String.Format("LocalNotif_Rand{0}", randIndex)), DateTime.Now.AddSeconds(oneWeek));
 
           randIndex = (int)Mathf.Round(UnityEngine.Random.Range(0, 2));
-          AddLocalNotification(LocalNotifType.Random, LocalizationHelper.Instance.GetText(String.Format("LocalNotif_Rand{0}", randIndex)), DateTime.Now.AddSeconds(twoWeek));
+          AddLocalNotification(LocalNotifType.Retention, LocalizationHelper.Instance.GetText(String.Format("LocalNotif_Rand{0}", randIndex)), DateTime.Now.AddSeconds(twoWeek));
 
           if (!FTUEManager.instance.AreAllBasicFTUEsDone())
           {
-            AddLocalNotification(LocalNotifType.Random, LocalizationHelper.Instance.GetText("LocalNotif_FTUE"), DateTime.Now.AddSeconds(oneDay));
+            AddLocalNotification(LocalNotifType.Retention, LocalizationHelper.Instance.GetText("LocalNotif_FTUE"), DateTime.Now.AddSeconds(oneDay));
           }
         }
         catch (Exception ex)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Jallatro;
-using Jallatro.UI;
 using Jallatro.Utils;
 
 namespace Jallatro

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Jallatro.Managers;
 using Jallatro.Utils;
-using Jallatro.Data.Type;
 using Jallatro.Data.Models;
 using Jallatro.Data.Config;
 using Jallatro.Data.Entry;
@@ -158,7 +156,7 @@ namespace Jallatro.Helpers
 
         //-- Nav Action
 
-        public static void TrackNavAction(string origin, string navElementName, string subNavElementName, string result, string content = null)
+        public static void TrackNavAction(string origin, string navElementName, string subNavElementName = null, string result = "tap", string content = null)
         {
             Dictionary<string, object> data = new Dictionary<string, object>() {
                 { "origin", origin },

@@ -19,7 +19,7 @@ namespace Jallatro.Helpers
 
         public Jallatro.Data.Config.ArmyVersusArmyConfig GetConfig()
         {
-            return Jallatro.MonoBehaviourSingleton<GameConfigManager>.instance.GetGameConfig<Jallatro.Data.Config.ArmyVersusArmyConfig>("config", "army_versus_army");
+            return MonoBehaviourSingleton<GameConfigManager>.instance.GetGameConfig<Jallatro.Data.Config.ArmyVersusArmyConfig>("config", "army_versus_army");
         }
 
         public int GetHandSize()

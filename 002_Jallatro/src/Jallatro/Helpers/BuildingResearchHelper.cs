@@ -465,7 +465,7 @@ namespace Jallatro.Helpers
                                     if (researchBonusLevelConfig != null)
                                     {
                                         ItemStat itemStat = EnumUtil.Parse<ItemStat>(bonusType.Replace("UnitStat", string.Empty));
-                                        if (itemStat != ItemStat.NONE)
+                                        if (itemStat != ItemStat.None)
                                         {
                                             statMultipliers[itemStat] = 1.0f + researchBonusLevelConfig.bonusValue;
                                         }

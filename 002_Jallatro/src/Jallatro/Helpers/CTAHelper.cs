@@ -94,7 +94,7 @@ namespace Jallatro.Helpers
             string locKey = CTAUtil.GetCTALocKey(cta);
             if (!string.IsNullOrEmpty(locKey))
             {
-                DialogHelper.DisplayAlert(locKey, null, null, false);
+                DialogHelper.DisplayAlert(locKey);
             }
             else
             {

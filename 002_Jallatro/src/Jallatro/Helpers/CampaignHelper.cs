@@ -654,7 +654,7 @@ namespace Jallatro.Helpers
 				CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
 				if (campaignConfig != null && campaignConfig.ascensionTiers != null)
 				{
-					CampaignAscensionTierConfig[] array = campaignConfig.ascensionTiers;
+					List<CampaignAscensionTierConfig> array = campaignConfig.ascensionTiers;
 					foreach (CampaignAscensionTierConfig campaignAscensionTierConfig2 in array)
 					{
 						if (ascension >= campaignAscensionTierConfig2.ascension && (campaignAscensionTierConfig == null || campaignAscensionTierConfig2.ascension > campaignAscensionTierConfig.ascension))

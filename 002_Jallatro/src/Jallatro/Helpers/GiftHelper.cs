@@ -52,7 +52,7 @@ namespace Jallatro.Helpers
 
         public void ApplyGiftRewards(GiftConfig gift)
         {
-            RewardHelper.instance.ApplyRewards(gift.rewards);
+            RewardHelper.instance.ApplyRewards(gift.rewards, false);
         }
     }
 }

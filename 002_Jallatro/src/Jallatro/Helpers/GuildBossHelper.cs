@@ -525,7 +525,7 @@ namespace Jallatro.Helpers
 
 			Dictionary<string, int> loot = ResourceHelper.instance.AddAmounts(rewards.resources, true, true);
 			MonoBehaviourSingleton<AchievementManager>.instance.IncrementEconomyAchievement("Earned", loot);
-			AnalyticsHelper.TrackEconomyEvent("Guild Conquest Reward", "Guild Conquest Loot Dialog", "Claim " + entry.levelName, loot);
+			AnalyticsHelper.TrackEconomyEvent("Guild Conquest Reward", "Guild Conquest Loot Dialog", "Claim " + entry.levelName, loot, false);
 
 			Dictionary<string, object> parameters = new Dictionary<string, object>
 			{

@@ -5,9 +5,7 @@ using UnityEngine;
 using Jallatro.Data;
 using Jallatro.Data.Models;
 using Jallatro.Data.Transactions;
-using Jallatro.DataTransform;
 using Jallatro.Helpers;
-using Jallatro.UI;
 using Jallatro.Utils;
 
 namespace Jallatro.Helpers

@@ -267,7 +267,7 @@ namespace Jallatro.Helpers
 
             }
 
-            if (type == IAPType.None || type == IAPType.NonConsumable) 
+            if (type == IAPType.Invalid || type == IAPType.NonConsumable) 
             {
 
                 string message = "Unsupported type, purchase aborted: " + type;

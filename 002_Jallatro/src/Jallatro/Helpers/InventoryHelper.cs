@@ -40,7 +40,7 @@ namespace Jallatro.Helpers
 			{
 				// max was reached
 				string maxedText = GetMaxedMessageOfType(type);
-				DialogHelper.DisplayAlert(maxedText, null, null, false);
+				DialogHelper.DisplayAlert(maxedText);
 				return;
 			}
 
@@ -74,7 +74,7 @@ namespace Jallatro.Helpers
 					transaction.metadataValidationType = Transaction.MetadataValidationType.BeforeSuccess;
 					TransactionManager.instance.AddTransaction(transaction);
 				}), null);
-			}), null, null, null, null, "Accept", "Cancel");
+			}), null, null, null, "Accept", "Cancel");
 		}
 
 		private SlotUpgradeConfig GetNextUpgrade(Type type)

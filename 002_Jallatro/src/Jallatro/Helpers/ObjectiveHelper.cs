@@ -49,7 +49,7 @@ namespace Jallatro.Helpers
 		
 
 		#region Objectives
-		public void IncrementTriggerObjectives(string stat, int delta)
+		public void IncrementTriggerObjectives(string stat, int delta = 1)
 		{
 			UpdateQuestObjectives("trigger", UPDATE_INCREMENT, stat, delta);
 

@@ -391,7 +391,7 @@ namespace Jallatro.Helpers
 		/// Returns whether the stored value changed. A server transaction is queued only when the
 		/// value changed and sendTransaction is set, so writing the same value again sends nothing.
 		/// </summary>
-		public bool SetMetadataFlag(string flag, bool value, bool sendTransaction)
+		public bool SetMetadataFlag(string flag, bool value, bool sendTransaction = true)
 		{
 			bool updated = false;
 
@@ -437,7 +437,7 @@ namespace Jallatro.Helpers
 		/// Same change-then-queue pattern as SetMetadataFlag, with the timer name and value as
 		/// parameters.
 		/// </summary>
-		public bool SetMetadataTimer(string timer, int value, bool sendTransaction)
+		public bool SetMetadataTimer(string timer, int value, bool sendTransaction = true)
 		{
 			bool updated = false;
 

@@ -10,25 +10,27 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Jallatro.Data.Models;
 
 namespace Jallatro.Utils
 {
-	public class GameObjectUtil
+	/// <summary>
+	/// GetParent, FindChild, DestroyChildren, the component lookups and the forwarders at the end are
+	/// also extension methods on GameObject, so go.GetParent() and GameObjectUtil.GetParent(go) are
+	/// the same call.
+	/// </summary>
+	public static class GameObjectUtil
 	{
 		/// <summary>
 		/// Callback invoked once for each child that IterateChildren visits.
 		/// </summary>
 		public delegate void IterateChildHandler(GameObject child);
 
-		public GameObjectUtil()
-		{
-		}
-
 		/// <summary>
 		/// Returns null both for a root object and for a null argument, and logs a warning in
 		/// either case unless suppressed.
 		/// </summary>
-		public static GameObject GetParent(GameObject go, bool suppressDebugLog = false)
+		public static GameObject GetParent(this GameObject go, bool suppressDebugLog = false)
 		{
 			GameObject result = null;
 
@@ -221,7 +223,7 @@ namespace Jallatro.Utils
 			}
 		}
 
-		public static void DestroyChildren(GameObject go)
+		public static void DestroyChildren(this GameObject go)
 		{
 			if (go != null)
 			{
@@ -322,7 +324,7 @@ namespace Jallatro.Utils
 		/// <summary>
 		/// Returns the existing T when there is one, so each call adds at most one T.
 		/// </summary>
-		public static T GetOrCreateComponent<T>(GameObject go) where T : Component
+		public static T GetOrCreateComponent<T>(this GameObject go) where T : Component
 		{
 			T result = go.GetComponent<T>();
 
@@ -366,7 +368,7 @@ namespace Jallatro.Utils
 			return filteredList;
 		}	
 
-		public static GameObject FindChild(GameObject go, string childName, bool suppressDebugLog = false)
+		public static GameObject FindChild(this GameObject go, string childName, bool suppressDebugLog = false)
 		{
 			GameObject result = null;
 			
@@ -393,7 +395,7 @@ namespace Jallatro.Utils
 			return result;
 		}
 
-		public static T GetComponent<T>(GameObject go, bool suppressDebugLog = false) where T : Component
+		public static T GetComponent<T>(this GameObject go, bool suppressDebugLog = false) where T : Component
 		{
 			T result = null;
 			
@@ -451,7 +453,7 @@ namespace Jallatro.Utils
 		/// A missing child and a missing component each log their own warning, through FindChild
 		/// and GetComponent.
 		/// </summary>
-		public static T GetChildComponent<T>(GameObject go, string childName, bool suppressDebugLog = false) where T : Component
+		public static T GetChildComponent<T>(this GameObject go, string childName, bool suppressDebugLog = false) where T : Component
 		{
 			T result = null;
 			GameObject childGO = FindChild(go, childName, suppressDebugLog);
@@ -547,6 +549,26 @@ namespace Jallatro.Utils
 			}
 		}
 
+		public static GameObject AttachChild(this GameObject parent, GameObject child, bool worldPositionStays = false)
+		{
+			return UIUtil.AttachChild(parent, child, worldPositionStays);
+		}
+
+		public static GameObject SetNotificationDotVisibility(this GameObject parent, bool visible, Color color)
+		{
+			return UIUtil.SetNotificationDotVisibility(parent, visible, color);
+		}
+
+		public static PlayMakerFSM GetPlayMakerFSM(this GameObject go, string fsmName)
+		{
+			return PlayMakerUtil.GetPlayMakerFSM(go, fsmName);
+		}
+
+		public static ItemStats GetItemStats(this GameObject go)
+		{
+			return ItemUtil.GetItemStats(go);
+		}
+
 		/// <summary>
 		/// Logs one message that lists the object's components, numbered from 1 in the order
 		/// GetComponents returns them.
@@ -571,6 +593,27 @@ namespace Jallatro.Utils
 			{
 				Debug.LogWarning("GameObject is null");
 			}
+		}
+	}
+
+	/// <summary>
+	/// Item helpers called on item names and item lists; each hands on to the Util class that holds it.
+	/// </summary>
+	public static class ItemExtensions
+	{
+		public static string StripItemLevel(this string itemName)
+		{
+			return BuildingItemUtil.StripItemLevel(itemName);
+		}
+
+		public static List<GridItemModel> FilterGridItemsInWorld(this List<ItemModel> items)
+		{
+			return ItemUtil.FilterGridItemsInWorld(items);
+		}
+
+		public static List<ItemModel> ConvertItems(this List<Dictionary<string, object>> items)
+		{
+			return ItemUtil.ConvertItems(items);
 		}
 	}
 }

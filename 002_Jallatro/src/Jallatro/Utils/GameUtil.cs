@@ -4,7 +4,6 @@
  */
 using System;
 using System.Collections.Generic;
-using Jallatro.Data.Entities;
 
 namespace Jallatro.Utils
 {

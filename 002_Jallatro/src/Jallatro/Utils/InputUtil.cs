@@ -4,9 +4,7 @@
  * controller or it has no mouse, so callers need no null checks.
  */
 using UnityEngine;
-using Jallatro.Data.Entities;
 using Jallatro.Data.Models;
-using Jallatro.UI;
 
 namespace Jallatro.Utils
 {

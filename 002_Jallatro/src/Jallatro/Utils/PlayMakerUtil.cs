@@ -61,7 +61,7 @@ namespace Jallatro.Utils
             PlayMakerFSM.BroadcastEvent(fsmEvent);
         }
 
-        private static List<PlayMakerFSM> GetPlayMakerFSMs(GameObject go, string fsmName = "", bool includeChildren = true)
+        public static List<PlayMakerFSM> GetPlayMakerFSMs(GameObject go, string fsmName = "", bool includeChildren = true)
 		{
 			if (go == null)
 			{

@@ -28,6 +28,16 @@ namespace Jallatro.Utils
 		}
 
 		/// <summary>
+		/// Returns the GameObject of the UI root's canvas, or null when there is no UI root.
+		/// </summary>
+		public static GameObject GetUICanvas()
+		{
+			RectTransform root = GetUIRoot();
+
+			return (root != null) ? root.gameObject : null;
+		}
+
+		/// <summary>
 		/// Return true if the UI has focus on any UI element or dialog.
 		/// </summary>
 		public static bool DoesUIHaveFocus()

@@ -36,7 +36,7 @@ namespace HutongGames.PlayMaker.Actions
 
       var optionalOwner = Fsm.GetOwnerDefaultTarget(ownerTarget);
 
-      if (optionalOwner.layer != (int)Layers.ENEMY)
+      if (optionalOwner.layer != Layers.GUARDIANS)
         return;
 
       var destroyableObject = optionalOwner.GetComponent<DestroyableObject>();
@@ -82,7 +82,7 @@ namespace HutongGames.PlayMaker.Actions
 
       foreach (var spawnPoint in spawnPoints)
       {
-        var other = spawnPoint.spawnedGameObject;
+        var other = spawnPoint.spawnedUnit;
 
         if (other == null)
           continue;
@@ -128,7 +128,7 @@ namespace HutongGames.PlayMaker.Actions
 
       foreach (GameEventData gameEvent in gameEvents)
       {
-        Jallatro.Utils.GameEventUtil.SendGameObjectEvent(gameEvent, deferred: false);
+        Jallatro.Utils.GameEventUtil.SendGameObjectEvent(gameEvent, false);
       }
     }
   }

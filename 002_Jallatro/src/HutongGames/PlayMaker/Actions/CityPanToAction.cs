@@ -17,7 +17,7 @@ namespace HutongGames.PlayMaker.Actions
 			
 			if (controls != null && commanderTarget != null)
 			{
-				controls.PanTo(commanderTarget.transform.position);
+				controls.PanTo(commanderTarget.transform.position, false);
 			}
 			
 			Finish();			

@@ -9,6 +9,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using Jallatro.Data.Models;
 
 namespace HutongGames.PlayMaker.Actions {
 

@@ -82,7 +82,7 @@ namespace Jallatro.Data.Idle
 
             if ((bool) dialog)
             {
-              dialog.Populate(Jallatro.Helpers.UserEventHelper.instance.GetUserEventConfig(campaignConfig.userEventName, false), "city");
+              dialog.Populate(Jallatro.Helpers.UserEventHelper.instance.GetActiveScheduleConfigByTemplateName(campaignConfig.userEventName), "city");
             }
           }
         }

@@ -1,4 +1,5 @@
 using System;
+using Jallatro.Constants;
 
 namespace Jallatro.Data.Models
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Jallatro.Serialization;
+using Jallatro.Utils;
 
 namespace Jallatro.Data.Models
 {

@@ -1,4 +1,3 @@
-using LitJson;
 
 namespace RenleRa.Json.Examples
 {

@@ -1,0 +1,115 @@
+// Stand-in for Unity physics (Collider and its shapes, CharacterController, Rigidbody, Physics, RaycastHit, Collision):
+// plain state, no simulation. Every query answers "no hit" (false, or an empty array).
+using UnityEngine;
+
+namespace UnityEngine
+{
+    public class Collider : Component
+    {
+        [SerializeField] bool m_Enabled = true;
+        [SerializeField] bool m_IsTrigger;
+
+        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
+        public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
+        // World-space box of the shape (offset and size; rotation and scale are not applied).
+        public Bounds bounds => new Bounds(transform.position + ShapeCenter, ShapeSize);
+
+        internal virtual Vector3 ShapeCenter => Vector3.zero;
+        internal virtual Vector3 ShapeSize => Vector3.zero;
+    }
+
+    public class BoxCollider : Collider
+    {
+        [SerializeField] Vector3 m_Center;
+        [SerializeField] Vector3 m_Size = Vector3.one;
+
+        public Vector3 center { get => m_Center; set => m_Center = value; }
+        public Vector3 size { get => m_Size; set => m_Size = value; }
+        internal override Vector3 ShapeCenter => m_Center;
+        internal override Vector3 ShapeSize => m_Size;
+    }
+
+    public class SphereCollider : Collider
+    {
+        [SerializeField] Vector3 m_Center;
+        [SerializeField] float m_Radius = 0.5f;
+
+        public float radius { get => m_Radius; set => m_Radius = value; }
+        internal override Vector3 ShapeCenter => m_Center;
+        internal override Vector3 ShapeSize => Vector3.one * (2f * m_Radius);
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        [SerializeField] Vector3 m_Center;
+        [SerializeField] float m_Radius = 0.5f;
+        [SerializeField] float m_Height = 2f;
+
+        public Vector3 center { get => m_Center; set => m_Center = value; }
+        public float radius { get => m_Radius; set => m_Radius = value; }
+        public float height { get => m_Height; set => m_Height = value; }
+        internal override Vector3 ShapeCenter => m_Center;
+        internal override Vector3 ShapeSize => new Vector3(2f * m_Radius, Mathf.Max(m_Height, 2f * m_Radius), 2f * m_Radius);
+    }
+
+    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+
+    public class CharacterController : Collider
+    {
+        // Nothing blocks the move: the object goes the whole way.
+        public CollisionFlags Move(Vector3 motion) { transform.position = transform.position + motion; return CollisionFlags.None; }
+    }
+
+    public class Rigidbody : Component
+    {
+        [SerializeField] float m_Mass = 1f;
+        [SerializeField] float m_Drag;
+        [SerializeField] bool m_IsKinematic;
+        Vector3 m_Velocity;
+
+        public Vector3 velocity { get => m_Velocity; set => m_Velocity = value; }
+        public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
+        public float drag { get => m_Drag; set => m_Drag = value; }
+        public float mass { get => m_Mass; set => m_Mass = value; }
+        public void AddForce(Vector3 force) { }
+        public void AddTorque(Vector3 torque) { }
+    }
+
+    public struct RaycastHit
+    {
+        Collider m_Collider;
+        Vector3 m_Point;
+        float m_Distance;
+
+        public Collider collider => m_Collider;
+        public Vector3 point => m_Point;
+        public float distance => m_Distance;
+        public Transform transform => m_Collider != null ? m_Collider.transform : null;
+    }
+
+    public class Collision
+    {
+        public GameObject gameObject { get; internal set; }
+    }
+
+    public static class Physics
+    {
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -5)
+        { hitInfo = default; return false; }
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layermask = -5)
+            => new RaycastHit[0];
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = -5)
+        { hitInfo = default; return false; }
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -5)
+        { hitInfo = default; return false; }
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -5)
+        { hitInfo = default; return false; }
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = -5)
+            => new RaycastHit[0];
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1) => new Collider[0];
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { }
+        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) { }
+    }
+}

@@ -1,0 +1,46 @@
+// Stand-in for the Unity engine: Input, Touch and Cursor. There is no device here: no key, button, axis or touch
+// is ever down, the mouse stays at (0,0,0) and the cursor image is only kept.
+using System;
+
+namespace UnityEngine
+{
+    public struct Touch
+    {
+        public TouchPhase phase { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+    }
+
+    public static class Input
+    {
+        static readonly Touch[] s_touches = new Touch[0];
+
+        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetKeyUp(KeyCode key) => false;
+        public static bool GetMouseButton(int button) => false;
+        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButtonUp(int button) => false;
+        public static float GetAxis(string axisName) => 0f;
+        public static Vector3 mousePosition => Vector3.zero;
+        public static int touchCount => s_touches.Length;
+        public static Touch[] touches => (Touch[])s_touches.Clone();
+
+        public static Touch GetTouch(int index)
+        {
+            if (index < 0 || index >= s_touches.Length) throw new ArgumentException("Index out of bounds.");
+            return s_touches[index];
+        }
+    }
+
+    public static class Cursor
+    {
+        static Texture2D s_texture;
+        static Vector2 s_hotspot;
+        static CursorMode s_mode;
+
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
+        {
+            s_texture = texture; s_hotspot = hotspot; s_mode = cursorMode;
+        }
+    }
+}
