@@ -6,6 +6,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.ExceptionServices;
+using System.Threading.Tasks;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine.StandIn
@@ -34,7 +36,27 @@ namespace UnityEngine.StandIn
 
         public static void Run(int frames) { for (int i = 0; i < frames; i++) Step(); }
 
-        public static void Step()
+        public static void Step() => Do(Frame);
+
+        // Runs host code (a frame, or a test's call into the game) on the main loop's task scheduler, so that a
+        // ContinueWith on a finished Task (the Parse SDK's callbacks) runs at once on this thread, not on the pool.
+        public static void Do(Action action)
+        {
+            if (TaskScheduler.Current == s_mainLoop) { action(); return; }
+            var task = new Task(action);
+            task.RunSynchronously(s_mainLoop);
+            if (task.IsFaulted) ExceptionDispatchInfo.Capture(task.Exception.InnerException).Throw();
+        }
+
+        sealed class MainLoopScheduler : TaskScheduler
+        {
+            protected override void QueueTask(Task task) => TryExecuteTask(task);
+            protected override bool TryExecuteTaskInline(Task task, bool queued) => TryExecuteTask(task);
+            protected override IEnumerable<Task> GetScheduledTasks() => Array.Empty<Task>();
+        }
+        static readonly MainLoopScheduler s_mainLoop = new MainLoopScheduler();
+
+        static void Frame()
         {
             Time.Advance(FrameTime);
             LoadPendingScenes();
