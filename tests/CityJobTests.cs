@@ -1,0 +1,363 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Jallatro;
+using Jallatro.Data.Models;
+using Jallatro.Helpers;
+using Jallatro.Utils;
+using Parse.StandIn;
+using StartGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+// The city's jobs (issue 7), each reached as the player reaches it in the booted city: the HUD's context menu of a
+// tapped building, the dialogs its buttons open, the shop, design mode's accept and cancel, the harvest indicator.
+public class CityJobTests
+{
+    Dictionary<string, object> m_metadata;
+
+    // A returning user whose tutorial is done, with these extra items in the server's state, booted into the city (the
+    // attack dialog that greets them closed) until the buildings stand.
+    void BootCity(params string[] items) => BootCityWith(null, items);
+
+    void BootCityWith(Action<Dictionary<string, object>> change, string[] items)
+    {
+        ParseServer.Reset();
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        var user = AndroidActivity.DeviceUser();
+        var state = GameFunctions.StateOf(user.ObjectId);
+        m_metadata = (Dictionary<string, object>)state["metadata"];
+        m_metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }.ToDictionary(f => f, f => (object)true);
+        m_metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
+        foreach (string item in items) ((List<object>)state["items"]).Add(Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(item));
+        change?.Invoke(state);
+        Host.Boot();
+        Assert.True(Host.RunUntilArrived(3000));
+        for (int frame = 0; frame < 300; frame++)   // closing the attack dialog that greets the player
+        {
+            if (DialogManager.instance.currentDialog is AttackDialog attack) Engine.Do(() => attack.OnCloseButtonClick());
+            Engine.Step();
+        }
+        Assert.True(City.cityLoaded);
+        Assert.Null(DialogManager.instance.currentDialog);
+    }
+
+    static void RunUntil(Func<bool> done, int maxFrames = 1000)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
+        Assert.True(done());
+    }
+
+    static GameObject Building(string name) => GridSystemManager.instance.items.First(go => go.name == name);
+
+    // Taps the building (UserCityControls' simple tap) and clicks its context menu's button.
+    static void ContextButton(string building, string button)
+    {
+        Engine.Do(() => Building(building).GetComponent<SelectableObjectBehaviour>().OnSimpleTap());
+        Engine.Step();
+        var buttons = HUDManager.instance.contextMenu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>();
+        Assert.Contains(button, buttons.Select(b => b.name));
+        Engine.Do(() => buttons.First(b => b.name == button).OnClick());
+        Engine.Run(5);
+    }
+
+    static int Resource(string type) => ResourceHelper.instance.GetAmount(type);
+
+    static List<ParseServer.Call> Calls(string name) => ParseServer.Calls.Where(c => c.Name == name).ToList();
+
+    static IDictionary<string, object> Item(ParseServer.Call call) => (IDictionary<string, object>)call.Parameters["item"];
+
+    // A lumber mill just harvested (no harvest indicator over it), or never harvested (full).
+    static string Mill => FullMill.Replace("}}", "}, 'lastHarvestedTime': " + ParseServer.ServerTime + "}");
+    const string FullMill = "{'objectId': 'mill', 'name': 'lumber_mill_lv1', 'isInWorld': true, 'coords': {'x': 20, 'z': 9}}";
+    const string Workshop = "{'objectId': 'workshop', 'name': 'workshop_lv1', 'isInWorld': true, 'coords': {'x': 5, 'z': 15}}";
+    const string Barracks = "{'objectId': 'barracks', 'name': 'barracks_lv1', 'isInWorld': true, 'coords': {'x': 22, 'z': 15}}";
+
+    UserCitySceneController City => UnityEngine.Object.FindObjectOfType<UserCitySceneController>();
+
+    void SetResource(string type, int amount) => ((Dictionary<string, object>)m_metadata["resources"])[type] = amount;
+
+    // The shop's building category (the HUD's build button) and its one building's button.
+    void BuyFromShop()
+    {
+        Engine.Do(() => HUDManager.instance.OnBuildButtonClick());
+        Engine.Run(5);
+        var shop = Assert.IsType<ShopDialog>(DialogManager.instance.currentDialog);
+        Engine.Do(() => shop.itemsGrid.GetComponentsInChildren<ShopGridItem>().Single().OnButtonClick());
+        RunUntil(() => ConstructableObjectBehaviour.CurrentPreviewObject != null && !City.isTransitioningBetweenModes);
+    }
+
+    void EndDesignMode(bool accept)
+    {
+        Engine.Do(() => { if (accept) HUDManager.instance.OnAcceptButtonClick(); else HUDManager.instance.OnCancelButtonClick(); });
+        RunUntil(() => !City.isDesignMode && !City.isTransitioningBetweenModes);
+    }
+
+    static void Accept<T>() where T : BaseDialog
+    {
+        var dialog = Assert.IsType<T>(DialogManager.instance.currentDialog);
+        Engine.Do(() => dialog.OnAcceptButtonClick());
+        Engine.Run(5);
+    }
+
+    static void Later(int seconds)
+    {
+        TimeHelper.instance.serverTime += seconds;
+        Engine.Run(90);
+    }
+
+    [Fact]
+    public void BuildALumberMillFromTheShop()
+    {
+        BootCity();
+        BuyFromShop();
+        EndDesignMode(accept: true);
+        Engine.Run(10);
+
+        Assert.Equal(400, Resource("Gold"));
+        var sent = (IDictionary<string, object>)Assert.Single(Calls("SaveCity")).Parameters["newItem"];
+        Assert.Equal("lumber_mill_lv1", sent["name"]);
+        var mill = (BuildingItemModel)ItemUtil.GetItemModel(Building("lumber_mill_lv1"));
+        var kept = ((List<object>)GameFunctions.StateOf(ParseServer.CurrentUser.ObjectId)["items"]).Cast<Dictionary<string, object>>().Single(i => (string)i["name"] == "lumber_mill_lv1");
+        Assert.Equal(kept["objectId"], mill.objectId);
+        Assert.Contains(mill, UserManager.instance.items);
+        Assert.True(mill.startTime > 0);
+
+        Later(60);
+        Assert.Equal(0, mill.startTime);
+        Assert.Equal(mill.objectId, Item(Assert.Single(Calls("OnConstructionComplete")))["objectId"]);
+    }
+
+    [Fact]
+    public void BuildWithTooLittleGoldBuysTheRestAndFinishesEarlyWithPremium()
+    {
+        BootCity();
+        SetResource("Gold", 50);
+        Engine.Do(() => ResourceHelper.instance.SetAmount("Gold", 50, true));
+        BuyFromShop();
+        Engine.Do(() => HUDManager.instance.OnAcceptButtonClick());
+        Engine.Run(5);
+        Accept<PurchaseConfirmDialog>();   // 50 gold short: 1 premium
+        RunUntil(() => !City.isDesignMode && !City.isTransitioningBetweenModes);
+        var remaining = (IDictionary<string, object>)Assert.Single(Calls("PurchaseRemaining")).Parameters["resources"];
+        Assert.Equal((1L, -50L), (Convert.ToInt64(remaining["Premium"]), Convert.ToInt64(remaining["Gold"])));
+        Assert.Equal((0, 49), (Resource("Gold"), Resource("Premium")));
+        Engine.Run(10);
+
+        ContextButton("lumber_mill_lv1", "CompleteButton");
+        Accept<PurchaseConfirmDialog>();
+        var complete = Assert.Single(Calls("OnConstructionComplete")).Parameters;
+        Assert.Equal((true, 1L), ((bool)complete["isPayToComplete"], Convert.ToInt64(complete["costToComplete"])));
+        Assert.Equal(48, Resource("Premium"));
+    }
+
+    [Fact]
+    public void ASecondLumberMillIsRefusedAtKeepLevelOne()
+    {
+        BootCity(Mill);
+        Engine.Do(() => HUDManager.instance.OnBuildButtonClick());
+        Engine.Run(5);
+        var item = ((ShopDialog)DialogManager.instance.currentDialog).itemsGrid.GetComponentsInChildren<ShopGridItem>().Single();
+        Assert.True(item.lockedContainer.activeSelf);
+        Engine.Do(() => ShopHelper.instance.BuyBuildingItem("lumber_mill_lv1"));
+        Engine.Run(30);
+        Assert.False(ConstructableObjectBehaviour.CurrentPreviewObject);
+        Assert.False(City.isDesignMode);
+    }
+
+    [Fact]
+    public void UpgradeTheKeep()
+    {
+        BootCity();
+        ContextButton("keep_lv1", "UpgradeButton");
+        var dialog = Assert.IsType<BuildingInfoDialog>(DialogManager.instance.currentDialog);
+        Engine.Do(() => dialog.OnAcceptButtonClick());
+        Engine.Run(10);
+        Assert.Equal(200, Resource("Gold"));
+        Assert.Equal("keep_lv1", Item(Assert.Single(Calls("StartUpgrade")))["name"]);
+
+        TimeHelper.instance.serverTime += 3600;
+        Engine.Run(90);
+        Assert.NotNull(Building("keep_lv2"));
+        Assert.Equal("keep_lv2", Item(Assert.Single(Calls("OnConstructionComplete")))["name"]);
+    }
+
+    // Design mode: a building swiped to a free spot, the road redrawn around a bend, then accepted.
+    [Fact]
+    public void MoveABuildingAndRedrawTheRoadInDesignMode()
+    {
+        BootCity(Mill);
+        ContextButton("lumber_mill_lv1", "MoveButton");
+        RunUntil(() => City.isDesignMode && !City.isTransitioningBetweenModes);
+        Swipe(Building("lumber_mill_lv1"), 24, 5);
+        var roads = RoadManager.instance;
+        Engine.Do(() =>
+        {
+            roads.OnSimpleTap();
+            roads.StartDraw(new GridCoordinates(4, 12));
+            foreach (var (x, z) in new[] { (4, 13), (5, 13), (6, 13), (7, 13), (7, 12) }) roads.Draw(new GridCoordinates(x, z));
+            roads.EndDraw(new GridCoordinates(8, 12));
+        });
+        EndDesignMode(accept: true);
+
+        var save = Assert.Single(Calls("SaveCity")).Parameters;
+        var moved = (IDictionary<string, object>)Assert.Single((List<object>)save["items"]);
+        Assert.Equal(("mill", 24L), ((string)moved["objectId"], Convert.ToInt64(((IDictionary<string, object>)moved["coords"])["x"])));
+        var path = ((List<object>)((IDictionary<string, object>)save["road"])["gridPath"]).Cast<IDictionary<string, object>>().Select(c => (Convert.ToInt32(c["x"]), Convert.ToInt32(c["z"]))).ToList();
+        Assert.Contains((5, 13), path);
+        Assert.DoesNotContain((5, 12), path);
+    }
+
+    // The harmless mistake: a building dropped on another makes the grid invalid; accepting undoes the move and saves nothing.
+    [Fact]
+    public void ABuildingDroppedOnAnotherIsPutBackAndNothingIsSaved()
+    {
+        BootCity(Mill);
+        ContextButton("lumber_mill_lv1", "MoveButton");
+        RunUntil(() => City.isDesignMode && !City.isTransitioningBetweenModes);
+        var mill = Building("lumber_mill_lv1");
+        Swipe(mill, 10, 9);   // onto the gold mine
+        Assert.False(GridSystemManager.instance.IsGridValid());
+        EndDesignMode(accept: true);
+        Assert.Equal(new GridCoordinates(20, 9), ((GridItemModel)ItemUtil.GetItemModel(mill)).coords);
+        Assert.Empty(Calls("SaveCity"));
+    }
+
+    static void Swipe(GameObject item, int x, int z)
+    {
+        var drag = item.GetComponent<DraggableObjectBehaviour>();
+        var from = item.transform.position;
+        var to = GridUtil.GetTransformPosition(new GridCoordinates(x, z), 2);
+        Engine.Do(() => { drag.OnSwipeStart(from, from); drag.OnSwipe(to); drag.OnSwipeEnd(to); });
+        Engine.Step();
+    }
+
+    [Fact]
+    public void OpenAGateOnABuilding()
+    {
+        BootCity(Mill);
+        ContextButton("lumber_mill_lv1", "AddGateButton");
+        Assert.True(((BuildingItemModel)ItemUtil.GetItemModel(Building("lumber_mill_lv1"))).hasGate);
+        Assert.Equal(true, Item(Assert.Single(Calls("ChangeGate")))["hasGate"]);
+    }
+
+    // Harvest through the indicator's tap: the mill holds 300 wood but the storage has room for 100.
+    [Fact]
+    public void HarvestWoodCappedByStorage()
+    {
+        BootCity(FullMill);
+        SetResource("Wood", 900);
+        Engine.Do(() => ResourceHelper.instance.SetAmount("Wood", 900, true));
+        RunUntil(() => UnityEngine.Object.FindObjectOfType<HarvestIndicator>() != null);
+        Engine.Do(() => UnityEngine.Object.FindObjectOfType<HarvestIndicator>().OnSimpleTap());
+        Engine.Run(90);
+        Assert.Equal(1000, Resource("Wood"));
+        var sent = Item(Assert.Single(Calls("Harvest")));
+        Assert.Equal(("mill", 200L), ((string)sent["objectId"], Convert.ToInt64(sent["harvestRemainder"])));
+    }
+
+    [Fact]
+    public void AssignAndRemoveADefender()
+    {
+        BootCity(Barracks);
+        ContextButton("barracks_lv1", "ChangeDefendersButton");
+        var dialog = Assert.IsType<ChangeDefendersDialog>(DialogManager.instance.currentDialog);
+        Engine.Do(() => dialog.availableUnitsGrid.GetComponentsInChildren<ExperientialItemGridItem>().Single().OnClick());
+        var add = Assert.Single(Calls("AddDefenderToBuilding")).Parameters;
+        Assert.Equal(("unit-knight", 0L), ((string)add["unitObjectId"], Convert.ToInt64(add["spawnPosition"])));
+        var barracks = (BuildingItemModel)ItemUtil.GetItemModel(Building("barracks_lv1"));
+        Assert.Equal(new[] { "unit-knight" }, barracks.defenderObjectIds);
+
+        Engine.Do(() => dialog.activeUnitsGrid.GetComponentsInChildren<DefenderUnitGridItem>().First(i => i.model != null).OnRemoveButtonClick());
+        Assert.Equal("unit-knight", Assert.Single(Calls("RemoveDefenderFromBuilding")).Parameters["unitObjectId"]);
+        Assert.Empty(barracks.defenderObjectIds);
+    }
+
+    [Fact]
+    public void CraftGoldBarsAndClaimThem()
+    {
+        BootCity(Workshop);
+        ContextButton("workshop_lv1", "CraftingButton");
+        var menu = Assert.IsType<BuildingCraftingMenuDialog>(DialogManager.instance.currentDialog);
+        Engine.Do(() => menu.itemLayout.GetComponentsInChildren<BuildingCraftingMenuItem>().Single().OnClick());
+        var info = Assert.IsType<BuildingCraftingInfoDialog>(DialogManager.instance.currentDialog);
+        Engine.Do(() => info.OnClick());
+        Engine.Run(5);
+        Assert.Equal("gold_bars", Assert.Single(Calls("StartCrafting")).Parameters["recipeName"]);
+        Assert.Equal(300, Resource("Wood"));
+
+        Later(300);
+        Engine.Do(() => info.OnClick());
+        Engine.Run(10);
+        Assert.Single(Calls("ClaimCraftedGoods"));
+        Assert.Equal(750, Resource("Gold"));
+        Assert.Null(info.buildingModel.craftingRecipe);
+    }
+
+    const string Keep2 = "keep_lv2";
+
+    void BootWithKeepLevel2(params string[] items)
+    {
+        BootCityWith(state => ((Dictionary<string, object>)((List<object>)state["items"]).Cast<Dictionary<string, object>>().First(i => (string)i["name"] == "keep_lv1"))["name"] = Keep2, items);
+    }
+
+    [Fact]
+    public void InvestInBuildingResearch()
+    {
+        BootWithKeepLevel2(Workshop);
+        ContextButton("workshop_lv1", "ResearchButton");
+        var menu = Assert.IsType<BuildingResearchMenuDialog>(DialogManager.instance.currentDialog);
+        Engine.Do(() => menu.itemLayout.GetComponentsInChildren<BuildingResearchMenuItem>().Single().OnClick());
+        var info = Assert.IsType<BuildingResearchInfoDialog>(DialogManager.instance.currentDialog);
+        Engine.Do(() => info.OnInvestButtonClick(info.investButtons[0]));
+        Engine.Run(5);
+        var sent = Assert.Single(Calls("InvestBuildingResearch")).Parameters;
+        Assert.Equal(("HarvestAmountPerHourlumber_mill", 50L), ((string)sent["bonusType"], Convert.ToInt64(sent["amount"])));
+        Assert.Equal(450, Resource("Gold"));
+        Assert.Equal(50, BuildingResearchHelper.instance.GetInvestment("workshop_lv1", "HarvestAmountPerHourlumber_mill"));
+    }
+
+    // The research prerequisite (keep level 2) holds: at keep level 1 the workshop offers crafting but no research.
+    [Fact]
+    public void ResearchNeedsKeepLevelTwo()
+    {
+        BootCity(Workshop);
+        Engine.Do(() => Building("workshop_lv1").GetComponent<SelectableObjectBehaviour>().OnSimpleTap());
+        Engine.Step();
+        var names = HUDManager.instance.contextMenu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>().Select(b => b.name).ToList();
+        Assert.Contains("CraftingButton", names);
+        Assert.DoesNotContain("ResearchButton", names);
+    }
+
+    [Fact]
+    public void UpgradeTheUnitInventory()
+    {
+        BootCity();
+        Engine.Do(() => InventoryHelper.instance.UpgradeInventory(typeof(UnitItemModel)));
+        Engine.Run(5);
+        Accept<ConfirmDialog>();
+        Assert.Equal("UnitItemModel", Assert.Single(Calls("UpgradeInventory")).Parameters["type"]);
+        Assert.Equal(400, Resource("Gold"));
+        Assert.Equal(6, InventoryHelper.instance.GetItemMaxOfType(typeof(UnitItemModel)));
+    }
+
+    // The selected building's context menu, and the city panel of the attack dialog that greets the player.
+    [Fact]
+    public void ContextMenuAndCityProgressPanel()
+    {
+        BootCity(Mill);
+        Engine.Do(() => HUDManager.instance.OnAttackButtonClick());
+        Engine.Run(10);
+        var panel = UnityEngine.Object.FindObjectOfType<CityProgressPanel>();
+        Assert.Equal("<NumBuildingsUpgradeable_Singular>", panel.upgradesAvailableTexfield.text);   // the keep
+        Engine.Do(() => DialogManager.instance.currentDialog.OnCloseButtonClick());
+        Engine.Run(5);
+        Engine.Do(() => Building("lumber_mill_lv1").GetComponent<SelectableObjectBehaviour>().OnSimpleTap());
+        Engine.Step();
+        var menu = HUDManager.instance.contextMenu;
+        Assert.Same(Building("lumber_mill_lv1"), menu.selectedItem);
+        Assert.Equal(new[] { "InfoButton", "MoveButton", "AddGateButton" }, menu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>().Select(b => b.name));
+    }
+}
