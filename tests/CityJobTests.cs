@@ -71,7 +71,7 @@ public class CityJobTests
 
     // A lumber mill just harvested (no harvest indicator over it), or never harvested (full).
     static string Mill => FullMill.Replace("}}", "}, 'lastHarvestedTime': " + ParseServer.ServerTime + "}");
-    const string FullMill = "{'objectId': 'mill', 'name': 'lumber_mill_lv1', 'isInWorld': true, 'coords': {'x': 20, 'z': 9}}";
+    const string FullMill = "{'objectId': 'mill', 'name': 'lumber_mill_lv1', 'isInWorld': true, 'coords': {'x': 20, 'z': 10}}";
     const string Workshop = "{'objectId': 'workshop', 'name': 'workshop_lv1', 'isInWorld': true, 'coords': {'x': 5, 'z': 15}}";
     const string Barracks = "{'objectId': 'barracks', 'name': 'barracks_lv1', 'isInWorld': true, 'coords': {'x': 22, 'z': 15}}";
 
@@ -191,7 +191,7 @@ public class CityJobTests
         BootCity(Mill);
         ContextButton("lumber_mill_lv1", "MoveButton");
         RunUntil(() => City.isDesignMode && !City.isTransitioningBetweenModes);
-        Swipe(Building("lumber_mill_lv1"), 24, 5);
+        Swipe(Building("lumber_mill_lv1"), 24, 13);
         var roads = RoadManager.instance;
         Engine.Do(() =>
         {
@@ -201,10 +201,11 @@ public class CityJobTests
             roads.EndDraw(new GridCoordinates(8, 12));
         });
         EndDesignMode(accept: true);
+        Engine.Run(5);
 
         var save = Assert.Single(Calls("SaveCity")).Parameters;
         var moved = (IDictionary<string, object>)Assert.Single((List<object>)save["items"]);
-        Assert.Equal(("mill", 24L), ((string)moved["objectId"], Convert.ToInt64(((IDictionary<string, object>)moved["coords"])["x"])));
+        Assert.Equal(("mill", 24L, 13L), ((string)moved["objectId"], Convert.ToInt64(((IDictionary<string, object>)moved["coords"])["x"]), Convert.ToInt64(((IDictionary<string, object>)moved["coords"])["z"])));
         var path = ((List<object>)((IDictionary<string, object>)save["road"])["gridPath"]).Cast<IDictionary<string, object>>().Select(c => (Convert.ToInt32(c["x"]), Convert.ToInt32(c["z"]))).ToList();
         Assert.Contains((5, 13), path);
         Assert.DoesNotContain((5, 12), path);
@@ -221,7 +222,7 @@ public class CityJobTests
         Swipe(mill, 10, 9);   // onto the gold mine
         Assert.False(GridSystemManager.instance.IsGridValid());
         EndDesignMode(accept: true);
-        Assert.Equal(new GridCoordinates(20, 9), ((GridItemModel)ItemUtil.GetItemModel(mill)).coords);
+        Assert.Equal(new GridCoordinates(20, 10), ((GridItemModel)ItemUtil.GetItemModel(mill)).coords);
         Assert.Empty(Calls("SaveCity"));
     }
 
@@ -265,12 +266,14 @@ public class CityJobTests
         ContextButton("barracks_lv1", "ChangeDefendersButton");
         var dialog = Assert.IsType<ChangeDefendersDialog>(DialogManager.instance.currentDialog);
         Engine.Do(() => dialog.availableUnitsGrid.GetComponentsInChildren<ExperientialItemGridItem>().Single().OnClick());
+        Engine.Run(5);
         var add = Assert.Single(Calls("AddDefenderToBuilding")).Parameters;
         Assert.Equal(("unit-knight", 0L), ((string)add["unitObjectId"], Convert.ToInt64(add["spawnPosition"])));
         var barracks = (BuildingItemModel)ItemUtil.GetItemModel(Building("barracks_lv1"));
         Assert.Equal(new[] { "unit-knight" }, barracks.defenderObjectIds);
 
         Engine.Do(() => dialog.activeUnitsGrid.GetComponentsInChildren<DefenderUnitGridItem>().First(i => i.model != null).OnRemoveButtonClick());
+        Engine.Run(5);
         Assert.Equal("unit-knight", Assert.Single(Calls("RemoveDefenderFromBuilding")).Parameters["unitObjectId"]);
         Assert.Empty(barracks.defenderObjectIds);
     }
@@ -349,8 +352,9 @@ public class CityJobTests
     {
         BootCity(Mill);
         Engine.Do(() => HUDManager.instance.OnAttackButtonClick());
+        CityProgressPanel panel = null;
+        RunUntil(() => (panel = DialogManager.instance.currentDialog.GetComponentsInChildren<CityProgressPanel>(true).FirstOrDefault()) != null);
         Engine.Run(10);
-        var panel = UnityEngine.Object.FindObjectOfType<CityProgressPanel>();
         Assert.Equal("<NumBuildingsUpgradeable_Singular>", panel.upgradesAvailableTexfield.text);   // the keep
         Engine.Do(() => DialogManager.instance.currentDialog.OnCloseButtonClick());
         Engine.Run(5);
@@ -361,3 +365,5 @@ public class CityJobTests
         Assert.Equal(new[] { "InfoButton", "MoveButton", "AddGateButton" }, menu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>().Select(b => b.name));
     }
 }
+
+
