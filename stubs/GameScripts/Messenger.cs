@@ -10,6 +10,9 @@ public static class Messenger
 
     public static bool HasListener(string eventType) { return eventTable.ContainsKey(eventType); }
 
+    // Removes every listener (as the script's Cleanup does).
+    public static void Cleanup() { eventTable.Clear(); }
+
     public static void AddListener(string eventType, Callback handler) { Add(eventType, handler); }
     public static void AddListener<T>(string eventType, Callback<T> handler) { Add(eventType, handler); }
     public static void AddListener<T, U>(string eventType, Callback<T, U> handler) { Add(eventType, handler); }

@@ -28,6 +28,12 @@ public class Loom : MonoBehaviour
         lock (queued) queued.Add(action);
     }
 
+    // Pending work of the main loop: dropped when the engine is reset (UnityEngine.StandIn.Engine.Reset).
+    internal static void Clear()
+    {
+        lock (queued) queued.Clear();
+    }
+
     void Awake()
     {
         if (current == null) current = this;

@@ -111,6 +111,15 @@ public static class Localization
         return string.IsNullOrEmpty(text) && values.Length > 0 ? values[0] : text;
     }
 
+    // Forgets the table (the engine is reset: UnityEngine.StandIn.Engine.Reset); the next use reads it again.
+    internal static void Reset()
+    {
+        loaded = false;
+        languages = new string[0];
+        table.Clear();
+        language = "English";
+    }
+
     // Like NGUI, the first use without a loaded table reads the "Localization" text asset from Resources if there is one.
     static void EnsureLoaded()
     {

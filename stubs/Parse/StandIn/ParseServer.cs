@@ -2,6 +2,8 @@
 // saved objects, and answers cloud functions with the handlers registered for them (or a plain success).
 // It runs no game rules of its own.
 using System;
+using System.Reflection;
+using System.Linq;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Parse.Internal;
@@ -39,6 +41,15 @@ namespace Parse.StandIn
         public static readonly List<Call> Calls = new List<Call>();
         /// <summary>Cloud function answers by function name; Reset keeps them.</summary>
         public static readonly Dictionary<string, Func<IDictionary<string, object>, object>> Handlers = new Dictionary<string, Func<IDictionary<string, object>, object>>();
+
+        // The game's cloud functions (GameFunctions.cs, then each other *Functions class of this namespace, by name)
+        // are the server's from the start.
+        static ParseServer()
+        {
+            foreach (var type in typeof(ParseServer).Assembly.GetTypes().Where(t => t.Namespace == "Parse.StandIn" && t.Name.EndsWith("Functions"))
+                .OrderBy(t => t != typeof(GameFunctions)).ThenBy(t => t.Name))
+                type.GetMethod("Register", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
+        }
 
         public static ParseUser CurrentUser { get; set; }
         public static string ApplicationId { get; set; }
@@ -80,7 +91,7 @@ namespace Parse.StandIn
             }
         }
 
-        /// <summary>Clears users, the signed-in user, config, saved objects, calls and the clock; keeps the handlers.</summary>
+        /// <summary>Clears users (and their game state), the signed-in user, config, saved objects, calls and the clock; keeps the handlers.</summary>
         public static void Reset()
         {
             lock (Sync)
@@ -93,6 +104,7 @@ namespace Parse.StandIn
                 s_now = null;
                 s_lastId = 0;
                 ParseConfig.Clear();
+                GameFunctions.Reset();
             }
         }
 

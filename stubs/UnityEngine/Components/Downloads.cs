@@ -4,7 +4,9 @@
 // How a URL maps to this machine:
 // - A file: URL (file:///abs/path) names a path on this machine. new WWW(url) reads that file: text, bytes, texture
 //   (a blank Texture2D); error is null. If the path is a folder, `assetBundle` opens that folder as a bundle.
-//   A path that does not exist answers error "Couldn't open file <path>".
+//   A path that does not exist answers error "Couldn't open file <path>". A relative file: URL (file:bundles/x, as
+//   the game's config may name a folder that ships with it) is resolved against the Resources folder
+//   (UnityEngine.StandIn.Engine.ResourcesPath).
 // - WWW.LoadFromCacheOrDownload(url, hash or version) is the same as new WWW(url): nothing is cached, the folder is
 //   read in place. So file:///data/bundles/1.0/Android/units is the bundle folder /data/bundles/1.0/Android/units.
 // - Any other URL (http:, https:, ...) fails as on a machine with no network: error "Cannot resolve destination host",
@@ -52,9 +54,12 @@ namespace UnityEngine
         public WWW(string url)
         {
             this.url = url;
-            if (!Uri.TryCreate(url ?? "", UriKind.Absolute, out Uri uri) || !uri.IsFile) m_Error = "Cannot resolve destination host";
-            else if (File.Exists(uri.LocalPath) || Directory.Exists(uri.LocalPath)) m_Path = uri.LocalPath;
-            else m_Error = "Couldn't open file " + uri.LocalPath;
+            string path = null;
+            if (url != null && url.StartsWith("file:") && !url.StartsWith("file:/")) path = Path.Combine(StandIn.Engine.ResourcesPath, url.Substring(5));
+            else if (Uri.TryCreate(url ?? "", UriKind.Absolute, out Uri uri) && uri.IsFile) path = uri.LocalPath;
+            if (path == null) m_Error = "Cannot resolve destination host";
+            else if (File.Exists(path) || Directory.Exists(path)) m_Path = path;
+            else m_Error = "Couldn't open file " + path;
         }
 
         public WWW(string url, WWWForm form) : this(url) { }

@@ -91,13 +91,16 @@ namespace UnityEngine.StandIn
             }
         }
 
-        // Destroys every object (no script messages), forgets loaded resources and pending work, clears PlayerPrefs
-        // (memory and file), resets Time, Random and the active scene. The scene table stays.
+        // Destroys every object (no script messages), forgets loaded resources (the localization table too) and pending
+        // work (Loom's queue too), clears PlayerPrefs (memory and file), resets Time, Random and the active scene. The
+        // scene table stays.
         public static void Reset()
         {
             foreach (var go in s_objects) { go.m_destroyed = true; foreach (var c in go.m_components) c.m_destroyed = true; }
             s_objects.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_pendingDestroy.Clear(); s_loads.Clear();
             ClearResources();
+            Loom.Clear();
+            Localization.Reset();
             s_activeScene = 0;
             QuitRequested = false;
             Application.ResetLogHandlers();

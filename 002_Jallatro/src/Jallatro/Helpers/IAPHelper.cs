@@ -165,6 +165,7 @@ namespace Jallatro.Helpers
             _debug("initializing...");
 
             string obfuscatedKey = (string)ConfigManager.GetInstance()["MNC"];
+            if (string.IsNullOrEmpty(obfuscatedKey)) { _debug("no billing key in the config: billing is not initialized"); return; }
 
             string key = UnobfuscatePublicKey(obfuscatedKey);
 
