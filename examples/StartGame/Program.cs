@@ -32,6 +32,11 @@ namespace StartGame
                 camera.gameObject.AddComponent<SlerpCameraRotate>();
                 var city = SceneObject("GameManager", "game_manager", false).AddComponent<UserCitySceneController>();
                 city.cam = camera;
+                var grid = city.GetComponent<GridSystemManager>();   // design mode's overlay
+                grid.GridLinesPrefab = Resources.Load<GameObject>("gui/GridLines");
+                grid.GridValidationPrefab = Resources.Load<GameObject>("gui/GridValidation");
+                var roads = city.GetComponent<RoadManager>();   // the road's selection and drawing tiles
+                roads.selectionBorderPrefab = roads.drawTilePrefab = Resources.Load<GameObject>("gui/RoadDrawTile");
                 Activate(city);
             });
             // The battle: its camera rig "_camera" (HeroControls finds its SNCameraController by that name), the
