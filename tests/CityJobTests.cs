@@ -34,7 +34,7 @@ public class CityJobTests
         foreach (string item in items) ((List<object>)state["items"]).Add(Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(item));
         change?.Invoke(state);
         Host.Boot();
-        Assert.True(Host.RunUntilArrived(3000));
+        Assert.True(Host.RunUntilArrived(3000), "not arrived: " + Host.ActiveScene + " frame " + Time.frameCount);
         for (int frame = 0; frame < 300; frame++)   // closing the attack dialog that greets the player
         {
             if (DialogManager.instance.currentDialog is AttackDialog attack) Engine.Do(() => attack.OnCloseButtonClick());
@@ -184,6 +184,33 @@ public class CityJobTests
         Assert.Equal("keep_lv2", Item(Assert.Single(Calls("OnConstructionComplete")))["name"]);
     }
 
+    // The cancel handlers of a construction and of an upgrade: the new building is gone (its cost is not refunded), the
+    // keep stays at its level.
+    [Fact]
+    public void CancelAConstructionAndAnUpgrade()
+    {
+        BootCity();
+        BuyFromShop();
+        EndDesignMode(accept: true);
+        Engine.Run(10);
+        var mill = Building("lumber_mill_lv1");
+        string id = ItemUtil.GetItemModel(mill).objectId;
+        Engine.Do(() => mill.GetComponent<ConstructableObjectBehaviour>().OnContextMenuButtonClick("CancelButton"));
+        Engine.Run(5);
+        Assert.False(mill);   // destroyed
+        Assert.Equal(id, Item(Assert.Single(Calls("CancelConstruction")))["objectId"]);
+        Assert.Equal(400, Resource("Gold"));
+
+        ContextButton("keep_lv1", "UpgradeButton");
+        Accept<BuildingInfoDialog>();
+        var keep = Building("keep_lv1").GetComponent<UpgradableObjectBehaviour>();
+        Engine.Do(() => keep.OnContextMenuButtonClick("CancelButton"));
+        Later(3600);
+        Assert.False(keep.IsInProgress());
+        Assert.Equal("keep_lv1", Item(Assert.Single(Calls("CancelUpgrade")))["name"]);
+        Assert.Empty(Calls("OnConstructionComplete"));
+    }
+
     // Design mode: a building swiped to a free spot, the road redrawn around a bend, then accepted.
     [Fact]
     public void MoveABuildingAndRedrawTheRoadInDesignMode()
@@ -257,6 +284,19 @@ public class CityJobTests
         Assert.Equal(1000, Resource("Wood"));
         var sent = Item(Assert.Single(Calls("Harvest")));
         Assert.Equal(("mill", 200L), ((string)sent["objectId"], Convert.ToInt64(sent["harvestRemainder"])));
+    }
+
+    // HarvestManager's harvest of every producer (a swipe over the city) sends the harvests as one batch.
+    [Fact]
+    public void HarvestAllSendsOneBatch()
+    {
+        BootCity(FullMill, FullMill.Replace("'mill'", "'mill2'").Replace("'x': 20", "'x': 24"));
+        Engine.Do(() => HarvestManager.instance.HarvestAll());
+        Engine.Run(120);
+        Assert.Equal(1000, Resource("Wood"));
+        var batch = (List<object>)Assert.Single(Calls("BatchHarvest")).Parameters["batch"];
+        Assert.Equal(new[] { "Harvest", "Harvest" }, batch.Cast<IDictionary<string, object>>().Select(t => (string)t["name"]));
+        Assert.Empty(Calls("Harvest"));
     }
 
     [Fact]
