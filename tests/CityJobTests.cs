@@ -89,9 +89,10 @@ public class CityJobTests
         RunUntil(() => ConstructableObjectBehaviour.CurrentPreviewObject != null && !City.isTransitioningBetweenModes);
     }
 
-    void EndDesignMode(bool accept)
+    // The HUD's accept button of design mode.
+    void AcceptDesignMode()
     {
-        Engine.Do(() => { if (accept) HUDManager.instance.OnAcceptButtonClick(); else HUDManager.instance.OnCancelButtonClick(); });
+        Engine.Do(() => HUDManager.instance.OnAcceptButtonClick());
         RunUntil(() => !City.isDesignMode && !City.isTransitioningBetweenModes);
     }
 
@@ -102,6 +103,7 @@ public class CityJobTests
         Engine.Run(5);
     }
 
+    // Time passes on the client's clock of the server's time.
     static void Later(int seconds)
     {
         TimeHelper.instance.serverTime += seconds;
@@ -113,7 +115,7 @@ public class CityJobTests
     {
         BootCity();
         BuyFromShop();
-        EndDesignMode(accept: true);
+        AcceptDesignMode();
         Engine.Run(10);
 
         Assert.Equal(400, Resource("Gold"));
@@ -191,7 +193,7 @@ public class CityJobTests
     {
         BootCity();
         BuyFromShop();
-        EndDesignMode(accept: true);
+        AcceptDesignMode();
         Engine.Run(10);
         var mill = Building("lumber_mill_lv1");
         string id = ItemUtil.GetItemModel(mill).objectId;
@@ -227,7 +229,7 @@ public class CityJobTests
             foreach (var (x, z) in new[] { (4, 13), (5, 13), (6, 13), (7, 13), (7, 12) }) roads.Draw(new GridCoordinates(x, z));
             roads.EndDraw(new GridCoordinates(8, 12));
         });
-        EndDesignMode(accept: true);
+        AcceptDesignMode();
         Engine.Run(5);
 
         var save = Assert.Single(Calls("SaveCity")).Parameters;
@@ -248,7 +250,7 @@ public class CityJobTests
         var mill = Building("lumber_mill_lv1");
         Swipe(mill, 10, 9);   // onto the gold mine
         Assert.False(GridSystemManager.instance.IsGridValid());
-        EndDesignMode(accept: true);
+        AcceptDesignMode();
         Assert.Equal(new GridCoordinates(20, 10), ((GridItemModel)ItemUtil.GetItemModel(mill)).coords);
         Assert.Empty(Calls("SaveCity"));
     }
