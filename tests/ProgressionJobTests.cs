@@ -1,0 +1,225 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using HutongGames.PlayMaker;
+using HutongGames.PlayMaker.Actions;
+using Jallatro;
+using Jallatro.Helpers;
+using Parse.StandIn;
+using StartGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// Progression (issue 12): quests, achievements, calls to action, the user's metadata, the tutorial's steps in the city
+// and the idle-action queue, each reached from the city of a user that the start boots.
+public class ProgressionJobTests : IDisposable
+{
+    static readonly string[] TutorialDone = { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" };
+
+    // Boots a returning user (the given tutorial flags, today's login bonus had unless `setup` changes it) into the city.
+    static void Boot(string[] flags, Action<Dictionary<string, object>> setup = null)
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        var user = AndroidActivity.DeviceUser();
+        var metadata = GameFunctions.MetadataOf(user.ObjectId);
+        metadata["flags"] = flags.ToDictionary(f => f, f => (object)true);
+        metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
+        setup?.Invoke(GameFunctions.StateOf(user.ObjectId));
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
+        Assert.True(Host.RunUntilArrived(3000));
+    }
+
+    // A returning user whose tutorial is done, in the city with the greeting attack dialog closed.
+    static void BootCity(Action<Dictionary<string, object>> setup = null)
+    {
+        Boot(TutorialDone, setup);
+        RunUntil(() => Dialog is AttackDialog);
+        Engine.Do(() => Dialog.OnCloseButtonClick());
+        RunUntil(() => QuestManager.instance.initialized && AchievementManager.instance.initialized && Dialog == null);
+    }
+
+    static BaseDialog Dialog => DialogManager.instance.currentDialog;
+
+    static void RunUntil(Func<bool> done, int maxFrames = 1000)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
+        Assert.True(done());
+    }
+
+    static List<ParseServer.Call> Calls(string function) => ParseServer.Calls.Where(c => c.Name == function).ToList();
+
+    static object Sent(string function, params string[] path) =>
+        path.Aggregate((object)Calls(function).Last().Parameters, (o, key) => ((IDictionary<string, object>)o)[key]);
+
+    static Dictionary<string, object> Metadata(string group) =>
+        (Dictionary<string, object>)GameFunctions.MetadataOf(AndroidActivity.DeviceUser().ObjectId)[group];
+
+    static QuestGridItem GridItem(string quest) =>
+        ((QuestDialog)Dialog).itemsGrid.transform.Find("QuestGridItem_" + quest)?.GetComponent<QuestGridItem>();
+
+    public void Dispose()
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        Messenger.Cleanup();
+    }
+
+    [Fact]
+    public void AQuestDoneAtLoginIsClaimedFromTheQuestMenu()
+    {
+        BootCity();
+        Engine.Do(() => HUDManager.instance.OnQuestButtonClick());
+        var menu = Assert.IsType<GenericListDialog>(Dialog);
+        Engine.Do(() => menu.listLayout.transform.Find("QuestsItemDailies").GetComponent<Button>().onClick.Invoke());
+        Assert.IsType<QuestDialog>(Dialog);
+        var item = GridItem("daily_login");
+        Assert.Equal("Log in today", item.title.text);
+        Engine.Do(() => item.OnClick());
+        var reward = Assert.IsType<QuestRewardDialog>(Dialog);
+        Assert.Equal("100", reward.rewardsGrid.GetComponentsInChildren<IconAndLabelBehaviour>()[0].labelText);
+        int gold = ResourceHelper.instance.GetAmount("Gold");
+        Engine.Do(() => reward.OnAcceptButtonClick());
+        RunUntil(() => Calls("ClaimUserQuest").Count == 1, 50);
+        Engine.Run(5);
+        // The login objective counted at boot rides along with the claim.
+        Assert.Equal("daily_login", Sent("ClaimUserQuest", "questName"));
+        Assert.Equal(1L, Sent("ClaimUserQuest", "questUpdates", "daily_login", "progress"));
+        Assert.Equal(gold + 100, ResourceHelper.instance.GetAmount("Gold"));
+        Assert.True(QuestManager.instance.IsQuestClaimed("daily_login"));
+        Assert.IsType<QuestDialog>(Dialog);
+        Assert.Null(GridItem("daily_login"));
+        Assert.NotNull(GridItem("daily_harvest"));
+    }
+
+    [Fact]
+    public void ASessionAddsToTheServersAchievementCountAndItsLifetimeQuestIsClaimable()
+    {
+        BootCity(s => s["userAchievements"] = new List<object> { new Dictionary<string, object> { ["name"] = "SessionsPlayed", ["count"] = 2L } });
+        Assert.Equal(3, AchievementManager.instance.GetAchievementCountByName("SessionsPlayed"));
+        RunUntil(() => QuestManager.instance.GetActiveQuestByName("mission_sessions")?.IsClaimable() == true, 50);
+        Engine.Do(() => QuestManager.instance.ClaimQuest("mission_sessions"));
+        RunUntil(() => Calls("ClaimUserQuest").Count == 1, 50);
+        Assert.Equal(3L, Sent("ClaimUserQuest", "achievementUpdates", "SessionsPlayed", "count"));
+        var kept = (List<object>)GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId)["userAchievements"];
+        Assert.Equal(3L, ((Dictionary<string, object>)kept.Single())["count"]);
+    }
+
+    [Fact]
+    public void AnUnfinishedQuestsCallToActionOpensItsScreen()
+    {
+        BootCity();
+        Engine.Do(() => QuestManager.instance.DisplayQuestDialog("Dailies"));
+        Engine.Do(() => GridItem("daily_harvest").OnClick());
+        var alert = Assert.IsType<AlertDialog>(Dialog);
+        Assert.Equal("Tap a full mine to harvest it.", alert.uppercaseMessageText.text);
+        Assert.Empty(Calls("ClaimUserQuest"));
+    }
+
+    [Fact]
+    public void TheFirstSessionStampsTheInstallTimeOnce()
+    {
+        BootCity();
+        var stamp = Assert.Single(Calls("UpdateMetadataTimer"));
+        Assert.Equal("ApplicationInstall", stamp.Parameters["timerName"]);
+        Assert.Equal((long)TimeHelper.instance.serverTime, (long)stamp.Parameters["timerValue"], 5L);
+        Assert.Equal(stamp.Parameters["timerValue"], Metadata("timers")["ApplicationInstall"]);
+
+        // The next session reads the stamp back and sends none.
+        long installed = (long)stamp.Parameters["timerValue"];
+        Boot(TutorialDone, s => ((Dictionary<string, object>)s["metadata"])["timers"] = new Dictionary<string, object> { ["ApplicationInstall"] = installed });
+        Assert.Equal(installed, UserHelper.instance.GetMetadataTimer("ApplicationInstall"));
+        Assert.Empty(Calls("UpdateMetadataTimer"));
+    }
+
+    [Fact]
+    public void TheCityTutorialShowsItsStepsAndRecordsItsProgress()
+    {
+        Boot(TutorialDone.Where(f => f != "FTUECityDone").ToArray());
+        RunUntil(() => FTUEManager.instance.initialized);
+        var target = HUDManager.instance.AcceptButton;
+        var fsm = new GameObject("FTUECity").AddComponent<PlayMakerFSM>();
+        var f = fsm.Fsm;
+        FsmState State(string name, string onEvent, string next, params FsmStateAction[] actions)
+        {
+            var s = new FsmState(f) { Name = name, Actions = actions };
+            if (onEvent != null) s.Transitions[onEvent] = next;
+            return s;
+        }
+        f.States = new[]
+        {
+            State("Start", "READY", "Message", new SetFTUEStart { ftueName = "FTUECity", initialized = new FsmEvent("READY"), darkenScreen = true, everyFrame = true }),
+            State("Message", "FTUE_MESSAGE_CLOSED", "Done",
+                new FTUEMessageDisplayQueueAction { messageKey = "FTUE_City_Welcome", lockMessage = false },
+                new FTUEFocusShowAction { focus = new FsmGameObject { Value = target }, showArrow = true },
+                new SetUserMetadataCounterAction { counterName = "FTUECity", counterValue = 1 }),
+            State("Done", null, null, new SetUserMetadataFlagAction { flagName = "FTUECityDone" }, new SetFTUEEnd { ftueName = "FTUECity" }, new EndCurrentFTUEAction()),
+        };
+        f.StartState = "Start";
+        Engine.Step();
+        Assert.Equal("Message", fsm.ActiveStateName);
+        Assert.Equal(FTUEName.FTUECity, FTUEManager.instance.activeFTUE);
+        var canvas = UIManager.instance.rootTransform;
+        var focus = canvas.Find("FTUEClickFocus");
+        Assert.True(focus.gameObject.activeSelf && focus.Find("FocusCircle/Arrow").gameObject.activeSelf);
+        Assert.Equal(1, Metadata("counters")["FTUECity"] is long c ? c : 0);
+        var message = canvas.Find("FTUEMessageDisplay");
+        RunUntil(() => message.Find("TextContainer/TextArea").GetComponent<Text>().text == "Welcome to your city!", 200);
+        Assert.True(message.gameObject.activeSelf);
+
+        Engine.Run(15);   // the message stays up a moment before a tap closes it
+        Engine.Do(() => FTUEManager.instance.ftueMessageDisplay.OnSimpleTap(new Gesture()));   // the player taps
+        Assert.Equal("Done", fsm.ActiveStateName);
+        Engine.Run(2);
+        Assert.True(FTUEManager.instance.IsFTUEDone("FTUECityDone"));
+        Assert.Equal(true, Metadata("flags")["FTUECityDone"]);
+        Assert.Equal(FTUEName.Invalid, FTUEManager.instance.activeFTUE);
+        Assert.Null(canvas.Find("FTUEClickFocus"));
+        Assert.Null(canvas.Find("FTUEMessageDisplay"));
+    }
+
+    [Fact]
+    public void ADueLoginBonusIsShownBeforeTheGreetingAttackDialog()
+    {
+        Boot(TutorialDone, s => ((Dictionary<string, object>)s["metadata"]).Remove("lastLoginBonusAt"));
+        RunUntil(() => Dialog is LoginBonusDialog);
+        Engine.Run(30);
+        Assert.IsType<LoginBonusDialog>(Dialog);
+        Engine.Do(() => Dialog.OnAcceptButtonClick());
+        RunUntil(() => Dialog is AttackDialog, 100);
+        Assert.Single(Calls("ClaimLoginBonus"));
+    }
+
+    [Fact]
+    public void AQuestIsClaimedOnlyWhenDoneAndADailyReturnsAfterTheDailyReset()
+    {
+        BootCity();
+        Engine.Do(() => QuestManager.instance.ClaimQuest("daily_harvest"));   // 0 of 3 harvests
+        Engine.Run(5);
+        Assert.Empty(Calls("ClaimUserQuest"));
+        Assert.NotNull(QuestManager.instance.GetActiveQuestByName("daily_harvest"));
+
+        ParseServer.Now = DateTime.UtcNow.AddDays(1);   // the claim's answer brings tomorrow's server time
+        Engine.Do(() => QuestManager.instance.ClaimQuest("daily_login"));
+        RunUntil(() => QuestManager.instance.GetActiveQuestByName("daily_login") != null, 100);
+        Assert.False(QuestManager.instance.IsQuestClaimed("daily_login"));
+        Assert.False(QuestManager.instance.GetActiveQuestByName("daily_login").IsClaimable());
+        Assert.NotNull(QuestManager.instance.GetActiveQuestByName("mission_sessions"));
+    }
+
+    [Fact]
+    public void ADisabledQuestCategoryListsNoQuests()
+    {
+        BootCity(s => s["disabledQuestCategories"] = new List<object> { "Dailies" });
+        Assert.False(QuestManager.instance.HasClaimableQuestInCategory("Dailies"));
+        Engine.Do(() => QuestManager.instance.DisplayQuestDialog("Dailies"));
+        var dialog = Assert.IsType<QuestDialog>(Dialog);
+        Assert.Equal(0, dialog.itemsGrid.transform.childCount);
+        Assert.True(dialog.statusPanel.activeSelf);
+    }
+}
