@@ -167,7 +167,7 @@ public class ProgressionJobTests : IDisposable
         var canvas = UIManager.instance.rootTransform;
         var focus = canvas.Find("FTUEClickFocus");
         Assert.True(focus.gameObject.activeSelf && focus.Find("FocusCircle/Arrow").gameObject.activeSelf);
-        Assert.Equal(1, Metadata("counters")["FTUECity"] is long c ? c : 0);
+        Assert.Equal(1L, Metadata("counters")["FTUECity"]);
         var message = canvas.Find("FTUEMessageDisplay");
         RunUntil(() => message.Find("TextContainer/TextArea").GetComponent<Text>().text == "Welcome to your city!", 200);
         Assert.True(message.gameObject.activeSelf);
