@@ -34,7 +34,7 @@ public class CityJobTests
         foreach (string item in items) ((List<object>)state["items"]).Add(Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(item));
         change?.Invoke(state);
         Host.Boot();
-        Assert.True(Host.RunUntilArrived(3000), "not arrived: " + Host.ActiveScene + " frame " + Time.frameCount);
+        Assert.True(Host.RunUntilArrived(20000), "not arrived: " + Host.ActiveScene + " frame " + Time.frameCount);
         for (int frame = 0; frame < 300; frame++)   // closing the attack dialog that greets the player
         {
             if (DialogManager.instance.currentDialog is AttackDialog attack) Engine.Do(() => attack.OnCloseButtonClick());

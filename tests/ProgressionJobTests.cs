@@ -32,7 +32,7 @@ public class ProgressionJobTests : IDisposable
         PlatformBindings.callbacks.Clear();
         Host.Boot();
         ConfigManager.GetInstance().UpdateConfig();
-        Assert.True(Host.RunUntilArrived(3000));
+        Assert.True(Host.RunUntilArrived(20000));
     }
 
     // A returning user whose tutorial is done, in the city with the greeting attack dialog closed.

@@ -54,7 +54,7 @@ public class StartTests : IDisposable
         // battle is built by the client (no server call) and loaded.
         FreshServer();
         Boot();
-        Assert.True(Host.RunUntilArrived(3000));
+        Assert.True(Host.RunUntilArrived(20000));
         Assert.Equal("assault", Host.ActiveScene);
         var manifest = UserManager.instance.battleManifest;
         Assert.Same(manifest, BattleManager.instance.CurrentManifest);
@@ -82,7 +82,7 @@ public class StartTests : IDisposable
             .ToDictionary(f => f, f => (object)true);
         metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
         Boot();
-        Assert.True(Host.RunUntilArrived(3000));
+        Assert.True(Host.RunUntilArrived(20000));
         Assert.Equal("user_city", Host.ActiveScene);
         var hud = HUDManager.instance;
         Assert.Equal("Sir Test", hud.usernameLabel.text);

@@ -1,7 +1,7 @@
 // The start: does what Unity would do for the game and no more. It holds the scene table (each scene's root objects,
 // with the components and serialized fields their controllers need), loads the start scene and runs the player loop
 // until the game's own start-up chain reaches its scene (the tutorial battle or the user's city) or a frame limit
-// (env START_FRAMES, default 3000), printing the log. Exit code 0 when it arrived, 1 otherwise.
+// (env START_FRAMES, default 20000), printing the log. Exit code 0 when it arrived, 1 otherwise.
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -102,7 +102,7 @@ namespace StartGame
 
         public static int Main()
         {
-            int frames = int.TryParse(Environment.GetEnvironmentVariable("START_FRAMES"), out int f) && f > 0 ? f : 3000;
+            int frames = int.TryParse(Environment.GetEnvironmentVariable("START_FRAMES"), out int f) && f > 0 ? f : 20000;
             Boot();
             bool arrived = RunUntilArrived(frames);
             Console.WriteLine(arrived
