@@ -7,7 +7,8 @@
 //   "components":[{"type":"ShopDialog","enabled":true,"fields":{"itemPrefab":"@prefab:ui/items/ShopGridItem",
 //     "title":"@child:Header/Title","count":3,"label":"x","self":"@self"}},{"type":"UnityEngine.UI.Text"}],
 //   "children":[{"name":"Header","children":[...]}]}
-// Types by full or simple name; "fields" may also name settable properties. "rect" (default true) gives the object a
+// Types by full or simple name; "fields" may also name settable properties; a serializable class's fields (in
+// objects and arrays) may hold references too. "rect" (default true) gives the object a
 // RectTransform. "@prefab:<path>" is any resource (a prefab's GameObject or component, or an art placeholder).
 // Serialized GameObject/Transform/component fields left null get a blank child placeholder (two levels deep).
 using System;
@@ -175,7 +176,14 @@ namespace UnityEngine.StandIn
             if (value.Type == JTokenType.String && ((string)value).StartsWith("@")) return Reference(root, self, type, (string)value);
             Type element = type.IsArray ? type.GetElementType()
                 : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-            if (value is JArray arr && element != null && typeof(Object).IsAssignableFrom(element))
+            if (value is JObject obj && type.IsClass && !typeof(Object).IsAssignableFrom(type) && !typeof(IDictionary).IsAssignableFrom(type))
+            {   // a serializable class: its fields may hold references
+                object o = Activator.CreateInstance(type, true);
+                foreach (var p in obj.Properties())
+                    if (FindMember(type, p.Name) is FieldInfo fi) fi.SetValue(o, FromJson(root, self, fi.FieldType, p.Value));
+                return o;
+            }
+            if (value is JArray arr && element != null)
             {
                 var items = new List<object>();
                 foreach (var item in arr) items.Add(FromJson(root, self, element, item));
