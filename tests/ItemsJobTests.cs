@@ -74,6 +74,150 @@ public class ItemsJobTests : IDisposable
     static List<T> Items<T>(Component parent) where T : Component =>
         parent.GetComponentsInChildren<T>(true).Where(c => c.gameObject != parent.gameObject).ToList();
 
+    // The paladin's info dialog, opened as the HUD's units list opens it (browse units, then the unit's grid item).
+    static UnitItemInfoDialog OpenPaladin()
+    {
+        Click(() => HUDManager.instance.OnUnitsButtonClick());
+        var select = Open<ExperientialItemSelectDialog>(() => ListItem("UnitItemView"));
+        var info = Open<UnitItemInfoDialog>(() => Pick(select, "paladin-1").OnClick());
+        RunUntil(() => info.previewPanel.previewObject != null);
+        return info;
+    }
+
+    static int Gold => ResourceHelper.instance.GetAmount("Gold");
+
+    [Fact]
+    public void AUnitsAbilityLevelsUpFromItsInfoDialog()
+    {
+        BootToCity();
+        var info = OpenPaladin();
+        Assert.Equal("Order_Paladin", info.previewPanel.previewObject.name);
+        var abilities = Items<UnitInfoAbilityGridItem>(info);
+        Assert.Equal((false, true), (abilities[0].lockedIcon.activeSelf, abilities[1].lockedIcon.activeSelf));   // rank 1
+        var dialog = Open<UnitAbilityInfoDialog>(() => abilities[0].OnClick());
+        Click(() => dialog.OnAcceptButtonClick());
+        Assert.Equal(2, Model<UnitItemModel>("paladin-1").abilityLevels[1]);
+        Assert.Equal(4900, Gold);
+        var call = CallsOf("LevelUpAbility").Single();
+        Assert.Equal(("paladin-1", 1L), (call.Parameters["objectId"], call.Parameters["abilityNumber"]));
+    }
+
+    [Fact]
+    public void AUnitEquipsAndUnequipsAWeapon()
+    {
+        BootToCity();
+        var info = OpenPaladin();
+        var change = Open<EquipmentChangeDialog>(() => info.OnWeaponButtonClick(null));
+        var available = Items<ExperientialItemGridItem>(change.availableItemsGrid);
+        Assert.Equal(new[] { "DefaultMeleeWeapon", "LegendarySword" }, available.Select(g => g.model.name));
+        Click(() => change.OnAvailableItemClick(available[1]));
+        Click(() => change.OnAcceptButtonClick());
+        var paladin = Model<UnitItemModel>("paladin-1");
+        Assert.Equal("sword", paladin.equipmentObjectIds[EquipmentSlot.Weapon]);
+        Assert.Equal("paladin-1", Model<EquipmentItemModel>("sword").unitObjectId);
+        var equip = CallsOf("EquipItem").Single().Parameters;
+        Assert.Equal(("paladin-1", "sword", "Weapon"), (equip["unitObjectId"], equip["equipmentObjectId"], equip["equipmentSlot"]));
+        Assert.Equal("paladin-1", Stored("sword")["unitObjectId"]);
+
+        Click(() => change.OnAvailableItemClick(available[0]));
+        Click(() => change.OnAcceptButtonClick());
+        Assert.Null(Model<EquipmentItemModel>("sword").unitObjectId);
+        Assert.Equal("sword", CallsOf("UnequipItem").Single().Parameters["equipmentObjectId"]);
+        Assert.False(Stored("sword").ContainsKey("unitObjectId"));
+    }
+
+    [Fact]
+    public void LevelFusionFusesAUnitIntoAnotherForGold()
+    {
+        BootToCity();
+        var fusion = Open<ItemFusionLevelDialog>(() => OpenPaladin().OnLevelUpButtonClick());
+        var fodder = Items<ExperientialItemGridItem>(fusion.availableItemsGrid).Single();   // the knight is in the squad
+        Click(() => fusion.OnAvailableItemClick(fodder));
+        Click(() => fusion.OnAcceptButtonClick());
+        // Half the 4500 XP of a level 10 unit and the rare base 200: 2450 XP, a Gold each.
+        var paladin = Model<UnitItemModel>("paladin-1");
+        Assert.Equal((12, 350), (paladin.level, paladin.xp));
+        Assert.Equal(2550, Gold);
+        Assert.Null(Model<UnitItemModel>("paladin-2"));
+        Assert.Equal(new object[] { "paladin-2" }, (List<object>)CallsOf("LevelUpItem").Single().Parameters["objectIds"]);
+        Assert.Null(Stored("paladin-2"));
+    }
+
+    [Fact]
+    public void LevelFusionWithoutTheGoldItNeedsFusesNothing()
+    {
+        BootToCity((metadata, items) => ((Dictionary<string, object>)metadata["resources"])["Gold"] = 1000L);
+        var fusion = Open<ItemFusionLevelDialog>(() => OpenPaladin().OnLevelUpButtonClick());
+        Click(() => fusion.OnAvailableItemClick(Items<ExperientialItemGridItem>(fusion.availableItemsGrid).Single()));
+        Click(() => fusion.OnAcceptButtonClick());
+        Assert.Empty(CallsOf("LevelUpItem"));
+        Assert.Equal((10, 1000), (Model<UnitItemModel>("paladin-1").level, Gold));
+        Assert.NotNull(Model<UnitItemModel>("paladin-2"));
+    }
+
+    [Fact]
+    public void RankFusionFusesTheSameUnitIntoTheNextRank()
+    {
+        BootToCity();
+        var fusion = Open<ItemFusionRankDialog>(() => OpenPaladin().OnRankUpButtonClick());
+        var twin = Items<ExperientialItemGridItem>(fusion.availableItemsGrid).Single(g => g.model.objectId == "paladin-2");
+        Assert.True(twin.interactable);
+        Click(() => fusion.OnAvailableItemClick(twin));
+        Click(() => fusion.OnAcceptButtonClick());
+        var paladin = Model<UnitItemModel>("paladin-1");
+        Assert.Equal((2, 12), (paladin.rank, paladin.level));   // both units' XP, capped at the user's level
+        Assert.Equal(4000, Gold);
+        Assert.Null(Model<UnitItemModel>("paladin-2"));
+        Assert.Equal("paladin-2", CallsOf("RankUpItem").Single().Parameters["objectId2"]);
+        Assert.Null(Stored("paladin-2"));
+    }
+
+    [Fact]
+    public void AnItemIsPromotedWithDustOfItsSchool()
+    {
+        BootToCity();
+        Click(() => HUDManager.instance.OnUnitsButtonClick());
+        var materials = Open<MaterialsDialog>(() => ListItem("Materials"));
+        var dust = Items<MaterialGridItem>(materials).Single();
+        Assert.Equal(("LargeDustRareIceIcon", "40"), (dust.iconSprite.name, dust.labelText));
+        var select = Open<ExperientialItemSelectDialog>(() => HUDManager.instance.OpenEquipmentInfoDialog());
+        var info = Open<EquipmentItemInfoDialog>(() => Pick(select, "ring").OnClick());
+        var promotion = Open<ItemPromotionDialog>(() => info.OnItemPromotionButtonClick());
+        Assert.True(promotion.promoteButton.interactable);
+        Click(() => promotion.OnPromoteItemClick());
+        Assert.Equal(1, Model<EquipmentItemModel>("ring").promotion);
+        Assert.Equal((30, 4800), (ResourceHelper.instance.GetAmount("DustRareIce"), Gold));
+        Assert.Equal("ring", CallsOf("PromoteItem").Single().Parameters["objectId"]);
+    }
+
+    [Fact]
+    public void TheFilterListNarrowsTheUnitListToASchool()
+    {
+        BootToCity();
+        Click(() => HUDManager.instance.OnUnitsButtonClick());
+        var select = Open<ExperientialItemSelectDialog>(() => ListItem("UnitItemView"));
+        Assert.Equal(3, Items<ExperientialItemGridItem>(select).Count);
+        var filters = Open<FilterListDialog>(() => select.filterPanel.OnFilterPanelClick());
+        Engine.Do(() => GameObject.Find("FilterOptionSchoolLight").GetComponent<UnityEngine.UI.Toggle>().isOn = true);
+        Click(() => filters.OnBackButtonClick());
+        Assert.Same(select, Dialog);
+        Assert.Equal(new[] { "paladin-1", "paladin-2" }, Items<ExperientialItemGridItem>(select).Select(g => g.model.objectId).OrderBy(i => i));
+    }
+
+    [Fact]
+    public void TheItemPreviewShowsTheUnitAtEachRank()
+    {
+        BootToCity();
+        var preview = Open<ItemPreviewDialog>(() => OpenPaladin().OnInfoButtonClick());
+        Assert.Equal("Order_Paladin", preview.unitPreviewPanel.previewObject.name);
+        Assert.Single(Items<ItemPreviewAbilityGridItem>(preview));
+        Click(() => preview.OnRankUp());
+        var abilities = Items<ItemPreviewAbilityGridItem>(preview);
+        Assert.Equal(2, abilities.Count);
+        var ability = Open<UnitAbilityPreviewDialog>(() => abilities[1].OnClick());
+        Assert.Contains("AbilityName_PassiveStatModifierAbility", ability.abilityName.text);
+    }
+
     static void ListItem(string name) =>
         Dialog.GetComponentsInChildren<UnityEngine.UI.Button>(true).Single(b => b.name == name).onClick.Invoke();
 
