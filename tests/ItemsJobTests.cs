@@ -74,6 +74,42 @@ public class ItemsJobTests : IDisposable
     static List<T> Items<T>(Component parent) where T : Component =>
         parent.GetComponentsInChildren<T>(true).Where(c => c.gameObject != parent.gameObject).ToList();
 
+    [Fact]
+    public void TheSquadIsRepairedAtStartAndKeepsLockedSlotsAndSquadUnitsOut()
+    {
+        // A squad unit without a position is taken out of the squad when the user's data arrives.
+        BootToCity((metadata, items) => ((Dictionary<string, object>)items[5])["isInSquad"] = true);
+        Assert.False(Model<UnitItemModel>("paladin-2").isInSquad);
+        Assert.Equal("paladin-2", CallsOf("RemoveUnitFromSquad").Single().Parameters["objectId"]);
+        Assert.False((bool)Stored("paladin-2")["isInSquad"]);
+
+        // The fourth slot opens at user level 15; the unit already in the squad cannot be picked again.
+        Click(() => HUDManager.instance.OnUnitsButtonClick());
+        var squad = Open<SquadDialog>(() => ListItem("UnitItemEditSquad"));
+        var slots = Items<SquadUnitGridItem>(squad);
+        Assert.Equal((false, true), (slots[3].addButton.gameObject.activeSelf, slots[3].lockIcon.gameObject.activeSelf));
+        var select = Open<ExperientialItemSelectDialog>(() => slots[1].OnAddButtonClick());
+        Assert.False(Pick(select, "unit-knight").interactable);
+        Assert.True(Pick(select, "paladin-1").interactable);
+    }
+
+    [Fact]
+    public void RankFusionTakesOnlyTheSameRankAndAUnitAtItsRanksLevel()
+    {
+        // A twin of a higher rank is offered but cannot be picked.
+        BootToCity((metadata, items) => ((Dictionary<string, object>)items[5])["rank"] = 2L);
+        var info = OpenPaladin();
+        var fusion = Open<ItemFusionRankDialog>(() => info.OnRankUpButtonClick());
+        Assert.False(Items<ExperientialItemGridItem>(fusion.availableItemsGrid).Single().interactable);
+
+        // A unit below level 10 (rank 1 times 10) gets no rank fusion.
+        Engine.Do(() => fusion.OnBackButtonClick());
+        Model<UnitItemModel>("paladin-1").level = 9;
+        Click(() => info.OnRankUpButtonClick());
+        Assert.IsNotType<ItemFusionRankDialog>(Dialog);
+        Assert.Empty(CallsOf("RankUpItem"));
+    }
+
     // The paladin's info dialog, opened as the HUD's units list opens it (browse units, then the unit's grid item).
     static UnitItemInfoDialog OpenPaladin()
     {
@@ -216,6 +252,15 @@ public class ItemsJobTests : IDisposable
         Assert.Equal(2, abilities.Count);
         var ability = Open<UnitAbilityPreviewDialog>(() => abilities[1].OnClick());
         Assert.Contains("AbilityName_PassiveStatModifierAbility", ability.abilityName.text);
+
+        // The developers' preview scene: the named unit wearing its class's default weapon, and the named weapon.
+        Click(() => UnityEngine.SceneManagement.SceneManager.LoadScene("preview_panel"), 5);
+        var scene = UnityEngine.Object.FindObjectOfType<PreviewPanelSceneController>();
+        Click(() => scene.OnPreviewButtonClick());
+        var unit = scene.unitPreviewPanel.previewObject;
+        Assert.Equal("Order_Paladin", unit.name);
+        Assert.Equal("DefaultMeleeWeapon", unit.GetComponent<AttachedEquipment>().GetAttachedItem(EquipmentSlot.Weapon).name);
+        Assert.Equal("LegendarySword", scene.weaponPreviewPanel.previewObject.name);
     }
 
     static void ListItem(string name) =>

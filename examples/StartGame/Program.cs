@@ -43,6 +43,17 @@ namespace StartGame
                 SceneObject("SwapHero").AddComponent<SwapHero>();
                 SceneObject("GameManager", "game_manager").AddComponent<AssaultSceneController>();
             });
+            // The developers' preview scene (opened in the editor, loaded by no code): the unit and weapon preview
+            // panels and the name fields of PreviewPanelSceneController.
+            Engine.RegisterScene("preview_panel", () =>
+            {
+                var preview = SceneObject("PreviewPanel", null, false).AddComponent<PreviewPanelSceneController>();
+                preview.unitPreviewPanel = SceneObject("UnitPreview").AddComponent<UnitItemPreviewPanel>();
+                preview.weaponPreviewPanel = SceneObject("WeaponPreview").AddComponent<EquipmentItemPreviewPanel>();
+                preview.unitNameInputField = SceneObject("UnitName").AddComponent<UnityEngine.UI.InputField>();
+                preview.weaponNameInputField = SceneObject("WeaponName").AddComponent<UnityEngine.UI.InputField>();
+                Activate(preview);
+            });
         }
 
         // A root object of the scene; an inactive one gets its serialized fields before Awake (Activate), as Unity
