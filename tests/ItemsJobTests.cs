@@ -15,24 +15,23 @@ using Xunit;
 public class ItemsJobTests : IDisposable
 {
     // A returning user of level 12 (tutorial done, today's login bonus had): the start's knight in the squad, two
-    // paladins of level 10, a legendary sword and a rare ring; `edit` changes that state before the boot.
-    static void BootToCity(Action<Dictionary<string, object>, List<object>> edit = null)
+    // paladins of level 10, a legendary sword and a rare ring, 5000 Gold and 40 rare ice dust; `edit` changes that state.
+    static void BootToCity(Action edit = null, long gold = 5000)
     {
         ParseServer.Reset();
         GameFunctions.Register();
-        var user = AndroidActivity.DeviceUser();
-        var metadata = GameFunctions.MetadataOf(user.ObjectId);
+        var metadata = (Dictionary<string, object>)State["metadata"];
         metadata["level"] = 12L;
         metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }
             .ToDictionary(f => f, f => (object)true);
         metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
-        metadata["resources"] = new Dictionary<string, object> { ["Gold"] = 5000L, ["Premium"] = 50L, ["DustRareIce"] = 40L };
-        var items = (List<object>)GameFunctions.StateOf(user.ObjectId)["items"];
+        metadata["resources"] = new Dictionary<string, object> { ["Gold"] = gold, ["Premium"] = 50L, ["DustRareIce"] = 40L };
+        var items = (List<object>)State["items"];
         items.Add(Item("paladin-1", "Order_Paladin", 10));
         items.Add(Item("paladin-2", "Order_Paladin", 10));
         items.Add(Item("sword", "LegendarySword", 1, 2));
         items.Add(Item("ring", "SilverRing"));
-        edit?.Invoke(metadata, items);
+        edit?.Invoke();
         Messenger.Cleanup();
         PlatformBindings.callbacks.Clear();
         Host.Boot();
@@ -48,9 +47,10 @@ public class ItemsJobTests : IDisposable
     static BaseDialog Dialog => DialogManager.instance.currentDialog;
     static T Model<T>(string objectId) where T : ItemModel => UserManager.instance.items.FindItemByObjectId<T>(objectId);
     static ParseServer.Call[] CallsOf(string function) => ParseServer.Calls.Where(c => c.Name == function).ToArray();
+    // The device user's state on the server, and one of the items kept there.
+    static Dictionary<string, object> State => GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId);
     static Dictionary<string, object> Stored(string objectId) =>
-        ((List<object>)GameFunctions.StateOf(ParseServer.CurrentUser.ObjectId)["items"]).Cast<Dictionary<string, object>>()
-            .FirstOrDefault(i => (string)i["objectId"] == objectId);
+        ((List<object>)State["items"]).Cast<Dictionary<string, object>>().FirstOrDefault(i => (string)i["objectId"] == objectId);
 
     static void RunUntil(Func<bool> done, int maxFrames = 1000)
     {
@@ -73,42 +73,6 @@ public class ItemsJobTests : IDisposable
 
     static List<T> Items<T>(Component parent) where T : Component =>
         parent.GetComponentsInChildren<T>(true).Where(c => c.gameObject != parent.gameObject).ToList();
-
-    [Fact]
-    public void TheSquadIsRepairedAtStartAndKeepsLockedSlotsAndSquadUnitsOut()
-    {
-        // A squad unit without a position is taken out of the squad when the user's data arrives.
-        BootToCity((metadata, items) => ((Dictionary<string, object>)items[5])["isInSquad"] = true);
-        Assert.False(Model<UnitItemModel>("paladin-2").isInSquad);
-        Assert.Equal("paladin-2", CallsOf("RemoveUnitFromSquad").Single().Parameters["objectId"]);
-        Assert.False((bool)Stored("paladin-2")["isInSquad"]);
-
-        // The fourth slot opens at user level 15; the unit already in the squad cannot be picked again.
-        Click(() => HUDManager.instance.OnUnitsButtonClick());
-        var squad = Open<SquadDialog>(() => ListItem("UnitItemEditSquad"));
-        var slots = Items<SquadUnitGridItem>(squad);
-        Assert.Equal((false, true), (slots[3].addButton.gameObject.activeSelf, slots[3].lockIcon.gameObject.activeSelf));
-        var select = Open<ExperientialItemSelectDialog>(() => slots[1].OnAddButtonClick());
-        Assert.False(Pick(select, "unit-knight").interactable);
-        Assert.True(Pick(select, "paladin-1").interactable);
-    }
-
-    [Fact]
-    public void RankFusionTakesOnlyTheSameRankAndAUnitAtItsRanksLevel()
-    {
-        // A twin of a higher rank is offered but cannot be picked.
-        BootToCity((metadata, items) => ((Dictionary<string, object>)items[5])["rank"] = 2L);
-        var info = OpenPaladin();
-        var fusion = Open<ItemFusionRankDialog>(() => info.OnRankUpButtonClick());
-        Assert.False(Items<ExperientialItemGridItem>(fusion.availableItemsGrid).Single().interactable);
-
-        // A unit below level 10 (rank 1 times 10) gets no rank fusion.
-        Engine.Do(() => fusion.OnBackButtonClick());
-        Model<UnitItemModel>("paladin-1").level = 9;
-        Click(() => info.OnRankUpButtonClick());
-        Assert.IsNotType<ItemFusionRankDialog>(Dialog);
-        Assert.Empty(CallsOf("RankUpItem"));
-    }
 
     // The paladin's info dialog, opened as the HUD's units list opens it (browse units, then the unit's grid item).
     static UnitItemInfoDialog OpenPaladin()
@@ -146,7 +110,7 @@ public class ItemsJobTests : IDisposable
         var change = Open<EquipmentChangeDialog>(() => info.OnWeaponButtonClick(null));
         var available = Items<ExperientialItemGridItem>(change.availableItemsGrid);
         Assert.Equal(new[] { "DefaultMeleeWeapon", "LegendarySword" }, available.Select(g => g.model.name));
-        Click(() => change.OnAvailableItemClick(available[1]));
+        Click(() => available[1].OnClick());
         Click(() => change.OnAcceptButtonClick());
         var paladin = Model<UnitItemModel>("paladin-1");
         Assert.Equal("sword", paladin.equipmentObjectIds[EquipmentSlot.Weapon]);
@@ -155,7 +119,7 @@ public class ItemsJobTests : IDisposable
         Assert.Equal(("paladin-1", "sword", "Weapon"), (equip["unitObjectId"], equip["equipmentObjectId"], equip["equipmentSlot"]));
         Assert.Equal("paladin-1", Stored("sword")["unitObjectId"]);
 
-        Click(() => change.OnAvailableItemClick(available[0]));
+        Click(() => available[0].OnClick());
         Click(() => change.OnAcceptButtonClick());
         Assert.Null(Model<EquipmentItemModel>("sword").unitObjectId);
         Assert.Equal("sword", CallsOf("UnequipItem").Single().Parameters["equipmentObjectId"]);
@@ -168,7 +132,7 @@ public class ItemsJobTests : IDisposable
         BootToCity();
         var fusion = Open<ItemFusionLevelDialog>(() => OpenPaladin().OnLevelUpButtonClick());
         var fodder = Items<ExperientialItemGridItem>(fusion.availableItemsGrid).Single();   // the knight is in the squad
-        Click(() => fusion.OnAvailableItemClick(fodder));
+        Click(() => fodder.OnClick());
         Click(() => fusion.OnAcceptButtonClick());
         // Half the 4500 XP of a level 10 unit and the rare base 200: 2450 XP, a Gold each.
         var paladin = Model<UnitItemModel>("paladin-1");
@@ -182,9 +146,9 @@ public class ItemsJobTests : IDisposable
     [Fact]
     public void LevelFusionWithoutTheGoldItNeedsFusesNothing()
     {
-        BootToCity((metadata, items) => ((Dictionary<string, object>)metadata["resources"])["Gold"] = 1000L);
+        BootToCity(gold: 1000);
         var fusion = Open<ItemFusionLevelDialog>(() => OpenPaladin().OnLevelUpButtonClick());
-        Click(() => fusion.OnAvailableItemClick(Items<ExperientialItemGridItem>(fusion.availableItemsGrid).Single()));
+        Click(() => Items<ExperientialItemGridItem>(fusion.availableItemsGrid).Single().OnClick());
         Click(() => fusion.OnAcceptButtonClick());
         Assert.Empty(CallsOf("LevelUpItem"));
         Assert.Equal((10, 1000), (Model<UnitItemModel>("paladin-1").level, Gold));
@@ -198,7 +162,7 @@ public class ItemsJobTests : IDisposable
         var fusion = Open<ItemFusionRankDialog>(() => OpenPaladin().OnRankUpButtonClick());
         var twin = Items<ExperientialItemGridItem>(fusion.availableItemsGrid).Single(g => g.model.objectId == "paladin-2");
         Assert.True(twin.interactable);
-        Click(() => fusion.OnAvailableItemClick(twin));
+        Click(() => twin.OnClick());
         Click(() => fusion.OnAcceptButtonClick());
         var paladin = Model<UnitItemModel>("paladin-1");
         Assert.Equal((2, 12), (paladin.rank, paladin.level));   // both units' XP, capped at the user's level
@@ -299,5 +263,41 @@ public class ItemsJobTests : IDisposable
         Assert.False(Model<UnitItemModel>("paladin-1").isInSquad);
         Assert.Equal("paladin-2", CallsOf("ReplaceUnitInSquad").Single().Parameters["objectId2"]);
         Assert.Equal((true, 1L), ((bool)Stored("paladin-2")["isInSquad"], Stored("paladin-2")["squadPosition"]));
+    }
+
+    [Fact]
+    public void TheSquadIsRepairedAtStartAndKeepsLockedSlotsAndSquadUnitsOut()
+    {
+        // A squad unit without a position is taken out of the squad when the user's data arrives.
+        BootToCity(() => Stored("paladin-2")["isInSquad"] = true);
+        Assert.False(Model<UnitItemModel>("paladin-2").isInSquad);
+        Assert.Equal("paladin-2", CallsOf("RemoveUnitFromSquad").Single().Parameters["objectId"]);
+        Assert.False((bool)Stored("paladin-2")["isInSquad"]);
+
+        // The fourth slot opens at user level 15; the unit already in the squad cannot be picked again.
+        Click(() => HUDManager.instance.OnUnitsButtonClick());
+        var squad = Open<SquadDialog>(() => ListItem("UnitItemEditSquad"));
+        var slots = Items<SquadUnitGridItem>(squad);
+        Assert.Equal((false, true), (slots[3].addButton.gameObject.activeSelf, slots[3].lockIcon.gameObject.activeSelf));
+        var select = Open<ExperientialItemSelectDialog>(() => slots[1].OnAddButtonClick());
+        Assert.False(Pick(select, "unit-knight").interactable);
+        Assert.True(Pick(select, "paladin-1").interactable);
+    }
+
+    [Fact]
+    public void RankFusionTakesOnlyTheSameRankAndAUnitAtItsRanksLevel()
+    {
+        // A twin of a higher rank is offered but cannot be picked.
+        BootToCity(() => Stored("paladin-2")["rank"] = 2L);
+        var info = OpenPaladin();
+        var fusion = Open<ItemFusionRankDialog>(() => info.OnRankUpButtonClick());
+        Assert.False(Items<ExperientialItemGridItem>(fusion.availableItemsGrid).Single().interactable);
+
+        // A unit below level 10 (rank 1 times 10) gets no rank fusion.
+        Engine.Do(() => fusion.OnBackButtonClick());
+        Model<UnitItemModel>("paladin-1").level = 9;
+        Click(() => info.OnRankUpButtonClick());
+        Assert.IsNotType<ItemFusionRankDialog>(Dialog);
+        Assert.Empty(CallsOf("RankUpItem"));
     }
 }
