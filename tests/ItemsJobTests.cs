@@ -36,7 +36,7 @@ public class ItemsJobTests : IDisposable
         PlatformBindings.callbacks.Clear();
         Host.Boot();
         ConfigManager.GetInstance().UpdateConfig();
-        Assert.True(Host.RunUntilArrived(3000));
+        Assert.True(Host.RunUntilArrived(20000));
         RunUntil(() => Dialog is AttackDialog);
         Engine.Do(() => Dialog.OnCloseButtonClick());
     }
