@@ -45,6 +45,7 @@ namespace Parse.StandIn
             {
                 ["metadata"] = Metadata(),
                 ["items"] = State()["items"],
+                ["userEvents"] = Lists("userEvents")["userEvents"],
             }));
             ParseServer.On("GetCampaignData", p => Answer(Lists("campaigns")));
             ParseServer.On("GetQuestData", p =>
@@ -53,8 +54,6 @@ namespace Parse.StandIn
             ParseServer.On("GetGachaBoxData", p => Answer(Lists("userGachaBoxes")));
             ParseServer.On("GetGuildData", p => Answer(Lists("guildMembers", "guildChats", "guildInvites")));
             ParseServer.On("GetActivityFeedItems", p => Answer(State()["activityFeedItems"]));
-            // No tournament is running.
-            ParseServer.On("GetUserTournamentData", p => Answer(new Dictionary<string, object>()));
             ParseServer.On("UpdateMetadataFlag", p => Save("flags", p["flagName"], p["flagValue"]));
             ParseServer.On("UpdateMetadataTimer", p => Save("timers", p["timerName"], p["timerValue"]));
             ParseServer.On("UpdateMetadataCounter", p => Save("counters", p["counterName"], p["counterValue"]));

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Jallatro;
+using Jallatro.Helpers;
+using Parse.StandIn;
+using StartGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// Events (issue 14): user events with their campaign levels and leaderboard, user tournaments with their leaderboard
+// and end-of-tournament rewards, and the lifetime leaderboard, each reached from the city as a returning user.
+public class EventsJobTests : IDisposable
+{
+    static readonly string Future = "2099-01-01 00:00:00Z";
+
+    // A returning user ("Sir Test", tutorial done, today's login bonus had) and a rival on the same server; `setup`
+    // fills their states (GameFunctions.StateOf) before the game boots to the city.
+    static void BootCity(Action<Dictionary<string, object>, Dictionary<string, object>> setup)
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        var user = AndroidActivity.DeviceUser();
+        user.Fields["networkUsername"] = "Sir Test";
+        var rival = ParseServer.AddUser("rival", "secret", new Dictionary<string, object> { ["networkUsername"] = "Rival" });
+        var metadata = GameFunctions.MetadataOf(user.ObjectId);
+        metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }
+            .ToDictionary(f => f, f => (object)true);
+        metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
+        setup(GameFunctions.StateOf(user.ObjectId), GameFunctions.StateOf(rival.ObjectId));
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
+        Assert.True(Host.RunUntilArrived(3000));
+        Assert.Equal("user_city", Host.ActiveScene);
+    }
+
+    static BaseDialog Current => DialogManager.instance.currentDialog;
+
+    // Steps until the open dialog is a T, closing the attack dialog that greets a returning user on the way.
+    static T Await<T>() where T : BaseDialog
+    {
+        for (int i = 0; i < 600 && !(Current is T); i++)
+        {
+            if (Current is AttackDialog attack) Engine.Do(() => attack.OnCloseButtonClick());
+            Engine.Step();
+        }
+        return Assert.IsType<T>(Current);
+    }
+
+    static void Tap(GenericListDialog menu, string item)
+        => Engine.Do(() => menu.listLayout.transform.Find(item).GetComponent<Button>().onClick.Invoke());
+
+    static List<(string, string, string)> Rows(Component layout) => layout.GetComponentsInChildren<LeaderboardGridItem>()
+        .Select(r => (r.rankText.text, r.nameText.text, r.pointsText.text)).ToList();
+
+    static Dictionary<string, object> Row(string name, int points, int progress = 0)
+        => new Dictionary<string, object> { ["name"] = name, ["points"] = points, ["progress"] = progress };
+
+    public void Dispose()
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        Messenger.Cleanup();
+    }
+
+    [Fact]
+    public void AUserEventOpensItsInfoThenItsMenuLevelsAndLeaderboard()
+    {
+        BootCity((user, rival) =>
+        {
+            user["userEvents"] = new List<object> { Row("event_campaign_1", 7, progress: 4) };
+            rival["userEvents"] = new List<object> { Row("event_campaign_1", 12) };
+        });
+        // The event's HUD button, and on first sight its info dialog (queued by the user's data at start-up).
+        Assert.Single(HUDManager.instance.featureButtonsPanel.rightGrid.GetComponentsInChildren<UserEventPanel>(true));
+        var info = Await<UserEventInfoDialog>();
+        Engine.Do(() => info.OnCloseButtonClick());
+        var menu = Await<UserEventMenuDialog>();
+
+        // Campaign levels: 3 levels x 3 stars; with progress 4 the first five are open.
+        Tap(menu, "UserEventMenuItemCampaignLevelSelect");
+        var levels = Await<CampaignUserEventLevelSelectDialog>();
+        var buttons = levels.itemLayout.GetComponentsInChildren<NumberButtonGridItem>();
+        Assert.Equal(new[] { true, true, true, true, true, false, false, false, false }, buttons.Select(b => b.interactable));
+        Engine.Do(() => levels.OnBackButtonClick());
+
+        Tap(Await<UserEventMenuDialog>(), "UserEventMenuItemLeaderboard");
+        var board = Await<UserEventLeaderboardDialog>();
+        for (int i = 0; i < 100 && board.itemLayout.transform.childCount == 0; i++) Engine.Step();
+        Assert.Equal(new[] { ("1", "Rival", "12"), ("2", "Sir Test", "7") }, Rows(board.itemLayout));
+        var call = ParseServer.Calls.Last(c => c.Name == "GetUserEventLeaderboard");
+        Assert.Equal(("event_campaign_1", 0L), ((string)call.Parameters["name"], Convert.ToInt64(call.Parameters["page"])));
+    }
+
+    [Fact]
+    public void AnEventWhoseScheduleHasEndedShowsNothing()
+    {
+        BootCity((user, rival) => user["userEvents"] = new List<object> { Row("event_campaign_old", 3) });
+        Engine.Run(200);
+        Assert.Single(UserEventManager.instance.events);
+        Assert.Empty(UserEventHelper.instance.GetActiveScheduleConfigs());
+        Assert.Empty(HUDManager.instance.featureButtonsPanel.rightGrid.GetComponentsInChildren<UserEventPanel>(true));
+        Assert.False(Current is UserEventDialog || Current is UserEventMenuDialog);
+    }
+}
