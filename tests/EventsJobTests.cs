@@ -97,6 +97,70 @@ public class EventsJobTests : IDisposable
     }
 
     [Fact]
+    public void ATournamentShowsItsLeaderboardAndItsRewardsAreClaimedWhenItEnds()
+    {
+        long start = ParseServer.ServerTime, end = start + 3600;
+        BootCity((user, rival) =>
+        {
+            ((Dictionary<string, object>)user["metadata"])["level"] = 5;   // PVP (and tournaments) open at level 5
+            user["userTournament"] = new Dictionary<string, object> { ["timestamp"] = start, ["points"] = 40, ["expires"] = end };
+            rival["userTournament"] = new Dictionary<string, object> { ["timestamp"] = start, ["points"] = 90, ["expires"] = end };
+        });
+        // The tournament's welcome (once per tournament) leads to its menu, which fetches the user's rank.
+        Engine.Do(() => Await<GenericWelcomeDialog>().OnAcceptButtonClick());
+        var menu = Await<UserTournamentMenuDialog>();
+        for (int i = 0; i < 100 && menu.listLayout.transform.childCount == 0; i++) Engine.Step();
+        Assert.Equal(2, UserTournamentManager.instance.userRank);
+        Tap(menu, "UserTournamentMenuItemUserRewards");
+        var rewards = Await<UserTournamentRewardsDialog>();
+        for (int i = 0; i < 100 && rewards.rewardsLayout.transform.childCount == 0; i++) Engine.Step();
+        var tiers = rewards.rewardsLayout.GetComponentsInChildren<UserTournamentRewardsGridItem>();
+        Assert.Equal(new[] { "gold", "silver" }, tiers.Select(t => t.tierConfig.name));
+        Assert.Equal(new[] { false, true }, tiers.Select(t => t.isCurrentTier));   // rank 2 is in the silver tier
+        Engine.Do(() => Current.OnBackButtonClick());
+        Await<UserTournamentMenuDialog>();
+
+        // The server's clock passes the tournament's end while its leaderboard loads.
+        ParseServer.Now = DateTimeOffset.FromUnixTimeSeconds(end + 1).UtcDateTime;
+        GameFunctions.StateOf(ParseServer.CurrentUser.ObjectId)["expiredTournament"] =
+            new Dictionary<string, object> { ["timestamp"] = start, ["points"] = 40, ["rewards"] = new Dictionary<string, object>
+            {
+                ["resources"] = new Dictionary<string, object> { ["Premium"] = 50 },
+            } };
+        Tap(menu, "UserTournamentMenuItemUserLeaderboard");
+        var board = Await<UserTournamentLeaderboardDialog>();
+        for (int i = 0; i < 100 && board.itemLayout.transform.childCount == 0; i++) Engine.Step();
+        Assert.Equal(new[] { ("1", "Rival", "90"), ("2", "Sir Test", "40"), ("2", "Sir Test", "40") }, Rows(board.itemLayout));
+
+        // Once the player closes the tournament's dialogs, its end brings the reward dialog; accepting it claims the
+        // rewards, which reach the user's resources.
+        while (Current != null) Engine.Do(() => Current.OnCloseButtonClick());
+        var reward = Await<UserTournamentRewardDialog>();
+        Engine.Do(() => reward.OnAcceptButtonClick());
+        for (int i = 0; i < 100 && UserTournamentManager.instance.currentTournament != null; i++) Engine.Step();
+        Assert.Null(UserTournamentManager.instance.currentTournament);
+        Assert.Equal(40, UserTournamentManager.instance.expiredTournament.points);
+        Assert.Equal(100, ResourceHelper.instance.GetAmount("Premium"));
+        Assert.Equal(100L, Convert.ToInt64(((Dictionary<string, object>)GameFunctions.MetadataOf(ParseServer.CurrentUser.ObjectId)["resources"])["Premium"]));
+    }
+
+    [Fact]
+    public void TheSocialMenuOpensTheLifetimeLeaderboard()
+    {
+        BootCity((user, rival) =>
+        {
+            ((Dictionary<string, object>)user["metadata"])["medals"] = 30;
+            ((Dictionary<string, object>)rival["metadata"])["medals"] = 55;
+        });
+        Engine.Run(100);
+        Engine.Do(() => HUDManager.instance.OpenSocialDialog());
+        Tap(Await<GenericListDialog>(), "Leaderboards");
+        var board = Await<LeaderboardDialog>();
+        for (int i = 0; i < 100 && board.itemsLayout.transform.childCount == 0; i++) Engine.Step();
+        Assert.Equal(new[] { ("1", "Rival", "55"), ("2", "Sir Test", "30") }, Rows(board.itemsLayout));
+    }
+
+    [Fact]
     public void AnEventWhoseScheduleHasEndedShowsNothing()
     {
         BootCity((user, rival) => user["userEvents"] = new List<object> { Row("event_campaign_old", 3) });

@@ -51,7 +51,8 @@ namespace Parse.StandIn
                     State().Remove("expiredTournament");
                     var rewards = expired.TryGetValue("rewards", out object r) ? (Dictionary<string, object>)r : new Dictionary<string, object>();
                     var resources = (Dictionary<string, object>)((Dictionary<string, object>)State()["metadata"])["resources"];
-                    foreach (var reward in rewards)
+                    var resourceRewards = rewards.TryGetValue("resources", out object rr) ? (Dictionary<string, object>)rr : new Dictionary<string, object>();
+                    foreach (var reward in resourceRewards)
                         resources[reward.Key] = Convert.ToInt64(resources.TryGetValue(reward.Key, out object had) ? had : 0) + Convert.ToInt64(reward.Value);
                     answer["expiredTournament"] = Row("UserTournament", expired);
                     answer["rewards"] = rewards;
