@@ -14,8 +14,6 @@ using Xunit;
 // and end-of-tournament rewards, and the lifetime leaderboard, each reached from the city as a returning user.
 public class EventsJobTests : IDisposable
 {
-    static readonly string Future = "2099-01-01 00:00:00Z";
-
     // A returning user ("Sir Test", tutorial done, today's login bonus had) and a rival on the same server; `setup`
     // fills their states (GameFunctions.StateOf) before the game boots to the city.
     static void BootCity(Action<Dictionary<string, object>, Dictionary<string, object>> setup)
@@ -97,6 +95,20 @@ public class EventsJobTests : IDisposable
     }
 
     [Fact]
+    public void ASchoolEventShowsItsBonusesAndTheNextSchoolsThenCloses()
+    {
+        BootCity((user, rival) => user["userEvents"] = new List<object> { Row("event_school_fire_1", 0) });
+        var info = Await<SchoolUserEventInfoDialog>();
+        Assert.Equal("Attack: <color='#00FF00'>10%</color>", info.currentSchoolBonusesText.text);
+        Assert.True(info.nextSchoolPanel.gameObject.activeSelf);
+        Assert.Equal("Health: <color='#00FF00'>25%</color>", info.nextSchoolBonusesText.text);
+        Engine.Do(() => info.OnAcceptButtonClick());
+        Engine.Step();
+        Assert.Null(Current);
+        Assert.True(LocalStorage.Get(LocalStorage.GetHasSeenKey("event_school_fire_1"), false));
+    }
+
+    [Fact]
     public void ATournamentShowsItsLeaderboardAndItsRewardsAreClaimedWhenItEnds()
     {
         long start = ParseServer.ServerTime, end = start + 3600;
@@ -164,10 +176,11 @@ public class EventsJobTests : IDisposable
     public void AnEventWhoseScheduleHasEndedShowsNothing()
     {
         BootCity((user, rival) => user["userEvents"] = new List<object> { Row("event_campaign_old", 3) });
-        Engine.Run(200);
+        Engine.Do(() => Await<AttackDialog>().OnCloseButtonClick());
+        Engine.Run(100);
+        Assert.Null(Current);   // no event dialog follows the attack dialog
         Assert.Single(UserEventManager.instance.events);
         Assert.Empty(UserEventHelper.instance.GetActiveScheduleConfigs());
         Assert.Empty(HUDManager.instance.featureButtonsPanel.rightGrid.GetComponentsInChildren<UserEventPanel>(true));
-        Assert.False(Current is UserEventDialog || Current is UserEventMenuDialog);
     }
 }
