@@ -78,6 +78,9 @@ public class EventsJobTests : IDisposable
         var info = Await<UserEventInfoDialog>();
         Engine.Do(() => info.OnCloseButtonClick());
         var menu = Await<UserEventMenuDialog>();
+        // The event type's panel (user_event.panels) shows the stars earned in the event's campaign: 4 of 3 x 3.
+        var panel = Assert.IsType<CampaignUserEventPanel>(menu.userEventPanel);
+        Assert.Equal((4f, 9f), (panel.progressBar.currentValue, panel.progressBar.maxValue));
 
         // Campaign levels: 3 levels x 3 stars; with progress 4 the first five are open.
         Tap(menu, "UserEventMenuItemCampaignLevelSelect");
@@ -123,6 +126,7 @@ public class EventsJobTests : IDisposable
         var menu = Await<UserTournamentMenuDialog>();
         for (int i = 0; i < 100 && menu.listLayout.transform.childCount == 0; i++) Engine.Step();
         Assert.Equal(2, UserTournamentManager.instance.userRank);
+        Assert.Equal("40", menu.userTournamentPanel.userPointsText.text);
         Tap(menu, "UserTournamentMenuItemUserRewards");
         var rewards = Await<UserTournamentRewardsDialog>();
         for (int i = 0; i < 100 && rewards.rewardsLayout.transform.childCount == 0; i++) Engine.Step();

@@ -9,7 +9,8 @@
 //   "children":[{"name":"Header","children":[...]}]}
 // Types by full or simple name; "fields" may also name settable properties. "rect" (default true) gives the object a
 // RectTransform. "@prefab:<path>" is any resource (a prefab's GameObject or component, or an art placeholder).
-// Serialized GameObject/Transform/component fields left null get a blank child placeholder (two levels deep).
+// Serialized GameObject/Transform/component fields left null get a blank child placeholder (two levels deep); a field
+// given null in "fields" stays null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -110,7 +111,9 @@ namespace UnityEngine.StandIn
                 var root = BuildNode(file, json, null, refs, made);
                 s_assets[file] = root;
                 foreach (var (c, member, value) in refs) SetMember(file, root, c, member, value);
-                foreach (var c in made) FillPlaceholders(c, 0);
+                var keepNull = new HashSet<(Component, MemberInfo)>();
+                foreach (var (c, member, value) in refs) if (value.Type == JTokenType.Null) keepNull.Add((c, member));
+                foreach (var c in made) FillPlaceholders(c, 0, keepNull);
                 return root;
             });
         }
@@ -208,12 +211,13 @@ namespace UnityEngine.StandIn
             => type.IsAssignableFrom(typeof(GameObject)) ? go : (object)go.GetComponent(type) ?? throw new Exception(go.name + " has no " + type.Name);
 
         // Blank placeholders for serialized GameObject/Transform/component fields left null.
-        static void FillPlaceholders(Component c, int depth)
+        static void FillPlaceholders(Component c, int depth, HashSet<(Component, MemberInfo)> keepNull = null)
         {
             if (depth >= 2) return;
             foreach (var f in SerializedFields(c.GetType(), false))
             {
                 var t = f.FieldType;
+                if (keepNull != null && keepNull.Contains((c, f))) continue;
                 if (t != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract || IsSingleton(t))) continue;
                 if (f.GetValue(c) is Object current && current) continue;
                 var go = new GameObject(f.Name);
