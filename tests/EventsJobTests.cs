@@ -95,6 +95,12 @@ public class EventsJobTests : IDisposable
         Assert.Equal(new[] { ("1", "Rival", "12"), ("2", "Sir Test", "7") }, Rows(board.itemLayout));
         var call = ParseServer.Calls.Last(c => c.Name == "GetUserEventLeaderboard");
         Assert.Equal(("event_campaign_1", 0L), ((string)call.Parameters["name"], Convert.ToInt64(call.Parameters["page"])));
+
+        // Reaching the PVP level reloads the events from the server (GetUserEventData).
+        Engine.Do(() => UserManager.instance.StartInitializeManagersOnLevelUpCoroutine(4, 5));
+        for (int i = 0; i < 100 && !ParseServer.Calls.Any(c => c.Name == "GetUserEventData"); i++) Engine.Step();
+        Engine.Run(5);
+        Assert.Equal(4, Assert.Single(UserEventManager.instance.events).progress);
     }
 
     [Fact]
