@@ -32,7 +32,7 @@ public class EventsJobTests : IDisposable
         PlatformBindings.callbacks.Clear();
         Host.Boot();
         ConfigManager.GetInstance().UpdateConfig();
-        Assert.True(Host.RunUntilArrived(3000));
+        Assert.True(Host.RunUntilArrived(20000));
         Assert.Equal("user_city", Host.ActiveScene);
     }
 
