@@ -52,7 +52,7 @@ namespace Parse.StandIn
                 Answer(Lists("activeUserQuests", "claimedUserQuests", "disabledQuestCategories")));
             ParseServer.On("GetAchievementData", p => Answer(Lists("userAchievements")));
             ParseServer.On("GetGachaBoxData", p => Answer(Lists("userGachaBoxes")));
-            ParseServer.On("GetGuildData", p => Answer(Lists("guildMembers", "guildChats", "guildInvites")));
+            ParseServer.On("GetGuildData", p => Answer(GuildFunctions.GuildData(n => Lists(n))));
             ParseServer.On("GetActivityFeedItems", p => Answer(State()["activityFeedItems"]));
             ParseServer.On("UpdateMetadataFlag", p => Save("flags", p["flagName"], p["flagValue"]));
             ParseServer.On("UpdateMetadataTimer", p => Save("timers", p["timerName"], p["timerValue"]));

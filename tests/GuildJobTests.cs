@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Jallatro;
+using Jallatro.Constants;
+using Jallatro.Helpers;
+using Parse;
+using Parse.StandIn;
+using StartGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+// The guild's jobs (issue 13), each reached as the player reaches it in the booted city: the guild hall's context
+// button, the guild menu's rows and the dialogs they open. Guilds are rows of the server stand-in (GuildFunctions).
+public class GuildJobTests
+{
+    const string Hall = "{'objectId': 'hall', 'name': 'guild_hall_lv1', 'isInWorld': true, 'coords': {'x': 20, 'z': 10}}";
+    string m_me;
+
+    // A returning user whose tutorial is done, with a guild hall, booted into the city; in the guild "Lions" (its other
+    // member "Bob") with this role, or in none.
+    void BootCity(string role, Action<Dictionary<string, object>> change = null)
+    {
+        ParseServer.Reset();
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        var user = AndroidActivity.DeviceUser();
+        user.Fields["networkUsername"] = "Sir Test";
+        m_me = user.ObjectId;
+        var state = GameFunctions.StateOf(m_me);
+        var metadata = (Dictionary<string, object>)state["metadata"];
+        metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }.ToDictionary(f => f, f => (object)true);
+        metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
+        ((List<object>)state["items"]).Add(Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(Hall));
+        var members = new List<object> { Member("bob", "Bob", "Member") };
+        ParseServer.Objects["guild-1"] = new Dictionary<string, object>
+        {
+            ["name"] = "Lions", ["message"] = "Roar", ["inviteOnly"] = false, ["requiredUserLevel"] = 1L,
+            ["members"] = members, ["chats"] = new List<object>(), ["chestRewards"] = new List<object>(),
+        };
+        if (role != null)
+        {
+            members.Add(Member(m_me, "Sir Test", role));
+            metadata["guild"] = new ParseObject("Guild") { ObjectId = "guild-1", ["name"] = "Lions", ["memberCount"] = 2L };
+            metadata["guildRole"] = role;
+        }
+        change?.Invoke(state);
+        Host.Boot();
+        Assert.True(Host.RunUntilArrived(20000));
+        for (int frame = 0; frame < 300; frame++)   // closing the attack dialog that greets the player
+        {
+            if (DialogManager.instance.currentDialog is AttackDialog attack) Engine.Do(() => attack.OnCloseButtonClick());
+            Engine.Step();
+        }
+        Assert.True(UnityEngine.Object.FindObjectOfType<UserCitySceneController>().cityLoaded);
+    }
+
+    static Dictionary<string, object> Member(string id, string name, string role)
+        => new Dictionary<string, object> { ["objectId"] = id, ["username"] = name, ["level"] = 1L, ["guildRole"] = role };
+
+    static Dictionary<string, object> Guild(string id) => ParseServer.Objects[id];
+
+    static List<Dictionary<string, object>> Members(string guild) => ((List<object>)Guild(guild)["members"]).Cast<Dictionary<string, object>>().ToList();
+
+    static void RunUntil(Func<bool> done, int maxFrames = 1000)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
+        Assert.True(done());
+    }
+
+    static T Current<T>() where T : BaseDialog => Assert.IsType<T>(DialogManager.instance.currentDialog);
+
+    // The guild hall's context button: the guild menu.
+    static GuildMenuDialog OpenMenu()
+    {
+        var hall = GridSystemManager.instance.items.First(go => go.name == "guild_hall_lv1");
+        Engine.Do(() => hall.GetComponent<SelectableObjectBehaviour>().OnSimpleTap());
+        Engine.Step();
+        var button = HUDManager.instance.contextMenu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>().Single(b => b.name == "GuildButton");
+        Engine.Do(() => button.OnClick());
+        Engine.Run(5);
+        return Current<GuildMenuDialog>();
+    }
+
+    // Clicks the menu's row of this name.
+    static void Row(string name)
+    {
+        var row = Current<GuildMenuDialog>().GetComponentsInChildren<GenericListItem>().Single(i => i.name == name);
+        Engine.Do(() => row.GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
+        Engine.Run(5);
+    }
+
+    [Fact]
+    public void TheGuildHallOpensTheMenuOfTheUsersGuild()
+    {
+        BootCity("Owner");
+        Assert.Equal(new[] { "Bob", "Sir Test" }, GuildManager.instance.guild.guildMembers.Select(m => m.username).OrderBy(n => n));
+        var menu = OpenMenu();
+        var rows = menu.GetComponentsInChildren<GenericListItem>().Select(i => i.name).ToList();
+        Assert.Contains("GuildsItemViewGuild", rows);
+        Assert.Contains("GuildsItemInviteUser", rows);
+        Assert.DoesNotContain("GuildsItemCreateGuild", rows);
+    }
+}
