@@ -102,4 +102,30 @@ public class GuildJobTests
         Assert.Contains("GuildsItemInviteUser", rows);
         Assert.DoesNotContain("GuildsItemCreateGuild", rows);
     }
+
+    [Fact]
+    public void FindAGuildByNameAndJoinIt()
+    {
+        BootCity(null);
+        OpenMenu();
+        Row("GuildsItemFindGuild");
+        var search = Current<GuildSearchDialog>();
+        RunUntil(() => search.gridLayout.GetComponentsInChildren<GuildGridItem>().Length == 1);   // the recommended guilds
+        Engine.Do(() => search.OnSearchTabClick());
+        Engine.Do(() => { search.nameInputField.text = "lio"; search.OnNameInputFieldValueChange(); search.OnAcceptButtonClick(); });
+        Engine.Run(10);
+        Assert.Equal("lio", Assert.Single(ParseServer.Calls, c => c.Name == "SearchGuildsByName").Parameters["name"]);
+        Engine.Do(() => search.gridLayout.GetComponentsInChildren<GuildGridItem>().Single().OnClick());
+        Engine.Run(10);
+        var info = Current<GuildInfoDialog>();
+        Assert.Equal("Lions", info.nameText.text);
+        Assert.True(info.joinButton.gameObject.activeSelf);
+        Engine.Do(() => info.OnJoinButtonClick());
+        Engine.Run(10);
+
+        Assert.Equal(("Lions", GuildMemberRole.Member), (GuildHelper.instance.GetGuild().name, GuildHelper.instance.GetGuildRole()));
+        Assert.Equal(2, GuildHelper.instance.GetGuild().guildMembers.Count);
+        Assert.Contains(Members("guild-1"), m => (string)m["objectId"] == m_me);
+        Assert.False(info.joinButton.gameObject.activeSelf);
+    }
 }
