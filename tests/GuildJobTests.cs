@@ -128,4 +128,36 @@ public class GuildJobTests
         Assert.Contains(Members("guild-1"), m => (string)m["objectId"] == m_me);
         Assert.False(info.joinButton.gameObject.activeSelf);
     }
+
+    // A name shorter than the config's minimum (3) keeps the create button off; a longer one creates the guild for
+    // its cost, and its owner edits its message and destroys it.
+    [Fact]
+    public void CreateAGuildThenEditAndDestroyIt()
+    {
+        BootCity(null);
+        OpenMenu();
+        Row("GuildsItemCreateGuild");
+        var settings = Current<GuildSettingsDialog>();
+        Engine.Do(() => { settings.nameInputField.text = "Wo"; settings.OnNameInputFieldValueChange(); });
+        Assert.False(settings.createButton.interactable);
+        Engine.Do(() => { settings.nameInputField.text = "Wolves"; settings.OnNameInputFieldValueChange(); });
+        Assert.True(settings.createButton.interactable);
+        Engine.Do(() => settings.OnAcceptButtonClick());
+        Engine.Run(10);
+        Assert.Equal(400, ResourceHelper.instance.GetAmount("Gold"));
+        Assert.Equal(("Wolves", GuildMemberRole.Owner), (GuildHelper.instance.GetGuild().name, GuildHelper.instance.GetGuildRole()));
+        Assert.Equal("Owner", Members("guild-2").Single()["guildRole"]);
+
+        Engine.Do(() => { settings.messageInputField.text = "Howl"; settings.OnAcceptButtonClick(); });   // now in edit mode
+        Engine.Run(10);
+        Assert.Equal("Howl", Guild("guild-2")["message"]);
+
+        Row("GuildsItemViewGuild");
+        var info = Current<GuildInfoDialog>();
+        Engine.Do(() => info.OnDestroyButtonClick());
+        Engine.Do(() => Current<ConfirmDialog>().OnAcceptButtonClick());
+        Engine.Run(10);
+        Assert.False(GuildHelper.instance.IsGuildMember());
+        Assert.False(ParseServer.Objects.ContainsKey("guild-2"));
+    }
 }
