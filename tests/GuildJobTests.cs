@@ -160,4 +160,51 @@ public class GuildJobTests
         Assert.False(GuildHelper.instance.IsGuildMember());
         Assert.False(ParseServer.Objects.ContainsKey("guild-2"));
     }
+
+    // The owner's members: the list refreshed with all data, Bob promoted, demoted and kicked from the guild's info.
+    [Fact]
+    public void TheOwnerListsPromotesDemotesAndKicksAMember()
+    {
+        BootCity("Owner");
+        OpenMenu();
+        Row("GuildsItemGuildMembers");
+        var members = Current<GuildMembersDialog>();
+        Engine.Do(() => members.OnRefreshButtonClick());
+        Engine.Run(10);
+        Assert.Single(ParseServer.Calls, c => c.Name == "GetGuildMembersWithAllData" && (string)c.Parameters["objectId"] == "guild-1");
+        var items = members.memberGrid.GetComponentsInChildren<GuildMembersGridItem>();
+        Assert.Equal(new[] { "Sir Test", "Bob" }, items.Select(i => i.nameText.text));   // the owner first
+        Engine.Do(() => members.OnBackButtonClick());
+        Engine.Run(5);
+
+        Row("GuildsItemViewGuild");
+        var info = Current<GuildInfoDialog>();
+        GuildInfoGridItem Bob() => info.memberGrid.GetComponentsInChildren<GuildInfoGridItem>().Single(i => i.guildMember.username == "Bob");
+        Engine.Do(() => Bob().OnPromoteButtonClick());
+        Engine.Run(10);
+        Assert.Equal(("Officer", GuildMemberRole.Officer), (Members("guild-1").Single(m => (string)m["objectId"] == "bob")["guildRole"], Bob().guildMember.guildRole));
+        Engine.Do(() => Bob().OnDemoteButtonClick());
+        Engine.Run(10);
+        Assert.Equal("Member", Members("guild-1").Single(m => (string)m["objectId"] == "bob")["guildRole"]);
+        Engine.Do(() => Bob().OnKickButtonClick());
+        Engine.Do(() => Current<ConfirmDialog>().OnAcceptButtonClick());
+        Engine.Run(10);
+        Assert.DoesNotContain(Members("guild-1"), m => (string)m["objectId"] == "bob");
+        Assert.Single(GuildHelper.instance.GetGuild().guildMembers);
+    }
+
+    // A member's practice battle against another member's city (the members list's test-defenses button).
+    [Fact]
+    public void APracticeBattleAgainstAMembersCity()
+    {
+        BootCity("Member");
+        OpenMenu();
+        Row("GuildsItemGuildMembers");
+        var bob = Current<GuildMembersDialog>().memberGrid.GetComponentsInChildren<GuildMembersGridItem>().Single(i => i.guildMember.username == "Bob");
+        Engine.Do(() => bob.OnTestDefensesButtonClick());
+        Engine.Do(() => Current<ConfirmDialog>().OnAcceptButtonClick());
+        RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance?.CurrentManifest != null, 3000);
+        Assert.Equal("bob", Assert.Single(ParseServer.Calls, c => c.Name == "StartMockBattle").Parameters["defenderId"]);
+        Assert.Contains(BattleManager.instance.CurrentManifest.defenderItems.ToList(), i => i.name == "keep_lv1");
+    }
 }

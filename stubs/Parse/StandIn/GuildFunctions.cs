@@ -52,6 +52,7 @@ namespace Parse.StandIn
             ParseServer.On("PromoteGuildMember", p => Role(p, "Officer"));
             ParseServer.On("DemoteGuildMember", p => Role(p, "Member"));
             ParseServer.On("KickGuildMember", p => { Leave(Mine(), (string)p["objectId"]); return Answer(); });
+            ParseServer.On("StartMockBattle", p => Answer(("defenderItems", GameFunctions.StateOf((string)p["defenderId"])["items"])));
             ParseServer.On("SendGuildInvite", p =>
             {
                 var guild = Mine();
