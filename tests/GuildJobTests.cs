@@ -207,4 +207,61 @@ public class GuildJobTests
         Assert.Equal("bob", Assert.Single(ParseServer.Calls, c => c.Name == "StartMockBattle").Parameters["defenderId"]);
         Assert.Contains(BattleManager.instance.CurrentManifest.defenderItems.ToList(), i => i.name == "keep_lv1");
     }
+
+    // The owner finds a user by name and invites them: the invite waits in that user's state.
+    [Fact]
+    public void TheOwnerInvitesAUserFoundByName()
+    {
+        BootCity("Owner");
+        var carol = ParseServer.AddUser("carol", "pw", new Dictionary<string, object> { ["networkUsername"] = "Carol" });
+        OpenMenu();
+        Row("GuildsItemInviteUser");
+        var search = Current<UserSearchDialog>();
+        Engine.Do(() => { search.nameInputField.text = "car"; search.OnNameInputFieldValueChange(); search.OnAcceptButtonClick(); });
+        Engine.Run(10);
+        Engine.Do(() => search.gridLayout.GetComponentsInChildren<UserInfoGridItem>().Single().OnClick());
+        Engine.Run(5);
+        var info = Current<UserInfoDialog>();
+        Assert.Equal("Carol", info.nameText.text);
+        Engine.Do(() => info.OnInviteButtonClick());
+        Engine.Run(10);
+        var invite = (Dictionary<string, object>)Assert.Single((List<object>)GameFunctions.StateOf(carol.ObjectId)["guildInvites"]);
+        Assert.Equal("Lions", ((Dictionary<string, object>)invite["guild"])["name"]);
+    }
+
+    // A user with two invites declines one and accepts the other, then leaves that guild.
+    [Fact]
+    public void DeclineAnInviteAcceptAnotherThenLeave()
+    {
+        BootCity(null, state =>
+        {
+            ParseServer.Objects["guild-9"] = new Dictionary<string, object> { ["name"] = "Bears", ["members"] = new List<object>(), ["chats"] = new List<object>(), ["chestRewards"] = new List<object>() };
+            foreach (var (id, guild, name) in new[] { ("i1", "guild-9", "Bears"), ("i2", "guild-1", "Lions") })
+                ((List<object>)state["guildInvites"]).Add(new Dictionary<string, object>
+                {
+                    ["objectId"] = id, ["timestamp"] = 1L, ["guild"] = new Dictionary<string, object> { ["objectId"] = guild, ["name"] = name },
+                    ["sender"] = new Dictionary<string, object> { ["objectId"] = "bob", ["networkUsername"] = "Bob" },
+                });
+        });
+        OpenMenu();
+        Row("GuildsItemViewInvitations");
+        var invites = Current<GuildInvitesDialog>();
+        GuildInviteGridItem Invite(string guild) => invites.itemsGrid.GetComponentsInChildren<GuildInviteGridItem>().Single(i => i.guildInviteModel.guildName == guild);
+        Engine.Do(() => Invite("Bears").OnDeclineButtonClick());
+        Engine.Run(10);
+        Engine.Do(() => Invite("Lions").OnAcceptButtonClick());
+        Engine.Run(10);
+        Assert.Equal(("Lions", GuildMemberRole.Member), (GuildHelper.instance.GetGuild().name, GuildHelper.instance.GetGuildRole()));
+        Assert.Empty((List<object>)GameFunctions.StateOf(m_me)["guildInvites"]);
+        Assert.Contains(Members("guild-1"), m => (string)m["objectId"] == m_me);
+
+        Engine.Do(() => invites.OnBackButtonClick());
+        Engine.Run(5);
+        Row("GuildsItemViewGuild");
+        Engine.Do(() => Current<GuildInfoDialog>().OnLeaveButtonClick());
+        Engine.Do(() => Current<ConfirmDialog>().OnAcceptButtonClick());
+        Engine.Run(10);
+        Assert.False(GuildHelper.instance.IsGuildMember());
+        Assert.DoesNotContain(Members("guild-1"), m => (string)m["objectId"] == m_me);
+    }
 }

@@ -53,6 +53,9 @@ namespace Parse.StandIn
             ParseServer.On("DemoteGuildMember", p => Role(p, "Member"));
             ParseServer.On("KickGuildMember", p => { Leave(Mine(), (string)p["objectId"]); return Answer(); });
             ParseServer.On("StartMockBattle", p => Answer(("defenderItems", GameFunctions.StateOf((string)p["defenderId"])["items"])));
+            ParseServer.On("SearchByUsername", p => Answer(("users", ParseServer.Users.Values
+                .Where(u => (u.Fields.GetValueOrDefault("networkUsername") as string ?? "").IndexOf((string)p["username"], StringComparison.OrdinalIgnoreCase) >= 0)
+                .Select(u => (object)new Dictionary<string, object> { ["objectId"] = u.ObjectId, ["username"] = u.Fields["networkUsername"], ["level"] = 1 }).ToList())));
             ParseServer.On("SendGuildInvite", p =>
             {
                 var guild = Mine();
