@@ -264,4 +264,31 @@ public class GuildJobTests
         Assert.False(GuildHelper.instance.IsGuildMember());
         Assert.DoesNotContain(Members("guild-1"), m => (string)m["objectId"] == m_me);
     }
+
+    static Dictionary<string, object> Chat(string id, string message, long timestamp) => new Dictionary<string, object>
+    {
+        ["objectId"] = id, ["timestamp"] = timestamp, ["message"] = message, ["type"] = "None",
+        ["sender"] = new Dictionary<string, object> { ["objectId"] = "bob", ["networkUsername"] = "Bob" },
+    };
+
+    // The chat shows the guild's chats, sends the user's message, and the dialog's polling brings a newer one.
+    [Fact]
+    public void ChatWithTheGuild()
+    {
+        BootCity("Member", state => ((List<object>)Guild("guild-1")["chats"]).Add(Chat("c1", "Hello", ParseServer.ServerTime - 60)));
+        OpenMenu();
+        Row("GuildsItemGuildChat");
+        var chat = Current<GuildChatDialog>();
+        string[] Shown() => chat.chatMessageLayout.GetComponentsInChildren<GuildChatGridItem>().Select(i => i.messageText.text).ToArray();
+        Assert.Equal(new[] { "Hello" }, Shown());
+        Engine.Do(() => { chat.chatInputField.text = "Hi Bob"; chat.OnChatInputFieldValueChange(); chat.OnAcceptButtonClick(); });
+        Engine.Run(10);
+        var sent = Assert.Single(ParseServer.Calls, c => c.Name == "SendGuildChat").Parameters;
+        Assert.Equal(("None", "Hi Bob"), (sent["chatType"], sent["message"]));
+        Assert.False(chat.chatMessageLayout.GetComponentsInChildren<GuildChatGridItem>().Last().pending);
+
+        ((List<object>)Guild("guild-1")["chats"]).Add(Chat("c3", "Welcome", ParseServer.ServerTime + 1));
+        RunUntil(() => Shown().Contains("Welcome"), 2000);
+        Assert.Equal(new[] { "Hello", "Hi Bob", "Welcome" }, Shown());
+    }
 }

@@ -76,12 +76,13 @@ namespace Parse.StandIn
             ParseServer.On("DeclineGuildInvite", p => { TakeInvite(p); return Answer(); });
             ParseServer.On("SendGuildChat", p =>
             {
-                ((List<object>)Mine()["chats"]).Add(new Dictionary<string, object>
+                var chat = new Dictionary<string, object>
                 {
                     ["objectId"] = "chat-" + ParseServer.Calls.Count, ["timestamp"] = ParseServer.ServerTime, ["message"] = p["message"], ["type"] = p["chatType"],
                     ["sender"] = new Dictionary<string, object> { ["objectId"] = Me(), ["networkUsername"] = Username(Me()) },
-                });
-                return Answer();
+                };
+                ((List<object>)Mine()["chats"]).Add(chat);
+                return Answer(("guildChat", Parse(chat)));
             });
             ParseServer.On("PollGuildChats", p => Answer(("guildChats", Chats(Mine(), Convert.ToInt64(p["lastPollTime"])))));
             ParseServer.On("PollGuildChestRewards", p => Answer(("guildChestRewards", ChestRewards(Mine()))));
