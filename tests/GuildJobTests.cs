@@ -291,4 +291,24 @@ public class GuildJobTests
         RunUntil(() => Shown().Contains("Welcome"), 2000);
         Assert.Equal(new[] { "Hello", "Hi Bob", "Welcome" }, Shown());
     }
+
+    // The chat's chest panel: the first claim unlocks the guild chest and its rewards are the user's; the guild manager
+    // polls the chest rewards while the user is in a guild.
+    [Fact]
+    public void UnlockTheGuildChestFromTheChat()
+    {
+        BootCity("Member", state => Guild("guild-1")["chestReward"] = new Dictionary<string, object> { ["resources"] = new Dictionary<string, object> { ["Gold"] = 10L } });
+        OpenMenu();
+        Row("GuildsItemGuildChat");
+        var panel = Current<GuildChatDialog>().chestRewardPanel;
+        Assert.True(panel.claimButton.interactable);
+        Engine.Do(() => panel.OnClaimButtonClick());
+        Engine.Run(10);
+        Assert.Equal(510, ResourceHelper.instance.GetAmount("Gold"));
+        Assert.True(GuildManager.instance.lastUserChestRewardUnlock.unlock);
+        Engine.Do(() => Current<RewardDialog>().OnAcceptButtonClick());
+        Engine.Run(5);
+        Assert.False(panel.claimButton.interactable);
+        RunUntil(() => ParseServer.Calls.Any(c => c.Name == "PollGuildChestRewards"), 6000);
+    }
 }

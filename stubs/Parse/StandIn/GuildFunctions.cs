@@ -86,6 +86,20 @@ namespace Parse.StandIn
             });
             ParseServer.On("PollGuildChats", p => Answer(("guildChats", Chats(Mine(), Convert.ToInt64(p["lastPollTime"])))));
             ParseServer.On("PollGuildChestRewards", p => Answer(("guildChestRewards", ChestRewards(Mine()))));
+            // A claim unlocks the chest when no one has yet (the guild's "chestReward" are the rewards it holds).
+            ParseServer.On("ClaimGuildChestReward", p =>
+            {
+                var guild = Mine();
+                var rows = (List<object>)guild["chestRewards"];
+                bool unlock = !rows.Cast<Dictionary<string, object>>().Any(r => true.Equals(r["unlock"]));
+                var claim = new Dictionary<string, object>
+                {
+                    ["objectId"] = "chest-" + ParseServer.Calls.Count, ["timestamp"] = ParseServer.ServerTime, ["unlock"] = unlock, ["rewards"] = guild["chestReward"],
+                    ["user"] = new Dictionary<string, object> { ["objectId"] = Me(), ["networkUsername"] = Username(Me()) },
+                };
+                rows.Add(claim);
+                return Answer(("guildChestRewards", ChestRewards(guild)), ("guildChestUnlock", unlock ? Parse(claim) : null));
+            });
         }
 
         /// <summary>GetGuildData's answer (GameFunctions answers it): the guild's members and chats, the user's invites.</summary>
