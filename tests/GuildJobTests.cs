@@ -311,4 +311,27 @@ public class GuildJobTests
         Assert.False(panel.claimButton.interactable);
         RunUntil(() => ParseServer.Calls.Any(c => c.Name == "PollGuildChestRewards"), 6000);
     }
+
+    // A member invests gold in the guild's XP research.
+    [Fact]
+    public void InvestInGuildResearch()
+    {
+        BootCity("Member");
+        OpenMenu();
+        Row("GuildsItemGuildResearch");
+        var item = Current<GuildResearchMenuDialog>().itemLayout.GetComponentsInChildren<GuildResearchMenuItem>().Single();
+        Engine.Do(() => item.OnClick());
+        Engine.Run(5);
+        var info = Current<GuildResearchInfoDialog>();
+        var buttons = info.investButtonLayout.GetComponentsInChildren<SingleResourceButton>();
+        Assert.Equal(new[] { 10, 50 }, buttons.Select(b => b.resourceAmount));
+        Engine.Do(() => buttons[0].OnClick());
+        Engine.Run(10);
+
+        var sent = Assert.Single(ParseServer.Calls, c => c.Name == "InvestGuildResearch").Parameters;
+        Assert.Equal(("UserXP", 10L, 0L), (sent["bonusType"], sent["amount"], sent["level"]));
+        Assert.Equal(490, ResourceHelper.instance.GetAmount("Gold"));
+        Assert.Equal(10, GuildHelper.instance.GetGuild().researchUserXPInvestment);
+        Assert.Equal(10L, Guild("guild-1")["researchUserXPInvestment"]);
+    }
 }

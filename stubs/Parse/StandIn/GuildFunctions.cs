@@ -86,6 +86,13 @@ namespace Parse.StandIn
             });
             ParseServer.On("PollGuildChats", p => Answer(("guildChats", Chats(Mine(), Convert.ToInt64(p["lastPollTime"])))));
             ParseServer.On("PollGuildChestRewards", p => Answer(("guildChestRewards", ChestRewards(Mine()))));
+            ParseServer.On("InvestGuildResearch", p =>
+            {
+                var guild = Mine();
+                string field = "research" + p["bonusType"] + "Investment";
+                guild[field] = Convert.ToInt64(guild.GetValueOrDefault(field, 0L)) + Convert.ToInt64(p["amount"]);
+                return Answer(("loots", new List<object>()));
+            });
             // A claim unlocks the chest when no one has yet (the guild's "chestReward" are the rewards it holds).
             ParseServer.On("ClaimGuildChestReward", p =>
             {
