@@ -53,7 +53,6 @@ public class GuildJobTests
             if (DialogManager.instance.currentDialog is AttackDialog attack) Engine.Do(() => attack.OnCloseButtonClick());
             Engine.Step();
         }
-        Assert.True(UnityEngine.Object.FindObjectOfType<UserCitySceneController>().cityLoaded);
     }
 
     static Dictionary<string, object> Member(string id, string name, string role)
@@ -74,6 +73,7 @@ public class GuildJobTests
     // The guild hall's context button: the guild menu.
     static GuildMenuDialog OpenMenu()
     {
+        Assert.True(UnityEngine.Object.FindObjectOfType<UserCitySceneController>().cityLoaded);
         var hall = GridSystemManager.instance.items.First(go => go.name == "guild_hall_lv1");
         Engine.Do(() => hall.GetComponent<SelectableObjectBehaviour>().OnSimpleTap());
         Engine.Step();
@@ -83,10 +83,10 @@ public class GuildJobTests
         return Current<GuildMenuDialog>();
     }
 
-    // Clicks the menu's row of this name.
+    // Clicks the (guild or other) menu's row of this name.
     static void Row(string name)
     {
-        var row = Current<GuildMenuDialog>().GetComponentsInChildren<GenericListItem>().Single(i => i.name == name);
+        var row = Assert.IsAssignableFrom<GenericListDialog>(DialogManager.instance.currentDialog).GetComponentsInChildren<GenericListItem>().Single(i => i.name == name);
         Engine.Do(() => row.GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
         Engine.Run(5);
     }
@@ -333,5 +333,29 @@ public class GuildJobTests
         Assert.Equal(490, ResourceHelper.instance.GetAmount("Gold"));
         Assert.Equal(10, GuildHelper.instance.GetGuild().researchUserXPInvestment);
         Assert.Equal(10L, Guild("guild-1")["researchUserXPInvestment"]);
+    }
+
+    // The tournament menu's guild leaderboard: the guilds by their points, the user's guild marked.
+    [Fact]
+    public void TheGuildTournamentLeaderboard()
+    {
+        long start = ParseServer.ServerTime;
+        BootCity("Member", state =>
+        {
+            ((Dictionary<string, object>)state["metadata"])["level"] = 5;   // tournaments open at level 5
+            state["userTournament"] = new Dictionary<string, object> { ["timestamp"] = start, ["points"] = 40, ["expires"] = start + 3600 };
+            Guild("guild-1")["tournamentPoints"] = 70L;
+            ParseServer.Objects["guild-2"] = new Dictionary<string, object> { ["name"] = "Bears", ["members"] = new List<object>(), ["tournamentPoints"] = 90L };
+        });
+        RunUntil(() => DialogManager.instance.currentDialog is GenericWelcomeDialog);
+        Engine.Do(() => DialogManager.instance.currentDialog.OnAcceptButtonClick());
+        RunUntil(() => DialogManager.instance.currentDialog is UserTournamentMenuDialog menu && menu.listLayout.transform.childCount > 0);
+        Row("UserTournamentMenuItemGuildLeaderboard");
+        var board = Current<GuildTournamentLeaderboardDialog>();
+        RunUntil(() => board.itemLayout.transform.childCount > 0);
+        Assert.Equal(start, Assert.Single(ParseServer.Calls, c => c.Name == "GetGuildTournamentLeaderboard").Parameters["timestamp"]);
+        Assert.Equal(new[] { ("1", "Bears", "90"), ("2", "Lions", "70"), ("2", "Lions", "70") }, board.itemLayout.GetComponentsInChildren<LeaderboardGridItem>()
+            .Select(r => (r.rankText.text, r.nameText.text, r.pointsText.text)));
+        Assert.Equal(2, UserTournamentManager.instance.guildRank);
     }
 }

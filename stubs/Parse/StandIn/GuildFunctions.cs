@@ -86,6 +86,15 @@ namespace Parse.StandIn
             });
             ParseServer.On("PollGuildChats", p => Answer(("guildChats", Chats(Mine(), Convert.ToInt64(p["lastPollTime"])))));
             ParseServer.On("PollGuildChestRewards", p => Answer(("guildChestRewards", ChestRewards(Mine()))));
+            // The running tournament's board: the guilds by the points they hold ("tournamentPoints"), and the user's guild.
+            ParseServer.On("GetGuildTournamentLeaderboard", p =>
+            {
+                var board = Guilds().Where(g => g.ContainsKey("tournamentPoints")).OrderByDescending(g => Convert.ToInt64(g["tournamentPoints"]))
+                    .Select(g => new ParseObject("GuildTournament") { ["guild"] = Row(g), ["timestamp"] = p["timestamp"], ["points"] = g["tournamentPoints"] }).ToList();
+                string mine = (Metadata().GetValueOrDefault("guild") as ParseObject)?.ObjectId;
+                int rank = board.FindIndex(t => ((ParseObject)t["guild"]).ObjectId == mine) + 1;
+                return Answer(("guildTournaments", board.Cast<object>().ToList()), ("memberTournament", rank > 0 ? board[rank - 1] : null), ("memberTournamentRank", rank));
+            });
             ParseServer.On("InvestGuildResearch", p =>
             {
                 var guild = Mine();
