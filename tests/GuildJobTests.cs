@@ -358,4 +358,28 @@ public class GuildJobTests
             .Select(r => (r.rankText.text, r.nameText.text, r.pointsText.text)));
         Assert.Equal(2, UserTournamentManager.instance.guildRank);
     }
+
+    // An officer kicks off the guild's boss level from the boss menu, then fights it: the battle starts in the assault
+    // scene.
+    [Fact]
+    public void KickOffAndFightTheGuildBoss()
+    {
+        BootCity("Officer", state => Guild("guild-1")["bossBattles"] = new List<object> { new Dictionary<string, object> { ["objectId"] = "battle-1", ["name"] = "boss_tr1_lv1" } });
+        OpenMenu();
+        Row("GuildsItemGuildBoss");
+        var menu = Current<GuildBossMenuDialog>();
+        RunUntil(() => menu.itemLayout.GetComponentsInChildren<GuildBossMenuItem>().Length == 1);
+        Engine.Do(() => menu.itemLayout.GetComponentsInChildren<GuildBossMenuItem>().Single().OnClick());
+        Engine.Run(5);
+        var select = Current<GuildBossBattleSelectDialog>();
+        Engine.Do(() => select.OnAcceptButtonClick());
+        Engine.Run(10);
+        var level = GuildBossHelper.instance.GetLevelEntry("boss_tr1_lv1");
+        Assert.Equal(("battle-1", GuildBossLevelState.Active), (level.battleId, level.GetState()));
+        Assert.Single(ParseServer.Calls, c => c.Name == "KickoffGuildBossBattle");
+
+        Engine.Do(() => select.OnAcceptButtonClick());
+        RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance?.CurrentManifest?.isGuildBossBattle == true, 3000);
+        Assert.Single(ParseServer.Calls, c => c.Name == "StartGuildBossBattle");
+    }
 }

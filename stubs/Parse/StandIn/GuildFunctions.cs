@@ -86,6 +86,19 @@ namespace Parse.StandIn
             });
             ParseServer.On("PollGuildChats", p => Answer(("guildChats", Chats(Mine(), Convert.ToInt64(p["lastPollTime"])))));
             ParseServer.On("PollGuildChestRewards", p => Answer(("guildChestRewards", ChestRewards(Mine()))));
+            // The guild's boss battles ("bossBattles": the levels it may fight, as rows). The battle calls come encrypted
+            // (their parameters unread here): a kickoff starts the first level not yet started, a start answers it.
+            ParseServer.On("PollGuildBossBattles", p => Answer(("guildBossBattles", Battles(Mine())), ("guildBossLoot", new List<object>()),
+                ("completedGuildBossLevels", Mine().GetValueOrDefault("completedGuildBossLevels") ?? new List<object>())));
+            ParseServer.On("KickoffGuildBossBattle", p =>
+            {
+                var battle = ((List<object>)Mine()["bossBattles"]).Cast<Dictionary<string, object>>().First(b => !b.ContainsKey("kickoff"));
+                battle["kickoff"] = ParseServer.Now;
+                battle["progress"] = 0.0;
+                return Answer(("guildBossBattle", Parse(battle)));
+            });
+            ParseServer.On("StartGuildBossBattle", p => Answer(("guildBossBattle",
+                Parse(((List<object>)Mine()["bossBattles"]).Cast<Dictionary<string, object>>().First(b => b.ContainsKey("kickoff"))))));
             // The running tournament's board: the guilds by the points they hold ("tournamentPoints"), and the user's guild.
             ParseServer.On("GetGuildTournamentLeaderboard", p =>
             {
@@ -126,6 +139,7 @@ namespace Parse.StandIn
             answer["guildMembers"] = guild == null ? new List<object>() : Members(guild);
             answer["guildChats"] = guild == null ? new List<object>() : Chats(guild);
             if (guild != null) answer["guildChestRewards"] = ChestRewards(guild);
+            if (guild != null) answer["guildBossBattles"] = Battles(guild);
             return answer;
         }
 
@@ -162,6 +176,9 @@ namespace Parse.StandIn
 
         static List<object> ChestRewards(Dictionary<string, object> guild)
             => ((List<object>)guild["chestRewards"]).Cast<Dictionary<string, object>>().Select(c => (object)Parse(c)).ToList();
+
+        static List<object> Battles(Dictionary<string, object> guild)
+            => ((List<object>)guild.GetValueOrDefault("bossBattles", new List<object>())).Cast<Dictionary<string, object>>().Select(b => (object)Parse(b)).ToList();
 
         static ParseObject Parse(Dictionary<string, object> fields)
         {
