@@ -382,4 +382,28 @@ public class GuildJobTests
         RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance?.CurrentManifest?.isGuildBossBattle == true, 3000);
         Assert.Single(ParseServer.Calls, c => c.Name == "StartGuildBossBattle");
     }
+
+    // A member claims the loot of a boss battle the guild won (the boss menu's loot button): the level's first rewards.
+    [Fact]
+    public void ClaimTheLootOfAWonBossBattle()
+    {
+        BootCity("Member", state => Guild("guild-1")["bossBattles"] = new List<object> { new Dictionary<string, object>
+        {
+            ["objectId"] = "battle-0", ["name"] = "boss_tr1_lv1", ["kickoff"] = ParseServer.Now.AddHours(-2), ["completed"] = ParseServer.Now.AddHours(-1),
+            ["victory"] = true, ["progress"] = 100.0, ["memberProgress"] = new List<object> { new List<object> { m_me, 40.0 } }, ["memberClaims"] = new List<object>(),
+        } });
+        OpenMenu();
+        Row("GuildsItemGuildBoss");
+        var menu = Current<GuildBossMenuDialog>();
+        RunUntil(() => menu.lootButton.interactable);
+        Engine.Do(() => menu.OnLootButtonClick());
+        Engine.Run(5);
+        var loot = Current<GuildBossLootDialog>();
+        Engine.Do(() => loot.itemLayout.GetComponentsInChildren<GuildBossLootItem>().Single().OnClick());
+        Engine.Run(10);
+        Assert.Equal("battle-0", Assert.Single(ParseServer.Calls, c => c.Name == "ClaimGuildBossLoot").Parameters["battleId"]);
+        Assert.Equal(600, ResourceHelper.instance.GetAmount("Gold"));
+        Assert.Contains("boss_tr1_lv1", UserHelper.instance.GetMetadata().claimedGuildBossLevels);
+        Assert.False(GuildBossHelper.instance.HasUnclaimedLoot());
+    }
 }

@@ -88,7 +88,7 @@ namespace Parse.StandIn
             ParseServer.On("PollGuildChestRewards", p => Answer(("guildChestRewards", ChestRewards(Mine()))));
             // The guild's boss battles ("bossBattles": the levels it may fight, as rows). The battle calls come encrypted
             // (their parameters unread here): a kickoff starts the first level not yet started, a start answers it.
-            ParseServer.On("PollGuildBossBattles", p => Answer(("guildBossBattles", Battles(Mine())), ("guildBossLoot", new List<object>()),
+            ParseServer.On("PollGuildBossBattles", p => Answer(("guildBossBattles", Battles(Mine())), ("guildBossLoot", Loot(Mine())),
                 ("completedGuildBossLevels", Mine().GetValueOrDefault("completedGuildBossLevels") ?? new List<object>())));
             ParseServer.On("KickoffGuildBossBattle", p =>
             {
@@ -96,6 +96,12 @@ namespace Parse.StandIn
                 battle["kickoff"] = ParseServer.Now;
                 battle["progress"] = 0.0;
                 return Answer(("guildBossBattle", Parse(battle)));
+            });
+            ParseServer.On("ClaimGuildBossLoot", p =>
+            {
+                var battle = ((List<object>)Mine()["bossBattles"]).Cast<Dictionary<string, object>>().First(b => (string)b["objectId"] == (string)p["battleId"]);
+                ((List<object>)battle["memberClaims"]).Add(Me());
+                return Answer(("guildBossLoot", Parse(battle)), ("items", new List<object>()), ("loot", new List<object>()));
             });
             ParseServer.On("StartGuildBossBattle", p => Answer(("guildBossBattle",
                 Parse(((List<object>)Mine()["bossBattles"]).Cast<Dictionary<string, object>>().First(b => b.ContainsKey("kickoff"))))));
@@ -139,7 +145,7 @@ namespace Parse.StandIn
             answer["guildMembers"] = guild == null ? new List<object>() : Members(guild);
             answer["guildChats"] = guild == null ? new List<object>() : Chats(guild);
             if (guild != null) answer["guildChestRewards"] = ChestRewards(guild);
-            if (guild != null) answer["guildBossBattles"] = Battles(guild);
+            if (guild != null) { answer["guildBossBattles"] = Battles(guild); answer["guildBossLoot"] = Loot(guild); }
             return answer;
         }
 
@@ -179,6 +185,11 @@ namespace Parse.StandIn
 
         static List<object> Battles(Dictionary<string, object> guild)
             => ((List<object>)guild.GetValueOrDefault("bossBattles", new List<object>())).Cast<Dictionary<string, object>>().Select(b => (object)Parse(b)).ToList();
+
+        // The battles won (whose loot the members may claim).
+        static List<object> Loot(Dictionary<string, object> guild)
+            => ((List<object>)guild.GetValueOrDefault("bossBattles", new List<object>())).Cast<Dictionary<string, object>>()
+                .Where(b => true.Equals(b.GetValueOrDefault("victory"))).Select(b => (object)Parse(b)).ToList();
 
         static ParseObject Parse(Dictionary<string, object> fields)
         {
