@@ -383,9 +383,10 @@ public class GuildJobTests
         Assert.Single(ParseServer.Calls, c => c.Name == "StartGuildBossBattle");
     }
 
-    // A member claims the loot of a boss battle the guild won (the boss menu's loot button): the level's first rewards.
+    // A member sees a won boss level's progress by member and claims its loot (the boss menu's loot button): the level's
+    // first rewards.
     [Fact]
-    public void ClaimTheLootOfAWonBossBattle()
+    public void AWonBossLevelsProgressAndItsLootClaimed()
     {
         BootCity("Member", state => Guild("guild-1")["bossBattles"] = new List<object> { new Dictionary<string, object>
         {
@@ -396,6 +397,14 @@ public class GuildJobTests
         Row("GuildsItemGuildBoss");
         var menu = Current<GuildBossMenuDialog>();
         RunUntil(() => menu.lootButton.interactable);
+        Engine.Do(() => menu.itemLayout.GetComponentsInChildren<GuildBossMenuItem>().Single().OnClick());   // the level's progress by member
+        Engine.Do(() => Current<GuildBossBattleSelectDialog>().OnProgressInfoButtonClick());
+        Engine.Run(5);
+        var progress = Current<GuildBossProgressDialog>();
+        Assert.Equal("Sir Test", progress.itemLayout.GetComponentsInChildren<GuildBossProgressGridItem>().Single().usernameText.text);
+        Engine.Do(() => progress.OnBackButtonClick());
+        Engine.Do(() => Current<GuildBossBattleSelectDialog>().OnBackButtonClick());
+        Engine.Run(5);
         Engine.Do(() => menu.OnLootButtonClick());
         Engine.Run(5);
         var loot = Current<GuildBossLootDialog>();
