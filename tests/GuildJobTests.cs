@@ -381,6 +381,7 @@ public class GuildJobTests
         Engine.Do(() => select.OnAcceptButtonClick());
         RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance?.CurrentManifest?.isGuildBossBattle == true, 3000);
         Assert.Single(ParseServer.Calls, c => c.Name == "StartGuildBossBattle");
+        RunUntil(() => BattleManager.instance.guildBoss.leader != null);   // the boss stands at the keep's boss position
     }
 
     // A member sees a won boss level's progress by member and claims its loot (the boss menu's loot button): the level's

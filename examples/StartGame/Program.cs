@@ -46,6 +46,7 @@ namespace StartGame
                 MainCamera("_camera").gameObject.AddComponent<SNCameraController>();
                 SceneObject("BattleManager").AddComponent<BattleManager>();
                 SceneObject("SwapHero").AddComponent<SwapHero>();
+                SceneObject("GuildBoss").AddComponent<GuildBoss>();
                 SceneObject("GameManager", "game_manager").AddComponent<AssaultSceneController>();
             });
             // The developers' preview scene (opened in the editor, loaded by no code): the unit and weapon preview

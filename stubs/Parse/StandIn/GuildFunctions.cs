@@ -103,6 +103,8 @@ namespace Parse.StandIn
                 ((List<object>)battle["memberClaims"]).Add(Me());
                 return Answer(("guildBossLoot", Parse(battle)), ("items", new List<object>()), ("loot", new List<object>()));
             });
+            ParseServer.On("OnGuildBossBattleComplete", p => Answer(("guildBossBattle",
+                Parse(((List<object>)Mine()["bossBattles"]).Cast<Dictionary<string, object>>().First(b => b.ContainsKey("kickoff"))))));
             ParseServer.On("StartGuildBossBattle", p => Answer(("guildBossBattle",
                 Parse(((List<object>)Mine()["bossBattles"]).Cast<Dictionary<string, object>>().First(b => b.ContainsKey("kickoff"))))));
             // The running tournament's board: the guilds by the points they hold ("tournamentPoints"), and the user's guild.
