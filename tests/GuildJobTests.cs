@@ -416,4 +416,22 @@ public class GuildJobTests
         Assert.Contains("boss_tr1_lv1", UserHelper.instance.GetMetadata().claimedGuildBossLevels);
         Assert.False(GuildBossHelper.instance.HasUnclaimedLoot());
     }
+
+    // A guild member's purchase gift in the user's activity feed: its HUD button opens the gift dialog, whose accept gives
+    // the gift's rewards and claims it.
+    [Fact]
+    public void ClaimAGuildPurchaseGift()
+    {
+        var feedItem = new ParseObject("ActivityFeedItem") { ObjectId = "feed-1", ["type"] = "Gift", ["timestamp"] = ParseServer.ServerTime - 60,
+            ["props"] = new Dictionary<string, object> { ["giftType"] = "GuildPurchase", ["sender"] = "Bob" } };
+        BootCity("Member", state => ((List<object>)state["activityFeedItems"]).Add(feedItem));
+        var button = HUDManager.instance.featureButtonsPanel.leftGrid.GetComponentsInChildren<GiftButton>().Single();
+        Engine.Do(() => button.OnClick());
+        Engine.Run(5);
+        Engine.Do(() => Current<GuildPurchaseGiftDialog>().OnAcceptButtonClick());
+        Engine.Run(10);
+        Assert.Equal(525, ResourceHelper.instance.GetAmount("Gold"));
+        Assert.Equal("feed-1", Assert.Single(ParseServer.Calls, c => c.Name == "ClaimActivityFeedGift").Parameters["feedItemId"]);
+        Assert.Equal(true, ((IDictionary<string, object>)feedItem["props"])["claimed"]);
+    }
 }

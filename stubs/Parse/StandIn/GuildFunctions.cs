@@ -86,6 +86,13 @@ namespace Parse.StandIn
             });
             ParseServer.On("PollGuildChats", p => Answer(("guildChats", Chats(Mine(), Convert.ToInt64(p["lastPollTime"])))));
             ParseServer.On("PollGuildChestRewards", p => Answer(("guildChestRewards", ChestRewards(Mine()))));
+            // A gift of the user's activity feed (a guild member's purchase) claimed: its props marked "claimed".
+            ParseServer.On("ClaimActivityFeedGift", p =>
+            {
+                var item = ((List<object>)GameFunctions.StateOf(Me())["activityFeedItems"]).OfType<ParseObject>().First(i => i.ObjectId == (string)p["feedItemId"]);
+                ((IDictionary<string, object>)item["props"])["claimed"] = true;
+                return Answer();
+            });
             // The guild's boss battles ("bossBattles": the levels it may fight, as rows). The battle calls come encrypted
             // (their parameters unread here): a kickoff starts the first level not yet started, a start answers it.
             ParseServer.On("PollGuildBossBattles", p => Answer(("guildBossBattles", Battles(Mine())), ("guildBossLoot", Loot(Mine())),
