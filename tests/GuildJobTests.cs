@@ -335,9 +335,9 @@ public class GuildJobTests
         Assert.Equal(10L, Guild("guild-1")["researchUserXPInvestment"]);
     }
 
-    // The tournament menu's guild leaderboard: the guilds by their points, the user's guild marked.
+    // The tournament menu's guild leaderboard (the guilds by their points, the user's guild marked) and guild rewards.
     [Fact]
-    public void TheGuildTournamentLeaderboard()
+    public void TheGuildTournamentLeaderboardAndRewards()
     {
         long start = ParseServer.ServerTime;
         BootCity("Member", state =>
@@ -357,6 +357,15 @@ public class GuildJobTests
         Assert.Equal(new[] { ("1", "Bears", "90"), ("2", "Lions", "70"), ("2", "Lions", "70") }, board.itemLayout.GetComponentsInChildren<LeaderboardGridItem>()
             .Select(r => (r.rankText.text, r.nameText.text, r.pointsText.text)));
         Assert.Equal(2, UserTournamentManager.instance.guildRank);
+
+        // The guild rewards: the guild tournament's tiers, rank 2 in the silver one.
+        Engine.Do(() => board.OnBackButtonClick());
+        Engine.Run(5);
+        Row("UserTournamentMenuItemGuildRewards");
+        var rewards = Current<GuildTournamentRewardsDialog>();
+        RunUntil(() => rewards.rewardsLayout.transform.childCount > 0);
+        var tiers = rewards.rewardsLayout.GetComponentsInChildren<UserTournamentRewardsGridItem>();
+        Assert.Equal(new[] { ("gold", false), ("silver", true) }, tiers.Select(t => (t.tierConfig.name, t.isCurrentTier)));
     }
 
     // An officer kicks off the guild's boss level from the boss menu, then fights it: the battle starts in the assault

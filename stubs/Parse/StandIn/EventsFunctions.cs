@@ -28,7 +28,7 @@ namespace Parse.StandIn
             {
                 var answer = Tournament();
                 answer["userRank"] = TournamentBoard().FindIndex(u => Equals(u["objectId"], ParseServer.CurrentUser.ObjectId)) + 1;
-                answer["guildRank"] = answer["guildPoints"] = 0;
+                (answer["guildRank"], answer["guildPoints"]) = GuildFunctions.GuildTournamentRank();
                 return Answer(answer);
             });
             ParseServer.On("GetUserTournamentLeaderboard", p =>

@@ -117,10 +117,8 @@ namespace Parse.StandIn
             // The running tournament's board: the guilds by the points they hold ("tournamentPoints"), and the user's guild.
             ParseServer.On("GetGuildTournamentLeaderboard", p =>
             {
-                var board = Guilds().Where(g => g.ContainsKey("tournamentPoints")).OrderByDescending(g => Convert.ToInt64(g["tournamentPoints"]))
-                    .Select(g => new ParseObject("GuildTournament") { ["guild"] = Row(g), ["timestamp"] = p["timestamp"], ["points"] = g["tournamentPoints"] }).ToList();
-                string mine = (Metadata().GetValueOrDefault("guild") as ParseObject)?.ObjectId;
-                int rank = board.FindIndex(t => ((ParseObject)t["guild"]).ObjectId == mine) + 1;
+                var board = TournamentBoard(p["timestamp"]);
+                int rank = TournamentRank(board);
                 return Answer(("guildTournaments", board.Cast<object>().ToList()), ("memberTournament", rank > 0 ? board[rank - 1] : null), ("memberTournamentRank", rank));
             });
             ParseServer.On("InvestGuildResearch", p =>
@@ -156,6 +154,21 @@ namespace Parse.StandIn
             if (guild != null) answer["guildChestRewards"] = ChestRewards(guild);
             if (guild != null) { answer["guildBossBattles"] = Battles(guild); answer["guildBossLoot"] = Loot(guild); }
             return answer;
+        }
+
+        static List<ParseObject> TournamentBoard(object timestamp)
+            => Guilds().Where(g => g.ContainsKey("tournamentPoints")).OrderByDescending(g => Convert.ToInt64(g["tournamentPoints"]))
+                .Select(g => new ParseObject("GuildTournament") { ["guild"] = Row(g), ["timestamp"] = timestamp, ["points"] = g["tournamentPoints"] }).ToList();
+
+        static int TournamentRank(List<ParseObject> board)
+            => board.FindIndex(t => ((ParseObject)t["guild"]).ObjectId == (Metadata().GetValueOrDefault("guild") as ParseObject)?.ObjectId) + 1;
+
+        /// <summary>The user's guild's rank and points in the running tournament (0, 0 if none), for GetUserTournamentRank.</summary>
+        internal static (int rank, object points) GuildTournamentRank()
+        {
+            var board = TournamentBoard(null);
+            int rank = TournamentRank(board);
+            return (rank, rank > 0 ? board[rank - 1]["points"] : 0);
         }
 
         static IEnumerable<Dictionary<string, object>> Guilds()
