@@ -443,4 +443,18 @@ public class GuildJobTests
         Assert.Equal("feed-1", Assert.Single(ParseServer.Calls, c => c.Name == "ClaimActivityFeedGift").Parameters["feedItemId"]);
         Assert.Equal(true, ((IDictionary<string, object>)feedItem["props"])["claimed"]);
     }
+
+    // A guild at the config's member limit (20) offers no join to a user outside it.
+    [Fact]
+    public void AFullGuildOffersNoJoin()
+    {
+        BootCity(null, state => ((List<object>)Guild("guild-1")["members"]).AddRange(Enumerable.Range(2, 19).Select(i => (object)Member("m" + i, "M" + i, "Member"))));
+        OpenMenu();
+        Row("GuildsItemFindGuild");
+        var search = Current<GuildSearchDialog>();
+        RunUntil(() => search.gridLayout.GetComponentsInChildren<GuildGridItem>().Length == 1);
+        Engine.Do(() => search.gridLayout.GetComponentsInChildren<GuildGridItem>().Single().OnClick());
+        Engine.Run(10);
+        Assert.False(Current<GuildInfoDialog>().joinButton.gameObject.activeSelf);
+    }
 }
