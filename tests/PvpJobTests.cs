@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using HutongGames.PlayMaker.Actions;
+using Jallatro;
+using Jallatro.Data.Models;
+using Jallatro.Helpers;
+using Parse.StandIn;
+using StartGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+// The PVP jobs (issue 9): a returning user of PVP level, booted to the city as the start boots, attacks, searches,
+// fights the arena and the army-versus-army battle and reads the activity feed; the opponent is another user of the
+// server stand-in.
+public class PvpJobTests : IDisposable
+{
+    static int CallsOf(string function) => ParseServer.Calls.Count(c => c.Name == function);
+    static IDictionary<string, object> LastCall(string function) => ParseServer.Calls.Last(c => c.Name == function).Parameters;
+    static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+
+    static void RunUntil(Func<bool> done, int maxFrames = 1000)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
+        Assert.True(done());
+    }
+
+    // A user of level 5 (PVP opens at 5) whose tutorial is done, a rival the server holds, and the boot to the city
+    // with the attack dialog that greets the user.
+    static ParseServer.User BootToCity()
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        var rival = ParseServer.AddUser("rival", "pw", new Dictionary<string, object> { ["networkUsername"] = "Lord Rival" });
+        var rivalMetadata = GameFunctions.MetadataOf(rival.ObjectId);
+        (rivalMetadata["level"], rivalMetadata["tier"], rivalMetadata["medals"]) = (7L, 2L, 25L);
+        var me = AndroidActivity.DeviceUser();
+        me.Fields["networkUsername"] = "Sir Test";
+        var metadata = GameFunctions.MetadataOf(me.ObjectId);
+        metadata["level"] = 5L;
+        metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }
+            .ToDictionary(f => f, f => (object)true);
+        metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
+        Assert.True(Host.RunUntilArrived(3000));
+        RunUntil(() => DialogManager.instance.currentDialog is AttackDialog);
+        return rival;
+    }
+
+    public void Dispose()
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        Messenger.Cleanup();
+    }
+
+    [Fact]
+    public void AttackingAPlayerTakesTheResourcesCollectedInTheBattle()
+    {
+        var rival = BootToCity();
+        var attack = (AttackDialog)DialogManager.instance.currentDialog;
+        RunUntil(() => attack.GetComponentInChildren<PVPPanel>() != null);
+        Engine.Do(() => attack.GetComponentInChildren<PVPPanel>().OnClick());
+        RunUntil(() => DialogManager.instance.currentDialog is BattleSelectDialog select && select.GetOpponentName() != null);
+        var dialog = (BattleSelectDialog)DialogManager.instance.currentDialog;
+        Assert.Equal("Lord Rival", dialog.nameText.text);
+        // The rival's tier and its rewards from the PVP config; the tiers' rewards dialog.
+        Assert.Equal("Tier 2", dialog.tierText.text);
+        Assert.Equal(new[] { "200", "150" }, dialog.rewardLayout.GetComponentsInChildren<IconAndLabelBehaviour>().Select(i => i.labelText).Take(2));
+        Engine.Do(() => dialog.OnTierRewardsButtonClick());
+        RunUntil(() => DialogManager.instance.currentDialog is PVPTierRewardsDialog);
+        Engine.Run(2);
+        var tiers = ((PVPTierRewardsDialog)DialogManager.instance.currentDialog).gridLayout.GetComponentsInChildren<PVPTierRewardsGridItem>();
+        Assert.Equal(new[] { "1", "2", "3" }, tiers.Select(t => t.tierText.text));
+        Engine.Do(() => DialogManager.instance.currentDialog.OnBackButtonClick());
+        RunUntil(() => DialogManager.instance.currentDialog == dialog);
+        Engine.Do(() => dialog.OnAcceptButtonClick());
+        RunUntil(() => Host.ActiveScene == "assault" && Find<SwapHero>()?.heroes != null, 2000);
+        var manifest = BattleManager.instance.CurrentManifest;
+        Assert.True(manifest.isPVPBattle);
+        Assert.Equal(rival.ObjectId, LastCall("StartBattle")["defenderId"]);
+        manifest.collectedResources["Gold"] = 120;
+        Engine.Do(() => new VictoryBadgeAction { victory = true }.OnEnter());
+        RunUntil(() => CallsOf("OnBattleComplete") == 1);
+        Engine.Run(20);
+        Assert.Equal(620, ResourceHelper.instance.GetAmount("Gold"));
+        Assert.Equal(620L, GameFunctions.MetadataOf(AndroidActivity.DeviceUser().ObjectId)["resources"] is Dictionary<string, object> r ? r["Gold"] : null);
+        // The stamp shows the user's PVP bar at its tier; tapping it opens the mission's result.
+        var stamp = Find<BattleResultsStampWidget>();
+        Assert.Equal("3", stamp.pvpBar.tierText.text);
+        Engine.Do(() => stamp.OnClick());
+        RunUntil(() => DialogManager.instance.currentDialog is MissionCompleteDialog);
+    }
+}
