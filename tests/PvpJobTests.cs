@@ -28,10 +28,9 @@ public class PvpJobTests : IDisposable
 
     // A user of level 5 (PVP opens at 5) whose tutorial is done, a rival the server holds, and the boot to the city
     // with the attack dialog that greets the user.
-    static ParseServer.User BootToCity()
+    static ParseServer.User BootToCity(bool keepServer = false)
     {
-        ParseServer.Reset();
-        GameFunctions.Register();
+        if (!keepServer) ParseServer.Reset();
         var rival = ParseServer.AddUser("rival", "pw", new Dictionary<string, object> { ["networkUsername"] = "Lord Rival" });
         var rivalMetadata = GameFunctions.MetadataOf(rival.ObjectId);
         (rivalMetadata["level"], rivalMetadata["tier"], rivalMetadata["medals"]) = (7L, 2L, 25L);
@@ -94,5 +93,59 @@ public class PvpJobTests : IDisposable
         Assert.Equal("3", stamp.pvpBar.tierText.text);
         Engine.Do(() => stamp.OnClick());
         RunUntil(() => DialogManager.instance.currentDialog is MissionCompleteDialog);
+    }
+
+    [Fact]
+    public void SearchingAPlayerByNameOpensTheirProfile()
+    {
+        BootToCity();
+        var search = DialogManager.instance.StackDialog<UserSearchDialog>();
+        Engine.Run(2);
+        // A name of blanks is no name: the search stays shut.
+        search.nameInputField.text = "   ";
+        search.OnNameInputFieldValueChange();
+        Assert.False(search.acceptButton.interactable);
+        search.nameInputField.text = "rival ";
+        search.OnNameInputFieldValueChange();
+        Assert.True(search.acceptButton.interactable);
+        Engine.Do(() => search.OnAcceptButtonClick());
+        RunUntil(() => search.gridLayout.GetComponentInChildren<UserInfoGridItem>() != null);
+        Assert.Equal("rival", LastCall("SearchByUsername")["username"]);
+        var found = search.gridLayout.GetComponentsInChildren<UserInfoGridItem>();
+        Assert.Equal(new[] { "Lord Rival" }, found.Select(f => f.nameText.text));
+        Engine.Do(() => found[0].OnClick());
+        RunUntil(() => DialogManager.instance.currentDialog is UserInfoDialog);
+        var profile = (UserInfoDialog)DialogManager.instance.currentDialog;
+        Assert.Equal(("Lord Rival", "7"), (profile.nameText.text, profile.levelText.text));
+    }
+
+    [Fact]
+    public void TheActivityFeedShowsTheDefencesAndCollectsTheirRewardsAndGifts()
+    {
+        ParseServer.Reset();
+        var me = AndroidActivity.DeviceUser();
+        var feed = (List<object>)GameFunctions.StateOf(me.ObjectId)["activityFeedItems"];
+        Dictionary<string, object> Entry(string id, string type, long age, Dictionary<string, object> props)
+            => new Dictionary<string, object> { ["objectId"] = id, ["type"] = type, ["timestamp"] = ParseServer.ServerTime - age, ["props"] = props };
+        feed.Add(Entry("won", "Battle", 60, new Dictionary<string, object> { ["attackerName"] = "Lord Rival", ["victory"] = true, ["rewardCollected"] = false }));
+        feed.Add(Entry("lost", "Battle", 120, new Dictionary<string, object> { ["attackerName"] = "Lady Doom", ["victory"] = false, ["defenderTier"] = 3 }));
+        feed.Add(Entry("gift", "Gift", 30, new Dictionary<string, object>()));
+        BootToCity(keepServer: true);
+        Engine.Do(() => DialogManager.instance.StackDialog<ActivityFeedDialog>());
+        RunUntil(() => DialogManager.instance.currentDialog is ActivityFeedDialog d && d.itemsLayout.GetComponentsInChildren<ActivityFeedGridItem>().Length == 2);
+        var dialog = (ActivityFeedDialog)DialogManager.instance.currentDialog;
+        var items = dialog.itemsLayout.GetComponentsInChildren<ActivityFeedGridItem>();
+        Assert.Equal(new[] { "You defended your city against Lord Rival!", "Lady Doom raided your city." }, items.Select(i => i.descriptionText.text));
+        Assert.Equal("+0", items[1].medalChangeTextfield.text);   // tier 3 is above the unprotected tier 2: no medal lost
+        Assert.Equal("Collect 1 rewards", dialog.collectRewardsContainer.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        Engine.Do(() => dialog.OnCollectRewardsClick());
+        RunUntil(() => CallsOf("ClaimActivityFeedRewards") == 1);
+        Assert.False(ActivityFeedManager.instance.DesiresRedDot());
+        Assert.Equal(true, ((Dictionary<string, object>)((Dictionary<string, object>)feed[0])["props"])["rewardCollected"]);
+        var gift = ActivityFeedManager.instance.items.Single(i => i.Type == ActivityFeedItemType.Gift);
+        Engine.Do(() => ActivityFeedManager.instance.ClaimActivityFeedGiftItem(gift));
+        RunUntil(() => CallsOf("ClaimActivityFeedGift") == 1);
+        Assert.Equal("gift", LastCall("ClaimActivityFeedGift")["feedItemId"]);
+        Assert.Equal(true, ((Dictionary<string, object>)((Dictionary<string, object>)feed[2])["props"])["claimed"]);
     }
 }

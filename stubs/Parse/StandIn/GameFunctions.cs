@@ -52,7 +52,7 @@ namespace Parse.StandIn
             ParseServer.On("GetAchievementData", p => Answer(Lists("userAchievements")));
             ParseServer.On("GetGachaBoxData", p => Answer(Lists("userGachaBoxes")));
             ParseServer.On("GetGuildData", p => Answer(Lists("guildMembers", "guildChats", "guildInvites")));
-            ParseServer.On("GetActivityFeedItems", p => Answer(State()["activityFeedItems"]));
+            ParseServer.On("GetActivityFeedItems", p => Answer(Lists("activityFeedItems")["activityFeedItems"]));
             // No tournament is running.
             ParseServer.On("GetUserTournamentData", p => Answer(new Dictionary<string, object>()));
             ParseServer.On("UpdateMetadataFlag", p => Save("flags", p["flagName"], p["flagValue"]));

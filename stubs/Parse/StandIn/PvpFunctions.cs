@@ -47,10 +47,6 @@ namespace Parse.StandIn
                 return Data(("users", ParseServer.Users.Values.Where(u => Name(u.ObjectId).IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0)
                     .Select(u => (object)Info(u.ObjectId)).ToList()));
             });
-            ParseServer.On("GetActivityFeedItems", p => new Dictionary<string, object>
-            {
-                ["data"] = Feed().Select(i => (object)Row("ActivityFeedItem", (string)i["objectId"], i)).ToList()
-            });
             // The rewards of the defences won are the server's to roll: none here; the items are marked collected.
             ParseServer.On("ClaimActivityFeedRewards", p =>
             {
