@@ -148,4 +148,47 @@ public class PvpJobTests : IDisposable
         Assert.Equal("gift", LastCall("ClaimActivityFeedGift")["feedItemId"]);
         Assert.Equal(true, ((Dictionary<string, object>)((Dictionary<string, object>)feed[2])["props"])["claimed"]);
     }
+
+    [Fact]
+    public void TheArenaSavesTheWavesAndStartsTheBattleAgainstTheRivalsDefence()
+    {
+        ParseServer.Reset();
+        var me = AndroidActivity.DeviceUser();
+        var items = (List<object>)GameFunctions.StateOf(me.ObjectId)["items"];
+        foreach (string id in new[] { "unit-2", "unit-3" })
+            items.Add(new Dictionary<string, object> { ["objectId"] = id, ["name"] = "Order_Knight", ["level"] = 1L, ["rank"] = 1L });
+        // The third attacking wave is empty.
+        GameFunctions.MetadataOf(me.ObjectId)["arenaAttackers"] = new List<object> { new List<object> { "unit-knight" }, new List<object> { "unit-2" }, new List<object>() };
+        var rival = BootToCity(keepServer: true);
+        GameFunctions.MetadataOf(rival.ObjectId)["arenaDefenders"] = new List<object> { new List<object> { "unit-knight" }, new List<object>(), new List<object>() };
+        ArenaBattleSelectDialog dialog = null;
+        Engine.Do(() => (dialog = DialogManager.instance.StackDialog<ArenaBattleSelectDialog>()).PopulatePVP());
+        RunUntil(() => dialog.currentOpponent != null);
+        Assert.Equal("Lord Rival", dialog.nameText.text);
+        Assert.Equal(new[] { "unit-knight" }, dialog.defenderWaves[0].Select(u => u.objectId));
+
+        // An empty wave: the attack is refused with an alert and nothing reaches the server.
+        Engine.Do(() => dialog.OnAttackClick());
+        RunUntil(() => DialogManager.instance.currentDialog is AlertDialog);
+        Engine.Do(() => DialogManager.instance.currentDialog.OnCloseButtonClick());
+        RunUntil(() => DialogManager.instance.currentDialog == dialog);
+        Assert.Equal((2, 0), (dialog.currentWaveIndex, CallsOf("StartArenaBattle")));   // closing the alert shows the empty wave
+
+        // The third wave edited: the idle unit joins it and the waves are saved.
+        Engine.Do(() => dialog.OnEditWaveClick());
+        RunUntil(() => DialogManager.instance.currentDialog is ArenaTeamSelectDialog t && t.itemsLayoutGroup.GetComponentsInChildren<ExperientialItemGridItem>().Length == 3);
+        var team = (ArenaTeamSelectDialog)DialogManager.instance.currentDialog;
+        Engine.Do(() => team.itemsLayoutGroup.GetComponentsInChildren<ExperientialItemGridItem>().Single(i => i.model.objectId == "unit-3").OnClick());
+        Engine.Do(() => team.OnBackButtonClick());
+        RunUntil(() => CallsOf("SaveArenaWaves") == 1);
+        Assert.Equal("Attacker", LastCall("SaveArenaWaves")["context"]);
+        Assert.Equal(new[] { "unit-3" }, ((List<object>)((List<object>)LastCall("SaveArenaWaves")["waves"])[2]).Cast<string>());
+
+        Engine.Do(() => dialog.OnAttackClick());
+        RunUntil(() => Host.ActiveScene == "assault" && Find<SwapHero>() != null, 2000);
+        Assert.Equal(rival.ObjectId, LastCall("StartArenaBattle")["defenderId"]);
+        var manifest = UserManager.instance.battleManifest;
+        Assert.True(manifest.isArenaBattle);
+        Assert.Equal(new[] { "unit-knight" }, manifest.defenderWaves[0].Select(u => u.objectId));
+    }
 }

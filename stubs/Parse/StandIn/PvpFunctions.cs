@@ -38,7 +38,7 @@ namespace Parse.StandIn
             });
             ParseServer.On("SaveArenaWaves", p =>
             {
-                GameFunctions.StateOf(Me())["arenaWaves" + p["context"]] = p["waves"];
+                GameFunctions.MetadataOf(Me())[WavesKey(Convert.ToString(p["context"]))] = p["waves"];
                 return Data();
             });
             ParseServer.On("SearchByUsername", p =>
@@ -106,8 +106,11 @@ namespace Parse.StandIn
             return answer;
         }
 
+        // A user's arena waves (lists of unit objectIds) as the metadata keeps them.
+        static string WavesKey(string context) => context == "Attacker" ? "arenaAttackers" : "arenaDefenders";
+
         static object Waves(string userId, string context)
-            => GameFunctions.StateOf(userId).TryGetValue("arenaWaves" + context, out object w) ? w : new List<object>();
+            => GameFunctions.MetadataOf(userId).TryGetValue(WavesKey(context), out object w) ? w : new List<object>();
 
         static object StartBattle(IDictionary<string, object> p, bool arena)
         {
