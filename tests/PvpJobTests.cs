@@ -5,6 +5,7 @@ using HutongGames.PlayMaker.Actions;
 using Jallatro;
 using Jallatro.Data.Models;
 using Jallatro.Helpers;
+using Jallatro.Utils;
 using Parse.StandIn;
 using StartGame;
 using UnityEngine;
@@ -190,5 +191,11 @@ public class PvpJobTests : IDisposable
         var manifest = UserManager.instance.battleManifest;
         Assert.True(manifest.isArenaBattle);
         Assert.Equal(new[] { "unit-knight" }, manifest.defenderWaves[0].Select(u => u.objectId));
+        // The arena's first wave: the user's first attacking wave against the rival's first defence.
+        RunUntil(() => Find<SwapHero>().heroes != null, 2000);
+        Assert.Equal(new[] { "unit-knight" }, Find<SwapHero>().heroes.Select(h => ItemUtil.GetItemModel(h, false).objectId));
+        Engine.Do(() => new VictoryBadgeAction { victory = true }.OnEnter());
+        RunUntil(() => CallsOf("OnBattleComplete") == 1);
+        Assert.Equal(true, LastCall("OnBattleComplete")["victory"]);
     }
 }
