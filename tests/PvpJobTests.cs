@@ -198,4 +198,23 @@ public class PvpJobTests : IDisposable
         RunUntil(() => CallsOf("OnBattleComplete") == 1);
         Assert.Equal(true, LastCall("OnBattleComplete")["victory"]);
     }
+
+    [Fact]
+    public void ArmyVersusArmyOffersTheRivalAndANewOpponentCostsTheTiersGold()
+    {
+        ParseServer.Reset();
+        var other = ParseServer.AddUser("other", "pw", new Dictionary<string, object> { ["networkUsername"] = "Dame Other" });
+        GameFunctions.MetadataOf(other.ObjectId)["tier"] = 1L;
+        BootToCity(keepServer: true);
+        ArmyVersusArmyBattleSelectDialog dialog = null;
+        Engine.Do(() => (dialog = DialogManager.instance.StackDialog<ArmyVersusArmyBattleSelectDialog>()).PopulatePVP());
+        RunUntil(() => dialog.GetOpponentName() == "Dame Other");
+        Assert.Equal("Tier 1", dialog.tierText.text);
+        Assert.Equal("10", dialog.nextCostLabel.text);   // the user's tier (3) sets the price of a new opponent
+        Engine.Do(() => dialog.OnNewOpponentButtonClick());
+        RunUntil(() => dialog.GetOpponentName() == "Lord Rival");
+        Assert.Equal(true, LastCall("GetOpponent")["refresh"]);
+        Assert.Equal(490, ResourceHelper.instance.GetAmount("Gold"));
+        Assert.Equal(new[] { "200", "150" }, dialog.rewardLayout.GetComponentsInChildren<IconAndLabelBehaviour>().Select(i => i.labelText).Take(2));
+    }
 }
