@@ -1,0 +1,83 @@
+// Stand-in answers of the game's campaign cloud functions: the user's campaigns (stars per level, ascension) and
+// campaign battles are kept among the server's saved objects; each answer carries what the client reads back.
+// No game rules: loot rolls and rewards are the server's, so battles and raids answer no extra loot.
+using System;
+using System.Collections.Generic;
+
+namespace Parse.StandIn
+{
+    public static class CampaignFunctions
+    {
+        internal static void Register()
+        {
+            ParseServer.On("GetCampaignData", p =>
+            {
+                var list = new List<object>();
+                foreach (var e in ParseServer.Objects)
+                    if (e.Key.StartsWith(Prefix())) list.Add(ToParse("UserCampaign", e.Key, e.Value));
+                return Data("campaigns", list);
+            });
+            ParseServer.On("StartCampaignLevel", p =>
+            {
+                var battle = new Dictionary<string, object> { ["name"] = p["campaign"], ["level"] = p["level"], ["stars"] = p["stars"], ["availableLoot"] = new List<object>() };
+                string id = "Battle" + ParseServer.Objects.Count.ToString("D6");
+                ParseServer.Objects[id] = battle;
+                return Data("battle", ToParse("UserCampaignBattle", id, battle));
+            });
+            ParseServer.On("OnCampaignLevelVictory", p =>
+            {
+                Dictionary<string, object> battle;
+                if (ParseServer.Objects.TryGetValue(Convert.ToString(p["objectId"]), out battle))
+                {
+                    var progress = Progress(Campaign(Convert.ToString(battle["name"])));
+                    int level = Convert.ToInt32(battle["level"]), stars = Convert.ToInt32(battle["stars"]);
+                    while (progress.Count < level) progress.Add(0L);
+                    if (Convert.ToInt32(progress[level - 1]) < stars) progress[level - 1] = (long)stars;
+                }
+                return Data("loots", new List<object>());
+            });
+            ParseServer.On("OnCampaignLevelDefeat", p => Data());
+            ParseServer.On("RaidCampaignLevel", p => Data("loots", new List<object>()));
+            ParseServer.On("AscendCampaign", p =>
+            {
+                string name = Convert.ToString(p["campaign"]);
+                var campaign = Campaign(name);
+                campaign["ascension"] = Convert.ToInt64(campaign["ascension"]) + 1;
+                return Data("campaign", ToParse("UserCampaign", Prefix() + name, campaign));
+            });
+            ParseServer.On("PurchaseEnergyRefill", p => Data());
+            ParseServer.On("GetBattleAllies", p => new Dictionary<string, object>
+            {
+                ["data"] = new List<object> { new Dictionary<string, object> { ["Order_Knight"] = new Dictionary<string, object> {
+                    ["Name"] = "Order_Knight", ["Rank"] = 1, ["Level"] = 5, ["Weapon"] = "NobleIronBroadsword", ["WeaponRank"] = 1, ["WeaponLevel"] = 1,
+                    ["Cost"] = new Dictionary<string, object> { ["Gold"] = 100 }, ["RefreshCost"] = 50 } } }
+            });
+        }
+
+        static string Prefix() { return "UserCampaign/" + (ParseServer.CurrentUser != null ? ParseServer.CurrentUser.ObjectId : "") + "/"; }
+
+        static Dictionary<string, object> Campaign(string name)
+        {
+            Dictionary<string, object> campaign;
+            if (!ParseServer.Objects.TryGetValue(Prefix() + name, out campaign))
+                ParseServer.Objects[Prefix() + name] = campaign = new Dictionary<string, object> { ["name"] = name, ["progress"] = new List<object>(), ["ascension"] = 0L };
+            return campaign;
+        }
+
+        static List<object> Progress(Dictionary<string, object> campaign) { return (List<object>)campaign["progress"]; }
+
+        static ParseObject ToParse(string className, string id, Dictionary<string, object> fields)
+        {
+            var o = new ParseObject(className) { ObjectId = id };
+            foreach (var f in fields) o[f.Key] = f.Value;
+            return o;
+        }
+
+        static Dictionary<string, object> Data(string key = null, object value = null)
+        {
+            var data = new Dictionary<string, object>();
+            if (key != null) data[key] = value;
+            return new Dictionary<string, object> { ["data"] = data };
+        }
+    }
+}
