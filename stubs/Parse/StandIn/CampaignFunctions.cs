@@ -1,5 +1,6 @@
-// Stand-in answers of the game's campaign cloud functions: the user's campaigns (stars per level, ascension) and
-// campaign battles are kept among the server's saved objects; each answer carries what the client reads back.
+// Stand-in answers of the game's campaign cloud functions: the user's campaigns (stars per level, ascension) are kept in
+// the user's state (GameFunctions, which answers GetCampaignData), campaign battles among the server's saved objects;
+// each answer carries what the client reads back.
 // No game rules: loot rolls and rewards are the server's, so battles and raids answer no extra loot.
 using System;
 using System.Collections.Generic;
@@ -10,13 +11,6 @@ namespace Parse.StandIn
     {
         internal static void Register()
         {
-            ParseServer.On("GetCampaignData", p =>
-            {
-                var list = new List<object>();
-                foreach (var e in ParseServer.Objects)
-                    if (e.Key.StartsWith(Prefix())) list.Add(ToParse("UserCampaign", e.Key, e.Value));
-                return Data("campaigns", list);
-            });
             ParseServer.On("StartCampaignLevel", p =>
             {
                 var battle = new Dictionary<string, object> { ["name"] = p["campaign"], ["level"] = p["level"], ["stars"] = p["stars"], ["availableLoot"] = new List<object>() };
@@ -43,7 +37,7 @@ namespace Parse.StandIn
                 string name = Convert.ToString(p["campaign"]);
                 var campaign = Campaign(name);
                 campaign["ascension"] = Convert.ToInt64(campaign["ascension"]) + 1;
-                return Data("campaign", ToParse("UserCampaign", Prefix() + name, campaign));
+                return Data("campaign", ToParse("campaigns", Convert.ToString(campaign["objectId"]), campaign));
             });
             ParseServer.On("PurchaseEnergyRefill", p => Data());
             ParseServer.On("GetBattleAllies", p => new Dictionary<string, object>
@@ -54,13 +48,13 @@ namespace Parse.StandIn
             });
         }
 
-        static string Prefix() { return "UserCampaign/" + (ParseServer.CurrentUser != null ? ParseServer.CurrentUser.ObjectId : "") + "/"; }
-
+        // The user's campaign row (GameFunctions' state "campaigns"), added on first use.
         static Dictionary<string, object> Campaign(string name)
         {
-            Dictionary<string, object> campaign;
-            if (!ParseServer.Objects.TryGetValue(Prefix() + name, out campaign))
-                ParseServer.Objects[Prefix() + name] = campaign = new Dictionary<string, object> { ["name"] = name, ["progress"] = new List<object>(), ["ascension"] = 0L };
+            var campaigns = (List<object>)GameFunctions.StateOf(ParseServer.CurrentUser.ObjectId)["campaigns"];
+            foreach (Dictionary<string, object> row in campaigns) if (Convert.ToString(row["name"]) == name) return row;
+            var campaign = new Dictionary<string, object> { ["objectId"] = "campaign-" + name, ["name"] = name, ["progress"] = new List<object>(), ["ascension"] = 0L };
+            campaigns.Add(campaign);
             return campaign;
         }
 
@@ -69,7 +63,7 @@ namespace Parse.StandIn
         static ParseObject ToParse(string className, string id, Dictionary<string, object> fields)
         {
             var o = new ParseObject(className) { ObjectId = id };
-            foreach (var f in fields) o[f.Key] = f.Value;
+            foreach (var f in fields) if (f.Key != "objectId") o[f.Key] = f.Value;
             return o;
         }
 

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Jallatro;
+using Jallatro.Helpers;
+using Parse.StandIn;
+using StartGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// The campaign jobs (issue 8): each booted as the start boots a returning user into the city, reached through the
+// handler its button calls, and checked in the user's model, on the screen and at the server stand-in.
+public class CampaignJobTests : IDisposable
+{
+    static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+    static List<Parse.StandIn.ParseServer.Call> Calls(string name) => ParseServer.Calls.Where(c => c.Name == name).ToList();
+    static T Dialog<T>() where T : BaseDialog => DialogManager.instance.currentDialog as T;
+
+    static void RunUntil(Func<bool> done, int maxFrames = 1000)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
+        Assert.True(done());
+    }
+
+    // A returning user (tutorial done) whose server state `setUp` adjusts, booted into the city; the attack dialog
+    // that greets them is open.
+    static void EnterCity(Action<Dictionary<string, object>> setUp = null)
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        var state = GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId);
+        var metadata = (Dictionary<string, object>)state["metadata"];
+        metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }
+            .ToDictionary(f => f, f => (object)true);
+        metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
+        setUp?.Invoke(state);
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
+        Assert.True(Host.RunUntilArrived(3000));
+        RunUntil(() => Dialog<AttackDialog>() != null);
+    }
+
+    static Dictionary<string, object> Resources(Dictionary<string, object> state)
+        => (Dictionary<string, object>)((Dictionary<string, object>)state["metadata"])["resources"];
+
+    // The campaign map from the attack dialog's campaign button.
+    static CampaignDialog OpenMap()
+    {
+        RunUntil(() => Find<CampaignProgressPanel>() != null);
+        Engine.Do(() => Find<CampaignProgressPanel>().OnClick());
+        RunUntil(() => Dialog<CampaignDialog>() != null);
+        Engine.Run(5);
+        return Dialog<CampaignDialog>();
+    }
+
+    public void Dispose()
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        Messenger.Cleanup();
+    }
+
+    [Fact]
+    public void TheMapShowsTheUsersCampaignProgress()
+    {
+        EnterCity(s => s["campaigns"] = new List<object> { new Dictionary<string, object>
+            { ["objectId"] = "c1", ["name"] = "campaign_default", ["progress"] = new List<object> { 3L, 1L }, ["ascension"] = 0L } });
+        var map = OpenMap();
+        var nodes = Enumerable.Range(1, 3).Select(i => map.mapPanel.transform.Find("campaign_default_1(Clone)/CampaignLevel" + i)
+            .GetComponent<CampaignNodeCreator>()).ToList();
+        // Level 3 needs user level 2 (the config's requiredUserLevels); the user is level 1.
+        Assert.Equal(new[] { CampaignNodeCreator.CampaignNodeState.Completed, CampaignNodeCreator.CampaignNodeState.Completed,
+                             CampaignNodeCreator.CampaignNodeState.Locked }, nodes.Select(n => n.state));
+        Assert.Equal(new[] { 3, 1, 0 }, nodes.Select(n => n.starCount));
+        Assert.Equal("4 / 6", map.starCountText.text);   // earned of the unlocked levels' stars
+        Assert.Single(Calls("GetCampaignData"));
+    }
+}
