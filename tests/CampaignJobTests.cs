@@ -57,6 +57,30 @@ public class CampaignJobTests : IDisposable
         return Dialog<CampaignDialog>();
     }
 
+    // Stands in for the battle's result FSM: the global events of the battle's end enter a state whose
+    // VictoryBadgeAction reports the result to the BattleManager.
+    static void AddResultFsm()
+    {
+        var fsm = new GameObject("BattleResultFsm").AddComponent<PlayMakerFSM>().Fsm;
+        fsm.States = new[] { (HutongGames.PlayMaker.FsmState)null, null }.Select((_, i) => new HutongGames.PlayMaker.FsmState(fsm)
+            { Name = i == 0 ? "Victory" : "Defeat", Actions = new[] { new HutongGames.PlayMaker.Actions.VictoryBadgeAction { victory = i == 0 } } }).ToArray();
+        fsm.GlobalTransitions["WIN_OBJECTIVE_COMPLETE"] = "Victory";
+        fsm.GlobalTransitions["WIN_OBJECTIVE_INCOMPLETE"] = "Defeat";
+    }
+
+    // From the open map: level 1's node, the battle select dialog's accept, and the battle's scene made ready.
+    static BattleManifest StartLevelOne(CampaignDialog map)
+    {
+        var node = map.mapPanel.transform.Find("campaign_default_1(Clone)/CampaignLevel1");
+        RunUntil(() => node.GetComponentInChildren<Button>() != null);
+        Engine.Do(() => node.GetComponentInChildren<Button>().onClick.Invoke());
+        RunUntil(() => Dialog<BattleSelectDialog>() != null);
+        Engine.Do(() => Dialog<BattleSelectDialog>().OnAcceptButtonClick());
+        RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance.isBattleReady, 3000);
+        AddResultFsm();
+        return BattleManager.instance.CurrentManifest;
+    }
+
     public void Dispose()
     {
         ParseServer.Reset();
@@ -78,5 +102,28 @@ public class CampaignJobTests : IDisposable
         Assert.Equal(new[] { 3, 1, 0 }, nodes.Select(n => n.starCount));
         Assert.Equal("4 / 6", map.starCountText.text);   // earned of the unlocked levels' stars
         Assert.Single(Calls("GetCampaignData"));
+    }
+
+    [Fact]
+    public void ALevelChosenOnTheMapCostsEnergyAndWinningItEarnsItsStars()
+    {
+        EnterCity(s => Resources(s)["PVEEnergy"] = 10L);
+        var manifest = StartLevelOne(OpenMap());
+        Assert.Equal(9, EnergyHelper.instance.GetAmount("PVEEnergy"));
+        var start = Calls("StartCampaignLevel").Single().Parameters;
+        Assert.Equal(("campaign_default", 1L, 1L), (start["campaign"], start["level"], start["stars"]));
+        Assert.Equal(("campaign_default", 1, 1), (manifest.campaignName, manifest.campaignLevel, manifest.campaignStars));
+
+        // The keep, the level's win objective, falls.
+        var keep = Find<KilledGameObjectWinObjective>().gameObject;
+        Engine.Do(() => Messenger.Broadcast<GameObject, GameObject>("DESTROYABLE_DESTROYED", keep, SwapHero.instance.heroes[0]));
+        RunUntil(() => Calls("OnCampaignLevelVictory").Any(), 200);
+        Assert.Equal(manifest.battleId, Calls("OnCampaignLevelVictory")[0].Parameters["objectId"]);
+        Assert.Equal(1, CampaignHelper.instance.GetStarsEarnedOnLevel("campaign_default", 1));
+        Engine.Do(() => Find<BattleResultsStampWidget>().OnClick());
+        RunUntil(() => Dialog<MissionCompleteDialog>() != null);
+        Assert.True(manifest.isVictory);
+        Assert.Equal(new List<object> { 1L }, ((Dictionary<string, object>)((List<object>)GameFunctions.StateOf(
+            AndroidActivity.DeviceUser().ObjectId)["campaigns"]).Single())["progress"]);
     }
 }

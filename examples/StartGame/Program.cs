@@ -35,12 +35,13 @@ namespace StartGame
                 Activate(city);
             });
             // The battle: its camera rig "_camera" (HeroControls finds its SNCameraController by that name), the
-            // BattleManager and SwapHero it holds, and the controller with its RequireComponents.
+            // BattleManager and SwapHero it holds ("_hero": BattleManager finds the hero controls SwapHero adds to it by that
+            // name), and the controller with its RequireComponents.
             Engine.RegisterScene("assault", () =>
             {
                 MainCamera("_camera").gameObject.AddComponent<SNCameraController>();
                 SceneObject("BattleManager").AddComponent<BattleManager>();
-                SceneObject("SwapHero").AddComponent<SwapHero>();
+                SceneObject("_hero").AddComponent<SwapHero>();
                 SceneObject("GameManager", "game_manager").AddComponent<AssaultSceneController>();
             });
         }

@@ -46,7 +46,14 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Engine.Clone(original, position, rotation);
 
-        public static Object[] FindObjectsOfType(Type type) => Engine.FindObjects(type).ToArray();
+        // As Unity's, an array of the requested type (callers cast it, e.g. `as GameObject[]`).
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            var found = Engine.FindObjects(type);
+            var array = Array.CreateInstance(type, found.Count);
+            for (int i = 0; i < found.Count; i++) array.SetValue(found[i], i);
+            return (Object[])array;
+        }
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindObjects(typeof(T)).ConvertAll(o => (T)o).ToArray();
         public static T FindObjectOfType<T>() where T : Object { var l = Engine.FindObjects(typeof(T)); return l.Count > 0 ? (T)l[0] : null; }
     }
