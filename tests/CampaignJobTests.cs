@@ -68,18 +68,35 @@ public class CampaignJobTests : IDisposable
         fsm.GlobalTransitions["WIN_OBJECTIVE_INCOMPLETE"] = "Defeat";
     }
 
-    // From the open map: level 1's node, the battle select dialog's accept, and the battle's scene made ready.
-    static BattleManifest StartLevelOne(CampaignDialog map)
+    // From the open map: level 1's node opens the battle select dialog (for its next difficulty).
+    static BattleSelectDialog SelectLevelOne(CampaignDialog map)
     {
         var node = map.mapPanel.transform.Find("campaign_default_1(Clone)/CampaignLevel1");
         RunUntil(() => node.GetComponentInChildren<Button>() != null);
         Engine.Do(() => node.GetComponentInChildren<Button>().onClick.Invoke());
         RunUntil(() => Dialog<BattleSelectDialog>() != null);
-        Engine.Do(() => Dialog<BattleSelectDialog>().OnAcceptButtonClick());
+        return Dialog<BattleSelectDialog>();
+    }
+
+    // The dialog's accept, and the battle's scene made ready.
+    static BattleManifest StartBattle(BattleSelectDialog select)
+    {
+        Engine.Do(() => select.OnAcceptButtonClick());
         RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance.isBattleReady, 3000);
         AddResultFsm();
         return BattleManager.instance.CurrentManifest;
     }
+
+    // Energy left, at the server's time (none recharged since).
+    static Action<Dictionary<string, object>> Energy(long amount, long premium = 50) => s =>
+    {
+        Resources(s)["PVEEnergy"] = amount;
+        Resources(s)["Premium"] = premium;
+        ((Dictionary<string, object>)s["metadata"])["resourceTimers"] = new Dictionary<string, object> { ["PVEEnergy"] = ParseServer.ServerTime };
+    };
+
+    static Action<Dictionary<string, object>> Progress(params long[] stars) => s => s["campaigns"] = new List<object> {
+        new Dictionary<string, object> { ["objectId"] = "c1", ["name"] = "campaign_default", ["progress"] = stars.Cast<object>().ToList(), ["ascension"] = 0L } };
 
     public void Dispose()
     {
@@ -91,8 +108,7 @@ public class CampaignJobTests : IDisposable
     [Fact]
     public void TheMapShowsTheUsersCampaignProgress()
     {
-        EnterCity(s => s["campaigns"] = new List<object> { new Dictionary<string, object>
-            { ["objectId"] = "c1", ["name"] = "campaign_default", ["progress"] = new List<object> { 3L, 1L }, ["ascension"] = 0L } });
+        EnterCity(Progress(3, 1));
         var map = OpenMap();
         var nodes = Enumerable.Range(1, 3).Select(i => map.mapPanel.transform.Find("campaign_default_1(Clone)/CampaignLevel" + i)
             .GetComponent<CampaignNodeCreator>()).ToList();
@@ -107,8 +123,8 @@ public class CampaignJobTests : IDisposable
     [Fact]
     public void ALevelChosenOnTheMapCostsEnergyAndWinningItEarnsItsStars()
     {
-        EnterCity(s => Resources(s)["PVEEnergy"] = 10L);
-        var manifest = StartLevelOne(OpenMap());
+        EnterCity(Energy(10));
+        var manifest = StartBattle(SelectLevelOne(OpenMap()));
         Assert.Equal(9, EnergyHelper.instance.GetAmount("PVEEnergy"));
         var start = Calls("StartCampaignLevel").Single().Parameters;
         Assert.Equal(("campaign_default", 1L, 1L), (start["campaign"], start["level"], start["stars"]));
@@ -125,5 +141,91 @@ public class CampaignJobTests : IDisposable
         Assert.True(manifest.isVictory);
         Assert.Equal(new List<object> { 1L }, ((Dictionary<string, object>)((List<object>)GameFunctions.StateOf(
             AndroidActivity.DeviceUser().ObjectId)["campaigns"]).Single())["progress"]);
+    }
+
+    [Fact]
+    public void SurrenderingFromThePauseDialogLosesTheBattle()
+    {
+        EnterCity(Energy(10));
+        var manifest = StartBattle(SelectLevelOne(OpenMap()));
+        Engine.Do(() => BattleManager.instance.PauseBattle());
+        Engine.Step();
+        Engine.Do(() => Dialog<PauseDialog>().surrenderButton.onClick.Invoke());
+        Engine.Do(() => Dialog<ConfirmDialog>().OnAcceptButtonClick());
+        RunUntil(() => Calls("OnCampaignLevelDefeat").Any(), 300);
+        Assert.True(manifest.isSurrender && !manifest.isVictory);
+        Assert.Empty(Calls("OnCampaignLevelVictory"));
+        Assert.Equal(0, CampaignHelper.instance.GetStarsEarnedOnLevel("campaign_default", 1));
+        Engine.Do(() => Find<BattleResultsStampWidget>().OnClick());
+        RunUntil(() => Host.ActiveScene == "user_city");
+    }
+
+    [Fact]
+    public void WithoutEnergyARefillIsBoughtWithPremiumAndTheLevelStarts()
+    {
+        EnterCity(Energy(0));
+        Engine.Do(() => SelectLevelOne(OpenMap()).OnAcceptButtonClick());
+        Engine.Do(() => Dialog<PurchaseEnergyDialog>().OnAcceptButtonClick());
+        RunUntil(() => Calls("StartCampaignLevel").Any());
+        Assert.Equal("PVEEnergy", Calls("PurchaseEnergyRefill").Single().Parameters["energyType"]);
+        Assert.Equal((9, 40), (EnergyHelper.instance.GetAmount("PVEEnergy"), ResourceHelper.instance.GetAmount("Premium")));
+    }
+
+    [Fact]
+    public void NoLevelStartsWithoutTheEnergyItCostsOrThePremiumToRefillIt()
+    {
+        EnterCity(Energy(0, premium: 5));
+        Engine.Do(() => SelectLevelOne(OpenMap()).OnAcceptButtonClick());
+        Engine.Do(() => Dialog<PurchaseEnergyDialog>().OnAcceptButtonClick());
+        Engine.Run(30);
+        Assert.NotNull(Dialog<AsyncConfirmDialog>());   // the offer to buy premium
+        Assert.Empty(Calls("PurchaseEnergyRefill"));
+        Assert.Empty(Calls("StartCampaignLevel"));
+        Assert.Equal((0, 5), (EnergyHelper.instance.GetAmount("PVEEnergy"), ResourceHelper.instance.GetAmount("Premium")));
+        Assert.NotEqual("assault", Host.ActiveScene);
+    }
+
+    [Fact]
+    public void RaidingAClearedLevelSpendsTicketsAndEnergyForItsRewards()
+    {
+        EnterCity(s => { Energy(10)(s); Progress(3)(s); Resources(s)["RaidTickets"] = 2L; });
+        var select = SelectLevelOne(OpenMap());
+        Engine.Do(() => select.OnRaidButtonClick());
+        Engine.Do(() => Dialog<RaidDialog>().OnAcceptButtonClick());
+        RunUntil(() => Calls("RaidCampaignLevel").Any());
+        var raid = Calls("RaidCampaignLevel").Single().Parameters;
+        Assert.Equal(("campaign_default", 1L, 3L, 2L), (raid["campaign"], raid["level"], raid["stars"], raid["count"]));
+        Assert.Equal((0, 8), (ResourceHelper.instance.GetAmount("RaidTickets"), EnergyHelper.instance.GetAmount("PVEEnergy")));
+        Assert.Equal(500 + 2 * 150, ResourceHelper.instance.GetAmount("Gold"));   // twice the 3-star replay reward
+        RunUntil(() => Dialog<MissionCompleteDialog>() != null);
+    }
+
+    [Fact]
+    public void AFinishedCampaignAscends()
+    {
+        EnterCity(Progress(3, 3, 3));
+        var map = OpenMap();
+        Assert.True(map.ascensionButton.gameObject.activeSelf);
+        Engine.Do(() => map.OnAscensionButtonClick());
+        var ascension = Dialog<CampaignAscensionDialog>();
+        Engine.Do(() => ascension.OnAcceptButtonClick());
+        Engine.Do(() => Dialog<ConfirmDialog>().OnAcceptButtonClick());
+        RunUntil(() => CampaignHelper.instance.GetAscension("campaign_default") == 1);
+        Assert.Equal("campaign_default", Calls("AscendCampaign").Single().Parameters["campaign"]);
+        Assert.Equal("1", ascension.currentAscensionText.text);
+    }
+
+    [Fact]
+    public void AnAllyIsHiredFromTheServersMercenaries()
+    {
+        EnterCity();
+        AllyItem[] hired = null;
+        Engine.Do(() => DialogManager.instance.StackDialog<AllySelectDialog>().Populate(null, (items, cost) => hired = items));
+        RunUntil(() => Find<AllyGridItem>() != null);
+        Assert.Single(Calls("GetBattleAllies"));
+        Engine.Do(() => Find<AllyGridItem>().GridItemSelected());
+        RunUntil(() => hired != null);
+        Assert.Equal(("Order_Knight", 5), (hired[0].resource, hired[0].level));
+        Assert.Equal(400, ResourceHelper.instance.GetAmount("Gold"));
     }
 }
