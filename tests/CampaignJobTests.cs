@@ -228,4 +228,43 @@ public class CampaignJobTests : IDisposable
         Assert.Equal(("Order_Knight", 5), (hired[0].resource, hired[0].level));
         Assert.Equal(400, ResourceHelper.instance.GetAmount("Gold"));
     }
+
+    [Fact]
+    public void WinningTheFirstTutorialBattleMarksItDone()
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
+        Assert.True(Host.RunUntilArrived(3000));
+        Engine.Do(() => Find<SceneLoaderWidget>().OnTapToExit());   // past the tutorial's cutscene
+        RunUntil(() => BattleManager.instance.isBattleReady);
+        AddResultFsm();
+        Engine.Do(() => Messenger.Broadcast<GameObject, GameObject>("DESTROYABLE_DESTROYED", Find<KilledGameObjectWinObjective>().gameObject, SwapHero.instance.heroes[0]));
+        RunUntil(() => Calls("UpdateMetadataFlag").Any(c => (string)c.Parameters["flagName"] == "FTUELevel1Done"), 200);
+        Assert.True(FTUEManager.instance.IsFTUEDone("FTUELevel1Done") && !FTUEManager.instance.IsFTUECampaignDone());
+        Assert.Empty(Calls("OnCampaignLevelVictory"));   // the tutorial's battles are the client's own
+        Engine.Do(() => Find<BattleResultsStampWidget>().OnClick());
+        RunUntil(() => Dialog<MissionCompleteDialog>() != null);
+    }
+
+    [Fact]
+    public void AttackingTheOwnCityFromTheKeepStartsAPracticeBattle()
+    {
+        EnterCity();
+        Engine.Do(() => DialogManager.instance.currentDialog.OnCloseButtonClick());
+        RunUntil(() => Find<UserCitySceneController>().cityLoaded);
+        var keep = GridSystemManager.instance.items.First(go => go.name == "keep_lv1");
+        Engine.Do(() => keep.GetComponent<SelectableObjectBehaviour>().OnSimpleTap());
+        Engine.Step();
+        Engine.Do(() => HUDManager.instance.contextMenu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>().First(b => b.name == "InspectButton").OnClick());
+        Engine.Do(() => Dialog<ConfirmDialog>().OnAcceptButtonClick());
+        RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance.isBattleReady, 3000);
+        var manifest = BattleManager.instance.CurrentManifest;
+        Assert.False(manifest.isCampaignBattle || manifest.isPVPBattle);
+        Assert.Contains(manifest.defenderItems.ToList(), i => i.name == "gold_mine_lv1");   // the user's own city
+        Assert.Empty(Calls("StartCampaignLevel"));
+    }
 }
