@@ -36,6 +36,7 @@ public class CampaignJobTests : IDisposable
             .ToDictionary(f => f, f => (object)true);
         metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
         setUp?.Invoke(state);
+        LocalStorage.Set(LocalStorageConstants.AUTO_MODE_PREFERRED_SPEED, -1, true);   // the device's auto mode: never chosen
         Messenger.Cleanup();
         PlatformBindings.callbacks.Clear();
         Host.Boot();
@@ -266,5 +267,24 @@ public class CampaignJobTests : IDisposable
         Assert.False(manifest.isCampaignBattle || manifest.isPVPBattle);
         Assert.Contains(manifest.defenderItems.ToList(), i => i.name == "gold_mine_lv1");   // the user's own city
         Assert.Empty(Calls("StartCampaignLevel"));
+    }
+
+    [Fact]
+    public void InBattleTheHeroIsSwappedAndAutoModeSpeedsUp()
+    {
+        EnterCity(s => { Energy(10)(s); ((List<object>)s["items"]).Add(new Dictionary<string, object> { ["objectId"] = "unit-knight-2",
+            ["name"] = "Order_Knight", ["level"] = 2L, ["rank"] = 1L, ["isInSquad"] = true, ["squadPosition"] = 1L }); });
+        StartBattle(SelectLevelOne(OpenMap()));
+        Assert.Equal(2, SwapHero.instance.heroes.Count);
+        var other = UnityEngine.Object.FindObjectsOfType<HeroSwapButtonBehaviour>().Single(b => b.hero != SwapHero.instance.currentHero);
+        Engine.Do(() => other.ClickHeroButton());
+        Assert.Same(other.hero, SwapHero.instance.currentHero);
+
+        var bar = HUDManager.instance.topBattleBar;
+        Engine.Do(() => bar.OnAutoPilotButtonClick());   // auto mode on, at the first speed
+        Engine.Do(() => bar.OnAutoPilotButtonClick());   // the next speed
+        Assert.True(SwapHero.instance.isAutoPilotEnabled);
+        Assert.Equal(2, SwapHero.instance.autoPilotSpeed);
+        Assert.True(TimeScaleManager.instance.HasGameTimeScale(Jallatro.Constants.TimeScaleID.AUTO_PILOT));
     }
 }
