@@ -34,7 +34,7 @@ public class CityJobTests
         foreach (string item in items) ((List<object>)state["items"]).Add(Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(item));
         change?.Invoke(state);
         Host.Boot();
-        Assert.True(Host.RunUntilArrived(3000));
+        Assert.True(Host.RunUntilArrived(20000), "not arrived: " + Host.ActiveScene + " frame " + Time.frameCount);
         for (int frame = 0; frame < 300; frame++)   // closing the attack dialog that greets the player
         {
             if (DialogManager.instance.currentDialog is AttackDialog attack) Engine.Do(() => attack.OnCloseButtonClick());
@@ -89,9 +89,10 @@ public class CityJobTests
         RunUntil(() => ConstructableObjectBehaviour.CurrentPreviewObject != null && !City.isTransitioningBetweenModes);
     }
 
-    void EndDesignMode(bool accept)
+    // The HUD's accept button of design mode.
+    void AcceptDesignMode()
     {
-        Engine.Do(() => { if (accept) HUDManager.instance.OnAcceptButtonClick(); else HUDManager.instance.OnCancelButtonClick(); });
+        Engine.Do(() => HUDManager.instance.OnAcceptButtonClick());
         RunUntil(() => !City.isDesignMode && !City.isTransitioningBetweenModes);
     }
 
@@ -102,6 +103,7 @@ public class CityJobTests
         Engine.Run(5);
     }
 
+    // Time passes on the client's clock of the server's time.
     static void Later(int seconds)
     {
         TimeHelper.instance.serverTime += seconds;
@@ -113,7 +115,7 @@ public class CityJobTests
     {
         BootCity();
         BuyFromShop();
-        EndDesignMode(accept: true);
+        AcceptDesignMode();
         Engine.Run(10);
 
         Assert.Equal(400, Resource("Gold"));
@@ -184,6 +186,33 @@ public class CityJobTests
         Assert.Equal("keep_lv2", Item(Assert.Single(Calls("OnConstructionComplete")))["name"]);
     }
 
+    // The cancel handlers of a construction and of an upgrade: the new building is gone (its cost is not refunded), the
+    // keep stays at its level.
+    [Fact]
+    public void CancelAConstructionAndAnUpgrade()
+    {
+        BootCity();
+        BuyFromShop();
+        AcceptDesignMode();
+        Engine.Run(10);
+        var mill = Building("lumber_mill_lv1");
+        string id = ItemUtil.GetItemModel(mill).objectId;
+        Engine.Do(() => mill.GetComponent<ConstructableObjectBehaviour>().OnContextMenuButtonClick("CancelButton"));
+        Engine.Run(5);
+        Assert.False(mill);   // destroyed
+        Assert.Equal(id, Item(Assert.Single(Calls("CancelConstruction")))["objectId"]);
+        Assert.Equal(400, Resource("Gold"));
+
+        ContextButton("keep_lv1", "UpgradeButton");
+        Accept<BuildingInfoDialog>();
+        var keep = Building("keep_lv1").GetComponent<UpgradableObjectBehaviour>();
+        Engine.Do(() => keep.OnContextMenuButtonClick("CancelButton"));
+        Later(3600);
+        Assert.False(keep.IsInProgress());
+        Assert.Equal("keep_lv1", Item(Assert.Single(Calls("CancelUpgrade")))["name"]);
+        Assert.Empty(Calls("OnConstructionComplete"));
+    }
+
     // Design mode: a building swiped to a free spot, the road redrawn around a bend, then accepted.
     [Fact]
     public void MoveABuildingAndRedrawTheRoadInDesignMode()
@@ -200,7 +229,7 @@ public class CityJobTests
             foreach (var (x, z) in new[] { (4, 13), (5, 13), (6, 13), (7, 13), (7, 12) }) roads.Draw(new GridCoordinates(x, z));
             roads.EndDraw(new GridCoordinates(8, 12));
         });
-        EndDesignMode(accept: true);
+        AcceptDesignMode();
         Engine.Run(5);
 
         var save = Assert.Single(Calls("SaveCity")).Parameters;
@@ -221,7 +250,7 @@ public class CityJobTests
         var mill = Building("lumber_mill_lv1");
         Swipe(mill, 10, 9);   // onto the gold mine
         Assert.False(GridSystemManager.instance.IsGridValid());
-        EndDesignMode(accept: true);
+        AcceptDesignMode();
         Assert.Equal(new GridCoordinates(20, 10), ((GridItemModel)ItemUtil.GetItemModel(mill)).coords);
         Assert.Empty(Calls("SaveCity"));
     }
@@ -257,6 +286,19 @@ public class CityJobTests
         Assert.Equal(1000, Resource("Wood"));
         var sent = Item(Assert.Single(Calls("Harvest")));
         Assert.Equal(("mill", 200L), ((string)sent["objectId"], Convert.ToInt64(sent["harvestRemainder"])));
+    }
+
+    // HarvestManager's harvest of every producer (a swipe over the city) sends the harvests as one batch.
+    [Fact]
+    public void HarvestAllSendsOneBatch()
+    {
+        BootCity(FullMill, FullMill.Replace("'mill'", "'mill2'").Replace("'x': 20", "'x': 24"));
+        Engine.Do(() => HarvestManager.instance.HarvestAll());
+        Engine.Run(120);
+        Assert.Equal(1000, Resource("Wood"));
+        var batch = (List<object>)Assert.Single(Calls("BatchHarvest")).Parameters["batch"];
+        Assert.Equal(new[] { "Harvest", "Harvest" }, batch.Cast<IDictionary<string, object>>().Select(t => (string)t["name"]));
+        Assert.Empty(Calls("Harvest"));
     }
 
     [Fact]

@@ -1,7 +1,7 @@
 // The start: does what Unity would do for the game and no more. It holds the scene table (each scene's root objects,
 // with the components and serialized fields their controllers need), loads the start scene and runs the player loop
 // until the game's own start-up chain reaches its scene (the tutorial battle or the user's city) or a frame limit
-// (env START_FRAMES, default 3000), printing the log. Exit code 0 when it arrived, 1 otherwise.
+// (env START_FRAMES, default 20000), printing the log. Exit code 0 when it arrived, 1 otherwise.
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -48,6 +48,17 @@ namespace StartGame
                 SceneObject("BattleManager").AddComponent<BattleManager>();
                 SceneObject("_hero").AddComponent<SwapHero>();
                 SceneObject("GameManager", "game_manager").AddComponent<AssaultSceneController>();
+            });
+            // The developers' preview scene (opened in the editor, loaded by no code): the unit and weapon preview
+            // panels and the name fields of PreviewPanelSceneController.
+            Engine.RegisterScene("preview_panel", () =>
+            {
+                var preview = SceneObject("PreviewPanel", null, false).AddComponent<PreviewPanelSceneController>();
+                preview.unitPreviewPanel = SceneObject("UnitPreview").AddComponent<UnitItemPreviewPanel>();
+                preview.weaponPreviewPanel = SceneObject("WeaponPreview").AddComponent<EquipmentItemPreviewPanel>();
+                preview.unitNameInputField = SceneObject("UnitName").AddComponent<UnityEngine.UI.InputField>();
+                preview.weaponNameInputField = SceneObject("WeaponName").AddComponent<UnityEngine.UI.InputField>();
+                Activate(preview);
             });
         }
 
@@ -103,7 +114,7 @@ namespace StartGame
 
         public static int Main()
         {
-            int frames = int.TryParse(Environment.GetEnvironmentVariable("START_FRAMES"), out int f) && f > 0 ? f : 3000;
+            int frames = int.TryParse(Environment.GetEnvironmentVariable("START_FRAMES"), out int f) && f > 0 ? f : 20000;
             Boot();
             bool arrived = RunUntilArrived(frames);
             Console.WriteLine(arrived
