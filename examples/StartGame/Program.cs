@@ -40,13 +40,25 @@ namespace StartGame
                 Activate(city);
             });
             // The battle: its camera rig "_camera" (HeroControls finds its SNCameraController by that name), the
-            // BattleManager and SwapHero it holds, and the controller with its RequireComponents.
+            // BattleManager and SwapHero it holds ("_hero": BattleManager finds the hero controls SwapHero adds to it by that
+            // name), and the controller with its RequireComponents.
             Engine.RegisterScene("assault", () =>
             {
                 MainCamera("_camera").gameObject.AddComponent<SNCameraController>();
                 SceneObject("BattleManager").AddComponent<BattleManager>();
-                SceneObject("SwapHero").AddComponent<SwapHero>();
+                SceneObject("_hero").AddComponent<SwapHero>();
                 SceneObject("GameManager", "game_manager").AddComponent<AssaultSceneController>();
+            });
+            // The developers' preview scene (opened in the editor, loaded by no code): the unit and weapon preview
+            // panels and the name fields of PreviewPanelSceneController.
+            Engine.RegisterScene("preview_panel", () =>
+            {
+                var preview = SceneObject("PreviewPanel", null, false).AddComponent<PreviewPanelSceneController>();
+                preview.unitPreviewPanel = SceneObject("UnitPreview").AddComponent<UnitItemPreviewPanel>();
+                preview.weaponPreviewPanel = SceneObject("WeaponPreview").AddComponent<EquipmentItemPreviewPanel>();
+                preview.unitNameInputField = SceneObject("UnitName").AddComponent<UnityEngine.UI.InputField>();
+                preview.weaponNameInputField = SceneObject("WeaponName").AddComponent<UnityEngine.UI.InputField>();
+                Activate(preview);
             });
         }
 

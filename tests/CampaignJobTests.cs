@@ -1,0 +1,290 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Jallatro;
+using Jallatro.Helpers;
+using Parse.StandIn;
+using StartGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// The campaign jobs (issue 8): each booted as the start boots a returning user into the city, reached through the
+// handler its button calls, and checked in the user's model, on the screen and at the server stand-in.
+public class CampaignJobTests : IDisposable
+{
+    static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+    static List<Parse.StandIn.ParseServer.Call> Calls(string name) => ParseServer.Calls.Where(c => c.Name == name).ToList();
+    static T Dialog<T>() where T : BaseDialog => DialogManager.instance.currentDialog as T;
+
+    static void RunUntil(Func<bool> done, int maxFrames = 1000)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
+        Assert.True(done());
+    }
+
+    // A returning user (tutorial done) whose server state `setUp` adjusts, booted into the city; the attack dialog
+    // that greets them is open.
+    static void EnterCity(Action<Dictionary<string, object>> setUp = null)
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        var state = GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId);
+        var metadata = (Dictionary<string, object>)state["metadata"];
+        metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }
+            .ToDictionary(f => f, f => (object)true);
+        metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
+        setUp?.Invoke(state);
+        LocalStorage.Set(LocalStorageConstants.AUTO_MODE_PREFERRED_SPEED, -1, true);   // the device's auto mode: never chosen
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
+        Assert.True(Host.RunUntilArrived(3000));
+        RunUntil(() => Dialog<AttackDialog>() != null);
+    }
+
+    static Dictionary<string, object> Resources(Dictionary<string, object> state)
+        => (Dictionary<string, object>)((Dictionary<string, object>)state["metadata"])["resources"];
+
+    // The campaign map from the attack dialog's campaign button.
+    static CampaignDialog OpenMap()
+    {
+        RunUntil(() => Find<CampaignProgressPanel>() != null);
+        Engine.Do(() => Find<CampaignProgressPanel>().OnClick());
+        RunUntil(() => Dialog<CampaignDialog>() != null);
+        Engine.Run(5);
+        return Dialog<CampaignDialog>();
+    }
+
+    // Stands in for the battle's result FSM: the global events of the battle's end enter a state whose
+    // VictoryBadgeAction reports the result to the BattleManager.
+    static void AddResultFsm()
+    {
+        var fsm = new GameObject("BattleResultFsm").AddComponent<PlayMakerFSM>().Fsm;
+        fsm.States = new[] { (HutongGames.PlayMaker.FsmState)null, null }.Select((_, i) => new HutongGames.PlayMaker.FsmState(fsm)
+            { Name = i == 0 ? "Victory" : "Defeat", Actions = new[] { new HutongGames.PlayMaker.Actions.VictoryBadgeAction { victory = i == 0 } } }).ToArray();
+        fsm.GlobalTransitions["WIN_OBJECTIVE_COMPLETE"] = "Victory";
+        fsm.GlobalTransitions["WIN_OBJECTIVE_INCOMPLETE"] = "Defeat";
+    }
+
+    // From the open map: level 1's node opens the battle select dialog (for its next difficulty).
+    static BattleSelectDialog SelectLevelOne(CampaignDialog map)
+    {
+        var node = map.mapPanel.transform.Find("campaign_default_1(Clone)/CampaignLevel1");
+        RunUntil(() => node.GetComponentInChildren<Button>() != null);
+        Engine.Do(() => node.GetComponentInChildren<Button>().onClick.Invoke());
+        RunUntil(() => Dialog<BattleSelectDialog>() != null);
+        return Dialog<BattleSelectDialog>();
+    }
+
+    // The dialog's accept, and the battle's scene made ready.
+    static BattleManifest StartBattle(BattleSelectDialog select)
+    {
+        Engine.Do(() => select.OnAcceptButtonClick());
+        RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance.isBattleReady, 3000);
+        AddResultFsm();
+        return BattleManager.instance.CurrentManifest;
+    }
+
+    // Energy left, at the server's time (none recharged since).
+    static Action<Dictionary<string, object>> Energy(long amount, long premium = 50) => s =>
+    {
+        Resources(s)["PVEEnergy"] = amount;
+        Resources(s)["Premium"] = premium;
+        ((Dictionary<string, object>)s["metadata"])["resourceTimers"] = new Dictionary<string, object> { ["PVEEnergy"] = ParseServer.ServerTime };
+    };
+
+    static Action<Dictionary<string, object>> Progress(params long[] stars) => s => s["campaigns"] = new List<object> {
+        new Dictionary<string, object> { ["objectId"] = "c1", ["name"] = "campaign_default", ["progress"] = stars.Cast<object>().ToList(), ["ascension"] = 0L } };
+
+    public void Dispose()
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        Messenger.Cleanup();
+    }
+
+    [Fact]
+    public void TheMapShowsTheUsersCampaignProgress()
+    {
+        EnterCity(Progress(3, 1));
+        var map = OpenMap();
+        var nodes = Enumerable.Range(1, 3).Select(i => map.mapPanel.transform.Find("campaign_default_1(Clone)/CampaignLevel" + i)
+            .GetComponent<CampaignNodeCreator>()).ToList();
+        // Level 3 needs user level 2 (the config's requiredUserLevels); the user is level 1.
+        Assert.Equal(new[] { CampaignNodeCreator.CampaignNodeState.Completed, CampaignNodeCreator.CampaignNodeState.Completed,
+                             CampaignNodeCreator.CampaignNodeState.Locked }, nodes.Select(n => n.state));
+        Assert.Equal(new[] { 3, 1, 0 }, nodes.Select(n => n.starCount));
+        Assert.Equal("4 / 6", map.starCountText.text);   // earned of the unlocked levels' stars
+        Assert.Single(Calls("GetCampaignData"));
+    }
+
+    [Fact]
+    public void ALevelChosenOnTheMapCostsEnergyAndWinningItEarnsItsStars()
+    {
+        EnterCity(Energy(10));
+        var manifest = StartBattle(SelectLevelOne(OpenMap()));
+        Assert.Equal(9, EnergyHelper.instance.GetAmount("PVEEnergy"));
+        var start = Calls("StartCampaignLevel").Single().Parameters;
+        Assert.Equal(("campaign_default", 1L, 1L), (start["campaign"], start["level"], start["stars"]));
+        Assert.Equal(("campaign_default", 1, 1), (manifest.campaignName, manifest.campaignLevel, manifest.campaignStars));
+
+        // The keep, the level's win objective, falls.
+        var keep = Find<KilledGameObjectWinObjective>().gameObject;
+        Engine.Do(() => Messenger.Broadcast<GameObject, GameObject>("DESTROYABLE_DESTROYED", keep, SwapHero.instance.heroes[0]));
+        RunUntil(() => Calls("OnCampaignLevelVictory").Any(), 200);
+        Assert.Equal(manifest.battleId, Calls("OnCampaignLevelVictory")[0].Parameters["objectId"]);
+        Assert.Equal(1, CampaignHelper.instance.GetStarsEarnedOnLevel("campaign_default", 1));
+        Engine.Do(() => Find<BattleResultsStampWidget>().OnClick());
+        RunUntil(() => Dialog<MissionCompleteDialog>() != null);
+        Assert.True(manifest.isVictory);
+        Assert.Equal(new List<object> { 1L }, ((Dictionary<string, object>)((List<object>)GameFunctions.StateOf(
+            AndroidActivity.DeviceUser().ObjectId)["campaigns"]).Single())["progress"]);
+    }
+
+    [Fact]
+    public void SurrenderingFromThePauseDialogLosesTheBattle()
+    {
+        EnterCity(Energy(10));
+        var manifest = StartBattle(SelectLevelOne(OpenMap()));
+        Engine.Do(() => BattleManager.instance.PauseBattle());
+        Engine.Step();
+        Engine.Do(() => Dialog<PauseDialog>().surrenderButton.onClick.Invoke());
+        Engine.Do(() => Dialog<ConfirmDialog>().OnAcceptButtonClick());
+        RunUntil(() => Calls("OnCampaignLevelDefeat").Any(), 300);
+        Assert.True(manifest.isSurrender && !manifest.isVictory);
+        Assert.Empty(Calls("OnCampaignLevelVictory"));
+        Assert.Equal(0, CampaignHelper.instance.GetStarsEarnedOnLevel("campaign_default", 1));
+        Engine.Do(() => Find<BattleResultsStampWidget>().OnClick());
+        RunUntil(() => Host.ActiveScene == "user_city");
+    }
+
+    [Fact]
+    public void WithoutEnergyARefillIsBoughtWithPremiumAndTheLevelStarts()
+    {
+        EnterCity(Energy(0));
+        Engine.Do(() => SelectLevelOne(OpenMap()).OnAcceptButtonClick());
+        Engine.Do(() => Dialog<PurchaseEnergyDialog>().OnAcceptButtonClick());
+        RunUntil(() => Calls("StartCampaignLevel").Any());
+        Assert.Equal("PVEEnergy", Calls("PurchaseEnergyRefill").Single().Parameters["energyType"]);
+        Assert.Equal((9, 40), (EnergyHelper.instance.GetAmount("PVEEnergy"), ResourceHelper.instance.GetAmount("Premium")));
+    }
+
+    [Fact]
+    public void NoLevelStartsWithoutTheEnergyItCostsOrThePremiumToRefillIt()
+    {
+        EnterCity(Energy(0, premium: 5));
+        Engine.Do(() => SelectLevelOne(OpenMap()).OnAcceptButtonClick());
+        Engine.Do(() => Dialog<PurchaseEnergyDialog>().OnAcceptButtonClick());
+        Engine.Run(30);
+        Assert.NotNull(Dialog<AsyncConfirmDialog>());   // the offer to buy premium
+        Assert.Empty(Calls("PurchaseEnergyRefill"));
+        Assert.Empty(Calls("StartCampaignLevel"));
+        Assert.Equal((0, 5), (EnergyHelper.instance.GetAmount("PVEEnergy"), ResourceHelper.instance.GetAmount("Premium")));
+        Assert.NotEqual("assault", Host.ActiveScene);
+    }
+
+    [Fact]
+    public void RaidingAClearedLevelSpendsTicketsAndEnergyForItsRewards()
+    {
+        EnterCity(s => { Energy(10)(s); Progress(3)(s); Resources(s)["RaidTickets"] = 2L; });
+        var select = SelectLevelOne(OpenMap());
+        Engine.Do(() => select.OnRaidButtonClick());
+        Engine.Do(() => Dialog<RaidDialog>().OnAcceptButtonClick());
+        RunUntil(() => Calls("RaidCampaignLevel").Any());
+        var raid = Calls("RaidCampaignLevel").Single().Parameters;
+        Assert.Equal(("campaign_default", 1L, 3L, 2L), (raid["campaign"], raid["level"], raid["stars"], raid["count"]));
+        Assert.Equal((0, 8), (ResourceHelper.instance.GetAmount("RaidTickets"), EnergyHelper.instance.GetAmount("PVEEnergy")));
+        Assert.Equal(500 + 2 * 150, ResourceHelper.instance.GetAmount("Gold"));   // twice the 3-star replay reward
+        RunUntil(() => Dialog<MissionCompleteDialog>() != null);
+    }
+
+    [Fact]
+    public void AFinishedCampaignAscends()
+    {
+        EnterCity(Progress(3, 3, 3));
+        var map = OpenMap();
+        Assert.True(map.ascensionButton.gameObject.activeSelf);
+        Engine.Do(() => map.OnAscensionButtonClick());
+        var ascension = Dialog<CampaignAscensionDialog>();
+        Engine.Do(() => ascension.OnAcceptButtonClick());
+        Engine.Do(() => Dialog<ConfirmDialog>().OnAcceptButtonClick());
+        RunUntil(() => CampaignHelper.instance.GetAscension("campaign_default") == 1);
+        Assert.Equal("campaign_default", Calls("AscendCampaign").Single().Parameters["campaign"]);
+        Assert.Equal("1", ascension.currentAscensionText.text);
+    }
+
+    [Fact]
+    public void AnAllyIsHiredFromTheServersMercenaries()
+    {
+        EnterCity();
+        AllyItem[] hired = null;
+        Engine.Do(() => DialogManager.instance.StackDialog<AllySelectDialog>().Populate(null, (items, cost) => hired = items));
+        RunUntil(() => Find<AllyGridItem>() != null);
+        Assert.Single(Calls("GetBattleAllies"));
+        Engine.Do(() => Find<AllyGridItem>().GridItemSelected());
+        RunUntil(() => hired != null);
+        Assert.Equal(("Order_Knight", 5), (hired[0].resource, hired[0].level));
+        Assert.Equal(400, ResourceHelper.instance.GetAmount("Gold"));
+    }
+
+    [Fact]
+    public void WinningTheFirstTutorialBattleMarksItDone()
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
+        Assert.True(Host.RunUntilArrived(3000));
+        Engine.Do(() => Find<SceneLoaderWidget>().OnTapToExit());   // past the tutorial's cutscene
+        RunUntil(() => BattleManager.instance.isBattleReady);
+        AddResultFsm();
+        Engine.Do(() => Messenger.Broadcast<GameObject, GameObject>("DESTROYABLE_DESTROYED", Find<KilledGameObjectWinObjective>().gameObject, SwapHero.instance.heroes[0]));
+        RunUntil(() => Calls("UpdateMetadataFlag").Any(c => (string)c.Parameters["flagName"] == "FTUELevel1Done"), 200);
+        Assert.True(FTUEManager.instance.IsFTUEDone("FTUELevel1Done") && !FTUEManager.instance.IsFTUECampaignDone());
+        Assert.Empty(Calls("OnCampaignLevelVictory"));   // the tutorial's battles are the client's own
+        Engine.Do(() => Find<BattleResultsStampWidget>().OnClick());
+        RunUntil(() => Dialog<MissionCompleteDialog>() != null);
+    }
+
+    [Fact]
+    public void AttackingTheOwnCityFromTheKeepStartsAPracticeBattle()
+    {
+        EnterCity();
+        Engine.Do(() => DialogManager.instance.currentDialog.OnCloseButtonClick());
+        RunUntil(() => Find<UserCitySceneController>().cityLoaded);
+        var keep = GridSystemManager.instance.items.First(go => go.name == "keep_lv1");
+        Engine.Do(() => keep.GetComponent<SelectableObjectBehaviour>().OnSimpleTap());
+        Engine.Step();
+        Engine.Do(() => HUDManager.instance.contextMenu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>().First(b => b.name == "InspectButton").OnClick());
+        Engine.Do(() => Dialog<ConfirmDialog>().OnAcceptButtonClick());
+        RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance.isBattleReady, 3000);
+        var manifest = BattleManager.instance.CurrentManifest;
+        Assert.False(manifest.isCampaignBattle || manifest.isPVPBattle);
+        Assert.Contains(manifest.defenderItems.ToList(), i => i.name == "gold_mine_lv1");   // the user's own city
+        Assert.Empty(Calls("StartCampaignLevel"));
+    }
+
+    [Fact]
+    public void InBattleTheHeroIsSwappedAndAutoModeSpeedsUp()
+    {
+        EnterCity(s => { Energy(10)(s); ((List<object>)s["items"]).Add(new Dictionary<string, object> { ["objectId"] = "unit-knight-2",
+            ["name"] = "Order_Knight", ["level"] = 2L, ["rank"] = 1L, ["isInSquad"] = true, ["squadPosition"] = 1L }); });
+        StartBattle(SelectLevelOne(OpenMap()));
+        Assert.Equal(2, SwapHero.instance.heroes.Count);
+        var other = UnityEngine.Object.FindObjectsOfType<HeroSwapButtonBehaviour>().Single(b => b.hero != SwapHero.instance.currentHero);
+        Engine.Do(() => other.ClickHeroButton());
+        Assert.Same(other.hero, SwapHero.instance.currentHero);
+
+        var bar = HUDManager.instance.topBattleBar;
+        Engine.Do(() => bar.OnAutoPilotButtonClick());   // auto mode on, at the first speed
+        Engine.Do(() => bar.OnAutoPilotButtonClick());   // the next speed
+        Assert.True(SwapHero.instance.isAutoPilotEnabled);
+        Assert.Equal(2, SwapHero.instance.autoPilotSpeed);
+        Assert.True(TimeScaleManager.instance.HasGameTimeScale(Jallatro.Constants.TimeScaleID.AUTO_PILOT));
+    }
+}
