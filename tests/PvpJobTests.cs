@@ -13,7 +13,7 @@ using UnityEngine.StandIn;
 using Xunit;
 
 // The PVP jobs (issue 9): a returning user of PVP level, booted to the city as the start boots, attacks, searches,
-// fights the arena and the army-versus-army battle and reads the activity feed; the opponent is another user of the
+// fights the arena, picks an army-versus-army opponent and reads the activity feed; the opponent is another user of the
 // server stand-in.
 public class PvpJobTests : IDisposable
 {
@@ -89,6 +89,9 @@ public class PvpJobTests : IDisposable
         Engine.Run(20);
         Assert.Equal(620, ResourceHelper.instance.GetAmount("Gold"));
         Assert.Equal(620L, GameFunctions.MetadataOf(AndroidActivity.DeviceUser().ObjectId)["resources"] is Dictionary<string, object> r ? r["Gold"] : null);
+        // The rival's activity feed holds the raid, lost by the defence.
+        var raid = (Dictionary<string, object>)((Dictionary<string, object>)((List<object>)GameFunctions.StateOf(rival.ObjectId)["activityFeedItems"]).Single())["props"];
+        Assert.Equal(("Sir Test", false), ((string)raid["attackerName"], (bool)raid["victory"]));
         // The stamp shows the user's PVP bar at its tier; tapping it opens the mission's result.
         var stamp = Find<BattleResultsStampWidget>();
         Assert.Equal("3", stamp.pvpBar.tierText.text);
