@@ -287,4 +287,25 @@ public class CampaignJobTests : IDisposable
         Assert.Equal(2, SwapHero.instance.autoPilotSpeed);
         Assert.True(TimeScaleManager.instance.HasGameTimeScale(Jallatro.Constants.TimeScaleID.AUTO_PILOT));
     }
+
+    [Fact]
+    public void TheBattleClockRunningOutLosesTheBattle()
+    {
+        EnterCity(Energy(10));
+        var manifest = StartBattle(SelectLevelOne(OpenMap()));
+        RunUntil(() => Calls("OnCampaignLevelDefeat").Any(), 20000);   // the config's 180 s of battle
+        Assert.True(manifest.isBattleTimeUp && !manifest.isVictory && !manifest.isSurrender);
+        Assert.Equal(manifest.battleId, Calls("OnCampaignLevelDefeat")[0].Parameters["objectId"]);
+    }
+
+    [Fact]
+    public void NoRaidWithoutRaidTickets()
+    {
+        EnterCity(s => { Energy(10)(s); Progress(3)(s); });
+        Engine.Do(() => SelectLevelOne(OpenMap()).OnRaidButtonClick());
+        Assert.IsType<AlertDialog>(DialogManager.instance.currentDialog);   // how raids work
+        Engine.Run(10);
+        Assert.Empty(Calls("RaidCampaignLevel"));
+        Assert.Equal(10, EnergyHelper.instance.GetAmount("PVEEnergy"));
+    }
 }
