@@ -45,7 +45,7 @@ public class CampaignJobTests : IDisposable
         RunUntil(() => Dialog<AttackDialog>() != null);
     }
 
-    static Dictionary<string, object> Resources(Dictionary<string, object> state)
+    static Dictionary<string, object> Wallet(Dictionary<string, object> state)
         => (Dictionary<string, object>)((Dictionary<string, object>)state["metadata"])["resources"];
 
     // The campaign map from the attack dialog's campaign button.
@@ -63,8 +63,9 @@ public class CampaignJobTests : IDisposable
     static void AddResultFsm()
     {
         var fsm = new GameObject("BattleResultFsm").AddComponent<PlayMakerFSM>().Fsm;
-        fsm.States = new[] { (HutongGames.PlayMaker.FsmState)null, null }.Select((_, i) => new HutongGames.PlayMaker.FsmState(fsm)
-            { Name = i == 0 ? "Victory" : "Defeat", Actions = new[] { new HutongGames.PlayMaker.Actions.VictoryBadgeAction { victory = i == 0 } } }).ToArray();
+        HutongGames.PlayMaker.FsmState State(string name, bool victory) => new HutongGames.PlayMaker.FsmState(fsm)
+            { Name = name, Actions = new[] { new HutongGames.PlayMaker.Actions.VictoryBadgeAction { victory = victory } } };
+        fsm.States = new[] { State("Victory", true), State("Defeat", false) };
         fsm.GlobalTransitions["WIN_OBJECTIVE_COMPLETE"] = "Victory";
         fsm.GlobalTransitions["WIN_OBJECTIVE_INCOMPLETE"] = "Defeat";
     }
@@ -91,8 +92,8 @@ public class CampaignJobTests : IDisposable
     // Energy left, at the server's time (none recharged since).
     static Action<Dictionary<string, object>> Energy(long amount, long premium = 50) => s =>
     {
-        Resources(s)["PVEEnergy"] = amount;
-        Resources(s)["Premium"] = premium;
+        Wallet(s)["PVEEnergy"] = amount;
+        Wallet(s)["Premium"] = premium;
         ((Dictionary<string, object>)s["metadata"])["resourceTimers"] = new Dictionary<string, object> { ["PVEEnergy"] = ParseServer.ServerTime };
     };
 
@@ -189,7 +190,7 @@ public class CampaignJobTests : IDisposable
     [Fact]
     public void RaidingAClearedLevelSpendsTicketsAndEnergyForItsRewards()
     {
-        EnterCity(s => { Energy(10)(s); Progress(3)(s); Resources(s)["RaidTickets"] = 2L; });
+        EnterCity(s => { Energy(10)(s); Progress(3)(s); Wallet(s)["RaidTickets"] = 2L; });
         var select = SelectLevelOne(OpenMap());
         Engine.Do(() => select.OnRaidButtonClick());
         Engine.Do(() => Dialog<RaidDialog>().OnAcceptButtonClick());
