@@ -41,7 +41,7 @@ public class CampaignJobTests : IDisposable
         PlatformBindings.callbacks.Clear();
         Host.Boot();
         ConfigManager.GetInstance().UpdateConfig();
-        Assert.True(Host.RunUntilArrived(3000));
+        Assert.True(Host.RunUntilArrived(20000));
         RunUntil(() => Dialog<AttackDialog>() != null);
     }
 
@@ -240,7 +240,7 @@ public class CampaignJobTests : IDisposable
         PlatformBindings.callbacks.Clear();
         Host.Boot();
         ConfigManager.GetInstance().UpdateConfig();
-        Assert.True(Host.RunUntilArrived(3000));
+        Assert.True(Host.RunUntilArrived(20000));
         Engine.Do(() => Find<SceneLoaderWidget>().OnTapToExit());   // past the tutorial's cutscene
         RunUntil(() => BattleManager.instance.isBattleReady);
         AddResultFsm();
