@@ -1,6 +1,8 @@
 // Stand-in for Unity animation (Animator, AnimatorStateInfo, StateMachineBehaviour, RuntimeAnimatorController,
 // AnimatorOverrideController, Motion, AnimationClip): no clips play. The Animator keeps its parameter values,
-// and its current state changes only through Play.
+// and its current state changes only through Play, or SetTrigger, which enters the state named as the trigger.
+// A view may list a state's StateMachineBehaviours ("State:TypeName" in m_StateBehaviours, as the controller
+// asset would hold them); entering that state runs their OnStateEnter.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -24,6 +26,7 @@ namespace UnityEngine
         [SerializeField] AnimatorCullingMode m_CullingMode = AnimatorCullingMode.AlwaysAnimate;
         [SerializeField] bool m_ApplyRootMotion;
         float m_Speed = 1f;
+        [SerializeField] List<string> m_StateBehaviours = new List<string>();
 
         // FNV-1a: a fixed hash, as Unity's is.
         public static int StringToHash(string name)
@@ -38,7 +41,7 @@ namespace UnityEngine
         public AnimatorCullingMode cullingMode { get => m_CullingMode; set => m_CullingMode = value; }
         public bool applyRootMotion { get => m_ApplyRootMotion; set => m_ApplyRootMotion = value; }
 
-        public void Play(string stateName) { m_State = StringToHash(stateName); }
+        public void Play(string stateName) { m_State = StringToHash(stateName); Enter(stateName); }
         public void Play(string stateName, int layer, float normalizedTime) { Play(stateName); }
         // The state set by the last Play (a default state before that); states carry no tags here.
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(m_State, 0);
@@ -46,7 +49,24 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { m_Params[StringToHash(name)] = value; }
         public void SetFloat(string name, float value) { m_Params[StringToHash(name)] = value; }
         public void SetInteger(string name, int value) { m_Params[StringToHash(name)] = value; }
-        public void SetTrigger(string name) { m_Params[StringToHash(name)] = true; }
+        public void SetTrigger(string name)
+        {
+            m_Params[StringToHash(name)] = true;
+            if (m_StateBehaviours.Exists(e => e.StartsWith(name + ":"))) { m_State = StringToHash(name); Enter(name); }
+        }
+
+        void Enter(string state)
+        {
+            foreach (string entry in m_StateBehaviours.ToArray())
+                if (entry.StartsWith(state + ":"))
+                    foreach (var asm in System.AppDomain.CurrentDomain.GetAssemblies())
+                    {
+                        System.Type t = asm.IsDynamic ? null : System.Array.Find(asm.GetExportedTypes(), x => x.Name == entry.Substring(state.Length + 1));
+                        if (t == null || !typeof(StateMachineBehaviour).IsAssignableFrom(t)) continue;
+                        ((StateMachineBehaviour)System.Activator.CreateInstance(t)).OnStateEnter(this, new AnimatorStateInfo(m_State, 0), 0);
+                        break;
+                    }
+        }
         public void ResetTrigger(string name) { m_Params[StringToHash(name)] = false; }
         public bool GetBool(string name) => Get<bool>(name);
         public float GetFloat(string name) => Get<float>(name);
