@@ -1,6 +1,6 @@
 // Stand-in for Prime31's Google IAB (Android in-app billing) plugin: no store and no network. Billing answers unpaid:
 // purchaseProduct always fails, so the stand-in never completes a purchase. queryInventory answers with the products in
-// GoogleIAB.products (empty unless a program fills it) and the purchases the store holds. The store holds a purchase only
+// GoogleIAB.products (the store's listing, SDKs/Data/store_products.json) and the purchases the store holds. The store holds a purchase only
 // when code outside stubs/ raises GoogleIABManager.RaisePurchaseSucceeded; consumeProduct then consumes it.
 // The plugin's answers arrive on a later frame (through Loom), as on a device; the Raise* methods raise their event at once.
 using System;
@@ -25,7 +25,8 @@ public class GoogleSkuInfo
 
 public static class GoogleIAB
 {
-    public static readonly List<GoogleSkuInfo> products = new List<GoogleSkuInfo>();
+    public static readonly List<GoogleSkuInfo> products = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GoogleSkuInfo>>(
+        new System.IO.StreamReader(typeof(GoogleIAB).Assembly.GetManifestResourceStream("SDKs.Data.store_products.json")).ReadToEnd());
     internal static readonly List<GooglePurchase> owned = new List<GooglePurchase>();
 
     public static void init(string publicKey) { }
