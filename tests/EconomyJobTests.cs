@@ -23,11 +23,13 @@ public class EconomyJobTests : IDisposable
     static void RunUntil(Func<bool> done, int maxFrames = 600)
     {
         for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
+        if (!done()) { var q = (System.Collections.IList)typeof(IdleActionManager).GetField("m_queue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(IdleActionManager.instance); Engine.Log("DEBUG current=" + Current + " action=" + IdleActionManager.instance.currentAction + " queue=" + string.Join(",", q.Cast<object>())); }
         Assert.True(done());
     }
 
-    // The user's city with the attack dialog that greets the player closed; `edit` changes the user's metadata first.
-    static void City(Action<Dictionary<string, object>> edit = null)
+    // The user's city (`edit` changes the user's metadata first), by default with the attack dialog that greets the
+    // player closed.
+    static void City(Action<Dictionary<string, object>> edit = null, bool closeGreeting = true)
     {
         ParseServer.Reset();
         GameFunctions.Register();
@@ -42,8 +44,18 @@ public class EconomyJobTests : IDisposable
         Engine.Log = s => System.IO.File.AppendAllText("/tmp/econ.log", s + "\n"); // DEBUG
         ConfigManager.GetInstance().UpdateConfig();
         Assert.True(Host.RunUntilArrived(3000));
-        RunUntil(() => Current is AttackDialog);
-        Engine.Do(() => Current.OnCloseButtonClick());
+        if (closeGreeting) Engine.Do(() => Await<AttackDialog>().OnCloseButtonClick());
+    }
+
+    // The dialog that the game shows next, the greeting attack dialog closed on the way.
+    static T Await<T>() where T : BaseDialog
+    {
+        RunUntil(() =>
+        {
+            if (Current is AttackDialog && typeof(T) != typeof(AttackDialog)) Engine.Do(() => Current.OnCloseButtonClick());
+            return Current is T;
+        });
+        return (T)Current;
     }
 
     static void Tap(Component c) => Engine.Do(() => c.GetComponent<Button>().onClick.Invoke());
@@ -69,10 +81,160 @@ public class EconomyJobTests : IDisposable
         Assert.Equal(60, Amount("Premium"));
         var reveal = Assert.IsType<RevealFlowStartDialog>(Current);
         RunUntil(() => reveal.lootRevealGrid.transform.childCount == 2);
-        RunUntil(() => reveal.newItemContainer.gameObject.activeSelf);
-        Assert.Equal(("Archer", "Rare!"), (reveal.newItemContainer.nameText.text, reveal.newItemContainer.rarityText.text));
+        RunUntil(() => reveal.newItemContainer.gameObject.activeSelf && reveal.newItemContainer.nameText.text == "Archer");
+        Assert.Equal("Rare!", reveal.newItemContainer.rarityText.text);
         Assert.Equal(1, CallsOf("PurchaseItemPack"));
         Assert.Contains(UserManager.instance.items, i => i.name == "Order_Archer");
         Assert.Equal(2, UserManager.instance.items.Count(i => i.name == "Order_Knight"));
+    }
+
+    static Dictionary<string, object> Resources(Dictionary<string, object> m) => (Dictionary<string, object>)m["resources"];
+    static Dictionary<string, object> ServerMetadata => GameFunctions.MetadataOf(AndroidActivity.DeviceUser().ObjectId);
+
+    static void OpenShop(string tab)
+    {
+        Engine.Do(() => HUDManager.instance.OnShopButtonClick());
+        Tap(Find<GenericListItem>(tab));
+    }
+
+    [Fact]
+    public void TheFreePackIsClaimedOnceUntilItsTimerRunsOut()
+    {
+        City();
+        OpenShop("HeroesButton");
+        RunUntil(() => Find<ShopGridItem>("ShopGridItem_pack_daily_free") != null);
+        Engine.Do(() => Find<ShopGridItem>("ShopGridItem_pack_daily_free").OnButtonClick());
+        RunUntil(() => UserManager.instance.items.Any(i => i.name == "Order_Archer"));
+        Assert.Equal(1, CallsOf("ClaimItemPack"));
+        Assert.True(UserHelper.instance.GetMetadataTimer("DailyFreePack") > 0);
+        Assert.True(((Dictionary<string, object>)ServerMetadata["timers"]).ContainsKey("DailyFreePack"));
+        Assert.DoesNotContain(ShopHelper.instance.GetShopItemConfigsByCategory("Units"), c => c.name == "pack_daily_free");
+    }
+
+    // A purchase the player can't afford in premium sends nothing and offers the premium shop instead.
+    [Fact]
+    public void ABuyWithoutEnoughPremiumSendsNothingAndOffersRubies()
+    {
+        City(m => Resources(m)["Premium"] = 10L);
+        Engine.Do(() => HUDManager.instance.OnAddPremiumResourceButtonClick());
+        RunUntil(() => Find<ShopGridItem>("ShopGridItem_gold_small") != null);
+        Engine.Do(() => Find<ShopGridItem>("ShopGridItem_gold_small").OnButtonClick());
+        var offer = Assert.IsType<AsyncConfirmDialog>(Current);
+        Engine.Run(30);
+        Assert.Equal(0, CallsOf("PurchaseResources"));
+        Assert.Equal((500, 10), (Amount("Gold"), Amount("Premium")));
+        Engine.Do(() => offer.OnAcceptButtonClick());
+        Assert.IsType<ShopDialog>(Current);
+    }
+
+    [Fact]
+    public void AGoldShortfallIsToppedUpWithPremium()
+    {
+        City();
+        OpenShop("HeroesButton");
+        RunUntil(() => Find<ShopGridItem>("ShopGridItem_pack_heroes_gold") != null);
+        Engine.Do(() => Find<ShopGridItem>("ShopGridItem_pack_heroes_gold").OnButtonClick());
+        Engine.Do(() => ((ShopPurchaseConfirmDialog)Current).OnBuyClick());
+        var topUp = Assert.IsType<PurchaseConfirmDialog>(Current);
+        int premium = topUp.purchaseCost;
+        Assert.InRange(premium, 1, 50);
+        Engine.Do(() => topUp.OnAcceptButtonClick());
+        RunUntil(() => CallsOf("PurchaseItemPack") == 1);
+        var sent = (Dictionary<string, object>)ParseServer.Calls.Single(c => c.Name == "PurchaseRemaining").Parameters["resources"];
+        Assert.Equal((premium, -300L), (Convert.ToInt32(sent["Premium"]), sent["Gold"]));
+        Assert.Equal((0, 50 - premium), (Amount("Gold"), Amount("Premium")));
+    }
+
+    // VIP is active only until its expiry, and only a paid purchase renews it.
+    [Fact]
+    public void AnExpiredVIPStaysInactiveWhenItsPurchaseIsNotPaid()
+    {
+        City(m => { m["vipTimestamp"] = ParseServer.ServerTime - 60; m["vipPoints"] = 150L; });
+        RunUntil(() => Find<VIPPanel>() != null && IAPManager.instance.initialized);
+        Engine.Do(() => Find<VIPPanel>().OnClick());
+        var vip = Assert.IsType<VIPDialog>(Current);
+        Assert.Equal("2", vip.currentTierNumberText.text);
+        Assert.True(vip.activateButton.gameObject.activeSelf);
+        Assert.Null(VIPHelper.instance.GetActiveBonuses());
+        Engine.Do(() => vip.OnActivateButtonClick());
+        RunUntil(() => !IAPManager.instance.HasPendingPurchase());
+        Engine.Run(5);
+        Assert.Equal(0, CallsOf("ProvisionRewards"));
+        Assert.False(VIPHelper.instance.IsActive());
+        Assert.True(vip.activateButton.gameObject.activeSelf);
+    }
+
+    // The store's sale, paid (the test pays the store): the server provisions the bundle's rewards, and its XP levels
+    // the player up.
+    [Fact]
+    public void APaidSaleIsProvisionedAndItsXPLevelsThePlayerUp()
+    {
+        City(m => ((Dictionary<string, object>)m["flags"])["StarterSaleOffered"] = true, false);
+        var sale = Await<InterstitialSaleDialog>();
+        Assert.Equal("$1.99", sale.itemPrice.text);
+        Engine.Do(() =>
+        {
+            sale.OnPurchaseButtonClick();
+            var entry = IAPManager.instance.GetIAPEntryByName("sale_starter");
+            GoogleIABManager.RaisePurchaseSucceeded(new GooglePurchase { productId = entry.productId, originalJson = "{\"orderId\":\"1\"}", signature = "signed" });
+        });
+        Await<UserLevelUpDialog>();
+        Assert.Equal(1, CallsOf("ProvisionRewards"));
+        Assert.Equal((2500, 350), (Amount("Gold"), Amount("Premium")));
+        Assert.Equal(2, UserHelper.instance.GetLevel());
+        Assert.True(UserHelper.instance.GetMetadataFlag("isPayer"));
+    }
+
+    [Fact]
+    public void AGachaPullAddsTheNextBoxItemAndRevealsIt()
+    {
+        City(m => m["level"] = 3L, false);
+        Engine.Do(() => Await<GachaBoxWelcomeDialog>().OnAcceptButtonClick());
+        var box = Assert.IsType<GachaBoxDialog>(Current);
+        Assert.Equal("30", box.singlePurchasePrice.text);
+        Engine.Do(() => box.OnSinglePurchaseButtonClick());
+        var reveal = Await<RevealFlowStartDialog>();
+        RunUntil(() => reveal.newItemContainer.gameObject.activeSelf && reveal.newItemContainer.nameText.text == "Archer");
+        Assert.Equal(20, Amount("Premium"));
+        Assert.Contains(UserManager.instance.items, i => i.name == "Order_Archer");
+        Assert.Equal(3, GachaBoxManager.instance.GetGachaBoxEntryByName("gacha_heroes").GetPullsLeft());
+    }
+
+    // A trial's button shows only while the trial's prerequisites hold.
+    [Fact]
+    public void OnlyActiveTrialsGetAButton()
+    {
+        City();
+        RunUntil(() => QuestManager.instance.initialized);
+        Engine.Run(10);
+        Assert.Null(Find<TrialPanel>());
+        City(m => m["level"] = 2L);
+        RunUntil(() => Find<TrialPanel>() != null);
+        Assert.Equal(new[] { "trial_knights" }, TrialHelper.instance.GetActiveTrials().Select(t => t.name));
+    }
+
+    [Fact]
+    public void TheLoginBonusPaysTheHoursAwayUpToItsCap()
+    {
+        City(m => m["lastLoginBonusAt"] = ParseServer.ServerTime - 25 * 3600, false);
+        Engine.Do(() => Await<LoginBonusDialog>().OnAcceptButtonClick());
+        Assert.Equal((700, 500), (Amount("Gold"), Amount("Wood")));
+        RunUntil(() => CallsOf("ClaimLoginBonus") == 1);
+        Assert.Equal(1500L, ParseServer.Calls.Single(c => c.Name == "ClaimLoginBonus").Parameters["minutes"]);
+        Assert.True((long)ServerMetadata["lastLoginBonusAt"] >= ParseServer.ServerTime - 5);
+    }
+
+    // The ad network has no video: the reward-video button stays hidden and a tap grants no ad bonus.
+    [Fact]
+    public void WithNoAdToShowTheRewardVideoGrantsNothing()
+    {
+        City();
+        BattleSelectDialog battle = null;
+        Engine.Do(() => battle = DialogManager.instance.StackDialog<BattleSelectDialog>());
+        Assert.False(battle.rewardVideoButton.gameObject.activeSelf);
+        Engine.Do(() => battle.OnRewardVideoButtonClick());
+        Engine.Run(30);
+        Assert.Equal(0, UserHelper.instance.GetMetadataTimer("LastViewedRewardAd"));
+        Assert.Null(AdHelper.instance.GetActiveBonuses());
     }
 }

@@ -15,7 +15,7 @@ namespace Parse.StandIn
         internal static void Register()
         {
             ParseServer.On("PurchaseItemPack", PackItems);
-            ParseServer.On("ClaimItemPack", PackItems);
+            ParseServer.On("ClaimItemPack", p => { StartTimers(Named("shop_items", p["shopItemName"])); return PackItems(p); });
             ParseServer.On("PurchaseResources", p => Answer(null));
             ParseServer.On("PurchaseRemaining", p => Answer(null));
             ParseServer.On("ProvisionRewards", Provision);
@@ -52,6 +52,15 @@ namespace Parse.StandIn
             row["name"] = name;
             items.Add(new Dictionary<string, object> { ["objectId"] = row.ObjectId, ["name"] = name });
             return row;
+        }
+
+        // A free pack's claim starts its timers (the user's metadata timers that its genericTimer prereqs name).
+        static void StartTimers(JToken shopItem)
+        {
+            var metadata = Metadata();
+            if (!(metadata.TryGetValue("timers", out object timers) && timers is Dictionary<string, object>)) metadata["timers"] = timers = new Dictionary<string, object>();
+            foreach (JToken prereq in shopItem?["prereqs"] ?? new JArray())
+                if ((string)prereq["type"] == "genericTimer") ((Dictionary<string, object>)timers)[(string)prereq["metadataTimer"]] = ParseServer.ServerTime;
         }
 
         // The pack's rolls, each the first item of that rarity in the pack's sets.
