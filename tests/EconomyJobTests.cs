@@ -23,7 +23,6 @@ public class EconomyJobTests : IDisposable
     static void RunUntil(Func<bool> done, int maxFrames = 600)
     {
         for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
-        if (!done()) { var q = (System.Collections.IList)typeof(IdleActionManager).GetField("m_queue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(IdleActionManager.instance); Engine.Log("DEBUG current=" + Current + " action=" + IdleActionManager.instance.currentAction + " queue=" + string.Join(",", q.Cast<object>())); }
         Assert.True(done());
     }
 
@@ -37,11 +36,11 @@ public class EconomyJobTests : IDisposable
         metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }
             .ToDictionary(f => f, f => (object)true);
         metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
+        metadata["counters"] = new Dictionary<string, object> { ["InventoryLevelUnits"] = 1L };   // room for new heroes
         edit?.Invoke(metadata);
         Messenger.Cleanup();
         PlatformBindings.callbacks.Clear();
         Host.Boot();
-        Engine.Log = s => System.IO.File.AppendAllText("/tmp/econ.log", s + "\n"); // DEBUG
         ConfigManager.GetInstance().UpdateConfig();
         Assert.True(Host.RunUntilArrived(3000));
         if (closeGreeting) Engine.Do(() => Await<AttackDialog>().OnCloseButtonClick());
