@@ -210,6 +210,8 @@ public class EconomyJobTests : IDisposable
         City(m => m["level"] = 2L);
         RunUntil(() => Find<TrialPanel>() != null);
         Assert.Equal(new[] { "trial_knights" }, TrialHelper.instance.GetActiveTrials().Select(t => t.name));
+        Engine.Do(() => Find<TrialPanel>().OnClick());
+        Assert.IsType<QuestDialog>(Current);
     }
 
     [Fact]
@@ -235,5 +237,20 @@ public class EconomyJobTests : IDisposable
         Engine.Run(30);
         Assert.Equal(0, UserHelper.instance.GetMetadataTimer("LastViewedRewardAd"));
         Assert.Null(AdHelper.instance.GetActiveBonuses());
+    }
+
+    // A purchase the store holds that the server never provisioned (the game stopped before) is provisioned at the
+    // next start, once.
+    [Fact]
+    public void AnUnprovisionedStorePurchaseIsProvisionedAtTheNextStart()
+    {
+        GoogleIABManager.RaisePurchaseSucceeded(new GooglePurchase { productId = "com.jallatro.standin.premium_499", originalJson = "{\"orderId\":\"2\"}", signature = "signed" });
+        City(null, false);
+        RunUntil(() => Amount("Premium") == 550 && IAPManager.instance.initialized && !IAPManager.instance.HasPendingPurchase());
+        Engine.Run(30);
+        Assert.Equal(1, CallsOf("ProvisionRewards"));
+        City(null, false);
+        Engine.Run(60);
+        Assert.Equal(0, CallsOf("ProvisionRewards"));
     }
 }
