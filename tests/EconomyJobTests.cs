@@ -59,6 +59,15 @@ public class EconomyJobTests : IDisposable
 
     static void Tap(Component c) => Engine.Do(() => c.GetComponent<Button>().onClick.Invoke());
 
+    static Dictionary<string, object> Resources(Dictionary<string, object> m) => (Dictionary<string, object>)m["resources"];
+    static Dictionary<string, object> ServerMetadata => GameFunctions.MetadataOf(AndroidActivity.DeviceUser().ObjectId);
+
+    static void OpenShop(string tab)
+    {
+        Engine.Do(() => HUDManager.instance.OnShopButtonClick());
+        Tap(Find<GenericListItem>(tab));
+    }
+
     public void Dispose()
     {
         ParseServer.Reset();
@@ -69,9 +78,8 @@ public class EconomyJobTests : IDisposable
     [Fact]
     public void TheShopSellsAHeroPackForPremiumAndRevealsItsHeroes()
     {
-        City(m => ((Dictionary<string, object>)m["resources"])["Premium"] = 100L);
-        Engine.Do(() => HUDManager.instance.OnShopButtonClick());
-        Tap(Find<GenericListItem>("HeroesButton"));
+        City(m => Resources(m)["Premium"] = 100L);
+        OpenShop("HeroesButton");
         RunUntil(() => Find<ShopGridItem>("ShopGridItem_pack_heroes") != null);
         Engine.Do(() => Find<ShopGridItem>("ShopGridItem_pack_heroes").OnButtonClick());
         var confirm = Assert.IsType<ShopPurchaseConfirmDialog>(Current);
@@ -85,15 +93,6 @@ public class EconomyJobTests : IDisposable
         Assert.Equal(1, CallsOf("PurchaseItemPack"));
         Assert.Contains(UserManager.instance.items, i => i.name == "Order_Archer");
         Assert.Equal(2, UserManager.instance.items.Count(i => i.name == "Order_Knight"));
-    }
-
-    static Dictionary<string, object> Resources(Dictionary<string, object> m) => (Dictionary<string, object>)m["resources"];
-    static Dictionary<string, object> ServerMetadata => GameFunctions.MetadataOf(AndroidActivity.DeviceUser().ObjectId);
-
-    static void OpenShop(string tab)
-    {
-        Engine.Do(() => HUDManager.instance.OnShopButtonClick());
-        Tap(Find<GenericListItem>(tab));
     }
 
     [Fact]
