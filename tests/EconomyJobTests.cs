@@ -68,8 +68,10 @@ public class EconomyJobTests : IDisposable
         Tap(Find<GenericListItem>(tab));
     }
 
+    // Nothing is left to other tests: no purchase the store still holds, the server's own answers.
     public void Dispose()
     {
+        foreach (var product in GoogleIAB.products) Engine.Do(() => GoogleIAB.consumeProduct(product.productId));
         ParseServer.Reset();
         GameFunctions.Register();
         Messenger.Cleanup();
@@ -251,5 +253,28 @@ public class EconomyJobTests : IDisposable
         City(null, false);
         Engine.Run(60);
         Assert.Equal(0, CallsOf("ProvisionRewards"));
+    }
+
+    // Rewards come only from the server, which provisions what the store holds for that product: a receipt for
+    // another product credits nothing, stays unconsumed, and the player is asked to restart.
+    [Fact]
+    public void AReceiptTheServerCannotVerifyCreditsNothing()
+    {
+        City();
+        RunUntil(() => IAPManager.instance.activeBundles.Count > 0);
+        Engine.Do(() => HUDManager.instance.OnAddPremiumResourceButtonClick());
+        RunUntil(() => Find<ShopGridItem>("ShopGridItem_iap_premium_499") != null);
+        var item = Find<ShopGridItem>("ShopGridItem_iap_premium_499");
+        Assert.Equal("$4.99", item.timeLeftText.text);
+        const string other = "com.jallatro.standin.sale_starter";
+        Engine.Do(() =>
+        {
+            item.OnButtonClick();
+            GoogleIABManager.RaisePurchaseSucceeded(new GooglePurchase { productId = other, originalJson = "{\"orderId\":\"3\"}", signature = "signed" });
+        });
+        Await<ConfirmDialog>();
+        Assert.Equal(1, CallsOf("ProvisionRewards"));
+        Assert.Equal(50, Amount("Premium"));
+        Assert.False(IAPManager.instance.HasPendingPurchase());
     }
 }
