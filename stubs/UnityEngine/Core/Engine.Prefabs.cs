@@ -7,9 +7,11 @@
 //   "components":[{"type":"ShopDialog","enabled":true,"fields":{"itemPrefab":"@prefab:ui/items/ShopGridItem",
 //     "title":"@child:Header/Title","count":3,"label":"x","self":"@self"}},{"type":"UnityEngine.UI.Text"}],
 //   "children":[{"name":"Header","children":[...]}]}
-// Types by full or simple name; "fields" may also name settable properties. "rect" (default true) gives the object a
+// Types by full or simple name; "fields" may also name settable properties; a serializable class's fields (in
+// objects and arrays) may hold references too. "rect" (default true) gives the object a
 // RectTransform. "@prefab:<path>" is any resource (a prefab's GameObject or component, or an art placeholder).
-// Serialized GameObject/Transform/component fields left null get a blank child placeholder (two levels deep).
+// Serialized GameObject/Transform/component fields left null get a blank child placeholder (two levels deep); a field
+// given null in "fields" stays null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -110,7 +112,9 @@ namespace UnityEngine.StandIn
                 var root = BuildNode(file, json, null, refs, made);
                 s_assets[file] = root;
                 foreach (var (c, member, value) in refs) SetMember(file, root, c, member, value);
-                foreach (var c in made) FillPlaceholders(c, 0);
+                var keepNull = new HashSet<(Component, MemberInfo)>();
+                foreach (var (c, member, value) in refs) if (value.Type == JTokenType.Null) keepNull.Add((c, member));
+                foreach (var c in made) FillPlaceholders(c, 0, keepNull);
                 return root;
             });
         }
@@ -175,7 +179,14 @@ namespace UnityEngine.StandIn
             if (value.Type == JTokenType.String && ((string)value).StartsWith("@")) return Reference(root, self, type, (string)value);
             Type element = type.IsArray ? type.GetElementType()
                 : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-            if (value is JArray arr && element != null && typeof(Object).IsAssignableFrom(element))
+            if (value is JObject obj && type.IsClass && !typeof(Object).IsAssignableFrom(type) && !typeof(IDictionary).IsAssignableFrom(type))
+            {   // a serializable class: its fields may hold references
+                object o = Activator.CreateInstance(type, true);
+                foreach (var p in obj.Properties())
+                    if (FindMember(type, p.Name) is FieldInfo fi) fi.SetValue(o, FromJson(root, self, fi.FieldType, p.Value));
+                return o;
+            }
+            if (value is JArray arr && element != null)
             {
                 var items = new List<object>();
                 foreach (var item in arr) items.Add(FromJson(root, self, element, item));
@@ -208,12 +219,13 @@ namespace UnityEngine.StandIn
             => type.IsAssignableFrom(typeof(GameObject)) ? go : (object)go.GetComponent(type) ?? throw new Exception(go.name + " has no " + type.Name);
 
         // Blank placeholders for serialized GameObject/Transform/component fields left null.
-        static void FillPlaceholders(Component c, int depth)
+        static void FillPlaceholders(Component c, int depth, HashSet<(Component, MemberInfo)> keepNull = null)
         {
             if (depth >= 2) return;
             foreach (var f in SerializedFields(c.GetType(), false))
             {
                 var t = f.FieldType;
+                if (keepNull != null && keepNull.Contains((c, f))) continue;
                 if (t != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract || IsSingleton(t))) continue;
                 if (f.GetValue(c) is Object current && current) continue;
                 var go = new GameObject(f.Name);
