@@ -188,7 +188,7 @@ public class EconomyJobTests : IDisposable
     [Fact]
     public void AGachaPullAddsTheNextBoxItemAndRevealsIt()
     {
-        City(m => m["level"] = 3L, false);
+        City(m => ((Dictionary<string, object>)m["flags"])["GachaHeroesOffered"] = true, false);
         Engine.Do(() => Await<GachaBoxWelcomeDialog>().OnAcceptButtonClick());
         var box = Assert.IsType<GachaBoxDialog>(Current);
         Assert.Equal("30", box.singlePurchasePrice.text);
