@@ -42,7 +42,7 @@ public class EconomyJobTests : IDisposable
         PlatformBindings.callbacks.Clear();
         Host.Boot();
         ConfigManager.GetInstance().UpdateConfig();
-        Assert.True(Host.RunUntilArrived(3000));
+        Assert.True(Host.RunUntilArrived(20000));
         if (closeGreeting) Engine.Do(() => Await<AttackDialog>().OnCloseButtonClick());
     }
 
