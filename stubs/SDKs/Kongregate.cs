@@ -2,7 +2,9 @@
 // Kongregate guest with a user id and a game auth token. As the native SDK does on a device, the SDK becomes ready a
 // frame after Initialize and then tells the game's event listener KONG_API_EVENT_READY and
 // KONG_API_EVENT_GAME_AUTH_TOKEN_CHANGED. Opening the Kongregate window reports it opening and, with nothing to show, closed.
-// Analytics calls are accepted and dropped.
+// Analytics events are recorded in AnalyticsEvents (nothing is sent). The host plays the player signing in to a
+// Kongregate account in the panel with LogIn (the SDK then tells GAME_AUTH_TOKEN_CHANGED); ResetPlayer makes the player
+// a guest again without telling.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -58,6 +60,21 @@ public class KongregateAPI
 
     static KongregateAPI api;
 
+    /// <summary>Each analytics event the game added: (collection, fields).</summary>
+    public static readonly List<KeyValuePair<string, object>> AnalyticsEvents = new List<KeyValuePair<string, object>>();
+
+    public void LogIn(long userId, string username)
+    {
+        sdk.userId = userId; sdk.username = username; sdk.token = "kong-token-" + userId;
+        Later(() => Send("KONG_API_EVENT_GAME_AUTH_TOKEN_CHANGED"));
+    }
+
+    public static void ResetPlayer()
+    {
+        AnalyticsEvents.Clear();
+        if (api != null) { api.sdk.userId = 0L; api.sdk.username = null; api.sdk.token = null; }
+    }
+
     readonly Sdk sdk;
     bool ready;
     GameObject listenerObject;
@@ -112,12 +129,15 @@ public class KongregateAPI
         readonly KongregateAPI owner;
         public Sdk(KongregateAPI owner) { this.owner = owner; }
 
-        public long GetUserId() { return 0L; }
-        public string GetUsername() { return "Guest"; }
-        public string GetGameAuthToken() { return "guest-game-auth-token"; }
-        public bool IsGuest() { return true; }
+        internal long userId;
+        internal string username, token;
 
-        public void AddEvent(string collection, object fields) { }
+        public long GetUserId() { return userId; }
+        public string GetUsername() { return username ?? "Guest"; }
+        public string GetGameAuthToken() { return token ?? "guest-game-auth-token"; }
+        public bool IsGuest() { return username == null; }
+
+        public void AddEvent(string collection, object fields) { AnalyticsEvents.Add(new KeyValuePair<string, object>(collection, fields)); }
         public void GameUserUpdate(object fields) { }
         public void StartPurchase(string productId, int quantity, object fields) { }
         public void FinishPurchase(string resultCode, string transactionId, object fields, string receiptSignature = null) { }

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Input, Touch and Cursor. There is no device here: no key, button, axis or touch
-// is ever down, the mouse stays at (0,0,0) and the cursor image is only kept.
+// is ever down, the mouse stays at (0,0,0) and the cursor image is only kept. The host may release a key
+// (Input.ReleaseKey): GetKeyUp answers true for it during the next frame.
 using System;
 
 namespace UnityEngine
@@ -16,7 +17,10 @@ namespace UnityEngine
         static readonly Touch[] s_touches = new Touch[0];
 
         public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
+        static KeyCode s_released;
+        static int s_releaseFrame = -1;
+        public static void ReleaseKey(KeyCode key) { s_released = key; s_releaseFrame = Time.frameCount + 1; }
+        public static bool GetKeyUp(KeyCode key) => key == s_released && Time.frameCount == s_releaseFrame;
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;
