@@ -6,8 +6,16 @@
 //   id (added on first use), through the delegate's OnUserSessionCreated(sessionToken, kongregateUsername). With no
 //   Kongregate account to switch to, the second argument is the token itself (the game then becomes that user).
 // - The package answers Application's bundle identifier and version; GetTotalBytesAvailable, the free space of the data
-//   folder. Other calls (local notifications, Game Center) do nothing.
+//   folder.
+// - Local notifications: ScheduleLocalNotification(message, seconds) adds to Notifications, ClearAllLocalNotifications
+//   empties it. Game Center: PresentGameCenterLogin signs the player in (they accept), SignOutOfGameCenter out,
+//   IsUserGCConnected answers which; every call's name is kept in Calls. ResetDevice forgets all of it.
+// - JallatroConvertOrLoginKUser(kid, kToken, kUsername, delegate): the server user linked to that Kongregate id, or else
+//   the signed-in user, converted (kid and networkUsername saved on it). For the signed-in user the delegate gets
+//   (token, token); for another user (token, kUsername), and ProceedWithKongregateLogin(token, delegate) then gives
+//   (token, token). The session stays the device's from then on (JallatroGetSessionToken answers it).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Parse.StandIn;
 
@@ -26,17 +34,52 @@ namespace UnityEngine.StandIn
             return ParseServer.Users.TryGetValue(id, out var user) ? user : ParseServer.AddUser(id, id);
         }
 
+        public static readonly List<(string message, int seconds)> Notifications = new List<(string, int)>();
+        public static readonly List<string> Calls = new List<string>();
+        public static bool GameCenterSignedIn;
+        static string s_session;
+
+        public static void ResetDevice() { Notifications.Clear(); Calls.Clear(); GameCenterSignedIn = false; s_session = null; }
+
+        static ParseServer.User UserWith(Predicate<ParseServer.User> match)
+        {
+            foreach (var u in ParseServer.Users.Values) if (match(u)) return u;
+            return null;
+        }
+
+        static void Session(object proxy, string token, string second)
+        {
+            s_session = token;
+            ((AndroidJavaProxy)proxy).Invoke("OnUserSessionCreated", new AndroidJavaObject[] { JavaObject.String(token), JavaObject.String(second) });
+        }
+
         internal override object Answer(string methodName, object[] args)
         {
+            Calls.Add(methodName);
             switch (methodName)
             {
+                case "ScheduleLocalNotification": Notifications.Add(((string)args[0], (int)args[1])); return null;
+                case "ClearAllLocalNotifications": Notifications.Clear(); return null;
+                case "PresentGameCenterLogin": GameCenterSignedIn = true; return null;
+                case "SignOutOfGameCenter": GameCenterSignedIn = false; return null;
+                case "IsUserGCConnected": return GameCenterSignedIn;
+                case "JallatroConvertOrLoginKUser":
+                    var kid = (string)args[0];
+                    var current = ParseServer.CurrentUser?.ObjectId;
+                    var user = UserWith(u => Equals(u.Fields.GetValueOrDefault("kid"), kid)) ?? UserWith(u => u.ObjectId == current);
+                    if (user.ObjectId == current) { user.Fields["kid"] = kid; user.Fields["networkUsername"] = args[2]; }
+                    Session(args[3], user.SessionToken, user.ObjectId == current ? user.SessionToken : (string)args[2]);
+                    return null;
+                case "ProceedWithKongregateLogin":
+                    Session(args[1], (string)args[0], (string)args[0]);
+                    return null;
                 case "runOnUiThread":
                     var runnable = (AndroidJavaProxy)args[0];
                     _ = Loom.Current;   // the object that runs the queue
                     Loom.QueueOnMainThread(() => runnable.Invoke("run", new AndroidJavaObject[0]));
                     return null;
                 case "JallatroGetSessionToken":
-                    var token = JavaObject.String(DeviceUser().SessionToken);
+                    var token = JavaObject.String(UserWith(u => s_session != null && u.SessionToken == s_session)?.SessionToken ?? DeviceUser().SessionToken);
                     ((AndroidJavaProxy)args[0]).Invoke("OnUserSessionCreated", new AndroidJavaObject[] { token, token });
                     return null;
                 case "getApplicationContext":

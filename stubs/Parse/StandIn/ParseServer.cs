@@ -118,7 +118,7 @@ namespace Parse.StandIn
                     Dictionary<string, object> received = (Dictionary<string, object>)Conversion.Normalize(parameters ?? new Dictionary<string, object>());
                     Calls.Add(new Call { Name = name, Parameters = received });
                     Func<IDictionary<string, object>, object> handler;
-                    answer = Handlers.TryGetValue(name, out handler) ? Conversion.Normalize(handler(received)) : new Dictionary<string, object>();
+                    answer = SettingsFunctions.UpdateRequired(received) ?? (Handlers.TryGetValue(name, out handler) ? Conversion.Normalize(handler(received)) : new Dictionary<string, object>());
                     Dictionary<string, object> dict = answer as Dictionary<string, object>;
                     if (dict != null)
                     {

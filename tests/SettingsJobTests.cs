@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Jallatro;
+using Jallatro.Helpers;
+using Parse.StandIn;
+using StartGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// Settings and tool jobs (issue 15): each booted as the start boots a returning user into the city, then reached
+// through the handler a button calls or the call the host makes.
+public class SettingsJobTests : IDisposable
+{
+    static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+    static int CallsOf(string function) => ParseServer.Calls.Count(c => c.Name == function);
+    static BaseDialog Current => DialogManager.instance.currentDialog;
+
+    static void RunUntil(Func<bool> done, int maxFrames = 600)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
+        Assert.True(done());
+    }
+
+    // A fresh server and device; the device's user is a returning user (tutorial done, today's login bonus had).
+    static ParseServer.User NewServer()
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        AndroidActivity.ResetDevice();
+        KongregateAPI.ResetPlayer();
+        var user = AndroidActivity.DeviceUser();
+        user.Fields["networkUsername"] = "Sir Test";
+        var metadata = GameFunctions.MetadataOf(user.ObjectId);
+        metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }
+            .ToDictionary(f => f, f => (object)true);
+        metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
+        return user;
+    }
+
+    // Boots as the start does, into the city, past the attack dialog that greets the user.
+    static void Boot()
+    {
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
+        Assert.True(Host.RunUntilArrived(3000));
+        RunUntilCity();
+    }
+
+    static void RunUntilCity()
+    {
+        RunUntil(() => Host.ActiveScene == "user_city" && Current is AttackDialog, 3000);
+        Engine.Do(() => Current.OnCloseButtonClick());
+        Engine.Run(5);
+    }
+
+    // Taps the entry of the HUD's "More" list (HUD.OnSettingsButtonClick) with that name.
+    static void More(string entry)
+    {
+        Engine.Do(() => HUDManager.instance.OnSettingsButtonClick());
+        Tap(entry);
+    }
+
+    static void Tap(string entry)
+    {
+        var list = (GenericListDialog)Current;
+        Engine.Do(() => list.listLayout.transform.Find(entry).GetComponent<Button>().onClick.Invoke());
+        Engine.Run(3);
+    }
+
+    public void Dispose()
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        AndroidActivity.ResetDevice();
+        KongregateAPI.ResetPlayer();
+        Messenger.Cleanup();
+        Localization.language = "English";
+    }
+
+    [Fact]
+    public void SettingsDialogMutesTheSoundAndTurnsAutoModeOff()
+    {
+        NewServer();
+        Boot();
+        More("Settings");
+        var settings = (SettingsDialog)Current;
+        Engine.Do(() => { settings.OnMuteButtonClick(); settings.OnAutoModeButtonClick(); });
+        Assert.True(UltraSoundManager.instance.isMuted);
+        Assert.True(LocalStorage.Get(LocalStorageConstants.MUTED, false));
+        Assert.Equal((false, true), (settings.muteButton.gameObject.activeSelf, settings.unmuteButton.gameObject.activeSelf));
+        Assert.False(LocalStorage.Get(LocalStorageConstants.AUTO_MODE_ON, true));
+        Assert.Equal(1, LocalStorage.Get(LocalStorageConstants.AUTO_MODE_PREFERRED_SPEED, 0));
+        Assert.Equal((false, true), (settings.rememberAutoOnButton.gameObject.activeSelf, settings.rememberAutoOffButton.gameObject.activeSelf));
+    }
+
+    [Fact]
+    public void ALanguageSwitchRestartsTheGameInTheNewLanguage()
+    {
+        NewServer();
+        Boot();
+        More("Languages");
+        var dialog = (LanguageSelectDialog)Current;
+        Assert.Equal("Choose your language", dialog.transform.Find("Hint").GetComponent<Text>().text);
+        var items = dialog.itemsLayout.GetComponentsInChildren<LanguageGridItem>();
+        Assert.Equal(new[] { "English", "French" }, items.Select(i => i.language));
+        Engine.Do(() => { items[1].OnLanguageSelect(); dialog.OnSaveButtonClick(); });
+        var confirm = (ConfirmDialog)Current;
+        Assert.Equal("Switch from English to French? The game will restart.", confirm.confirmMessage);
+        Engine.Do(() => confirm.OnAcceptButtonClick());
+        Assert.Equal("French", PlayerPrefs.GetString("Language"));
+
+        RunUntil(() => Host.ActiveScene == "start_game", 10);
+        RunUntilCity();
+        Assert.Equal(2, CallsOf("GetUserData"));
+        Assert.Equal("Annuler", LocalizationHelper.Instance.GetText("Cancel"));
+        More("Languages");
+        Assert.Equal("Choisissez votre langue", Current.transform.Find("Hint").GetComponent<Text>().text);
+    }
+}
