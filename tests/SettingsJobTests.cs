@@ -121,4 +121,81 @@ public class SettingsJobTests : IDisposable
         More("Languages");
         Assert.Equal("Choisissez votre langue", Current.transform.Find("Hint").GetComponent<Text>().text);
     }
+
+    [Fact]
+    public void TurningRemindersOffLeavesThemOutOfTheScheduledNotifications()
+    {
+        NewServer();
+        Boot();
+        string[] reminders = { "Your troops are ready for battle!", "Your city needs you!" };
+        Assert.Contains(AndroidActivity.Notifications, n => reminders.Contains(n.message) && n.seconds > 86400);   // scheduled after each call
+        More("Notifications");
+        var dialog = (NotifPermissionDialog)Current;
+        var row = dialog.itemsLayout.GetComponentsInChildren<NotifPermissionGridItem>().Single(i => i.notifNameTextField.text == "Reminders");
+        Assert.Equal("\u2713", row.notifEnabledTextField.text);
+        Engine.Do(() => row.GetComponent<Button>().onClick.Invoke());
+        Assert.False(NotificationManager.instance.IsLocalNotificationTypeEnabled(LocalNotifType.Retention));
+        Assert.DoesNotContain(dialog.itemsLayout.GetComponentsInChildren<NotifPermissionGridItem>(), i => i.notifNameTextField.text == "<LocalNotif_PermissionLabel_FTUE>");
+
+        Engine.Do(() => NotificationManager.instance.StartCoroutine(NotificationManager.instance.FlushAndScheduleNotifications()));
+        Engine.Run(10);
+        Assert.Contains("ClearAllLocalNotifications", AndroidActivity.Calls);
+        Assert.DoesNotContain(AndroidActivity.Notifications, n => reminders.Contains(n.message));
+    }
+
+    [Fact]
+    public void APositiveRatingSendsThePlayerToTheStoreOnceAndNotAgain()
+    {
+        NewServer();
+        Boot();
+        Engine.Do(() => RatingsManager.instance.RequestRatingFlow("RevealFlowStartDialog"));
+        RunUntil(() => Current is RatingsSuggestDialog);
+        var suggest = (RatingsSuggestDialog)Current;
+        Assert.Equal("Enjoying the game?", suggest.messageText.text);
+        Assert.Equal(1, LocalStorage.Get(LocalStorageConstants.RATINGS_IMPRESSION_COUNT, 0));
+        Engine.Do(() => suggest.OnPositiveFeedbackClick(5));
+        var positive = (RatingsPositiveFeedbackDialog)Current;
+        Assert.Equal("Please rate us in the store!", positive.messageText.text);
+        Engine.Do(() => positive.OnAcceptButtonClick());
+        Assert.Null(Current);
+        Assert.True(LocalStorage.Get(LocalStorageConstants.RATINGS_HAS_RATED_POSITIVE, false));
+        Assert.False(RatingsManager.instance.CanTriggerRatingsFlow("RevealFlowStartDialog"));
+    }
+
+    [Fact]
+    public void ABannedUserSeesTheBanAndTheStartGoesNoFurther()
+    {
+        var user = NewServer();
+        GameFunctions.StateOf(user.ObjectId)["ban"] = new Dictionary<string, object> { ["endTime"] = ParseServer.ServerTime + 7200 };
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
+        RunUntil(() => Find<BanDialog>() != null, 3000);
+        Engine.Run(200);
+        Assert.Matches("^Your account is banned for [^<{]+\\.$", Find<BanDialog>().messageText.text);
+        Assert.False(Host.Arrived);
+        Assert.Equal(0, CallsOf("GetCampaignData"));
+    }
+
+    [Fact]
+    public void AnUpdateAnswerShowsTheUpdateDialogAndStopsAllLaterCalls()
+    {
+        NewServer();
+        Boot();
+        ParseServer.Config["ClientVersion"] = new Dictionary<string, object>
+        {
+            ["WindowsPlayer"] = new Dictionary<string, object> { ["version"] = "99.0", ["updateURL"] = "https://example.com/update" },
+        };
+        int calls = ParseServer.Calls.Count;
+        Engine.Do(() => UserHelper.instance.SetMetadataFlag("SettingsSeen", true));
+        RunUntil(() => Current is UpdateDialog, 30);
+        Engine.Do(() => UserHelper.instance.SetMetadataFlag("SettingsSeen2", true));
+        Engine.Run(30);
+        Assert.Equal(calls + 1, ParseServer.Calls.Count);
+        var logs = new List<string>();
+        Application.logMessageReceived += (m, s, t) => logs.Add(m);
+        Engine.Do(() => ((UpdateDialog)Current).OnUpdateButtonClick());
+        Assert.Contains("Application.OpenURL: https://example.com/update", logs);
+    }
 }

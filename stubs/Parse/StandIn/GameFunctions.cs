@@ -41,11 +41,13 @@ namespace Parse.StandIn
         /// <summary>Registers the game's functions (again, replacing a test's own answers).</summary>
         public static void Register()
         {
-            ParseServer.On("GetUserData", p => Answer(new Dictionary<string, object>
+            ParseServer.On("GetUserData", p =>
             {
-                ["metadata"] = Metadata(),
-                ["items"] = State()["items"],
-            }));
+                var data = new Dictionary<string, object> { ["metadata"] = Metadata(), ["items"] = State()["items"] };
+                // A banned user's ban (state "ban": {permanent} or {endTime}), as the server's row.
+                if (State().TryGetValue("ban", out object ban)) data["ban"] = Row("Ban", (Dictionary<string, object>)ban);
+                return Answer(data);
+            });
             ParseServer.On("GetCampaignData", p => Answer(Lists("campaigns")));
             ParseServer.On("GetQuestData", p =>
                 Answer(Lists("activeUserQuests", "claimedUserQuests", "disabledQuestCategories")));
