@@ -198,4 +198,99 @@ public class SettingsJobTests : IDisposable
         Engine.Do(() => ((UpdateDialog)Current).OnUpdateButtonClick());
         Assert.Contains("Application.OpenURL: https://example.com/update", logs);
     }
+
+    [Fact]
+    public void AfterALongPauseTheSessionRestartsAndThePlayersPropertiesAreKept()
+    {
+        NewServer();
+        Boot();
+        var session = SessionManager.instance;
+        Engine.Do(() => session.StartCoroutine(session.OnApplicationPause(true)));
+        Engine.Run(3);
+        Assert.Contains("\"soft_currency_balance\":500", PlayerPrefs.GetString("commonProps"));
+        int left = LocalStorage.Get(LocalStorageConstants.BACKGROUND_TIMESTAMP, 0);
+        LocalStorage.Set(LocalStorageConstants.BACKGROUND_TIMESTAMP, left - 121, true);   // the device's clock, 121 s on
+        Engine.Do(() => session.StartCoroutine(session.OnApplicationPause(false)));
+        RunUntil(() => Host.ActiveScene == "start_game", 10);
+        RunUntilCity();
+        Assert.Equal(2, CallsOf("GetUserData"));
+        Assert.NotSame(session, SessionManager.instance);
+    }
+
+    [Fact]
+    public void SigningInToKongregateLinksTheAccountAndSavesTheNetworkUser()
+    {
+        var user = NewServer();
+        Boot();
+        Engine.Do(() => KongregateAPI.GetAPI().LogIn(4242, "KongHero"));
+        RunUntil(() => CallsOf("SaveNetworkUser") == 1, 100);
+        var saved = ParseServer.Calls.Single(c => c.Name == "SaveNetworkUser").Parameters;
+        Assert.Equal(("4242", "kong-token-4242"), (saved["kid"], saved["kToken"]));
+        Assert.Equal(("4242", "KongHero"), (user.Fields["kid"], user.Fields["networkUsername"]));
+        Engine.Run(3);
+        Assert.Equal("KongHero", UserManager.instance.currentUser.username);
+        Assert.Equal("KongHero", HUDManager.instance.usernameLabel.text);
+        Assert.Equal(1, CallsOf("GetUserData"));
+    }
+
+    [Fact]
+    public void TheMoreAndSocialListsShowTheAccountAndSignInToGameCenter()
+    {
+        var user = NewServer();
+        Boot();
+        More("AccountInfo");
+        Assert.Equal("User ID: " + user.ObjectId + "\nUser Name: Sir Test\n", ((AlertDialog)Current).multicaseMessageText.text);
+        Engine.Do(() => HUDManager.instance.OnSocialButtonClick());
+        Assert.Null(((GenericListDialog)Current).listLayout.transform.Find("GC_Achievements"));
+        Engine.Do(() => HUDManager.instance.OnGameCenterButtonClick());
+        Assert.True(AndroidActivity.GameCenterSignedIn);
+        Assert.Null(Current);
+        Engine.Do(() => HUDManager.instance.OnSocialButtonClick());
+        Tap("GC_Achievements");
+        Assert.Contains("ShowAchievements", AndroidActivity.Calls);
+    }
+
+    [Fact]
+    public void ConfirmsCallBackAndTheErrorPanelsRefreshRestartsTheSession()
+    {
+        NewServer();
+        Boot();
+        bool accepted = false;
+        AsyncConfirmDialog waiting = null;
+        Engine.Do(() => DialogHelper.DisplayConfirm("Title", "Sure?", () => accepted = true));
+        Engine.Step();
+        var confirm = (ConfirmDialog)Current;
+        Assert.Equal(("Sure?", "Accept", "Cancel"), (confirm.confirmText.text, confirm.acceptButton.GetComponentInChildren<Text>().text,
+            confirm.closeButton.GetComponentInChildren<Text>().text));
+        Engine.Do(() => confirm.OnAcceptButtonClick());
+        Assert.True(accepted);
+        Engine.Do(() => DialogHelper.DisplayAsyncConfirm("Title", "Wait?", d => waiting = d));
+        Engine.Step();
+        var async = (AsyncConfirmDialog)Current;
+        Engine.Do(() => async.OnAcceptButtonClick());
+        Assert.Same(async, waiting);
+        Assert.Equal((true, false), (async.Spinner.activeSelf, async.acceptButton.interactable));
+
+        Engine.Do(() => DialogHelper.DisplayErrorDialog("Boom"));
+        Engine.Step();
+        var error = Find<ErrorPanel>().errorDialog;
+        Assert.Equal("Boom", error.messageText.text);
+        Assert.False(error.consoleButton.gameObject.activeSelf);   // not a development build
+        Engine.Do(() => error.OnRefreshButtonClick());
+        RunUntil(() => Host.ActiveScene == "start_game", 10);
+        RunUntilCity();
+        Assert.Equal(2, CallsOf("GetUserData"));
+    }
+
+    [Fact]
+    public void AnErrorInTheLogIsReportedToAnalytics()
+    {
+        NewServer();
+        Boot();
+        KongregateAPI.AnalyticsEvents.Clear();
+        Engine.Do(() => Debug.LogError("Boom"));
+        var (table, fields) = KongregateAPI.AnalyticsEvents.Single();
+        Assert.Equal("error", table);
+        Assert.Equal(new Dictionary<string, object> { ["code"] = "ClientError", ["message"] = "Boom", ["category"] = "transaction" }, fields);
+    }
 }
