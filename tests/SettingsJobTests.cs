@@ -293,4 +293,46 @@ public class SettingsJobTests : IDisposable
         Assert.Equal("error", table);
         Assert.Equal(new Dictionary<string, object> { ["code"] = "ClientError", ["message"] = "Boom", ["category"] = "transaction" }, fields);
     }
+
+    [Fact]
+    public void InADevelopmentBuildTheConsoleShowsTheCallsAndGodModeRestarts()
+    {
+        var user = NewServer();
+        ParseServer.Config["config_DevelopmentMode"] = true;
+        Boot();
+        More("NetworkDebug");
+        Engine.Step();
+        Assert.Contains("OnTransactionComplete: GetCampaignData", ((ConsoleDialog)Current).consoleText.text);
+        More("AccountAdmin");
+        var admin = (ParseAdminDialog)Current;
+        Engine.Step();
+        Assert.Equal(("local", user.Username), (admin.environmentText.text, admin.currentUsernameText.text));
+        Engine.Do(() => admin.OnDebugLogButtonClick());
+        Assert.Equal("x", admin.debugLogEnabledToggle.text);
+        Assert.True(DebugUtil.GetDebugLogValue());
+        Engine.Do(() => admin.OnGodModeButtonClick());
+        RunUntil(() => Host.ActiveScene == "start_game", 10);
+        Assert.Equal(1, CallsOf("EnableGodMode"));
+        RunUntilCity();
+        Assert.Equal(2, CallsOf("GetUserData"));
+    }
+
+    [Fact]
+    public void KeyboardShortcutsMuteAndShowTheFrameCounter()
+    {
+        NewServer();
+        Boot();
+        Input.ReleaseKey(KeyCode.M);
+        Engine.Step();
+        Assert.True(UltraSoundManager.instance.isMuted);
+        Input.ReleaseKey(KeyCode.F);
+        Engine.Step();
+        Assert.NotNull(GameHelper.GetGameManager().GetComponent<graphics.FPSCounter>());
+        Assert.True(LocalStorage.Get(LocalStorageConstants.FPS_COUNTER, false));
+        Input.ReleaseKey(KeyCode.Escape);
+        Engine.Step();
+        Assert.IsType<ConfirmDialog>(Current);
+        Engine.Do(() => Current.OnAcceptButtonClick());
+        Assert.True(Engine.QuitRequested);
+    }
 }
