@@ -335,4 +335,90 @@ public class SettingsJobTests : IDisposable
         Engine.Do(() => Current.OnAcceptButtonClick());
         Assert.True(Engine.QuitRequested);
     }
+
+    // A scene of the developers' tools, launched directly as Unity would open it: a fresh engine whose scene table
+    // holds it, loaded on the next frame.
+    static void Launch(string scene, Action build)
+    {
+        Messenger.Cleanup();
+        Engine.Reset();
+        ConfigManager.GetInstance().UpdateConfig();
+        Engine.RegisterScene(scene, build);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+        Engine.Run(5);
+    }
+
+    [Fact]
+    public void TheAdminSceneHostsTheAdminDialogThatLogsAUserIn()
+    {
+        var user = NewServer();
+        ParseAdminDialog dialog = null;
+        Launch("parse_admin", () =>
+        {
+            var go = new GameObject("Admin");
+            go.SetActive(false);
+            var controller = go.AddComponent<ParseAdminSceneController>();
+            dialog = controller.adminDialog = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("gui/dialogs/ParseAdminDialog")).GetComponent<ParseAdminDialog>();
+            go.SetActive(true);
+        });
+        Assert.False(dialog.closeButton.gameObject.activeSelf);
+        Assert.Equal(user.Password, dialog.passwordInputField.text);   // the device's id
+        dialog.usernameInputField.text = user.Username;
+        Engine.Do(() => dialog.OnLoginButtonClick());
+        Engine.Run(3);
+        Assert.Equal(user.ObjectId, Parse.ParseUser.CurrentUser.ObjectId);
+    }
+
+    [Fact]
+    public void ALevelLoaderOpensTheSerializerSceneThatWritesTheBehavioursToTheLog()
+    {
+        SerializerSceneController controller = null;
+        Engine.RegisterScene("serializer", () =>
+        {
+            var container = new GameObject("AddChildObjectToSerialize");
+            var child = new GameObject("tower");
+            child.transform.parent = container.transform;
+            child.AddComponent<ItemStats>().FixedLevel = 7;
+            controller = new GameObject("GameManager") { tag = "game_manager" }.AddComponent<SerializerSceneController>();
+        });
+        Launch("launcher", () =>
+        {
+            var go = new GameObject("LevelLoader");
+            go.SetActive(false);
+            var loader = go.AddComponent<LevelLoader>();
+            (loader.SceneName, loader.Additive) = ("serializer", false);
+            go.SetActive(true);
+        });
+        Assert.Equal("serializer", Host.ActiveScene);
+        var logs = new List<string>();
+        Application.logMessageReceived += (m, st, t) => logs.Add(m);
+        Engine.Do(() => controller.OnExportButtonClick());
+        Assert.Contains(logs, l => l.StartsWith("{") && l.Contains("\"FixedLevel\":7"));
+    }
+
+    [Fact]
+    public void TheLevelEditorOpensTheUsersCityAndPlacesAnItem()
+    {
+        NewServer();
+        Boot();
+        EditLevelSceneController editor = null;
+        Engine.RegisterScene("level_editor", () =>
+        {
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            camera.gameObject.AddComponent<DampCameraZoom>();
+            camera.gameObject.AddComponent<SlerpCameraRotate>();
+            var go = new GameObject("GameManager") { tag = "game_manager" };
+            go.SetActive(false);
+            editor = go.AddComponent<EditLevelSceneController>();
+            editor.cam = camera;
+            go.SetActive(true);
+        });
+        Engine.Do(() => UltraLoadManager.LoadLevel("level_editor"));
+        RunUntil(() => editor != null && editor.cityLoaded);
+        Assert.Contains(GridSystemManager.instance.addedGameObjects, g => g.name == "keep_lv1");
+        Engine.Do(() => editor.PlaceNewItem("gold_mine_lv1"));
+        Assert.Equal(2, GridSystemManager.instance.addedGameObjects.Count(g => g.name == "gold_mine_lv1"));
+        Engine.Do(() => HUDManager.instance.ShowLevelEditorMessage("Saved"));
+        Assert.Equal("Saved", HUDManager.instance.levelEditorMenu.statusMsgLabel.text);
+    }
 }

@@ -26,7 +26,7 @@ public class SerializerSceneController : BaseSceneController
             {
                 try
                 {
-                    Debug.Log(JsonConvert.SerializeObject(behaviour));
+                    Debug.Log(JsonConvert.SerializeObject(behaviour, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }));
                 }
                 catch (Exception ex)
                 {
