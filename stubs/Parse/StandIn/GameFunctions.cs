@@ -43,7 +43,12 @@ namespace Parse.StandIn
         {
             ParseServer.On("GetUserData", p =>
             {
-                var data = new Dictionary<string, object> { ["metadata"] = Metadata(), ["items"] = State()["items"] };
+                var data = new Dictionary<string, object>
+                {
+                    ["metadata"] = Metadata(),
+                    ["items"] = State()["items"],
+                    ["userEvents"] = Lists("userEvents")["userEvents"],
+                };
                 // A banned user's ban (state "ban": {permanent} or {endTime}), as the server's row.
                 if (State().TryGetValue("ban", out object ban)) data["ban"] = Row("Ban", (Dictionary<string, object>)ban);
                 return Answer(data);
@@ -55,8 +60,6 @@ namespace Parse.StandIn
             ParseServer.On("GetGachaBoxData", p => Answer(Lists("userGachaBoxes")));
             ParseServer.On("GetGuildData", p => Answer(Lists("guildMembers", "guildChats", "guildInvites")));
             ParseServer.On("GetActivityFeedItems", p => Answer(State()["activityFeedItems"]));
-            // No tournament is running.
-            ParseServer.On("GetUserTournamentData", p => Answer(new Dictionary<string, object>()));
             ParseServer.On("UpdateMetadataFlag", p => Save("flags", p["flagName"], p["flagValue"]));
             ParseServer.On("UpdateMetadataTimer", p => Save("timers", p["timerName"], p["timerValue"]));
             ParseServer.On("UpdateMetadataCounter", p => Save("counters", p["counterName"], p["counterValue"]));
