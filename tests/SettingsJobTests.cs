@@ -411,13 +411,21 @@ public class SettingsJobTests : IDisposable
             go.SetActive(false);
             editor = go.AddComponent<EditLevelSceneController>();
             editor.cam = camera;
+            var grid = editor.GetComponent<GridSystemManager>();   // as the city scene's (Host)
+            grid.GridLinesPrefab = Resources.Load<GameObject>("gui/GridLines");
+            grid.GridValidationPrefab = Resources.Load<GameObject>("gui/GridValidation");
+            var roads = editor.GetComponent<RoadManager>();
+            roads.selectionBorderPrefab = roads.drawTilePrefab = Resources.Load<GameObject>("gui/RoadDrawTile");
             go.SetActive(true);
         });
         Engine.Do(() => UltraLoadManager.LoadLevel("level_editor"));
         RunUntil(() => editor != null && editor.cityLoaded);
         Assert.Contains(GridSystemManager.instance.addedGameObjects, g => g.name == "keep_lv1");
-        Engine.Do(() => editor.PlaceNewItem("gold_mine_lv1"));
-        Assert.Equal(2, GridSystemManager.instance.addedGameObjects.Count(g => g.name == "gold_mine_lv1"));
+        Engine.Do(() => editor.PlaceNewItem("lumber_mill_lv1"));
+        var placed = ConstructableObjectBehaviour.CurrentPreviewObject;
+        Assert.Equal(("lumber_mill_lv1", true), (placed.name, placed.IsPreview));
+        Assert.True(GridSystemManager.instance.IsGridValid());
+        Assert.True(editor.isDesignMode);
         Engine.Do(() => HUDManager.instance.ShowLevelEditorMessage("Saved"));
         Assert.Equal("Saved", HUDManager.instance.levelEditorMenu.statusMsgLabel.text);
     }

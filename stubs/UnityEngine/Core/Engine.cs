@@ -106,6 +106,7 @@ namespace UnityEngine.StandIn
             Application.ResetLogHandlers();
             PlayerPrefs.Reset();
             Time.Reset();
+            Input.ResetKeys();
             Random.seed = 0;
         }
 

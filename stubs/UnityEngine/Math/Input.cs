@@ -20,6 +20,7 @@ namespace UnityEngine
         static KeyCode s_released;
         static int s_releaseFrame = -1;
         public static void ReleaseKey(KeyCode key) { s_released = key; s_releaseFrame = Time.frameCount + 1; }
+        internal static void ResetKeys() => s_releaseFrame = -1;
         public static bool GetKeyUp(KeyCode key) => key == s_released && Time.frameCount == s_releaseFrame;
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
