@@ -205,12 +205,19 @@ public class SettingsJobTests : IDisposable
         NewServer();
         Boot();
         var session = SessionManager.instance;
-        Engine.Do(() => session.StartCoroutine(session.OnApplicationPause(true)));
-        Engine.Run(3);
+        void Pause(int seconds)   // the app in the background for that long (by the device's clock)
+        {
+            Engine.Do(() => session.StartCoroutine(session.OnApplicationPause(true)));
+            Engine.Run(3);
+            int left = LocalStorage.Get(LocalStorageConstants.BACKGROUND_TIMESTAMP, 0);
+            LocalStorage.Set(LocalStorageConstants.BACKGROUND_TIMESTAMP, left - seconds, true);
+            Engine.Do(() => session.StartCoroutine(session.OnApplicationPause(false)));
+        }
+        Pause(119);
+        Engine.Run(10);
+        Assert.Equal(("user_city", 1), (Host.ActiveScene, CallsOf("GetUserData")));
         Assert.Contains("\"soft_currency_balance\":500", PlayerPrefs.GetString("commonProps"));
-        int left = LocalStorage.Get(LocalStorageConstants.BACKGROUND_TIMESTAMP, 0);
-        LocalStorage.Set(LocalStorageConstants.BACKGROUND_TIMESTAMP, left - 121, true);   // the device's clock, 121 s on
-        Engine.Do(() => session.StartCoroutine(session.OnApplicationPause(false)));
+        Pause(120);
         RunUntil(() => Host.ActiveScene == "start_game", 10);
         RunUntilCity();
         Assert.Equal(2, CallsOf("GetUserData"));
@@ -292,6 +299,45 @@ public class SettingsJobTests : IDisposable
         var (table, fields) = KongregateAPI.AnalyticsEvents.Single();
         Assert.Equal("error", table);
         Assert.Equal(new Dictionary<string, object> { ["code"] = "ClientError", ["message"] = "Boom", ["category"] = "transaction" }, fields);
+        Engine.Do(() => Debug.Log("Hello"));   // plain logs only with the debug log on
+        Assert.Single(KongregateAPI.AnalyticsEvents);
+        DebugUtil.SetDebugLogValue(true);
+        Engine.Do(() => Debug.Log("Hello"));
+        Assert.Equal("ClientLog", ((Dictionary<string, object>)KongregateAPI.AnalyticsEvents.Last().Value)["code"]);
+    }
+
+    [Fact]
+    public void SigningInToAnotherUsersKongregateAccountRestartsIntoThatUsersGame()
+    {
+        NewServer();
+        var veteran = ParseServer.AddUser("veteran", "secret", new Dictionary<string, object> { ["kid"] = "777", ["networkUsername"] = "Veteran" });
+        var metadata = GameFunctions.MetadataOf(veteran.ObjectId);
+        metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }
+            .ToDictionary(f => f, f => (object)true);
+        metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
+        Boot();
+        Engine.Do(() => KongregateAPI.GetAPI().LogIn(777, "Veteran"));
+        RunUntil(() => Current is AlertDialog, 30);
+        var alert = (AlertDialog)Current;
+        Assert.Equal("Loading the game of Veteran.", alert.uppercaseMessageText.text);
+        Engine.Do(() => alert.OnCloseButtonClick());
+        RunUntil(() => Host.ActiveScene == "start_game", 10);
+        RunUntilCity();
+        Assert.Equal(veteran.ObjectId, ParseServer.CurrentUser.ObjectId);
+        Assert.Equal("Veteran", HUDManager.instance.usernameLabel.text);
+    }
+
+    [Fact]
+    public void TheRatingsPromptAfterABattleWaitsForAWinningStreakAndStopsAtItsCap()
+    {
+        NewServer();
+        Boot();
+        var ratings = RatingsManager.instance;
+        Assert.False(ratings.CanTriggerRatingsFlow("BattleComplete"));   // no streak yet (ratings: 3 wins)
+        UserManager.instance.metadata.pveConsecutiveWins = 3;
+        Assert.True(ratings.CanTriggerRatingsFlow("BattleComplete"));
+        LocalStorage.Set(LocalStorageConstants.RATINGS_IMPRESSION_COUNT, 3, true);   // shown as often as the cap allows
+        Assert.False(ratings.CanTriggerRatingsFlow("BattleComplete"));
     }
 
     [Fact]
