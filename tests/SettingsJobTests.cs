@@ -80,6 +80,7 @@ public class SettingsJobTests : IDisposable
         KongregateAPI.ResetPlayer();
         Messenger.Cleanup();
         Localization.language = "English";
+        ConfigManager.GetInstance().UpdateConfig();   // without a server's overrides (DevelopmentMode)
     }
 
     [Fact]
