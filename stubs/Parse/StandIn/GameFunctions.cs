@@ -41,12 +41,18 @@ namespace Parse.StandIn
         /// <summary>Registers the game's functions (again, replacing a test's own answers).</summary>
         public static void Register()
         {
-            ParseServer.On("GetUserData", p => Answer(new Dictionary<string, object>
+            ParseServer.On("GetUserData", p =>
             {
-                ["metadata"] = Metadata(),
-                ["items"] = State()["items"],
-                ["userEvents"] = Lists("userEvents")["userEvents"],
-            }));
+                var data = new Dictionary<string, object>
+                {
+                    ["metadata"] = Metadata(),
+                    ["items"] = State()["items"],
+                    ["userEvents"] = Lists("userEvents")["userEvents"],
+                };
+                // A banned user's ban (state "ban": {permanent} or {endTime}), as the server's row.
+                if (State().TryGetValue("ban", out object ban)) data["ban"] = Row("Ban", (Dictionary<string, object>)ban);
+                return Answer(data);
+            });
             ParseServer.On("GetCampaignData", p => Answer(Lists("campaigns")));
             ParseServer.On("GetQuestData", p =>
                 Answer(Lists("activeUserQuests", "claimedUserQuests", "disabledQuestCategories")));

@@ -1,0 +1,479 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Jallatro;
+using Jallatro.Helpers;
+using Parse.StandIn;
+using StartGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// Settings and tool jobs (issue 15): each booted as the start boots a returning user into the city, then reached
+// through the handler a button calls or the call the host makes.
+public class SettingsJobTests : IDisposable
+{
+    static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+    static int CallsOf(string function) => ParseServer.Calls.Count(c => c.Name == function);
+    static BaseDialog Current => DialogManager.instance.currentDialog;
+
+    static void RunUntil(Func<bool> done, int maxFrames = 600)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
+        Assert.True(done());
+    }
+
+    // A fresh server and device; the device's user is a returning user (tutorial done, today's login bonus had).
+    static ParseServer.User NewServer()
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        AndroidActivity.ResetDevice();
+        KongregateAPI.ResetPlayer();
+        var user = AndroidActivity.DeviceUser();
+        user.Fields["networkUsername"] = "Sir Test";
+        var metadata = GameFunctions.MetadataOf(user.ObjectId);
+        metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }
+            .ToDictionary(f => f, f => (object)true);
+        metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
+        return user;
+    }
+
+    // Boots as the start does, into the city, past the attack dialog that greets the user.
+    static void Boot()
+    {
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
+        Assert.True(Host.RunUntilArrived(3000));
+        RunUntilCity();
+    }
+
+    static void RunUntilCity()
+    {
+        RunUntil(() => Host.ActiveScene == "user_city" && Current is AttackDialog, 3000);
+        Engine.Do(() => Current.OnCloseButtonClick());
+        Engine.Run(5);
+    }
+
+    // Taps the entry of the HUD's "More" list (HUD.OnSettingsButtonClick) with that name.
+    static void More(string entry)
+    {
+        Engine.Do(() => HUDManager.instance.OnSettingsButtonClick());
+        Tap(entry);
+    }
+
+    static void Tap(string entry)
+    {
+        var list = (GenericListDialog)Current;
+        Engine.Do(() => list.listLayout.transform.Find(entry).GetComponent<Button>().onClick.Invoke());
+        Engine.Run(3);
+    }
+
+    public void Dispose()
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        AndroidActivity.ResetDevice();
+        KongregateAPI.ResetPlayer();
+        Messenger.Cleanup();
+        Localization.language = "English";
+        ConfigManager.GetInstance().UpdateConfig();   // without a server's overrides (DevelopmentMode)
+    }
+
+    [Fact]
+    public void SettingsDialogMutesTheSoundAndTurnsAutoModeOff()
+    {
+        NewServer();
+        Boot();
+        More("Settings");
+        var settings = (SettingsDialog)Current;
+        Engine.Do(() => { settings.OnMuteButtonClick(); settings.OnAutoModeButtonClick(); });
+        Assert.True(UltraSoundManager.instance.isMuted);
+        Assert.True(LocalStorage.Get(LocalStorageConstants.MUTED, false));
+        Assert.Equal((false, true), (settings.muteButton.gameObject.activeSelf, settings.unmuteButton.gameObject.activeSelf));
+        Assert.False(LocalStorage.Get(LocalStorageConstants.AUTO_MODE_ON, true));
+        Assert.Equal(1, LocalStorage.Get(LocalStorageConstants.AUTO_MODE_PREFERRED_SPEED, 0));
+        Assert.Equal((false, true), (settings.rememberAutoOnButton.gameObject.activeSelf, settings.rememberAutoOffButton.gameObject.activeSelf));
+    }
+
+    [Fact]
+    public void ALanguageSwitchRestartsTheGameInTheNewLanguage()
+    {
+        NewServer();
+        Boot();
+        More("Languages");
+        var dialog = (LanguageSelectDialog)Current;
+        Assert.Equal("Choose your language", dialog.transform.Find("Hint").GetComponent<Text>().text);
+        var items = dialog.itemsLayout.GetComponentsInChildren<LanguageGridItem>();
+        Assert.Equal(new[] { "English", "French" }, items.Select(i => i.language));
+        Engine.Do(() => { items[1].OnLanguageSelect(); dialog.OnSaveButtonClick(); });
+        var confirm = (ConfirmDialog)Current;
+        Assert.Equal("Switch from English to French? The game will restart.", confirm.confirmMessage);
+        Engine.Do(() => confirm.OnAcceptButtonClick());
+        Assert.Equal("French", PlayerPrefs.GetString("Language"));
+
+        RunUntil(() => Host.ActiveScene == "start_game", 10);
+        RunUntilCity();
+        Assert.Equal(2, CallsOf("GetUserData"));
+        Assert.Equal("Annuler", LocalizationHelper.Instance.GetText("Cancel"));
+        More("Languages");
+        Assert.Equal("Choisissez votre langue", Current.transform.Find("Hint").GetComponent<Text>().text);
+    }
+
+    [Fact]
+    public void TurningRemindersOffLeavesThemOutOfTheScheduledNotifications()
+    {
+        NewServer();
+        Boot();
+        string[] reminders = { "Your troops are ready for battle!", "Your city needs you!" };
+        Assert.Contains(AndroidActivity.Notifications, n => reminders.Contains(n.message) && n.seconds > 86400);   // scheduled after each call
+        More("Notifications");
+        var dialog = (NotifPermissionDialog)Current;
+        var row = dialog.itemsLayout.GetComponentsInChildren<NotifPermissionGridItem>().Single(i => i.notifNameTextField.text == "Reminders");
+        Assert.Equal("\u2713", row.notifEnabledTextField.text);
+        Engine.Do(() => row.GetComponent<Button>().onClick.Invoke());
+        Assert.False(NotificationManager.instance.IsLocalNotificationTypeEnabled(LocalNotifType.Retention));
+        Assert.DoesNotContain(dialog.itemsLayout.GetComponentsInChildren<NotifPermissionGridItem>(), i => i.notifNameTextField.text == "<LocalNotif_PermissionLabel_FTUE>");
+
+        Engine.Do(() => NotificationManager.instance.StartCoroutine(NotificationManager.instance.FlushAndScheduleNotifications()));
+        Engine.Run(10);
+        Assert.Contains("ClearAllLocalNotifications", AndroidActivity.Calls);
+        Assert.DoesNotContain(AndroidActivity.Notifications, n => reminders.Contains(n.message));
+    }
+
+    [Fact]
+    public void APositiveRatingSendsThePlayerToTheStoreOnceAndNotAgain()
+    {
+        NewServer();
+        Boot();
+        Engine.Do(() => RatingsManager.instance.RequestRatingFlow("RevealFlowStartDialog"));
+        RunUntil(() => Current is RatingsSuggestDialog);
+        var suggest = (RatingsSuggestDialog)Current;
+        Assert.Equal("Enjoying the game?", suggest.messageText.text);
+        Assert.Equal(1, LocalStorage.Get(LocalStorageConstants.RATINGS_IMPRESSION_COUNT, 0));
+        Engine.Do(() => suggest.OnPositiveFeedbackClick(5));
+        var positive = (RatingsPositiveFeedbackDialog)Current;
+        Assert.Equal("Please rate us in the store!", positive.messageText.text);
+        Engine.Do(() => positive.OnAcceptButtonClick());
+        Assert.Null(Current);
+        Assert.True(LocalStorage.Get(LocalStorageConstants.RATINGS_HAS_RATED_POSITIVE, false));
+        Assert.False(RatingsManager.instance.CanTriggerRatingsFlow("RevealFlowStartDialog"));
+    }
+
+    [Fact]
+    public void ABannedUserSeesTheBanAndTheStartGoesNoFurther()
+    {
+        var user = NewServer();
+        GameFunctions.StateOf(user.ObjectId)["ban"] = new Dictionary<string, object> { ["endTime"] = ParseServer.ServerTime + 7200 };
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
+        RunUntil(() => Find<BanDialog>() != null, 3000);
+        Engine.Run(200);
+        Assert.Matches("^Your account is banned for [^<{]+\\.$", Find<BanDialog>().messageText.text);
+        Assert.False(Host.Arrived);
+        Assert.Equal(0, CallsOf("GetCampaignData"));
+    }
+
+    [Fact]
+    public void AnUpdateAnswerShowsTheUpdateDialogAndStopsAllLaterCalls()
+    {
+        NewServer();
+        Boot();
+        ParseServer.Config["ClientVersion"] = new Dictionary<string, object>
+        {
+            ["WindowsPlayer"] = new Dictionary<string, object> { ["version"] = "99.0", ["updateURL"] = "https://example.com/update" },
+        };
+        int calls = ParseServer.Calls.Count;
+        Engine.Do(() => UserHelper.instance.SetMetadataFlag("SettingsSeen", true));
+        RunUntil(() => Current is UpdateDialog, 30);
+        Engine.Do(() => UserHelper.instance.SetMetadataFlag("SettingsSeen2", true));
+        Engine.Run(30);
+        Assert.Equal(calls + 1, ParseServer.Calls.Count);
+        var logs = new List<string>();
+        Application.logMessageReceived += (m, s, t) => logs.Add(m);
+        Engine.Do(() => ((UpdateDialog)Current).OnUpdateButtonClick());
+        Assert.Contains("Application.OpenURL: https://example.com/update", logs);
+    }
+
+    [Fact]
+    public void AfterALongPauseTheSessionRestartsAndThePlayersPropertiesAreKept()
+    {
+        NewServer();
+        Boot();
+        var session = SessionManager.instance;
+        void Pause(int seconds)   // the app in the background for that long (by the device's clock)
+        {
+            Engine.Do(() => session.StartCoroutine(session.OnApplicationPause(true)));
+            Engine.Run(3);
+            int left = LocalStorage.Get(LocalStorageConstants.BACKGROUND_TIMESTAMP, 0);
+            LocalStorage.Set(LocalStorageConstants.BACKGROUND_TIMESTAMP, left - seconds, true);
+            Engine.Do(() => session.StartCoroutine(session.OnApplicationPause(false)));
+        }
+        Pause(119);
+        Engine.Run(10);
+        Assert.Equal(("user_city", 1), (Host.ActiveScene, CallsOf("GetUserData")));
+        Assert.Contains("\"soft_currency_balance\":500", PlayerPrefs.GetString("commonProps"));
+        Pause(120);
+        RunUntil(() => Host.ActiveScene == "start_game", 10);
+        RunUntilCity();
+        Assert.Equal(2, CallsOf("GetUserData"));
+        Assert.NotSame(session, SessionManager.instance);
+    }
+
+    [Fact]
+    public void SigningInToKongregateLinksTheAccountAndSavesTheNetworkUser()
+    {
+        var user = NewServer();
+        Boot();
+        Engine.Do(() => KongregateAPI.GetAPI().LogIn(4242, "KongHero"));
+        RunUntil(() => CallsOf("SaveNetworkUser") == 1, 100);
+        var saved = ParseServer.Calls.Single(c => c.Name == "SaveNetworkUser").Parameters;
+        Assert.Equal(("4242", "kong-token-4242"), (saved["kid"], saved["kToken"]));
+        Assert.Equal(("4242", "KongHero"), (user.Fields["kid"], user.Fields["networkUsername"]));
+        Engine.Run(3);
+        Assert.Equal("KongHero", UserManager.instance.currentUser.username);
+        Assert.Equal("KongHero", HUDManager.instance.usernameLabel.text);
+        Assert.Equal(1, CallsOf("GetUserData"));
+    }
+
+    [Fact]
+    public void TheMoreAndSocialListsShowTheAccountAndSignInToGameCenter()
+    {
+        var user = NewServer();
+        Boot();
+        More("AccountInfo");
+        Assert.Equal("User ID: " + user.ObjectId + "\nUser Name: Sir Test\n", ((AlertDialog)Current).multicaseMessageText.text);
+        Engine.Do(() => HUDManager.instance.OnSocialButtonClick());
+        Assert.Null(((GenericListDialog)Current).listLayout.transform.Find("GC_Achievements"));
+        Engine.Do(() => HUDManager.instance.OnGameCenterButtonClick());
+        Assert.True(AndroidActivity.GameCenterSignedIn);
+        Assert.Null(Current);
+        Engine.Do(() => HUDManager.instance.OnSocialButtonClick());
+        Tap("GC_Achievements");
+        Assert.Contains("ShowAchievements", AndroidActivity.Calls);
+    }
+
+    [Fact]
+    public void ConfirmsCallBackAndTheErrorPanelsRefreshRestartsTheSession()
+    {
+        NewServer();
+        Boot();
+        bool accepted = false;
+        AsyncConfirmDialog waiting = null;
+        Engine.Do(() => DialogHelper.DisplayConfirm("Title", "Sure?", () => accepted = true));
+        Engine.Step();
+        var confirm = (ConfirmDialog)Current;
+        Assert.Equal(("Sure?", "Accept", "Cancel"), (confirm.confirmText.text, confirm.acceptButton.GetComponentInChildren<Text>().text,
+            confirm.closeButton.GetComponentInChildren<Text>().text));
+        Engine.Do(() => confirm.OnAcceptButtonClick());
+        Assert.True(accepted);
+        Engine.Do(() => DialogHelper.DisplayAsyncConfirm("Title", "Wait?", d => waiting = d));
+        Engine.Step();
+        var async = (AsyncConfirmDialog)Current;
+        Engine.Do(() => async.OnAcceptButtonClick());
+        Assert.Same(async, waiting);
+        Assert.Equal((true, false), (async.Spinner.activeSelf, async.acceptButton.interactable));
+
+        Engine.Do(() => DialogHelper.DisplayErrorDialog("Boom"));
+        Engine.Step();
+        var error = Find<ErrorPanel>().errorDialog;
+        Assert.Equal("Boom", error.messageText.text);
+        Assert.False(error.consoleButton.gameObject.activeSelf);   // not a development build
+        Engine.Do(() => error.OnRefreshButtonClick());
+        RunUntil(() => Host.ActiveScene == "start_game", 10);
+        RunUntilCity();
+        Assert.Equal(2, CallsOf("GetUserData"));
+    }
+
+    [Fact]
+    public void AnErrorInTheLogIsReportedToAnalytics()
+    {
+        NewServer();
+        Boot();
+        KongregateAPI.AnalyticsEvents.Clear();
+        Engine.Do(() => Debug.LogError("Boom"));
+        var (table, fields) = KongregateAPI.AnalyticsEvents.Single();
+        Assert.Equal("error", table);
+        Assert.Equal(new Dictionary<string, object> { ["code"] = "ClientError", ["message"] = "Boom", ["category"] = "transaction" }, fields);
+        Engine.Do(() => Debug.Log("Hello"));   // plain logs only with the debug log on
+        Assert.Single(KongregateAPI.AnalyticsEvents);
+        DebugUtil.SetDebugLogValue(true);
+        Engine.Do(() => Debug.Log("Hello"));
+        Assert.Equal("ClientLog", ((Dictionary<string, object>)KongregateAPI.AnalyticsEvents.Last().Value)["code"]);
+    }
+
+    [Fact]
+    public void SigningInToAnotherUsersKongregateAccountRestartsIntoThatUsersGame()
+    {
+        NewServer();
+        var veteran = ParseServer.AddUser("veteran", "secret", new Dictionary<string, object> { ["kid"] = "777", ["networkUsername"] = "Veteran" });
+        var metadata = GameFunctions.MetadataOf(veteran.ObjectId);
+        metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }
+            .ToDictionary(f => f, f => (object)true);
+        metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
+        Boot();
+        Engine.Do(() => KongregateAPI.GetAPI().LogIn(777, "Veteran"));
+        RunUntil(() => Current is AlertDialog, 30);
+        var alert = (AlertDialog)Current;
+        Assert.Equal("Loading the game of Veteran.", alert.uppercaseMessageText.text);
+        Engine.Do(() => alert.OnCloseButtonClick());
+        RunUntil(() => Host.ActiveScene == "start_game", 10);
+        RunUntilCity();
+        Assert.Equal(veteran.ObjectId, ParseServer.CurrentUser.ObjectId);
+        Assert.Equal("Veteran", HUDManager.instance.usernameLabel.text);
+    }
+
+    [Fact]
+    public void TheRatingsPromptAfterABattleWaitsForAWinningStreakAndStopsAtItsCap()
+    {
+        NewServer();
+        Boot();
+        var ratings = RatingsManager.instance;
+        Assert.False(ratings.CanTriggerRatingsFlow("BattleComplete"));   // no streak yet (ratings: 3 wins)
+        UserManager.instance.metadata.pveConsecutiveWins = 3;
+        Assert.True(ratings.CanTriggerRatingsFlow("BattleComplete"));
+        LocalStorage.Set(LocalStorageConstants.RATINGS_IMPRESSION_COUNT, 3, true);   // shown as often as the cap allows
+        Assert.False(ratings.CanTriggerRatingsFlow("BattleComplete"));
+    }
+
+    [Fact]
+    public void InADevelopmentBuildTheConsoleShowsTheCallsAndGodModeRestarts()
+    {
+        var user = NewServer();
+        ParseServer.Config["config_DevelopmentMode"] = true;
+        Boot();
+        More("NetworkDebug");
+        Engine.Step();
+        Assert.Contains("OnTransactionComplete: GetCampaignData", ((ConsoleDialog)Current).consoleText.text);
+        More("AccountAdmin");
+        var admin = (ParseAdminDialog)Current;
+        Engine.Step();
+        Assert.Equal(("local", user.Username), (admin.environmentText.text, admin.currentUsernameText.text));
+        Engine.Do(() => admin.OnDebugLogButtonClick());
+        Assert.Equal("x", admin.debugLogEnabledToggle.text);
+        Assert.True(DebugUtil.GetDebugLogValue());
+        Engine.Do(() => admin.OnGodModeButtonClick());
+        RunUntil(() => Host.ActiveScene == "start_game", 10);
+        Assert.Equal(1, CallsOf("EnableGodMode"));
+        RunUntilCity();
+        Assert.Equal(2, CallsOf("GetUserData"));
+    }
+
+    [Fact]
+    public void KeyboardShortcutsMuteAndShowTheFrameCounter()
+    {
+        NewServer();
+        Boot();
+        Input.ReleaseKey(KeyCode.M);
+        Engine.Step();
+        Assert.True(UltraSoundManager.instance.isMuted);
+        Input.ReleaseKey(KeyCode.F);
+        Engine.Step();
+        Assert.NotNull(GameHelper.GetGameManager().GetComponent<graphics.FPSCounter>());
+        Assert.True(LocalStorage.Get(LocalStorageConstants.FPS_COUNTER, false));
+        Input.ReleaseKey(KeyCode.Escape);
+        Engine.Step();
+        Assert.IsType<ConfirmDialog>(Current);
+        Engine.Do(() => Current.OnAcceptButtonClick());
+        Assert.True(Engine.QuitRequested);
+    }
+
+    // A scene of the developers' tools, launched directly as Unity would open it: a fresh engine whose scene table
+    // holds it, loaded on the next frame.
+    static void Launch(string scene, Action build)
+    {
+        Messenger.Cleanup();
+        Engine.Reset();
+        ConfigManager.GetInstance().UpdateConfig();
+        Engine.RegisterScene(scene, build);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+        Engine.Run(5);
+    }
+
+    [Fact]
+    public void TheAdminSceneHostsTheAdminDialogThatLogsAUserIn()
+    {
+        var user = NewServer();
+        ParseAdminDialog dialog = null;
+        Launch("parse_admin", () =>
+        {
+            var go = new GameObject("Admin");
+            go.SetActive(false);
+            var controller = go.AddComponent<ParseAdminSceneController>();
+            dialog = controller.adminDialog = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("gui/dialogs/ParseAdminDialog")).GetComponent<ParseAdminDialog>();
+            go.SetActive(true);
+        });
+        Assert.False(dialog.closeButton.gameObject.activeSelf);
+        Assert.Equal(user.Password, dialog.passwordInputField.text);   // the device's id
+        dialog.usernameInputField.text = user.Username;
+        Engine.Do(() => dialog.OnLoginButtonClick());
+        Engine.Run(3);
+        Assert.Equal(user.ObjectId, Parse.ParseUser.CurrentUser.ObjectId);
+    }
+
+    [Fact]
+    public void ALevelLoaderOpensTheSerializerSceneThatWritesTheBehavioursToTheLog()
+    {
+        SerializerSceneController controller = null;
+        Engine.RegisterScene("serializer", () =>
+        {
+            var container = new GameObject("AddChildObjectToSerialize");
+            var child = new GameObject("tower");
+            child.transform.parent = container.transform;
+            child.AddComponent<ItemStats>().FixedLevel = 7;
+            controller = new GameObject("GameManager") { tag = "game_manager" }.AddComponent<SerializerSceneController>();
+        });
+        Launch("launcher", () =>
+        {
+            var go = new GameObject("LevelLoader");
+            go.SetActive(false);
+            var loader = go.AddComponent<LevelLoader>();
+            (loader.SceneName, loader.Additive) = ("serializer", false);
+            go.SetActive(true);
+        });
+        Assert.Equal("serializer", Host.ActiveScene);
+        var logs = new List<string>();
+        Application.logMessageReceived += (m, st, t) => logs.Add(m);
+        Engine.Do(() => controller.OnExportButtonClick());
+        Assert.Contains(logs, l => l.StartsWith("{") && l.Contains("\"FixedLevel\":7"));
+    }
+
+    [Fact]
+    public void TheLevelEditorOpensTheUsersCityAndPlacesAnItem()
+    {
+        NewServer();
+        Boot();
+        EditLevelSceneController editor = null;
+        Engine.RegisterScene("level_editor", () =>
+        {
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            camera.gameObject.AddComponent<DampCameraZoom>();
+            camera.gameObject.AddComponent<SlerpCameraRotate>();
+            var go = new GameObject("GameManager") { tag = "game_manager" };
+            go.SetActive(false);
+            editor = go.AddComponent<EditLevelSceneController>();
+            editor.cam = camera;
+            var grid = editor.GetComponent<GridSystemManager>();   // as the city scene's (Host)
+            grid.GridLinesPrefab = Resources.Load<GameObject>("gui/GridLines");
+            grid.GridValidationPrefab = Resources.Load<GameObject>("gui/GridValidation");
+            var roads = editor.GetComponent<RoadManager>();
+            roads.selectionBorderPrefab = roads.drawTilePrefab = Resources.Load<GameObject>("gui/RoadDrawTile");
+            go.SetActive(true);
+        });
+        Engine.Do(() => UltraLoadManager.LoadLevel("level_editor"));
+        RunUntil(() => editor != null && editor.cityLoaded);
+        Assert.Contains(GridSystemManager.instance.addedGameObjects, g => g.name == "keep_lv1");
+        Engine.Do(() => editor.PlaceNewItem("lumber_mill_lv1"));
+        var placed = ConstructableObjectBehaviour.CurrentPreviewObject;
+        Assert.Equal(("lumber_mill_lv1", true), (placed.name, placed.IsPreview));
+        Assert.True(GridSystemManager.instance.IsGridValid());
+        Assert.True(editor.isDesignMode);
+        Engine.Do(() => HUDManager.instance.ShowLevelEditorMessage("Saved"));
+        Assert.Equal("Saved", HUDManager.instance.levelEditorMenu.statusMsgLabel.text);
+    }
+}
