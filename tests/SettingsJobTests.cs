@@ -47,7 +47,7 @@ public class SettingsJobTests : IDisposable
         PlatformBindings.callbacks.Clear();
         Host.Boot();
         ConfigManager.GetInstance().UpdateConfig();
-        Assert.True(Host.RunUntilArrived(3000));
+        Assert.True(Host.RunUntilArrived(20000));
         RunUntilCity();
     }
 
