@@ -41,11 +41,18 @@ namespace Parse.StandIn
         /// <summary>Registers the game's functions (again, replacing a test's own answers).</summary>
         public static void Register()
         {
-            ParseServer.On("GetUserData", p => Answer(new Dictionary<string, object>
+            ParseServer.On("GetUserData", p =>
             {
-                ["metadata"] = Metadata(),
-                ["items"] = State()["items"],
-            }));
+                var data = new Dictionary<string, object>
+                {
+                    ["metadata"] = Metadata(),
+                    ["items"] = State()["items"],
+                    ["userEvents"] = Lists("userEvents")["userEvents"],
+                };
+                // A banned user's ban (state "ban": {permanent} or {endTime}), as the server's row.
+                if (State().TryGetValue("ban", out object ban)) data["ban"] = Row("Ban", (Dictionary<string, object>)ban);
+                return Answer(data);
+            });
             ParseServer.On("GetCampaignData", p => Answer(Lists("campaigns")));
             ParseServer.On("GetQuestData", p =>
                 Answer(Lists("activeUserQuests", "claimedUserQuests", "disabledQuestCategories")));
@@ -53,8 +60,6 @@ namespace Parse.StandIn
             ParseServer.On("GetGachaBoxData", p => Answer(Lists("userGachaBoxes")));
             ParseServer.On("GetGuildData", p => Answer(Lists("guildMembers", "guildChats", "guildInvites")));
             ParseServer.On("GetActivityFeedItems", p => Answer(Lists("activityFeedItems")["activityFeedItems"]));
-            // No tournament is running.
-            ParseServer.On("GetUserTournamentData", p => Answer(new Dictionary<string, object>()));
             ParseServer.On("UpdateMetadataFlag", p => Save("flags", p["flagName"], p["flagValue"]));
             ParseServer.On("UpdateMetadataTimer", p => Save("timers", p["timerName"], p["timerValue"]));
             ParseServer.On("UpdateMetadataCounter", p => Save("counters", p["counterName"], p["counterValue"]));

@@ -1,0 +1,118 @@
+// The server stand-in's answers to the economy's cloud functions: shop packs and resources, premium top-ups, in-app
+// purchase provisioning, gacha pulls, the login bonus and x-promo rewards. What it hands out comes from the game's own
+// configs as shipped (data/config: the server holds the same data); a store purchase is provisioned only when the
+// billing stand-in holds it with that signature. The client applies costs and resources itself; the user's state
+// (GameFunctions) keeps the items handed out, the gacha boxes' progress and the time of the last login bonus.
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using UnityEngine.StandIn;
+
+namespace Parse.StandIn
+{
+    public static class EconomyFunctions
+    {
+        internal static void Register()
+        {
+            ParseServer.On("PurchaseItemPack", PackItems);
+            ParseServer.On("ClaimItemPack", p => { StartTimers(Named("shop_items", p["shopItemName"])); return PackItems(p); });
+            ParseServer.On("PurchaseResources", p => Answer(null));
+            ParseServer.On("PurchaseRemaining", p => Answer(null));
+            ParseServer.On("ProvisionRewards", Provision);
+            ParseServer.On("PullGachaBox", Pull);
+            ParseServer.On("ClaimLoginBonus", p => { Metadata()["lastLoginBonusAt"] = ParseServer.ServerTime; return Answer(null); });
+            // The promo's reward travels encrypted; the server stand-in reads no encrypted request and grants nothing.
+            ParseServer.On("ClaimXPromoReward", p => Answer(new Dictionary<string, object> { ["loots"] = new List<object>() }));
+        }
+
+        static Dictionary<string, object> State() => GameFunctions.StateOf(ParseServer.CurrentUser.ObjectId);
+        static Dictionary<string, object> Metadata() => (Dictionary<string, object>)State()["metadata"];
+        static object Answer(object data) => new Dictionary<string, object> { ["data"] = data ?? new Dictionary<string, object>() };
+
+        static object Refuse(string message)
+            => new Dictionary<string, object> { ["success"] = false, ["error"] = new Dictionary<string, object> { ["message"] = message, ["code"] = message } };
+
+        static JToken Config(string name)
+        {
+            string file = Path.Combine(Engine.ResourcesPath, "data", "config", name + ".json");
+            return File.Exists(file) ? JToken.Parse(File.ReadAllText(file)) : new JArray();
+        }
+
+        static JToken Named(string config, object name)
+        {
+            foreach (JToken t in Config(config)) if ((string)t["name"] == name?.ToString()) return t;
+            return null;
+        }
+
+        // A new item of the user (kept in the user's items), answered as the server's row.
+        static ParseObject GiveItem(string name)
+        {
+            var items = (List<object>)State()["items"];
+            var row = new ParseObject("Item") { ObjectId = "item-" + (items.Count + 1) + "-" + name };
+            row["name"] = name;
+            items.Add(new Dictionary<string, object> { ["objectId"] = row.ObjectId, ["name"] = name });
+            return row;
+        }
+
+        // A free pack's claim starts its timers (the user's metadata timers that its genericTimer prereqs name).
+        static void StartTimers(JToken shopItem)
+        {
+            var metadata = Metadata();
+            if (!(metadata.TryGetValue("timers", out object timers) && timers is Dictionary<string, object>)) metadata["timers"] = timers = new Dictionary<string, object>();
+            foreach (JToken prereq in shopItem?["prereqs"] ?? new JArray())
+                if ((string)prereq["type"] == "genericTimer") ((Dictionary<string, object>)timers)[(string)prereq["metadataTimer"]] = ParseServer.ServerTime;
+        }
+
+        // The pack's rolls, each the first item of that rarity in the pack's sets.
+        static object PackItems(IDictionary<string, object> p)
+        {
+            JToken pack = Named("item_packs", Named("shop_items", p["shopItemName"])?["actionParams"]?["itemPackName"]);
+            if (pack == null) return Refuse("UnknownShopItem");
+            var items = new List<object>();
+            foreach (JProperty roll in ((JObject)pack["rolls"]).Properties())
+                foreach (JToken set in pack["sets"])
+                {
+                    JToken names = Named("item_sets", (string)set)?["items"]?[roll.Name];
+                    if (names == null || !names.HasValues) continue;
+                    for (int i = 0; i < (int)roll.Value; i++) items.Add(GiveItem((string)names[0]));
+                    break;
+                }
+            return Answer(new Dictionary<string, object> { ["items"] = items, ["shopItemName"] = p["shopItemName"] });
+        }
+
+        // The rewards of the bundle whose store product was bought, once the store holds that purchase.
+        static object Provision(IDictionary<string, object> p)
+        {
+            string productId = (string)p["productId"];
+            GooglePurchase bought = GoogleIAB.owned.Find(x => x.originalJson == (string)p["pd"] && x.signature == (string)p["vc"]);
+            if (bought == null || bought.productId != productId) return Refuse("PurchaseNotVerified");
+            foreach (JToken bundle in Config("iap_bundles"))
+                if (p["bundleId"] + "." + bundle["androidProductId"] == productId)
+                    return Answer(new Dictionary<string, object> { ["rewards"] = bundle["rewards"] });
+            return Refuse("UnknownProduct");
+        }
+
+        // Each pull takes the next box item not yet pulled in full; the box's progress is kept in the user's boxes.
+        static object Pull(IDictionary<string, object> p)
+        {
+            string name = (string)p["gachaBoxName"];
+            JToken box = Named("gacha_boxes", name);
+            if (box == null) return Refuse("UnknownGachaBox");
+            var boxes = (List<object>)State()["userGachaBoxes"];
+            var user = (Dictionary<string, object>)boxes.Find(b => (string)((Dictionary<string, object>)b)["name"] == name);
+            if (user == null) boxes.Add(user = new Dictionary<string, object> { ["name"] = name, ["completeCount"] = 0L, ["pulledItems"] = new Dictionary<string, object>() });
+            var pulled = (Dictionary<string, object>)user["pulledItems"];
+            var items = new List<object>();
+            int count = (bool)p["isMultiPull"] ? (int)box["multiPullCount"] : 1;
+            foreach (JProperty entry in ((JObject)box["boxItems"]).Properties())
+                for (long n; items.Count < count && (n = pulled.TryGetValue(entry.Name, out object v) ? (long)v : 0L) < (int)entry.Value["count"];)
+                {
+                    pulled[entry.Name] = n + 1;
+                    items.Add(GiveItem((string)entry.Value["rewards"]["items"][0]["name"]));
+                }
+            var row = new ParseObject("UserGachaBox");
+            foreach (var field in user) row[field.Key] = field.Value;
+            return Answer(new Dictionary<string, object> { ["itemsPulled"] = items, ["userGachaBox"] = row });
+        }
+    }
+}
