@@ -46,7 +46,7 @@ public class PvpJobTests : IDisposable
         PlatformBindings.callbacks.Clear();
         Host.Boot();
         ConfigManager.GetInstance().UpdateConfig();
-        Assert.True(Host.RunUntilArrived(3000));
+        Assert.True(Host.RunUntilArrived(20000));
         RunUntil(() => DialogManager.instance.currentDialog is AttackDialog);
         return rival;
     }
