@@ -277,4 +277,37 @@ public class EconomyJobTests : IDisposable
         Assert.Equal(50, Amount("Premium"));
         Assert.False(IAPManager.instance.HasPendingPurchase());
     }
+
+    // A battle pickup: campaign level 2's barracks spawns its guardian (the unit's config ships the DestroyableObject
+    // and LootDropper that a defender carries); the guardian falls to the hero and drops the health potion the level's
+    // chance grants, which flies to the hero, who collects it and heals by half its health.
+    [Fact]
+    public void APotionDroppedByAFallenGuardianHealsTheHeroWhoCollectsIt()
+    {
+        City(m =>
+        {
+            Resources(m)["PVEEnergy"] = 10L;
+            m["resourceTimers"] = new Dictionary<string, object> { ["PVEEnergy"] = ParseServer.ServerTime };
+            GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId)["campaigns"] = new List<object> { new Dictionary<string, object> {
+                ["objectId"] = "c1", ["name"] = "campaign_default", ["progress"] = new List<object> { 3L }, ["ascension"] = 0L } };
+        }, false);
+        Await<AttackDialog>();
+        RunUntil(() => Find<CampaignProgressPanel>() != null);
+        Engine.Do(() => Find<CampaignProgressPanel>().OnClick());
+        var node = Await<CampaignDialog>().mapPanel.transform.Find("campaign_default_1(Clone)/CampaignLevel2");
+        RunUntil(() => node.GetComponentInChildren<Button>() != null);
+        Engine.Do(() => node.GetComponentInChildren<Button>().onClick.Invoke());
+        Engine.Do(() => Await<BattleSelectDialog>().OnAcceptButtonClick());
+        RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance.isBattleReady && Find<LootDropper>() != null, 3000);
+        var hero = SwapHero.instance.currentHero.GetComponent<DestroyableObject>();
+        var guardian = Find<LootDropper>().GetComponent<DestroyableObject>();
+        RunUntil(() => !hero.isInvulnerable);   // the battle's starting invulnerability
+        Engine.Do(() => hero.Attacked(new DamageInfo(guardian.gameObject, 300)));
+        Engine.Do(() => guardian.Attacked(new DamageInfo(hero.gameObject, guardian.MaxHealth)));
+        Assert.Equal((100, true), (hero.CurrentHealth, guardian.destroyed));
+        RunUntil(() => Find<Doober>() != null, 200);
+        Assert.Equal(Doober.DooberType.Health, Find<Doober>().type);
+        RunUntil(() => hero.CurrentHealth > 100);
+        Assert.Equal(300, hero.CurrentHealth);
+    }
 }

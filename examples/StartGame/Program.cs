@@ -41,12 +41,13 @@ namespace StartGame
             });
             // The battle: its camera rig "_camera" (HeroControls finds its SNCameraController by that name), the
             // BattleManager and SwapHero it holds ("_hero": BattleManager finds the hero controls SwapHero adds to it by that
-            // name), and the controller with its RequireComponents.
+            // name), the city object, and the controller with its RequireComponents.
             Engine.RegisterScene("assault", () =>
             {
                 MainCamera("_camera").gameObject.AddComponent<SNCameraController>();
                 SceneObject("BattleManager").AddComponent<BattleManager>();
                 SceneObject("_hero").AddComponent<SwapHero>();
+                SceneObject("City", "user_city");   // where units spawned from plots live (GameHelper.GetCityGameObject)
                 SceneObject("GameManager", "game_manager").AddComponent<AssaultSceneController>();
             });
             // The developers' preview scene (opened in the editor, loaded by no code): the unit and weapon preview
