@@ -310,4 +310,19 @@ public class EconomyJobTests : IDisposable
         RunUntil(() => hero.CurrentHealth > 100);
         Assert.Equal(300, hero.CurrentHealth);
     }
+
+    // The guild chest's claim (what the chest panel's claim button calls): the server hands out the user's share, which
+    // the client applies and shows in the RewardDialog.
+    [Fact]
+    public void AClaimedGuildChestRewardIsAppliedAndShown()
+    {
+        City(m => GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId)["guildChestReward"] =
+            new Dictionary<string, object> { ["resources"] = new Dictionary<string, object> { ["Gold"] = 250L } });
+        Engine.Do(() => GuildManager.instance.ClaimGuildChestReward());
+        var reward = Await<RewardDialog>();
+        Assert.Equal((750, 750L), (Amount("Gold"), Resources(ServerMetadata)["Gold"]));
+        Assert.Equal("250", reward.rewardsGrid.GetComponentsInChildren<IconAndLabelBehaviour>()[0].labelText);
+        Engine.Do(() => reward.OnAcceptButtonClick());
+        Assert.IsNotType<RewardDialog>(Current);
+    }
 }

@@ -1,8 +1,9 @@
 // The server stand-in's answers to the economy's cloud functions: shop packs and resources, premium top-ups, in-app
-// purchase provisioning, gacha pulls, the login bonus and x-promo rewards. What it hands out comes from the game's own
-// configs as shipped (data/config: the server holds the same data); a store purchase is provisioned only when the
-// billing stand-in holds it with that signature. The client applies costs and resources itself; the user's state
-// (GameFunctions) keeps the items handed out, the gacha boxes' progress and the time of the last login bonus.
+// purchase provisioning, gacha pulls, the login bonus, x-promo rewards and the guild chest's share. What it hands out
+// comes from the game's own configs as shipped (data/config: the server holds the same data); a store purchase is
+// provisioned only when the billing stand-in holds it with that signature. The client applies costs and resources
+// itself; the user's state (GameFunctions) keeps the items handed out, the gacha boxes' progress and the time of the
+// last login bonus.
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json.Linq;
@@ -23,6 +24,28 @@ namespace Parse.StandIn
             ParseServer.On("ClaimLoginBonus", p => { Metadata()["lastLoginBonusAt"] = ParseServer.ServerTime; return Answer(null); });
             // The promo's reward travels encrypted; the server stand-in reads no encrypted request and grants nothing.
             ParseServer.On("ClaimXPromoReward", p => Answer(new Dictionary<string, object> { ["loots"] = new List<object>() }));
+            ParseServer.On("ClaimGuildChestReward", ClaimChest);
+        }
+
+        // The user's share of the guild chest (the user's state "guildChestReward", the rewards the server holds for
+        // them), handed out once: its resources added to the user's, answered as the guild's chest reward row of this
+        // user with the user's metadata.
+        static object ClaimChest(IDictionary<string, object> p)
+        {
+            if (!(State().TryGetValue("guildChestReward", out object rewards) && rewards is Dictionary<string, object> granted)) return Refuse("NoGuildChestReward");
+            State().Remove("guildChestReward");
+            var wallet = (Dictionary<string, object>)Metadata()["resources"];
+            if (granted.TryGetValue("resources", out object resources))
+                foreach (var r in (Dictionary<string, object>)resources)
+                    wallet[r.Key] = System.Convert.ToInt64(wallet.TryGetValue(r.Key, out object had) ? had : 0L) + System.Convert.ToInt64(r.Value);
+            var metadata = new ParseObject("UserMetadata") { ObjectId = "metadata-" + ParseServer.CurrentUser.ObjectId };
+            foreach (var field in Metadata()) metadata[field.Key] = field.Value;
+            var row = new ParseObject("GuildChestReward") { ObjectId = "chest-" + ParseServer.ServerTime };
+            row["user"] = new Dictionary<string, object> { ["objectId"] = ParseServer.CurrentUser.ObjectId };
+            row["rewards"] = rewards;
+            row["timestamp"] = ParseServer.ServerTime;
+            row["unlock"] = false;
+            return Answer(new Dictionary<string, object> { ["guildChestRewards"] = new List<object> { row }, ["metadata"] = metadata });
         }
 
         static Dictionary<string, object> State() => GameFunctions.StateOf(ParseServer.CurrentUser.ObjectId);
