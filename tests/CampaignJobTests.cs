@@ -231,8 +231,25 @@ public class CampaignJobTests : IDisposable
         Assert.Equal(400, ResourceHelper.instance.GetAmount("Gold"));
     }
 
+    // The tutorial battle's keep falls to the hero: the result FSM reports the victory.
+    static void WinTutorialBattle()
+    {
+        RunUntil(() => BattleManager.instance.isBattleReady, 3000);
+        AddResultFsm();
+        Engine.Do(() => Messenger.Broadcast<GameObject, GameObject>("DESTROYABLE_DESTROYED", Find<KilledGameObjectWinObjective>().gameObject, SwapHero.instance.heroes[0]));
+    }
+
+    // The results' stamp, then the player's tap (a mouse release) on the mission's summary.
+    static void TapPastTheResults()
+    {
+        Engine.Do(() => Find<BattleResultsStampWidget>().OnClick());
+        RunUntil(() => Dialog<MissionCompleteDialog>() != null);
+        Engine.Run(5);
+        Input.ReleaseMouseButton(0);
+    }
+
     [Fact]
-    public void WinningTheFirstTutorialBattleMarksItDone()
+    public void TheTutorialsTwoBattlesLeadToTheCity()
     {
         ParseServer.Reset();
         GameFunctions.Register();
@@ -242,14 +259,24 @@ public class CampaignJobTests : IDisposable
         ConfigManager.GetInstance().UpdateConfig();
         Assert.True(Host.RunUntilArrived(20000));
         Engine.Do(() => Find<SceneLoaderWidget>().OnTapToExit());   // past the tutorial's cutscene
-        RunUntil(() => BattleManager.instance.isBattleReady);
-        AddResultFsm();
-        Engine.Do(() => Messenger.Broadcast<GameObject, GameObject>("DESTROYABLE_DESTROYED", Find<KilledGameObjectWinObjective>().gameObject, SwapHero.instance.heroes[0]));
+        WinTutorialBattle();
         RunUntil(() => Calls("UpdateMetadataFlag").Any(c => (string)c.Parameters["flagName"] == "FTUELevel1Done"), 200);
         Assert.True(FTUEManager.instance.IsFTUEDone("FTUELevel1Done") && !FTUEManager.instance.IsFTUECampaignDone());
         Assert.Empty(Calls("OnCampaignLevelVictory"));   // the tutorial's battles are the client's own
-        Engine.Do(() => Find<BattleResultsStampWidget>().OnClick());
-        RunUntil(() => Dialog<MissionCompleteDialog>() != null);
+        var first = BattleManager.instance;
+        TapPastTheResults();
+
+        // The second battle: level 2, with the archer the first one won.
+        RunUntil(() => BattleManager.instance != first && BattleManager.instance != null, 3000);
+        Assert.Equal(2, UserManager.instance.battleManifest.campaignLevel);
+        Assert.Equal("ftue", UserManager.instance.battleManifest.campaignName);
+        Assert.Equal(new[] { "Order_Knight", "Order_ArcaneArcher", null, null }, SquadManager.instance.GetSquadUnitModels().Select(u => u?.name));
+        WinTutorialBattle();
+        Assert.Equal(2, SwapHero.instance.heroes.Count);
+        RunUntil(() => FTUEManager.instance.IsFTUECampaignDone(), 200);
+        TapPastTheResults();
+        RunUntil(() => Host.ActiveScene == "user_city", 3000);
+        Assert.Empty(Calls("OnCampaignLevelVictory"));
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: Input, Touch and Cursor. There is no device here: no key, button, axis or touch
 // is ever down, the mouse stays at (0,0,0) and the cursor image is only kept. The host may release a key
-// (Input.ReleaseKey): GetKeyUp answers true for it during the next frame.
+// (Input.ReleaseKey): GetKeyUp answers true for it during the next frame; so too a mouse button
+// (Input.ReleaseMouseButton): GetMouseButtonUp.
 using System;
 
 namespace UnityEngine
@@ -20,11 +21,13 @@ namespace UnityEngine
         static KeyCode s_released;
         static int s_releaseFrame = -1;
         public static void ReleaseKey(KeyCode key) { s_released = key; s_releaseFrame = Time.frameCount + 1; }
-        internal static void ResetKeys() => s_releaseFrame = -1;
+        static int s_releasedButton, s_buttonReleaseFrame = -1;
+        public static void ReleaseMouseButton(int button) { s_releasedButton = button; s_buttonReleaseFrame = Time.frameCount + 1; }
+        internal static void ResetKeys() => s_releaseFrame = s_buttonReleaseFrame = -1;
         public static bool GetKeyUp(KeyCode key) => key == s_released && Time.frameCount == s_releaseFrame;
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetMouseButtonUp(int button) => button == s_releasedButton && Time.frameCount == s_buttonReleaseFrame;
         public static float GetAxis(string axisName) => 0f;
         public static Vector3 mousePosition => Vector3.zero;
         public static int touchCount => s_touches.Length;
