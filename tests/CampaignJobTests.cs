@@ -253,6 +253,8 @@ public class CampaignJobTests : IDisposable
     {
         ParseServer.Reset();
         GameFunctions.Register();
+        ((List<object>)GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId)["items"]).Add(new Dictionary<string, object> {
+            ["objectId"] = "unit-arcane-archer", ["name"] = "Order_ArcaneArcher", ["level"] = 1L, ["rank"] = 1L });   // the second battle's
         Messenger.Cleanup();
         PlatformBindings.callbacks.Clear();
         Host.Boot();
@@ -335,5 +337,16 @@ public class CampaignJobTests : IDisposable
         Engine.Run(10);
         Assert.Empty(Calls("RaidCampaignLevel"));
         Assert.Equal(10, EnergyHelper.instance.GetAmount("PVEEnergy"));
+    }
+
+    [Fact]
+    public void DbgAbility()
+    {
+        EnterCity(Energy(10));
+        StartBattle(SelectLevelOne(OpenMap()));
+        Engine.Run(5);
+        var b = Find<HeroSwapButtonBehaviour>();
+        var st = SwapHero.instance.currentHero.GetComponent<UnitStats>();
+        Console.WriteLine($"DBG hp={st.HitPoints}/{st.MaxHitPoints} sp={st.SpellPoints}/{st.MaxSpellPoints} cur={b.currentHealth} inter={b.heroButton.interactable} hb={b.healthBar} hbb={b.healthBar?.healthBar} fsm={Jallatro.Utils.PlayMakerUtil.GetPlayMakerFSM(SwapHero.instance.currentHero, "ACTIVE_ABILITY")} cont={b.abilityButtonContainer?.activeSelf}");
     }
 }
