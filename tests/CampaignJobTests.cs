@@ -340,13 +340,21 @@ public class CampaignJobTests : IDisposable
     }
 
     [Fact]
-    public void DbgAbility()
+    public void TheHerosAbilityButtonStartsItsAbilityUntilItsTrackerTimesOut()
     {
         EnterCity(Energy(10));
         StartBattle(SelectLevelOne(OpenMap()));
-        Engine.Run(5);
-        var b = Find<HeroSwapButtonBehaviour>();
-        var st = SwapHero.instance.currentHero.GetComponent<UnitStats>();
-        Console.WriteLine($"DBG hp={st.HitPoints}/{st.MaxHitPoints} sp={st.SpellPoints}/{st.MaxSpellPoints} cur={b.currentHealth} inter={b.heroButton.interactable} hb={b.healthBar} hbb={b.healthBar?.healthBar} fsm={Jallatro.Utils.PlayMakerUtil.GetPlayMakerFSM(SwapHero.instance.currentHero, "ACTIVE_ABILITY")} cont={b.abilityButtonContainer?.activeSelf}");
+        var hero = SwapHero.instance.currentHero;
+        var button = UnityEngine.Object.FindObjectsOfType<HeroSwapButtonBehaviour>().Single(b => b.hero == hero);
+        Engine.Run(2);
+        Assert.True(button.heroButton.interactable && button.abilityButtonContainer.activeSelf);   // alive, the ability affordable
+        Engine.Do(() => button.ClickAbilityButton());
+        var stats = hero.GetComponent<UnitStats>();
+        Assert.True(hero.GetComponent<ActiveAbilityTracker>().isTracking && stats.isExecutingActiveAbility);
+        Assert.NotNull(hero.GetComponent<Invulnerable>());
+        Assert.False(button.abilityButtonContainer.activeSelf);
+        RunUntil(() => !stats.isExecutingActiveAbility, 200);   // no ability FSM stops it: the tracker's 2 s run out
+        Assert.Null(hero.GetComponent<Invulnerable>());
     }
+
 }
