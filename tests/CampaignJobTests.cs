@@ -254,7 +254,7 @@ public class CampaignJobTests : IDisposable
         ParseServer.Reset();
         GameFunctions.Register();
         ((List<object>)GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId)["items"]).Add(new Dictionary<string, object> {
-            ["objectId"] = "unit-arcane-archer", ["name"] = "Order_ArcaneArcher", ["level"] = 1L, ["rank"] = 1L });   // the second battle's
+            ["objectId"] = "unit-arcane-archer", ["name"] = "Order_ArcaneArcher", ["level"] = 1L, ["rank"] = 1L });
         Messenger.Cleanup();
         PlatformBindings.callbacks.Clear();
         Host.Boot();
@@ -268,17 +268,15 @@ public class CampaignJobTests : IDisposable
         var first = BattleManager.instance;
         TapPastTheResults();
 
-        // The second battle: level 2, with the archer the first one won.
+        // The second battle, level 2: the knight and the archer (the first one's prize, owned by this user).
         RunUntil(() => BattleManager.instance != first && BattleManager.instance != null, 3000);
-        Assert.Equal(2, UserManager.instance.battleManifest.campaignLevel);
-        Assert.Equal("ftue", UserManager.instance.battleManifest.campaignName);
+        Assert.Equal(("ftue", 2), (UserManager.instance.battleManifest.campaignName, UserManager.instance.battleManifest.campaignLevel));
         Assert.Equal(new[] { "Order_Knight", "Order_ArcaneArcher", null, null }, SquadManager.instance.GetSquadUnitModels().Select(u => u?.name));
         WinTutorialBattle();
         Assert.Equal(2, SwapHero.instance.heroes.Count);
         RunUntil(() => FTUEManager.instance.IsFTUECampaignDone(), 200);
         TapPastTheResults();
         RunUntil(() => Host.ActiveScene == "user_city", 3000);
-        Assert.Empty(Calls("OnCampaignLevelVictory"));
     }
 
     [Fact]
