@@ -59,7 +59,7 @@ namespace Parse.StandIn
             ParseServer.On("GetAchievementData", p => Answer(Lists("userAchievements")));
             ParseServer.On("GetGachaBoxData", p => Answer(Lists("userGachaBoxes")));
             ParseServer.On("GetGuildData", p => Answer(Lists("guildMembers", "guildChats", "guildInvites")));
-            ParseServer.On("GetActivityFeedItems", p => Answer(State()["activityFeedItems"]));
+            ParseServer.On("GetActivityFeedItems", p => Answer(Lists("activityFeedItems")["activityFeedItems"]));
             ParseServer.On("UpdateMetadataFlag", p => Save("flags", p["flagName"], p["flagValue"]));
             ParseServer.On("UpdateMetadataTimer", p => Save("timers", p["timerName"], p["timerValue"]));
             ParseServer.On("UpdateMetadataCounter", p => Save("counters", p["counterName"], p["counterValue"]));
