@@ -231,25 +231,52 @@ public class CampaignJobTests : IDisposable
         Assert.Equal(400, ResourceHelper.instance.GetAmount("Gold"));
     }
 
+    // The tutorial battle's keep falls to the hero: the result FSM reports the victory.
+    static void WinTutorialBattle()
+    {
+        RunUntil(() => BattleManager.instance.isBattleReady, 3000);
+        AddResultFsm();
+        Engine.Do(() => Messenger.Broadcast<GameObject, GameObject>("DESTROYABLE_DESTROYED", Find<KilledGameObjectWinObjective>().gameObject, SwapHero.instance.heroes[0]));
+    }
+
+    // The results' stamp, then the player's tap (a mouse release) on the mission's summary.
+    static void TapPastTheResults()
+    {
+        Engine.Do(() => Find<BattleResultsStampWidget>().OnClick());
+        RunUntil(() => Dialog<MissionCompleteDialog>() != null);
+        Engine.Run(5);
+        Input.ReleaseMouseButton(0);
+    }
+
     [Fact]
-    public void WinningTheFirstTutorialBattleMarksItDone()
+    public void TheTutorialsTwoBattlesLeadToTheCity()
     {
         ParseServer.Reset();
         GameFunctions.Register();
+        ((List<object>)GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId)["items"]).Add(new Dictionary<string, object> {
+            ["objectId"] = "unit-arcane-archer", ["name"] = "Order_ArcaneArcher", ["level"] = 1L, ["rank"] = 1L });
         Messenger.Cleanup();
         PlatformBindings.callbacks.Clear();
         Host.Boot();
         ConfigManager.GetInstance().UpdateConfig();
         Assert.True(Host.RunUntilArrived(20000));
         Engine.Do(() => Find<SceneLoaderWidget>().OnTapToExit());   // past the tutorial's cutscene
-        RunUntil(() => BattleManager.instance.isBattleReady);
-        AddResultFsm();
-        Engine.Do(() => Messenger.Broadcast<GameObject, GameObject>("DESTROYABLE_DESTROYED", Find<KilledGameObjectWinObjective>().gameObject, SwapHero.instance.heroes[0]));
+        WinTutorialBattle();
         RunUntil(() => Calls("UpdateMetadataFlag").Any(c => (string)c.Parameters["flagName"] == "FTUELevel1Done"), 200);
         Assert.True(FTUEManager.instance.IsFTUEDone("FTUELevel1Done") && !FTUEManager.instance.IsFTUECampaignDone());
         Assert.Empty(Calls("OnCampaignLevelVictory"));   // the tutorial's battles are the client's own
-        Engine.Do(() => Find<BattleResultsStampWidget>().OnClick());
-        RunUntil(() => Dialog<MissionCompleteDialog>() != null);
+        var first = BattleManager.instance;
+        TapPastTheResults();
+
+        // The second battle, level 2: the knight and the archer (the first one's prize, owned by this user).
+        RunUntil(() => BattleManager.instance != first && BattleManager.instance != null, 3000);
+        Assert.Equal(("ftue", 2), (UserManager.instance.battleManifest.campaignName, UserManager.instance.battleManifest.campaignLevel));
+        Assert.Equal(new[] { "Order_Knight", "Order_ArcaneArcher", null, null }, SquadManager.instance.GetSquadUnitModels().Select(u => u?.name));
+        WinTutorialBattle();
+        Assert.Equal(2, SwapHero.instance.heroes.Count);
+        RunUntil(() => FTUEManager.instance.IsFTUECampaignDone(), 200);
+        TapPastTheResults();
+        RunUntil(() => Host.ActiveScene == "user_city", 3000);
     }
 
     [Fact]
@@ -309,4 +336,23 @@ public class CampaignJobTests : IDisposable
         Assert.Empty(Calls("RaidCampaignLevel"));
         Assert.Equal(10, EnergyHelper.instance.GetAmount("PVEEnergy"));
     }
+
+    [Fact]
+    public void TheHerosAbilityButtonStartsItsAbilityUntilItsTrackerTimesOut()
+    {
+        EnterCity(Energy(10));
+        StartBattle(SelectLevelOne(OpenMap()));
+        var hero = SwapHero.instance.currentHero;
+        var button = UnityEngine.Object.FindObjectsOfType<HeroSwapButtonBehaviour>().Single(b => b.hero == hero);
+        Engine.Run(2);
+        Assert.True(button.heroButton.interactable && button.abilityButtonContainer.activeSelf);   // alive, the ability affordable
+        Engine.Do(() => button.ClickAbilityButton());
+        var stats = hero.GetComponent<UnitStats>();
+        Assert.True(hero.GetComponent<ActiveAbilityTracker>().isTracking && stats.isExecutingActiveAbility);
+        Assert.NotNull(hero.GetComponent<Invulnerable>());
+        Assert.False(button.abilityButtonContainer.activeSelf);
+        RunUntil(() => !stats.isExecutingActiveAbility, 200);   // no ability FSM stops it: the tracker's 2 s run out
+        Assert.Null(hero.GetComponent<Invulnerable>());
+    }
+
 }
