@@ -292,23 +292,21 @@ public class GuildJobTests
         Assert.Equal(new[] { "Hello", "Hi Bob", "Welcome" }, Shown());
     }
 
-    // The chat's chest panel: the first claim unlocks the guild chest and its rewards are the user's; the guild manager
-    // polls the chest rewards while the user is in a guild.
+    // The chat's chest panel claims the user's share of the guild chest (EconomyFunctions hands it out); the guild
+    // manager polls the chest rewards while the user is in a guild.
     [Fact]
-    public void UnlockTheGuildChestFromTheChat()
+    public void ClaimTheGuildChestFromTheChat()
     {
-        BootCity("Member", state => Guild("guild-1")["chestReward"] = new Dictionary<string, object> { ["resources"] = new Dictionary<string, object> { ["Gold"] = 10L } });
+        BootCity("Member", state => state["guildChestReward"] = new Dictionary<string, object> { ["resources"] = new Dictionary<string, object> { ["Gold"] = 10L } });
         OpenMenu();
         Row("GuildsItemGuildChat");
         var panel = Current<GuildChatDialog>().chestRewardPanel;
-        Assert.True(panel.claimButton.interactable);
+        Assert.True(panel.claimButton.interactable);   // the chest is locked and the user has never unlocked it
         Engine.Do(() => panel.OnClaimButtonClick());
         Engine.Run(10);
         Assert.Equal(510, ResourceHelper.instance.GetAmount("Gold"));
-        Assert.True(GuildManager.instance.lastUserChestRewardUnlock.unlock);
+        Assert.Equal(m_me, GuildManager.instance.lastUserChestRewardClaim.userObjectId);
         Engine.Do(() => Current<RewardDialog>().OnAcceptButtonClick());
-        Engine.Run(5);
-        Assert.False(panel.claimButton.interactable);
         RunUntil(() => ParseServer.Calls.Any(c => c.Name == "PollGuildChestRewards"), 6000);
     }
 
@@ -427,11 +425,11 @@ public class GuildJobTests
     }
 
     // A guild member's purchase gift in the user's activity feed: its HUD button opens the gift dialog, whose accept gives
-    // the gift's rewards and claims it.
+    // the gift's rewards and claims it (PvpFunctions marks it claimed).
     [Fact]
     public void ClaimAGuildPurchaseGift()
     {
-        var feedItem = new ParseObject("ActivityFeedItem") { ObjectId = "feed-1", ["type"] = "Gift", ["timestamp"] = ParseServer.ServerTime - 60,
+        var feedItem = new Dictionary<string, object> { ["objectId"] = "feed-1", ["type"] = "Gift", ["timestamp"] = ParseServer.ServerTime - 60,
             ["props"] = new Dictionary<string, object> { ["giftType"] = "GuildPurchase", ["sender"] = "Bob" } };
         BootCity("Member", state => ((List<object>)state["activityFeedItems"]).Add(feedItem));
         var button = HUDManager.instance.featureButtonsPanel.leftGrid.GetComponentsInChildren<GiftButton>().Single();
@@ -441,7 +439,7 @@ public class GuildJobTests
         Engine.Run(10);
         Assert.Equal(525, ResourceHelper.instance.GetAmount("Gold"));
         Assert.Equal("feed-1", Assert.Single(ParseServer.Calls, c => c.Name == "ClaimActivityFeedGift").Parameters["feedItemId"]);
-        Assert.Equal(true, ((IDictionary<string, object>)feedItem["props"])["claimed"]);
+        Assert.Equal(true, ((Dictionary<string, object>)feedItem["props"])["claimed"]);
     }
 
     // A guild at the config's member limit (20) offers no join to a user outside it.

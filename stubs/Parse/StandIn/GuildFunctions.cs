@@ -53,9 +53,6 @@ namespace Parse.StandIn
             ParseServer.On("DemoteGuildMember", p => Role(p, "Member"));
             ParseServer.On("KickGuildMember", p => { Leave(Mine(), (string)p["objectId"]); return Answer(); });
             ParseServer.On("StartMockBattle", p => Answer(("defenderItems", GameFunctions.StateOf((string)p["defenderId"])["items"])));
-            ParseServer.On("SearchByUsername", p => Answer(("users", ParseServer.Users.Values
-                .Where(u => (u.Fields.GetValueOrDefault("networkUsername") as string ?? "").IndexOf((string)p["username"], StringComparison.OrdinalIgnoreCase) >= 0)
-                .Select(u => (object)new Dictionary<string, object> { ["objectId"] = u.ObjectId, ["username"] = u.Fields["networkUsername"], ["level"] = 1 }).ToList())));
             ParseServer.On("SendGuildInvite", p =>
             {
                 var guild = Mine();
@@ -86,13 +83,6 @@ namespace Parse.StandIn
             });
             ParseServer.On("PollGuildChats", p => Answer(("guildChats", Chats(Mine(), Convert.ToInt64(p["lastPollTime"])))));
             ParseServer.On("PollGuildChestRewards", p => Answer(("guildChestRewards", ChestRewards(Mine()))));
-            // A gift of the user's activity feed (a guild member's purchase) claimed: its props marked "claimed".
-            ParseServer.On("ClaimActivityFeedGift", p =>
-            {
-                var item = ((List<object>)GameFunctions.StateOf(Me())["activityFeedItems"]).OfType<ParseObject>().First(i => i.ObjectId == (string)p["feedItemId"]);
-                ((IDictionary<string, object>)item["props"])["claimed"] = true;
-                return Answer();
-            });
             // The guild's boss battles ("bossBattles": the levels it may fight, as rows). The battle calls come encrypted
             // (their parameters unread here): a kickoff starts the first level not yet started, a start answers it.
             ParseServer.On("PollGuildBossBattles", p => Answer(("guildBossBattles", Battles(Mine())), ("guildBossLoot", Loot(Mine())),
@@ -127,20 +117,6 @@ namespace Parse.StandIn
                 string field = "research" + p["bonusType"] + "Investment";
                 guild[field] = Convert.ToInt64(guild.GetValueOrDefault(field, 0L)) + Convert.ToInt64(p["amount"]);
                 return Answer(("loots", new List<object>()));
-            });
-            // A claim unlocks the chest when no one has yet (the guild's "chestReward" are the rewards it holds).
-            ParseServer.On("ClaimGuildChestReward", p =>
-            {
-                var guild = Mine();
-                var rows = (List<object>)guild["chestRewards"];
-                bool unlock = !rows.Cast<Dictionary<string, object>>().Any(r => true.Equals(r["unlock"]));
-                var claim = new Dictionary<string, object>
-                {
-                    ["objectId"] = "chest-" + ParseServer.Calls.Count, ["timestamp"] = ParseServer.ServerTime, ["unlock"] = unlock, ["rewards"] = guild["chestReward"],
-                    ["user"] = new Dictionary<string, object> { ["objectId"] = Me(), ["networkUsername"] = Username(Me()) },
-                };
-                rows.Add(claim);
-                return Answer(("guildChestRewards", ChestRewards(guild)), ("guildChestUnlock", unlock ? Parse(claim) : null));
             });
         }
 

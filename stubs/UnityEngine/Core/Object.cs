@@ -46,13 +46,13 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Engine.Clone(original, position, rotation);
 
-        // As Unity's, an array of the type asked for (callers cast it: "as GameObject[]").
+        // As Unity's, an array of the requested type (callers cast it, e.g. `as GameObject[]`).
         public static Object[] FindObjectsOfType(Type type)
         {
             var found = Engine.FindObjects(type);
-            var array = (Object[])Array.CreateInstance(type, found.Count);
-            found.CopyTo(array);
-            return array;
+            var array = Array.CreateInstance(type, found.Count);
+            for (int i = 0; i < found.Count; i++) array.SetValue(found[i], i);
+            return (Object[])array;
         }
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindObjects(typeof(T)).ConvertAll(o => (T)o).ToArray();
         public static T FindObjectOfType<T>() where T : Object { var l = Engine.FindObjects(typeof(T)); return l.Count > 0 ? (T)l[0] : null; }

@@ -1,0 +1,223 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using HutongGames.PlayMaker.Actions;
+using Jallatro;
+using Jallatro.Data.Models;
+using Jallatro.Helpers;
+using Jallatro.Utils;
+using Parse.StandIn;
+using StartGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+// The PVP jobs (issue 9): a returning user of PVP level, booted to the city as the start boots, attacks, searches,
+// fights the arena, picks an army-versus-army opponent and reads the activity feed; the opponent is another user of the
+// server stand-in.
+public class PvpJobTests : IDisposable
+{
+    static int CallsOf(string function) => ParseServer.Calls.Count(c => c.Name == function);
+    static IDictionary<string, object> LastCall(string function) => ParseServer.Calls.Last(c => c.Name == function).Parameters;
+    static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+
+    static void RunUntil(Func<bool> done, int maxFrames = 1000)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
+        Assert.True(done());
+    }
+
+    // A user of level 5 (PVP opens at 5) whose tutorial is done, a rival the server holds, and the boot to the city
+    // with the attack dialog that greets the user.
+    static ParseServer.User BootToCity(bool keepServer = false)
+    {
+        if (!keepServer) ParseServer.Reset();
+        var rival = ParseServer.AddUser("rival", "pw", new Dictionary<string, object> { ["networkUsername"] = "Lord Rival" });
+        var rivalMetadata = GameFunctions.MetadataOf(rival.ObjectId);
+        (rivalMetadata["level"], rivalMetadata["tier"], rivalMetadata["medals"]) = (7L, 2L, 25L);
+        var me = AndroidActivity.DeviceUser();
+        me.Fields["networkUsername"] = "Sir Test";
+        var metadata = GameFunctions.MetadataOf(me.ObjectId);
+        metadata["level"] = 5L;
+        metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }
+            .ToDictionary(f => f, f => (object)true);
+        metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
+        Assert.True(Host.RunUntilArrived(20000));
+        RunUntil(() => DialogManager.instance.currentDialog is AttackDialog);
+        return rival;
+    }
+
+    public void Dispose()
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        Messenger.Cleanup();
+    }
+
+    [Fact]
+    public void AttackingAPlayerTakesTheResourcesCollectedInTheBattle()
+    {
+        var rival = BootToCity();
+        var attack = (AttackDialog)DialogManager.instance.currentDialog;
+        RunUntil(() => attack.GetComponentInChildren<PVPPanel>() != null);
+        Engine.Do(() => attack.GetComponentInChildren<PVPPanel>().OnClick());
+        RunUntil(() => DialogManager.instance.currentDialog is BattleSelectDialog select && select.GetOpponentName() != null);
+        var dialog = (BattleSelectDialog)DialogManager.instance.currentDialog;
+        Assert.Equal("Lord Rival", dialog.nameText.text);
+        // The rival's tier and its rewards from the PVP config; the tiers' rewards dialog.
+        Assert.Equal("Tier 2", dialog.tierText.text);
+        Assert.Equal(new[] { "200", "150" }, dialog.rewardLayout.GetComponentsInChildren<IconAndLabelBehaviour>().Select(i => i.labelText).Take(2));
+        Engine.Do(() => dialog.OnTierRewardsButtonClick());
+        RunUntil(() => DialogManager.instance.currentDialog is PVPTierRewardsDialog);
+        Engine.Run(2);
+        var tiers = ((PVPTierRewardsDialog)DialogManager.instance.currentDialog).gridLayout.GetComponentsInChildren<PVPTierRewardsGridItem>();
+        Assert.Equal(new[] { "1", "2", "3" }, tiers.Select(t => t.tierText.text));
+        Engine.Do(() => DialogManager.instance.currentDialog.OnBackButtonClick());
+        RunUntil(() => DialogManager.instance.currentDialog == dialog);
+        Engine.Do(() => dialog.OnAcceptButtonClick());
+        RunUntil(() => Host.ActiveScene == "assault" && Find<SwapHero>()?.heroes != null, 2000);
+        var manifest = BattleManager.instance.CurrentManifest;
+        Assert.True(manifest.isPVPBattle);
+        Assert.Equal(rival.ObjectId, LastCall("StartBattle")["defenderId"]);
+        manifest.collectedResources["Gold"] = 120;
+        Engine.Do(() => new VictoryBadgeAction { victory = true }.OnEnter());
+        RunUntil(() => CallsOf("OnBattleComplete") == 1);
+        Engine.Run(20);
+        Assert.Equal(620, ResourceHelper.instance.GetAmount("Gold"));
+        Assert.Equal(620L, GameFunctions.MetadataOf(AndroidActivity.DeviceUser().ObjectId)["resources"] is Dictionary<string, object> r ? r["Gold"] : null);
+        // The rival's activity feed holds the raid, lost by the defence.
+        var raid = (Dictionary<string, object>)((Dictionary<string, object>)((List<object>)GameFunctions.StateOf(rival.ObjectId)["activityFeedItems"]).Single())["props"];
+        Assert.Equal(("Sir Test", false), ((string)raid["attackerName"], (bool)raid["victory"]));
+        // The stamp shows the user's PVP bar at its tier; tapping it opens the mission's result.
+        var stamp = Find<BattleResultsStampWidget>();
+        Assert.Equal("3", stamp.pvpBar.tierText.text);
+        Engine.Do(() => stamp.OnClick());
+        RunUntil(() => DialogManager.instance.currentDialog is MissionCompleteDialog);
+    }
+
+    [Fact]
+    public void SearchingAPlayerByNameOpensTheirProfile()
+    {
+        BootToCity();
+        var search = DialogManager.instance.StackDialog<UserSearchDialog>();
+        Engine.Run(2);
+        // A name of blanks is no name: the search stays shut.
+        search.nameInputField.text = "   ";
+        search.OnNameInputFieldValueChange();
+        Assert.False(search.acceptButton.interactable);
+        search.nameInputField.text = "rival ";
+        search.OnNameInputFieldValueChange();
+        Assert.True(search.acceptButton.interactable);
+        Engine.Do(() => search.OnAcceptButtonClick());
+        RunUntil(() => search.gridLayout.GetComponentInChildren<UserInfoGridItem>() != null);
+        Assert.Equal("rival", LastCall("SearchByUsername")["username"]);
+        var found = search.gridLayout.GetComponentsInChildren<UserInfoGridItem>();
+        Assert.Equal(new[] { "Lord Rival" }, found.Select(f => f.nameText.text));
+        Engine.Do(() => found[0].OnClick());
+        RunUntil(() => DialogManager.instance.currentDialog is UserInfoDialog);
+        var profile = (UserInfoDialog)DialogManager.instance.currentDialog;
+        Assert.Equal(("Lord Rival", "7"), (profile.nameText.text, profile.levelText.text));
+    }
+
+    [Fact]
+    public void TheActivityFeedShowsTheDefencesAndCollectsTheirRewardsAndGifts()
+    {
+        ParseServer.Reset();
+        var me = AndroidActivity.DeviceUser();
+        var feed = (List<object>)GameFunctions.StateOf(me.ObjectId)["activityFeedItems"];
+        Dictionary<string, object> Entry(string id, string type, long age, Dictionary<string, object> props)
+            => new Dictionary<string, object> { ["objectId"] = id, ["type"] = type, ["timestamp"] = ParseServer.ServerTime - age, ["props"] = props };
+        feed.Add(Entry("won", "Battle", 60, new Dictionary<string, object> { ["attackerName"] = "Lord Rival", ["victory"] = true, ["rewardCollected"] = false }));
+        feed.Add(Entry("lost", "Battle", 120, new Dictionary<string, object> { ["attackerName"] = "Lady Doom", ["victory"] = false, ["defenderTier"] = 3 }));
+        feed.Add(Entry("gift", "Gift", 30, new Dictionary<string, object>()));
+        BootToCity(keepServer: true);
+        Engine.Do(() => DialogManager.instance.StackDialog<ActivityFeedDialog>());
+        RunUntil(() => DialogManager.instance.currentDialog is ActivityFeedDialog d && d.itemsLayout.GetComponentsInChildren<ActivityFeedGridItem>().Length == 2);
+        var dialog = (ActivityFeedDialog)DialogManager.instance.currentDialog;
+        var items = dialog.itemsLayout.GetComponentsInChildren<ActivityFeedGridItem>();
+        Assert.Equal(new[] { "You defended your city against Lord Rival!", "Lady Doom raided your city." }, items.Select(i => i.descriptionText.text));
+        Assert.Equal("+0", items[1].medalChangeTextfield.text);   // tier 3 is above the unprotected tier 2: no medal lost
+        Assert.Equal("Collect 1 rewards", dialog.collectRewardsContainer.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        Engine.Do(() => dialog.OnCollectRewardsClick());
+        RunUntil(() => CallsOf("ClaimActivityFeedRewards") == 1);
+        Assert.False(ActivityFeedManager.instance.DesiresRedDot());
+        Assert.Equal(true, ((Dictionary<string, object>)((Dictionary<string, object>)feed[0])["props"])["rewardCollected"]);
+        var gift = ActivityFeedManager.instance.items.Single(i => i.Type == ActivityFeedItemType.Gift);
+        Engine.Do(() => ActivityFeedManager.instance.ClaimActivityFeedGiftItem(gift));
+        RunUntil(() => CallsOf("ClaimActivityFeedGift") == 1);
+        Assert.Equal("gift", LastCall("ClaimActivityFeedGift")["feedItemId"]);
+        Assert.Equal(true, ((Dictionary<string, object>)((Dictionary<string, object>)feed[2])["props"])["claimed"]);
+    }
+
+    [Fact]
+    public void TheArenaSavesTheWavesAndStartsTheBattleAgainstTheRivalsDefence()
+    {
+        ParseServer.Reset();
+        var me = AndroidActivity.DeviceUser();
+        var items = (List<object>)GameFunctions.StateOf(me.ObjectId)["items"];
+        foreach (string id in new[] { "unit-2", "unit-3" })
+            items.Add(new Dictionary<string, object> { ["objectId"] = id, ["name"] = "Order_Knight", ["level"] = 1L, ["rank"] = 1L });
+        // The third attacking wave is empty.
+        GameFunctions.MetadataOf(me.ObjectId)["arenaAttackers"] = new List<object> { new List<object> { "unit-knight" }, new List<object> { "unit-2" }, new List<object>() };
+        var rival = BootToCity(keepServer: true);
+        GameFunctions.MetadataOf(rival.ObjectId)["arenaDefenders"] = new List<object> { new List<object> { "unit-knight" }, new List<object>(), new List<object>() };
+        ArenaBattleSelectDialog dialog = null;
+        Engine.Do(() => (dialog = DialogManager.instance.StackDialog<ArenaBattleSelectDialog>()).PopulatePVP());
+        RunUntil(() => dialog.currentOpponent != null);
+        Assert.Equal("Lord Rival", dialog.nameText.text);
+        Assert.Equal(new[] { "unit-knight" }, dialog.defenderWaves[0].Select(u => u.objectId));
+
+        // An empty wave: the attack is refused with an alert and nothing reaches the server.
+        Engine.Do(() => dialog.OnAttackClick());
+        RunUntil(() => DialogManager.instance.currentDialog is AlertDialog);
+        Engine.Do(() => DialogManager.instance.currentDialog.OnCloseButtonClick());
+        RunUntil(() => DialogManager.instance.currentDialog == dialog);
+        Assert.Equal((2, 0), (dialog.currentWaveIndex, CallsOf("StartArenaBattle")));   // closing the alert shows the empty wave
+
+        // The third wave edited: the idle unit joins it and the waves are saved.
+        Engine.Do(() => dialog.OnEditWaveClick());
+        RunUntil(() => DialogManager.instance.currentDialog is ArenaTeamSelectDialog t && t.itemsLayoutGroup.GetComponentsInChildren<ExperientialItemGridItem>().Length == 3);
+        var team = (ArenaTeamSelectDialog)DialogManager.instance.currentDialog;
+        Engine.Do(() => team.itemsLayoutGroup.GetComponentsInChildren<ExperientialItemGridItem>().Single(i => i.model.objectId == "unit-3").OnClick());
+        Engine.Do(() => team.OnBackButtonClick());
+        RunUntil(() => CallsOf("SaveArenaWaves") == 1);
+        Assert.Equal("Attacker", LastCall("SaveArenaWaves")["context"]);
+        Assert.Equal(new[] { "unit-3" }, ((List<object>)((List<object>)LastCall("SaveArenaWaves")["waves"])[2]).Cast<string>());
+
+        Engine.Do(() => dialog.OnAttackClick());
+        RunUntil(() => Host.ActiveScene == "assault" && Find<SwapHero>() != null, 2000);
+        Assert.Equal(rival.ObjectId, LastCall("StartArenaBattle")["defenderId"]);
+        var manifest = UserManager.instance.battleManifest;
+        Assert.True(manifest.isArenaBattle);
+        Assert.Equal(new[] { "unit-knight" }, manifest.defenderWaves[0].Select(u => u.objectId));
+        // The arena's first wave: the user's first attacking wave against the rival's first defence.
+        RunUntil(() => Find<SwapHero>().heroes != null, 2000);
+        Assert.Equal(new[] { "unit-knight" }, Find<SwapHero>().heroes.Select(h => ItemUtil.GetItemModel(h, false).objectId));
+        Engine.Do(() => new VictoryBadgeAction { victory = true }.OnEnter());
+        RunUntil(() => CallsOf("OnBattleComplete") == 1);
+        Assert.Equal(true, LastCall("OnBattleComplete")["victory"]);
+    }
+
+    [Fact]
+    public void ArmyVersusArmyOffersTheRivalAndANewOpponentCostsTheTiersGold()
+    {
+        ParseServer.Reset();
+        var other = ParseServer.AddUser("other", "pw", new Dictionary<string, object> { ["networkUsername"] = "Dame Other" });
+        GameFunctions.MetadataOf(other.ObjectId)["tier"] = 1L;
+        BootToCity(keepServer: true);
+        ArmyVersusArmyBattleSelectDialog dialog = null;
+        Engine.Do(() => (dialog = DialogManager.instance.StackDialog<ArmyVersusArmyBattleSelectDialog>()).PopulatePVP());
+        RunUntil(() => dialog.GetOpponentName() == "Dame Other");
+        Assert.Equal("Tier 1", dialog.tierText.text);
+        Assert.Equal("10", dialog.nextCostLabel.text);   // the user's tier (3) sets the price of a new opponent
+        Engine.Do(() => dialog.OnNewOpponentButtonClick());
+        RunUntil(() => dialog.GetOpponentName() == "Lord Rival");
+        Assert.Equal(true, LastCall("GetOpponent")["refresh"]);
+        Assert.Equal(490, ResourceHelper.instance.GetAmount("Gold"));
+        Assert.Equal(new[] { "200", "150" }, dialog.rewardLayout.GetComponentsInChildren<IconAndLabelBehaviour>().Select(i => i.labelText).Take(2));
+    }
+}
