@@ -1,3 +1,4 @@
+using static Frames;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,12 +18,6 @@ public class CampaignJobTests : IDisposable
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
     static List<Parse.StandIn.ParseServer.Call> Calls(string name) => ParseServer.Calls.Where(c => c.Name == name).ToList();
     static T Dialog<T>() where T : BaseDialog => DialogManager.instance.currentDialog as T;
-
-    static void RunUntil(Func<bool> done, int maxFrames = 1000)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
-        Assert.True(done());
-    }
 
     // A returning user (tutorial done) whose server state `setUp` adjusts, booted into the city; the attack dialog
     // that greets them is open.

@@ -1,3 +1,4 @@
+using static Frames;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,12 +43,6 @@ public class CityJobTests
         }
         Assert.True(City.cityLoaded);
         Assert.Null(DialogManager.instance.currentDialog);
-    }
-
-    static void RunUntil(Func<bool> done, int maxFrames = 1000)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
-        Assert.True(done());
     }
 
     static GameObject Building(string name) => GridSystemManager.instance.items.First(go => go.name == name);

@@ -20,11 +20,7 @@ public class EconomyJobTests : IDisposable
     static int CallsOf(string function) => ParseServer.Calls.Count(c => c.Name == function);
     static int Amount(string resource) => ResourceHelper.instance.GetAmount(resource);
 
-    static void RunUntil(Func<bool> done, int maxFrames = 600)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
-        Assert.True(done());
-    }
+    static void RunUntil(Func<bool> done, int maxFrames = 600) => Frames.RunUntil(done, maxFrames);
 
     // The user's city (`edit` changes the user's metadata first), by default with the attack dialog that greets the
     // player closed.

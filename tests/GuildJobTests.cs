@@ -1,3 +1,4 @@
+using static Frames;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,12 +62,6 @@ public class GuildJobTests
     static Dictionary<string, object> Guild(string id) => ParseServer.Objects[id];
 
     static List<Dictionary<string, object>> Members(string guild) => ((List<object>)Guild(guild)["members"]).Cast<Dictionary<string, object>>().ToList();
-
-    static void RunUntil(Func<bool> done, int maxFrames = 1000)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
-        Assert.True(done());
-    }
 
     static T Current<T>() where T : BaseDialog => Assert.IsType<T>(DialogManager.instance.currentDialog);
 

@@ -1,3 +1,4 @@
+using static Frames;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,12 +52,6 @@ public class ItemsJobTests : IDisposable
     static Dictionary<string, object> State => GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId);
     static Dictionary<string, object> Stored(string objectId) =>
         ((List<object>)State["items"]).Cast<Dictionary<string, object>>().FirstOrDefault(i => (string)i["objectId"] == objectId);
-
-    static void RunUntil(Func<bool> done, int maxFrames = 1000)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
-        Assert.True(done());
-    }
 
     // A button's handler, then frames for what it starts (coroutines, the server's answer).
     static void Click(Action handler, int frames = 30)

@@ -1,3 +1,4 @@
+using static Frames;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -45,12 +46,6 @@ public class ProgressionJobTests : IDisposable
     }
 
     static BaseDialog Dialog => DialogManager.instance.currentDialog;
-
-    static void RunUntil(Func<bool> done, int maxFrames = 1000)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
-        Assert.True(done());
-    }
 
     static List<ParseServer.Call> Calls(string function) => ParseServer.Calls.Where(c => c.Name == function).ToList();
 

@@ -1,3 +1,4 @@
+using static Frames;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,12 +21,6 @@ public class PvpJobTests : IDisposable
     static int CallsOf(string function) => ParseServer.Calls.Count(c => c.Name == function);
     static IDictionary<string, object> LastCall(string function) => ParseServer.Calls.Last(c => c.Name == function).Parameters;
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
-
-    static void RunUntil(Func<bool> done, int maxFrames = 1000)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
-        Assert.True(done());
-    }
 
     // A user of level 5 (PVP opens at 5) whose tutorial is done, a rival the server holds, and the boot to the city
     // with the attack dialog that greets the user.

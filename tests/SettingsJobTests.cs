@@ -18,11 +18,7 @@ public class SettingsJobTests : IDisposable
     static int CallsOf(string function) => ParseServer.Calls.Count(c => c.Name == function);
     static BaseDialog Current => DialogManager.instance.currentDialog;
 
-    static void RunUntil(Func<bool> done, int maxFrames = 600)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
-        Assert.True(done());
-    }
+    static void RunUntil(Func<bool> done, int maxFrames = 600) => Frames.RunUntil(done, maxFrames);
 
     // A fresh server and device; the device's user is a returning user (tutorial done, today's login bonus had).
     static ParseServer.User NewServer()

@@ -1,3 +1,4 @@
+using static Frames;
 using System;
 using System.Linq;
 using Jallatro;
@@ -33,12 +34,6 @@ public class StartTests : IDisposable
 
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
     static int CallsOf(string function) => ParseServer.Calls.Count(c => c.Name == function);
-
-    static void RunUntil(Func<bool> done, int maxFrames = 1000)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
-        Assert.True(done());
-    }
 
     // Nothing of these boots is left to other tests: the server's own answers, and no listeners of this game's objects.
     public void Dispose()
