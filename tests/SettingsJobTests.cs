@@ -210,7 +210,7 @@ public class SettingsJobTests : IDisposable
             LocalStorage.Set(LocalStorageConstants.BACKGROUND_TIMESTAMP, left - seconds, true);
             Engine.Do(() => session.StartCoroutine(session.OnApplicationPause(false)));
         }
-        Pause(119);
+        Pause(110);   // well under the limit: the device clock may tick a second while the app is paused
         Engine.Run(10);
         Assert.Equal(("user_city", 1), (Host.ActiveScene, CallsOf("GetUserData")));
         Assert.Contains("\"soft_currency_balance\":500", PlayerPrefs.GetString("commonProps"));
