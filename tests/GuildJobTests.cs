@@ -362,7 +362,7 @@ public class GuildJobTests
     }
 
     // An officer kicks off the guild's boss level from the boss menu, then fights it: the battle starts in the assault
-    // scene.
+    // scene; a surrender records the progress, sends the battle's end, and the complete dialog leads back to the boss menu.
     [Fact]
     public void KickOffAndFightTheGuildBoss()
     {
@@ -384,6 +384,20 @@ public class GuildJobTests
         RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance?.CurrentManifest?.isGuildBossBattle == true, 3000);
         Assert.Single(ParseServer.Calls, c => c.Name == "StartGuildBossBattle");
         RunUntil(() => BattleManager.instance.guildBoss.leader != null);   // the boss stands at the keep's boss position
+        Engine.Do(() => BattleManager.instance.PauseBattle());
+        Engine.Step();
+        Engine.Do(() => Current<PauseDialog>().surrenderButton.onClick.Invoke());
+        Engine.Do(() => Current<ConfirmDialog>().OnAcceptButtonClick());
+        Engine.Run(10);
+        Engine.Do(() => new HutongGames.PlayMaker.Actions.VictoryBadgeAction { victory = false }.OnEnter());   // the result FSM's badge
+        RunUntil(() => ParseServer.Calls.Any(c => c.Name == "OnGuildBossBattleComplete"), 600);
+        Engine.Run(10);
+        Engine.Do(() => UnityEngine.Object.FindObjectOfType<BattleResultsStampWidget>().OnClick());
+        RunUntil(() => DialogManager.instance.currentDialog is GuildBossCompleteDialog complete && complete.buttonPanel.activeSelf);
+        var complete = Current<GuildBossCompleteDialog>();
+        Assert.True(complete.fightAgainButton.interactable);
+        Engine.Do(() => complete.OnBackToCityClick());
+        RunUntil(() => Host.ActiveScene == "user_city" && DialogManager.instance.currentDialog is GuildBossMenuDialog, 3000);
     }
 
     // A member sees a won boss level's progress by member and claims its loot (the boss menu's loot button): the level's
