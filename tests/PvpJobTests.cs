@@ -215,4 +215,29 @@ public class PvpJobTests : IDisposable
         Assert.Equal(490, ResourceHelper.instance.GetAmount("Gold"));
         Assert.Equal(new[] { "200", "150" }, dialog.rewardLayout.GetComponentsInChildren<IconAndLabelBehaviour>().Select(i => i.labelText).Take(2));
     }
+
+    [Fact]
+    public void ArmyAgainstArmyFightsTheBrawlToItsEndAndSendsTheResult()
+    {
+        BootToCity();
+        // The brawl event's first level, from the event's level list.
+        Engine.Do(() => DialogManager.instance.StackDialog<CampaignUserEventLevelSelectDialog>().Populate(UserEventHelper.instance.GetScheduleConfig("event_brawl_1")));
+        Engine.Run(5);
+        Engine.Do(() => ((CampaignUserEventLevelSelectDialog)DialogManager.instance.currentDialog).OnCampaignLevelButtonClick(1));
+        Engine.Run(5);
+        var select = (ArmyVersusArmyBattleSelectDialog)DialogManager.instance.currentDialog;
+        Engine.Do(() => select.OnAcceptButtonClick());
+        RunUntil(() => DialogManager.instance.currentDialog is ArmyVersusArmyDialog && CallsOf("StartCampaignLevel") == 1);
+        var fight = (ArmyVersusArmyDialog)DialogManager.instance.currentDialog;
+        // Both armies drawn to their hands, autopilot: the armies deploy and fight on their own.
+        RunUntil(() => fight.playerHandLayout.GetComponentInChildren<ArmyHeroItem>() != null && fight.enemyHandLayout.GetComponentInChildren<ArmyHeroItem>() != null);
+        Engine.Do(() => fight.OnSpeedUpClick());
+        // The deploy slots and summon delays are random: either side may win, or both knights fall (a draw, lost).
+        RunUntil(() => CallsOf("OnCampaignLevelVictory") + CallsOf("OnCampaignLevelDefeat") == 1, 20000);
+        bool won = CallsOf("OnCampaignLevelVictory") == 1;
+        Assert.Equal("brawl", LastCall("StartCampaignLevel")["campaign"]);
+        Assert.Equal(UserManager.instance.battleManifest.battleId, LastCall(won ? "OnCampaignLevelVictory" : "OnCampaignLevelDefeat")["objectId"]);
+        Assert.Equal((won, !won), (fight.victoryContainer.activeSelf, fight.defeatContainer.activeSelf));
+        Assert.Equal((won, won ? 1 : 0), (UserManager.instance.battleManifest.isVictory, CampaignHelper.instance.GetStarsEarnedOnLevel("brawl", 1)));
+    }
 }
