@@ -392,7 +392,7 @@ public class CityJobTests
         CityProgressPanel panel = null;
         RunUntil(() => (panel = DialogManager.instance.currentDialog.GetComponentsInChildren<CityProgressPanel>(true).FirstOrDefault()) != null);
         Engine.Run(10);
-        Assert.Equal("<NumBuildingsUpgradeable_Singular>", panel.upgradesAvailableTexfield.text);   // the keep
+        Assert.Equal("1 upgrade available", panel.upgradesAvailableTexfield.text);   // the keep
         Engine.Do(() => DialogManager.instance.currentDialog.OnCloseButtonClick());
         Engine.Run(5);
         Engine.Do(() => Building("lumber_mill_lv1").GetComponent<SelectableObjectBehaviour>().OnSimpleTap());

@@ -174,7 +174,7 @@ public class EconomyJobTests : IDisposable
             var entry = IAPManager.instance.GetIAPEntryByName("sale_starter");
             GoogleIABManager.RaisePurchaseSucceeded(new GooglePurchase { productId = entry.productId, originalJson = "{\"orderId\":\"1\"}", signature = "signed" });
         });
-        Await<UserLevelUpDialog>();
+        Assert.Equal("You reached level 2!", Await<UserLevelUpDialog>().messageText.text);
         Assert.Equal(1, CallsOf("ProvisionRewards"));
         Assert.Equal((2500, 350), (Amount("Gold"), Amount("Premium")));
         Assert.Equal(2, UserHelper.instance.GetLevel());

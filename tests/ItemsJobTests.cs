@@ -210,7 +210,7 @@ public class ItemsJobTests : IDisposable
         var abilities = Items<ItemPreviewAbilityGridItem>(preview);
         Assert.Equal(2, abilities.Count);
         var ability = Open<UnitAbilityPreviewDialog>(() => abilities[1].OnClick());
-        Assert.Contains("AbilityName_PassiveStatModifierAbility", ability.abilityName.text);
+        Assert.Equal("Battle Hardened", ability.abilityName.text);
 
         // The developers' preview scene: the named unit wearing its class's default weapon, and the named weapon.
         Click(() => UnityEngine.SceneManagement.SceneManager.LoadScene("preview_panel"), 5);

@@ -116,6 +116,16 @@ public class ProgressionJobTests : IDisposable
         Assert.Empty(Calls("ClaimUserQuest"));
     }
 
+    // The XP alert of the HUD's name and XP widget reads in English with the player's level and XP filled in.
+    [Fact]
+    public void TheXPWidgetShowsTheLevelAndTheXPToTheNextLevel()
+    {
+        BootCity();
+        Engine.Do(() => HUDManager.instance.OnUsernameAndXPWidgetClick());
+        var alert = Assert.IsType<AlertDialog>(Dialog);
+        Assert.Equal("You are level 1.\nXP to next level: 0/100\n\nTip: upgrading buildings earns XP.", alert.uppercaseMessageText.text);
+    }
+
     [Fact]
     public void TheFirstSessionStampsTheInstallTimeOnce()
     {
