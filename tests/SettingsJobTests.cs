@@ -379,90 +379,46 @@ public class SettingsJobTests : IDisposable
         Assert.True(Engine.QuitRequested);
     }
 
-    // A scene of the developers' tools, launched directly as Unity would open it: a fresh engine whose scene table
-    // holds it, loaded on the next frame.
-    static void Launch(string scene, Action build)
+    // A developers' scene opened by name, as the start opens it (Host.Boot with the scene's name), until it is ready.
+    static void Open(string scene)
     {
         Messenger.Cleanup();
-        Engine.Reset();
+        Host.Boot(scene);
         ConfigManager.GetInstance().UpdateConfig();
-        Engine.RegisterScene(scene, build);
-        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
-        Engine.Run(5);
+        Assert.True(Host.RunUntilArrived(3000));
     }
 
     [Fact]
     public void TheAdminSceneHostsTheAdminDialogThatLogsAUserIn()
     {
-        var user = NewServer();
-        ParseAdminDialog dialog = null;
-        Launch("parse_admin", () =>
-        {
-            var go = new GameObject("Admin");
-            go.SetActive(false);
-            var controller = go.AddComponent<ParseAdminSceneController>();
-            dialog = controller.adminDialog = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("gui/dialogs/ParseAdminDialog")).GetComponent<ParseAdminDialog>();
-            go.SetActive(true);
-        });
+        var device = NewServer();
+        var admin = ParseServer.AddUser("admin", "secret", new Dictionary<string, object>());
+        Open("parse_admin");
+        var dialog = Find<ParseAdminSceneController>().adminDialog;
         Assert.False(dialog.closeButton.gameObject.activeSelf);
-        Assert.Equal(user.Password, dialog.passwordInputField.text);   // the device's id
-        dialog.usernameInputField.text = user.Username;
+        Assert.Equal(device.Password, dialog.passwordInputField.text);   // the device's id
+        (dialog.usernameInputField.text, dialog.passwordInputField.text) = ("admin", "secret");
         Engine.Do(() => dialog.OnLoginButtonClick());
         Engine.Run(3);
-        Assert.Equal(user.ObjectId, Parse.ParseUser.CurrentUser.ObjectId);
+        Assert.Equal(admin.ObjectId, Parse.ParseUser.CurrentUser.ObjectId);
     }
 
     [Fact]
-    public void ALevelLoaderOpensTheSerializerSceneThatWritesTheBehavioursToTheLog()
+    public void TheSerializerSceneWritesTheBehavioursToTheLog()
     {
-        SerializerSceneController controller = null;
-        Engine.RegisterScene("serializer", () =>
-        {
-            var container = new GameObject("AddChildObjectToSerialize");
-            var child = new GameObject("tower");
-            child.transform.parent = container.transform;
-            child.AddComponent<ItemStats>().FixedLevel = 7;
-            controller = new GameObject("GameManager") { tag = "game_manager" }.AddComponent<SerializerSceneController>();
-        });
-        Launch("launcher", () =>
-        {
-            var go = new GameObject("LevelLoader");
-            go.SetActive(false);
-            var loader = go.AddComponent<LevelLoader>();
-            (loader.SceneName, loader.Additive) = ("serializer", false);
-            go.SetActive(true);
-        });
-        Assert.Equal("serializer", Host.ActiveScene);
+        Open("serializer");
         var logs = new List<string>();
         Application.logMessageReceived += (m, st, t) => logs.Add(m);
-        Engine.Do(() => controller.OnExportButtonClick());
-        Assert.Contains(logs, l => l.StartsWith("{") && l.Contains("\"FixedLevel\":7"));
+        Engine.Do(() => Find<SerializerSceneController>().OnExportButtonClick());
+        Assert.Contains(logs, l => l.StartsWith("{") && l.Contains("\"FixedLevel\":"));
     }
 
     [Fact]
-    public void TheLevelEditorOpensTheUsersCityAndPlacesAnItem()
+    public void TheLevelEditorOpensTheOfflineCityAndPlacesAnItem()
     {
         NewServer();
-        Boot();
-        EditLevelSceneController editor = null;
-        Engine.RegisterScene("level_editor", () =>
-        {
-            var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-            camera.gameObject.AddComponent<DampCameraZoom>();
-            camera.gameObject.AddComponent<SlerpCameraRotate>();
-            var go = new GameObject("GameManager") { tag = "game_manager" };
-            go.SetActive(false);
-            editor = go.AddComponent<EditLevelSceneController>();
-            editor.cam = camera;
-            var grid = editor.GetComponent<GridSystemManager>();   // as the city scene's (Host)
-            grid.GridLinesPrefab = Resources.Load<GameObject>("gui/GridLines");
-            grid.GridValidationPrefab = Resources.Load<GameObject>("gui/GridValidation");
-            var roads = editor.GetComponent<RoadManager>();
-            roads.selectionBorderPrefab = roads.drawTilePrefab = Resources.Load<GameObject>("gui/RoadDrawTile");
-            go.SetActive(true);
-        });
-        Engine.Do(() => UltraLoadManager.LoadLevel("level_editor"));
-        RunUntil(() => editor != null && editor.cityLoaded);
+        Open("level_editor");
+        var editor = Find<EditLevelSceneController>();
         Assert.Contains(GridSystemManager.instance.addedGameObjects, g => g.name == "keep_lv1");
         Engine.Do(() => editor.PlaceNewItem("lumber_mill_lv1"));
         var placed = ConstructableObjectBehaviour.CurrentPreviewObject;

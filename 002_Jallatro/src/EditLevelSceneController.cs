@@ -14,11 +14,15 @@ public class EditLevelSceneController : UserCitySceneController
 	{
 		CameraUtil.GetMainCamera().enabled = false;
 
-		if (!MonoBehaviourSingleton<UserManager>.instance.initialized) MonoBehaviourSingleton<UserManager>.instance.Initialize(false);
+		// The city's items are read from the game data, which a scene played on its own loads first.
+		MonoBehaviourSingleton<UltraAssetManager>.instance.Init(() =>
+		{
+			if (!MonoBehaviourSingleton<UserManager>.instance.initialized) MonoBehaviourSingleton<UserManager>.instance.Initialize(false);
 
-		StartCoroutine(LoadCityInSyncMode());
+			StartCoroutine(LoadCityInSyncMode());
 
-		MonoBehaviourSingleton<UltraLoadManager>.instance.NotifySceneReady();
+			MonoBehaviourSingleton<UltraLoadManager>.instance.NotifySceneReady();
+		});
 	}
 
 	public override void PlaceNewItem(string itemName)

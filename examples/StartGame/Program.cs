@@ -23,21 +23,10 @@ namespace StartGame
                 start.transactionManagerDebugLogLevel = LogType.Log;
                 Activate(start);
             });
-            // The city: its camera rig (zoom and rotation, the controller's `cam`) and the controller with the
-            // components its RequireComponent names (added with it).
+            // The city (City below).
             Engine.RegisterScene("user_city", () =>
             {
-                var camera = MainCamera("Main Camera");
-                camera.gameObject.AddComponent<DampCameraZoom>();
-                camera.gameObject.AddComponent<SlerpCameraRotate>();
-                var city = SceneObject("GameManager", "game_manager", false).AddComponent<UserCitySceneController>();
-                city.cam = camera;
-                var grid = city.GetComponent<GridSystemManager>();   // design mode's overlay
-                grid.GridLinesPrefab = Resources.Load<GameObject>("gui/GridLines");
-                grid.GridValidationPrefab = Resources.Load<GameObject>("gui/GridValidation");
-                var roads = city.GetComponent<RoadManager>();   // the road's selection and drawing tiles
-                roads.selectionBorderPrefab = roads.drawTilePrefab = Resources.Load<GameObject>("gui/RoadDrawTile");
-                Activate(city);
+                City<UserCitySceneController>();
             });
             // The battle: its camera rig "_camera" (HeroControls finds its SNCameraController by that name), the
             // BattleManager and SwapHero it holds ("_hero": BattleManager finds the hero controls SwapHero adds to it by that
@@ -62,6 +51,59 @@ namespace StartGame
                 preview.weaponNameInputField = SceneObject("WeaponName").AddComponent<UnityEngine.UI.InputField>();
                 Activate(preview);
             });
+            // The developers' scenes (opened and played in the editor, not loaded by the game) each first emulate the start
+            // when no session was started from the start scene (DebugUtil.EmulateStartGame: the config initializer, the
+            // session, the assets).
+            // The level editor: the city's scene with EditLevelSceneController, which starts the offline user
+            // (OfflineHelper's offline_init) when no user is signed in.
+            Engine.RegisterScene("level_editor", () =>
+            {
+                DebugUtil.EmulateStartGame();
+                City<EditLevelSceneController>();
+            });
+            // The developers' serializer (opened by a LevelLoader): its controller and the container whose first
+            // child's behaviours it exports, here a tower plot.
+            Engine.RegisterScene("serializer", () =>
+            {
+                DebugUtil.EmulateStartGame();
+                SceneObject("tower").AddComponent<ItemStats>().transform.parent = SceneObject("AddChildObjectToSerialize").transform;
+                SceneObject("GameManager", "game_manager").AddComponent<SerializerSceneController>();
+            });
+            // The developers' admin scene: the controller that starts Parse and the admin dialog it hosts.
+            Engine.RegisterScene("parse_admin", () =>
+            {
+                DebugUtil.EmulateStartGame();
+                var admin = SceneObject("ParseAdmin", null, false).AddComponent<ParseAdminSceneController>();
+                admin.adminDialog = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("gui/dialogs/ParseAdminDialog")).GetComponent<ParseAdminDialog>();
+                Activate(admin);
+            });
+            // The developers' arena sandbox: the controller with its camera, the hero rig and the spawner of its wave.
+            Engine.RegisterScene("arena", () =>
+            {
+                DebugUtil.EmulateStartGame();
+                var arena = SceneObject("GameManager", "game_manager", false).AddComponent<ArenaSceneController>();
+                arena.cam = MainCamera("Main Camera");
+                arena.hero = SceneObject("_hero").AddComponent<SwapHero>();
+                arena.spawner = SceneObject("Spawner").AddComponent<SpawnPoint>();
+                Activate(arena);
+            });
+        }
+
+        // The city's scene: its camera rig (zoom and rotation, the controller's `cam`) and the controller with the
+        // components its RequireComponent names (added with it).
+        static void City<T>() where T : UserCitySceneController
+        {
+            var camera = MainCamera("Main Camera");
+            camera.gameObject.AddComponent<DampCameraZoom>();
+            camera.gameObject.AddComponent<SlerpCameraRotate>();
+            var city = SceneObject("GameManager", "game_manager", false).AddComponent<T>();
+            city.cam = camera;
+            var grid = city.GetComponent<GridSystemManager>();   // design mode's overlay
+            grid.GridLinesPrefab = Resources.Load<GameObject>("gui/GridLines");
+            grid.GridValidationPrefab = Resources.Load<GameObject>("gui/GridValidation");
+            var roads = city.GetComponent<RoadManager>();   // the road's selection and drawing tiles
+            roads.selectionBorderPrefab = roads.drawTilePrefab = Resources.Load<GameObject>("gui/RoadDrawTile");
+            Activate(city);
         }
 
         // A root object of the scene; an inactive one gets its serialized fields before Awake (Activate), as Unity
@@ -77,12 +119,16 @@ namespace StartGame
 
         static Camera MainCamera(string name) => SceneObject(name, "MainCamera").AddComponent<Camera>();
 
-        // A fresh engine with the scene table, the start scene queued (it loads on the next frame).
-        public static void Boot()
+        // The scene the start opened: "start_game", or the one named on the command line, as the editor plays the
+        // scene that is open.
+        public static string Opened { get; private set; } = "start_game";
+
+        // A fresh engine with the scene table, the start scene (or the named one) queued (it loads on the next frame).
+        public static void Boot(string scene = "start_game")
         {
             Engine.Reset();
             RegisterScenes();
-            SceneManager.LoadScene("start_game");
+            SceneManager.LoadScene(Opened = scene);
         }
 
         public static string ActiveScene => SceneManager.GetActiveScene().name;
@@ -90,10 +136,12 @@ namespace StartGame
         // The game has reached its scene: the city or a battle made ready by its controller
         // (UltraLoadManager.NotifySceneReady), or a battle that opens on the tutorial's cutscene once the loader shows
         // "tap to continue" over the loaded scene (it waits for the player).
+        // A developers' scene opened by name has arrived in its working state (Ready).
         public static bool Arrived
         {
             get
             {
+                if (Opened != "start_game") return ActiveScene == Opened && Ready;
                 if (ActiveScene != "user_city" && ActiveScene != "assault") return false;
                 var manager = UnityEngine.Object.FindObjectOfType<UltraLoadManager>();
                 var loader = UnityEngine.Object.FindObjectOfType<SceneLoaderWidget>();
@@ -101,6 +149,16 @@ namespace StartGame
                 return manager != null && manager.ApplicationLoadComplete || ActiveScene == "assault" && waitsForTap;
             }
         }
+
+        // A developers' scene is ready: the level editor shows the city, the admin dialog is hosted by its scene, the arena
+        // sandbox's wave is out (its five units); the serializer waits for its export button once loaded.
+        static bool Ready => Opened switch
+        {
+            "level_editor" => UnityEngine.Object.FindObjectOfType<EditLevelSceneController>().cityLoaded,
+            "parse_admin" => UnityEngine.Object.FindObjectOfType<ParseAdminSceneController>().adminDialog.isAdminScene,
+            "arena" => UnityEngine.Object.FindObjectsOfType<Invincible>().Length == 5,
+            _ => true,
+        };
 
         // Steps frames until the game arrives or the limit, logging each scene that loads; true when it arrived.
         public static bool RunUntilArrived(int maxFrames)
@@ -114,10 +172,10 @@ namespace StartGame
             return Arrived;
         }
 
-        public static int Main()
+        public static int Main(string[] args)
         {
             int frames = int.TryParse(Environment.GetEnvironmentVariable("START_FRAMES"), out int f) && f > 0 ? f : 20000;
-            Boot();
+            Boot(args.Length > 0 ? args[0] : "start_game");
             bool arrived = RunUntilArrived(frames);
             Console.WriteLine(arrived
                 ? "START: reached '" + ActiveScene + "' at frame " + Time.frameCount
