@@ -428,4 +428,15 @@ public class SettingsJobTests : IDisposable
         Engine.Do(() => HUDManager.instance.ShowLevelEditorMessage("Saved"));
         Assert.Equal("Saved", HUDManager.instance.levelEditorMenu.statusMsgLabel.text);
     }
+
+    [Fact]
+    public void TheArenaSandboxSendsItsWaveAtTheOfflineUsersHero()
+    {
+        NewServer();
+        Open("arena");
+        Assert.Equal("Order_Knight", SwapHero.instance.currentHero.name);   // the arena config's squad unit
+        var wave = UnityEngine.Object.FindObjectsOfType<UnitStats>().Where(u => u.gameObject.layer == Find<ArenaSceneController>().spawner.gameLayer);
+        Assert.Equal(new[] { "Order_Arcana", "Order_Crossbowminion", "Order_Crossbowminion", "Risen_Skeleton", "Risen_Skeleton" },
+            wave.Select(u => u.name).OrderBy(n => n));
+    }
 }

@@ -1,7 +1,8 @@
 /*
  * Runs the arena scene. In Awake it preloads effect prefabs, sets up sound, turns off collisions
- * between some physics layers and subscribes to destroy and damage messages. In Start it adds the
- * arena config's items to the user's items and builds one fixed wave of five units. Update then
+ * between some physics layers and subscribes to destroy and damage messages. In Start, once the game
+ * data is in, it adds the arena config's items to the user's items and sets up the user's squad as the
+ * hero; it builds one fixed wave of five units. Update then
  * spawns that wave one unit at a time through the shared spawner, starting after five seconds of
  * game time and at most once every three seconds, each at a random point near the world origin.
  * OnDestroy removes the listeners and clears the footstep container.
@@ -87,14 +88,19 @@ public class ArenaSceneController : BaseSceneController{
     {
         base.Start();
 
-		// Force the user to have something equipped
-        if (!MonoBehaviourSingleton<UserManager>.instance.initialized)
+		// Force the user to have something equipped, once the game data (the items' configs) is in; the
+		// user's squad, so equipped, is the hero.
+        MonoBehaviourSingleton<UltraAssetManager>.instance.Init(() =>
         {
-            MonoBehaviourSingleton<UserManager>.instance.Initialize(false);
-            MonoBehaviourSingleton<UserManager>.instance.items.Clear();
-        }
+            if (!MonoBehaviourSingleton<UserManager>.instance.initialized)
+            {
+                MonoBehaviourSingleton<UserManager>.instance.Initialize(false);
+                MonoBehaviourSingleton<UserManager>.instance.items.Clear();
+            }
 
-        MonoBehaviourSingleton<UserManager>.instance.items.AddItems(GetItems());
+            MonoBehaviourSingleton<UserManager>.instance.items.AddItems(GetItems());
+            MonoBehaviourSingleton<SquadManager>.instance.CreateSquadMembers();
+        });
 
         // Only one wave exists, and m_waveCounter is never advanced, so spawning stops once these
         // five units are out.

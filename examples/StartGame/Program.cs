@@ -1,8 +1,10 @@
 // The start: does what Unity would do for the game and no more. It holds the scene table (each scene's root objects,
-// with the components and serialized fields their controllers need), loads the start scene and runs the player loop
-// until the game's own start-up chain reaches its scene (the tutorial battle or the user's city) or a frame limit
-// (env START_FRAMES, default 20000), printing the log. Exit code 0 when it arrived, 1 otherwise.
+// with the components and serialized fields their controllers need), loads the start scene (or the scene named on the
+// command line) and runs the player loop until the game's own start-up chain reaches its scene (the tutorial battle or
+// the user's city; a named scene's working state, Ready) or a frame limit (env START_FRAMES, default 20000), printing
+// the log. Exit code 0 when it arrived, 1 otherwise.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -23,7 +25,8 @@ namespace StartGame
                 start.transactionManagerDebugLogLevel = LogType.Log;
                 Activate(start);
             });
-            // The city (City below).
+            // The city: its camera rig (zoom and rotation, the controller's `cam`) and the controller with the
+            // components its RequireComponent names (added with it).
             Engine.RegisterScene("user_city", () =>
             {
                 City<UserCitySceneController>();
@@ -61,7 +64,7 @@ namespace StartGame
                 DebugUtil.EmulateStartGame();
                 City<EditLevelSceneController>();
             });
-            // The developers' serializer (opened by a LevelLoader): its controller and the container whose first
+            // The serializer (which a LevelLoader opens): its controller and the container whose first
             // child's behaviours it exports, here a tower plot.
             Engine.RegisterScene("serializer", () =>
             {
@@ -69,7 +72,7 @@ namespace StartGame
                 SceneObject("tower").AddComponent<ItemStats>().transform.parent = SceneObject("AddChildObjectToSerialize").transform;
                 SceneObject("GameManager", "game_manager").AddComponent<SerializerSceneController>();
             });
-            // The developers' admin scene: the controller that starts Parse and the admin dialog it hosts.
+            // The admin scene: the controller that starts Parse and the admin dialog it hosts.
             Engine.RegisterScene("parse_admin", () =>
             {
                 DebugUtil.EmulateStartGame();
@@ -77,20 +80,22 @@ namespace StartGame
                 admin.adminDialog = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("gui/dialogs/ParseAdminDialog")).GetComponent<ParseAdminDialog>();
                 Activate(admin);
             });
-            // The developers' arena sandbox: the controller with its camera, the hero rig and the spawner of its wave.
+            // The arena sandbox: the controller with its camera (the battle's camera rig "_camera", which the
+            // hero controls find by name), the hero rig, the spawner of its wave and the grid that places the squad.
             Engine.RegisterScene("arena", () =>
             {
                 DebugUtil.EmulateStartGame();
                 var arena = SceneObject("GameManager", "game_manager", false).AddComponent<ArenaSceneController>();
-                arena.cam = MainCamera("Main Camera");
+                arena.gameObject.AddComponent<GridSystemManager>();
+                arena.cam = MainCamera("_camera");
+                arena.cam.gameObject.AddComponent<SNCameraController>();
                 arena.hero = SceneObject("_hero").AddComponent<SwapHero>();
                 arena.spawner = SceneObject("Spawner").AddComponent<SpawnPoint>();
                 Activate(arena);
             });
         }
 
-        // The city's scene: its camera rig (zoom and rotation, the controller's `cam`) and the controller with the
-        // components its RequireComponent names (added with it).
+        // The city's scene (the user's city, the level editor) with its controller T.
         static void City<T>() where T : UserCitySceneController
         {
             var camera = MainCamera("Main Camera");
@@ -151,12 +156,14 @@ namespace StartGame
         }
 
         // A developers' scene is ready: the level editor shows the city, the admin dialog is hosted by its scene, the arena
-        // sandbox's wave is out (its five units); the serializer waits for its export button once loaded.
+        // sandbox's wave is out (its five units, on the spawner's layer); the serializer, once loaded, waits for its
+        // export button.
         static bool Ready => Opened switch
         {
             "level_editor" => UnityEngine.Object.FindObjectOfType<EditLevelSceneController>().cityLoaded,
             "parse_admin" => UnityEngine.Object.FindObjectOfType<ParseAdminSceneController>().adminDialog.isAdminScene,
-            "arena" => UnityEngine.Object.FindObjectsOfType<Invincible>().Length == 5,
+            "arena" => UnityEngine.Object.FindObjectOfType<ArenaSceneController>() is var arena
+                && UnityEngine.Object.FindObjectsOfType<UnitStats>().Count(u => u.gameObject.layer == arena.spawner.gameLayer) == 5,
             _ => true,
         };
 
