@@ -127,6 +127,25 @@ public class CityJobTests
         Assert.Equal(mill.objectId, Item(Assert.Single(Calls("OnConstructionComplete")))["objectId"]);
     }
 
+    // The context menu's cancel of a building under construction takes it out of the city and the server, so another
+    // one placed after it is kept.
+    [Fact]
+    public void CancelAConstructionThenBuildAnother()
+    {
+        BootCity();
+        BuyFromShop();
+        AcceptDesignMode();
+        ContextButton("lumber_mill_lv1", "CancelButton");
+        Assert.DoesNotContain(UserManager.instance.items, i => i.name == "lumber_mill_lv1");
+        Assert.Single(Calls("CancelConstruction"));
+        BuyFromShop();
+        AcceptDesignMode();
+        Engine.Run(10);
+        Assert.Equal(2, Calls("SaveCity").Count);
+        Assert.Single(GridSystemManager.instance.items, go => go.name == "lumber_mill_lv1");
+        Assert.Single(((List<object>)GameFunctions.StateOf(ParseServer.CurrentUser.ObjectId)["items"]).Cast<Dictionary<string, object>>(), i => (string)i["name"] == "lumber_mill_lv1");
+    }
+
     [Fact]
     public void BuildWithTooLittleGoldBuysTheRestAndFinishesEarlyWithPremium()
     {

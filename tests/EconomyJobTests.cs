@@ -321,4 +321,14 @@ public class EconomyJobTests : IDisposable
         Engine.Do(() => reward.OnAcceptButtonClick());
         Assert.IsNotType<RewardDialog>(Current);
     }
+
+    // Kongregate awards a cross-promotion: the game claims its reward from the server and tells the SDK it is done.
+    [Fact]
+    public void ACrossPromotionsAwardIsClaimed()
+    {
+        City();
+        Engine.Do(() => KongregateAPI.GetAPI().AwardPromo("{\"promoId\": \"promo-7\"}"));
+        RunUntil(() => KongregateAPI.FinishedPromos.Contains("promo-7"), 100);
+        Assert.Equal(1, CallsOf("ClaimXPromoReward"));
+    }
 }

@@ -152,7 +152,7 @@ public class EventsJobTests : IDisposable
         Tap(menu, "UserTournamentMenuItemUserLeaderboard");
         var board = Await<UserTournamentLeaderboardDialog>();
         for (int i = 0; i < 100 && board.itemLayout.transform.childCount == 0; i++) Engine.Step();
-        Assert.Equal(new[] { ("1", "Rival", "90"), ("2", "Sir Test", "40"), ("2", "Sir Test", "40") }, Rows(board.itemLayout));
+        Assert.Equal(new[] { ("1", "Rival", "90"), ("2", "Sir Test", "40") }, Rows(board.itemLayout));   // each row once
 
         // Once the player closes the tournament's dialogs, its end brings the reward dialog; accepting it claims the
         // rewards, which reach the user's resources.

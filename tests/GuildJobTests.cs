@@ -203,12 +203,9 @@ public class GuildJobTests
         Assert.Contains(BattleManager.instance.CurrentManifest.defenderItems.ToList(), i => i.name == "keep_lv1");
     }
 
-    // The owner finds a user by name and invites them: the invite waits in that user's state.
-    [Fact]
-    public void TheOwnerInvitesAUserFoundByName()
+    // The guild menu's user search: Carol's profile.
+    static UserInfoDialog Carol()
     {
-        BootCity("Owner");
-        var carol = ParseServer.AddUser("carol", "pw", new Dictionary<string, object> { ["networkUsername"] = "Carol" });
         OpenMenu();
         Row("GuildsItemInviteUser");
         var search = Current<UserSearchDialog>();
@@ -216,12 +213,43 @@ public class GuildJobTests
         Engine.Run(10);
         Engine.Do(() => search.gridLayout.GetComponentsInChildren<UserInfoGridItem>().Single().OnClick());
         Engine.Run(5);
-        var info = Current<UserInfoDialog>();
+        return Current<UserInfoDialog>();
+    }
+
+    // The owner finds a user by name and invites them: the invite waits in that user's state.
+    [Fact]
+    public void TheOwnerInvitesAUserFoundByName()
+    {
+        BootCity("Owner");
+        var carol = ParseServer.AddUser("carol", "pw", new Dictionary<string, object> { ["networkUsername"] = "Carol" });
+        var info = Carol();
         Assert.Equal("Carol", info.nameText.text);
         Engine.Do(() => info.OnInviteButtonClick());
         Engine.Run(10);
         var invite = (Dictionary<string, object>)Assert.Single((List<object>)GameFunctions.StateOf(carol.ObjectId)["guildInvites"]);
         Assert.Equal("Lions", ((Dictionary<string, object>)invite["guild"])["name"]);
+    }
+
+    // An officer finds a member by name: their profile offers a kick (no invite), whose confirm takes them out of the
+    // guild on the server and goes back to the search.
+    [Fact]
+    public void AnOfficerKicksAMemberFromTheirProfile()
+    {
+        string carol = null;
+        BootCity("Officer", state =>
+        {
+            carol = ParseServer.AddUser("carol", "pw", new Dictionary<string, object> { ["networkUsername"] = "Carol" }).ObjectId;
+            ((List<object>)Guild("guild-1")["members"]).Add(Member(carol, "Carol", "Member"));
+            (GameFunctions.MetadataOf(carol)["guild"], GameFunctions.MetadataOf(carol)["guildRole"]) = (new ParseObject("Guild") { ObjectId = "guild-1", ["name"] = "Lions" }, "Member");
+        });
+        var info = Carol();
+        Assert.Equal((false, true), (info.inviteButton.gameObject.activeSelf, info.kickButton.gameObject.activeSelf));
+        Engine.Do(() => info.OnKickButtonClick());
+        Engine.Do(() => Current<ConfirmDialog>().OnAcceptButtonClick());
+        Engine.Run(10);
+        Assert.DoesNotContain(Members("guild-1"), m => (string)m["objectId"] == carol);
+        Assert.Equal("None", GameFunctions.MetadataOf(carol)["guildRole"]);
+        Current<UserSearchDialog>();
     }
 
     // A user with two invites declines one and accepts the other, then leaves that guild.
@@ -347,7 +375,7 @@ public class GuildJobTests
         var board = Current<GuildTournamentLeaderboardDialog>();
         RunUntil(() => board.itemLayout.transform.childCount > 0);
         Assert.Equal(start, Assert.Single(ParseServer.Calls, c => c.Name == "GetGuildTournamentLeaderboard").Parameters["timestamp"]);
-        Assert.Equal(new[] { ("1", "Bears", "90"), ("2", "Lions", "70"), ("2", "Lions", "70") }, board.itemLayout.GetComponentsInChildren<LeaderboardGridItem>()
+        Assert.Equal(new[] { ("1", "Bears", "90"), ("2", "Lions", "70") }, board.itemLayout.GetComponentsInChildren<LeaderboardGridItem>()
             .Select(r => (r.rankText.text, r.nameText.text, r.pointsText.text)));
         Assert.Equal(2, UserTournamentManager.instance.guildRank);
 

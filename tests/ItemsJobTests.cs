@@ -165,6 +165,7 @@ public class ItemsJobTests : IDisposable
         Assert.Null(Model<UnitItemModel>("paladin-2"));
         Assert.Equal("paladin-2", CallsOf("RankUpItem").Single().Parameters["objectId2"]);
         Assert.Null(Stored("paladin-2"));
+        Assert.False(fusion.acceptButton.interactable);   // nothing selected: no second charge
     }
 
     [Fact]

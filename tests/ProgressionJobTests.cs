@@ -105,6 +105,33 @@ public class ProgressionJobTests : IDisposable
         Assert.Equal(3L, ((Dictionary<string, object>)kept.Single())["count"]);
     }
 
+    // On Android the first session unlocks the platform's achievement; a quest's progress rides along with the next call
+    // and the server keeps it into the next session.
+    [Fact]
+    public void TheFirstSessionsAchievementIsUnlockedAndQuestProgressIsKept()
+    {
+        AndroidActivity.ResetDevice();
+        BootCity();
+        Assert.Contains("ach_first_session", AndroidActivity.Achievements);
+        Engine.Do(() => { ObjectiveHelper.instance.IncrementTriggerObjectives("HarvestAll"); UserHelper.instance.SetMetadataFlag("SettingsSeen", true); });
+        Engine.Run(5);
+        Host.Boot();
+        Assert.True(Host.RunUntilArrived(20000));
+        RunUntil(() => QuestManager.instance.initialized);
+        Assert.Equal(1, QuestManager.instance.GetActiveQuestByName("daily_harvest").progress);
+    }
+
+    // A keep at level 2 opens building research: its tutorial's idle action reports back, so the queue goes on to the
+    // level-up dialog.
+    [Fact]
+    public void TheLevelUpDialogShowsAfterTheResearchTutorialsIdleAction()
+    {
+        Boot(TutorialDone, s => ((List<object>)s["items"]).Cast<Dictionary<string, object>>().First(i => (string)i["name"] == "keep_lv1")["name"] = "keep_lv2");
+        RunUntil(() => !IdleActionManager.instance.HasQueuedActionsByType<Jallatro.Data.Idle.StartContextualFTUEBuildingResearchIdleAction>());
+        Engine.Do(() => UserHelper.instance.GrantXP(1000));
+        RunUntil(() => Dialog is UserLevelUpDialog);
+    }
+
     [Fact]
     public void AnUnfinishedQuestsCallToActionOpensItsScreen()
     {

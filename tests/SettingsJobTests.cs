@@ -182,7 +182,7 @@ public class SettingsJobTests : IDisposable
         Boot();
         ParseServer.Config["ClientVersion"] = new Dictionary<string, object>
         {
-            ["WindowsPlayer"] = new Dictionary<string, object> { ["version"] = "99.0", ["updateURL"] = "https://example.com/update" },
+            ["Android"] = new Dictionary<string, object> { ["version"] = "99.0", ["updateURL"] = "https://example.com/update" },
         };
         int calls = ParseServer.Calls.Count;
         Engine.Do(() => UserHelper.instance.SetMetadataFlag("SettingsSeen", true));
@@ -202,13 +202,13 @@ public class SettingsJobTests : IDisposable
         NewServer();
         Boot();
         var session = SessionManager.instance;
-        void Pause(int seconds)   // the app in the background for that long (by the device's clock)
+        void Pause(int seconds)   // the device sends the app to the background for that long (by the device's clock)
         {
-            Engine.Do(() => session.StartCoroutine(session.OnApplicationPause(true)));
+            Engine.Pause(true);
             Engine.Run(3);
             int left = LocalStorage.Get(LocalStorageConstants.BACKGROUND_TIMESTAMP, 0);
             LocalStorage.Set(LocalStorageConstants.BACKGROUND_TIMESTAMP, left - seconds, true);
-            Engine.Do(() => session.StartCoroutine(session.OnApplicationPause(false)));
+            Engine.Pause(false);
         }
         Pause(110);   // well under the limit: the device clock may tick a second while the app is paused
         Engine.Run(10);
@@ -286,13 +286,19 @@ public class SettingsJobTests : IDisposable
         Assert.Equal(2, CallsOf("GetUserData"));
     }
 
+    // An error is reported to analytics and posted to the logging service (which this machine cannot reach: the
+    // post is logged with its form).
     [Fact]
     public void AnErrorInTheLogIsReportedToAnalytics()
     {
         NewServer();
         Boot();
         KongregateAPI.AnalyticsEvents.Clear();
+        var (seen, log) = (new List<string>(), Engine.Log);
+        Engine.Log = m => { seen.Add(m); log(m); };
         Engine.Do(() => Debug.LogError("Boom"));
+        Engine.Log = log;
+        Assert.Contains(seen, m => m.StartsWith("[Log] WWW not sent: http") && m.Contains("\nType=Error\nMessage=Boom\n"));
         var (table, fields) = KongregateAPI.AnalyticsEvents.Single();
         Assert.Equal("error", table);
         Assert.Equal(new Dictionary<string, object> { ["code"] = "ClientError", ["message"] = "Boom", ["category"] = "transaction" }, fields);
@@ -322,6 +328,22 @@ public class SettingsJobTests : IDisposable
         RunUntilCity();
         Assert.Equal(veteran.ObjectId, ParseServer.CurrentUser.ObjectId);
         Assert.Equal("Veteran", HUDManager.instance.usernameLabel.text);
+    }
+
+    // The admin dialog's log out ends the user's session and the device's: the restart signs a new user in.
+    [Fact]
+    public void LoggingOutRestartsWithAFreshSignIn()
+    {
+        var user = NewServer();
+        ParseServer.Config["config_DevelopmentMode"] = true;
+        Boot();
+        More("AccountAdmin");
+        Engine.Do(() => ((ParseAdminDialog)Current).OnLogoutButtonClick());
+        Engine.Do(() => Current.OnAcceptButtonClick());
+        RunUntil(() => CallsOf("GetUserData") == 2, 3000);
+        Assert.Null(user.SessionToken);
+        Assert.NotEqual(user.ObjectId, ParseServer.CurrentUser.ObjectId);
+        Assert.True(ParseServer.CurrentUser.IsAuthenticated);
     }
 
     [Fact]

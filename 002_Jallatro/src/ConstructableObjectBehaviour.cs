@@ -365,6 +365,9 @@ public class ConstructableObjectBehaviour : ProgressableObjectBehaviour, IObject
 
     protected void CancelConstruction()
     {
+        GridSystemManager.instance.RemoveItemFromGrid(gameObject);
+        MonoBehaviourSingleton<UserManager>.instance.items.Remove(Model);
+
         // destroy it
         DestroyImmediate(gameObject);
 

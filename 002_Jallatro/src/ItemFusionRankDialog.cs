@@ -409,6 +409,8 @@ public class ItemFusionRankDialog : ItemFusionDialog
             Destroy(key.gameObject);
             Destroy(m_selectedGridItems[key].gameObject);
         }
+        m_selectedGridItems.Clear();
+        RefreshAcceptButton();
 
         if(ItemPromotionManager.IsEnabled(m_model)) 
         {

@@ -398,6 +398,7 @@ public class SelectableObjectBehaviour : ComponentizedObjectBehaviour, IObjectPo
 			else if(m_constructableComponent.IsInProgress())
 			{
 				isConstructing = true;
+				menuButtons.Add(HUDContextMenuButton.Instantiate(m_constructableComponent, "CancelButton"));
 				menuButtons.Add(HUDContextMenuButton.Instantiate(m_constructableComponent, "CompleteButton", true));
 			}				
 		}
@@ -407,6 +408,7 @@ public class SelectableObjectBehaviour : ComponentizedObjectBehaviour, IObjectPo
 			if(m_upgradableComponent.IsInProgress())
 			{
 				isUpgrading = true;
+				menuButtons.Add(HUDContextMenuButton.Instantiate(m_upgradableComponent, "CancelButton"));
 				menuButtons.Add(HUDContextMenuButton.Instantiate(m_upgradableComponent, "CompleteButton", true));
 			}
 			else if(m_upgradableComponent.IsUpgradable())

@@ -62,6 +62,8 @@ public class UserInfoDialog : BaseDialog
 
     private void OnKickConfirm()
     {
+        MonoBehaviourSingleton<GuildManager>.instance.KickGuildMember(GuildHelper.instance.GetGuild(), GuildHelper.instance.GetGuildMember(m_userInfoModel.objectId));
+        Back();
     }
 
     public void Populate(UserInfoModel userInfoModel)

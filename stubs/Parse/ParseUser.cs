@@ -35,5 +35,8 @@ namespace Parse
         public static Task<ParseUser> LogInAsync(string username, string password) { return ParseServer.LogIn(username, password); }
 
         public static Task<ParseUser> BecomeAsync(string sessionToken) { return ParseServer.Become(sessionToken); }
+
+        /// <summary>Signs the current user out; the server revokes its session.</summary>
+        public static void LogOut() { ParseServer.LogOut(); }
     }
 }

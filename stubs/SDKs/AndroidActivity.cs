@@ -5,11 +5,14 @@
 // - JallatroGetSessionToken(delegate) gives the device's Parse session: the server stand-in's user named after the device
 //   id (added on first use), through the delegate's OnUserSessionCreated(sessionToken, kongregateUsername). With no
 //   Kongregate account to switch to, the second argument is the token itself (the game then becomes that user).
+//   JallatroLogout forgets the device's session; once its user's session is revoked (signed out), the next
+//   JallatroGetSessionToken signs a new user up and gives that one's session.
 // - The package answers Application's bundle identifier and version; GetTotalBytesAvailable, the free space of the data
 //   folder.
 // - Local notifications: ScheduleLocalNotification(message, seconds) adds to Notifications, ClearAllLocalNotifications
 //   empties it. Game Center: PresentGameCenterLogin signs the player in (they accept), SignOutOfGameCenter out,
-//   IsUserGCConnected answers which; every call's name is kept in Calls. ResetDevice forgets all of it.
+//   IsUserGCConnected answers which, UnlockAchievement(id) adds to Achievements (the ids unlocked on Play Games); every
+//   call's name is kept in Calls. ResetDevice forgets all of it.
 // - JallatroConvertOrLoginKUser(kid, kToken, kUsername, delegate): the server user linked to that Kongregate id, or else
 //   the signed-in user, converted (kid and networkUsername saved on it). For the signed-in user the delegate gets
 //   (token, token); for another user (token, kUsername), and ProceedWithKongregateLogin(token, delegate) then gives
@@ -36,10 +39,11 @@ namespace UnityEngine.StandIn
 
         public static readonly List<(string message, int seconds)> Notifications = new List<(string, int)>();
         public static readonly List<string> Calls = new List<string>();
+        public static readonly List<string> Achievements = new List<string>();
         public static bool GameCenterSignedIn;
         static string s_session;
 
-        public static void ResetDevice() { Notifications.Clear(); Calls.Clear(); GameCenterSignedIn = false; s_session = null; }
+        public static void ResetDevice() { Notifications.Clear(); Calls.Clear(); Achievements.Clear(); GameCenterSignedIn = false; s_session = null; }
 
         static ParseServer.User UserWith(Predicate<ParseServer.User> match)
         {
@@ -63,6 +67,7 @@ namespace UnityEngine.StandIn
                 case "PresentGameCenterLogin": GameCenterSignedIn = true; return null;
                 case "SignOutOfGameCenter": GameCenterSignedIn = false; return null;
                 case "IsUserGCConnected": return GameCenterSignedIn;
+                case "UnlockAchievement": Achievements.Add((string)args[0]); return null;
                 case "JallatroConvertOrLoginKUser":
                     var kid = (string)args[0];
                     var current = ParseServer.CurrentUser?.ObjectId;
@@ -78,8 +83,10 @@ namespace UnityEngine.StandIn
                     _ = Loom.Current;   // the object that runs the queue
                     Loom.QueueOnMainThread(() => runnable.Invoke("run", new AndroidJavaObject[0]));
                     return null;
+                case "JallatroLogout": s_session = null; return null;
                 case "JallatroGetSessionToken":
-                    var token = JavaObject.String(UserWith(u => s_session != null && u.SessionToken == s_session)?.SessionToken ?? DeviceUser().SessionToken);
+                    var device = UserWith(u => s_session != null && u.SessionToken == s_session) ?? DeviceUser();
+                    var token = JavaObject.String(device.SessionToken ?? (s_session = ParseServer.AddUser(Guid.NewGuid().ToString("N"), SystemInfo.deviceUniqueIdentifier).SessionToken));
                     ((AndroidJavaProxy)args[0]).Invoke("OnUserSessionCreated", new AndroidJavaObject[] { token, token });
                     return null;
                 case "getApplicationContext":

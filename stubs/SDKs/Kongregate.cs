@@ -3,8 +3,9 @@
 // frame after Initialize and then tells the game's event listener KONG_API_EVENT_READY and
 // KONG_API_EVENT_GAME_AUTH_TOKEN_CHANGED. Opening the Kongregate window reports it opening and, with nothing to show, closed.
 // Analytics events are recorded in AnalyticsEvents (nothing is sent). The host plays the player signing in to a
-// Kongregate account in the panel with LogIn (the SDK then tells GAME_AUTH_TOKEN_CHANGED); ResetPlayer makes the player
-// a guest again without telling.
+// Kongregate account in the panel with LogIn (the SDK then tells GAME_AUTH_TOKEN_CHANGED) and a cross-promotion's award
+// with AwardPromo (the SDK tells PROMO_AWARD with the award's JSON; the promo ids the game reports finished are kept
+// in FinishedPromos); ResetPlayer makes the player a guest again without telling.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -69,9 +70,14 @@ public class KongregateAPI
         Later(() => Send("KONG_API_EVENT_GAME_AUTH_TOKEN_CHANGED"));
     }
 
+    public void AwardPromo(string json) { Later(() => Send("KONG_API_EVENT_PROMO_AWARD", json)); }
+
+    public static readonly List<string> FinishedPromos = new List<string>();
+
     public static void ResetPlayer()
     {
         AnalyticsEvents.Clear();
+        FinishedPromos.Clear();
         if (api != null) { api.sdk.userId = 0L; api.sdk.username = null; api.sdk.token = null; }
     }
 
@@ -113,9 +119,9 @@ public class KongregateAPI
         this.listener = listener;
     }
 
-    void Send(string eventName)
+    void Send(string eventName, string json = null)
     {
-        if (listener != null && listenerObject != null) listener(eventName, null);
+        if (listener != null && listenerObject != null) listener(eventName, json);
     }
 
     void Later(Action action)
@@ -141,7 +147,7 @@ public class KongregateAPI
         public void GameUserUpdate(object fields) { }
         public void StartPurchase(string productId, int quantity, object fields) { }
         public void FinishPurchase(string resultCode, string transactionId, object fields, string receiptSignature = null) { }
-        public void FinishPromoAward(string promoId) { }
+        public void FinishPromoAward(string promoId) { FinishedPromos.Add(promoId); }
         public int GetResourceAsInt(string resource, string key, int defaultValue) { return defaultValue; }
         public void SetCommonPropsCallback(Func<Dictionary<string, object>> callback) { }
         public void SetSwrveButtonListener(string gameObjectName, string methodName) { }

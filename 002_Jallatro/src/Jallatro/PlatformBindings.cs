@@ -58,6 +58,11 @@ namespace Jallatro
 
         public static void LogoutCurrentUser()
         {
+            ParseUser.LogOut();
+            AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+            AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+
+            currentActivity.Call("JallatroLogout");
         }
 
         #endregion

@@ -39,7 +39,7 @@ namespace Parse.StandIn
                 {
                     ["users"] = board.Take(100).ToList(),
                     ["userRank"] = rank,
-                    ["userTournament"] = rank > 0 ? board[rank - 1] : null,
+                    ["userTournament"] = rank > 100 ? board[rank - 1] : null,   // the user's own row when beyond the page
                 });
             });
             // The finished tournament's rewards (as the server settled them) go to the user's resources.

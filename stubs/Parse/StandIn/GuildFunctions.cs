@@ -104,12 +104,13 @@ namespace Parse.StandIn
                 Parse(((List<object>)Mine()["bossBattles"]).Cast<Dictionary<string, object>>().First(b => b.ContainsKey("kickoff"))))));
             ParseServer.On("StartGuildBossBattle", p => Answer(("guildBossBattle",
                 Parse(((List<object>)Mine()["bossBattles"]).Cast<Dictionary<string, object>>().First(b => b.ContainsKey("kickoff"))))));
-            // The running tournament's board: the guilds by the points they hold ("tournamentPoints"), and the user's guild.
+            // The running tournament's board: the first 100 guilds by the points they hold ("tournamentPoints"), and the user's
+            // guild's row when it is beyond them.
             ParseServer.On("GetGuildTournamentLeaderboard", p =>
             {
                 var board = TournamentBoard(p["timestamp"]);
                 int rank = TournamentRank(board);
-                return Answer(("guildTournaments", board.Cast<object>().ToList()), ("memberTournament", rank > 0 ? board[rank - 1] : null), ("memberTournamentRank", rank));
+                return Answer(("guildTournaments", board.Take(100).Cast<object>().ToList()), ("memberTournament", rank > 100 ? board[rank - 1] : null), ("memberTournamentRank", rank));
             });
             ParseServer.On("InvestGuildResearch", p =>
             {

@@ -117,6 +117,7 @@ namespace Parse.StandIn
                 {
                     Dictionary<string, object> received = (Dictionary<string, object>)Conversion.Normalize(parameters ?? new Dictionary<string, object>());
                     Calls.Add(new Call { Name = name, Parameters = received });
+                    ProgressionFunctions.Take(received);
                     Func<IDictionary<string, object>, object> handler;
                     answer = SettingsFunctions.UpdateRequired(received) ?? (Handlers.TryGetValue(name, out handler) ? Conversion.Normalize(handler(received)) : new Dictionary<string, object>());
                     Dictionary<string, object> dict = answer as Dictionary<string, object>;
@@ -198,6 +199,16 @@ namespace Parse.StandIn
                 if (user == null) return Fail<ParseUser>(ParseException.ErrorCode.InvalidSessionToken, "Invalid session token.");
                 CurrentUser = ToClient(user);
                 return Task.FromResult(CurrentUser);
+            }
+        }
+
+        internal static void LogOut()
+        {
+            lock (Sync)
+            {
+                User user = FindUser(u => CurrentUser != null && u.ObjectId == CurrentUser.ObjectId);
+                if (user != null) user.SessionToken = null;
+                CurrentUser = null;
             }
         }
 

@@ -1,6 +1,6 @@
 // Stand-in answer of the game server's quest claim (ClaimUserQuest), on the user's state that GameFunctions keeps: the
-// quest progress and achievement counts that the call carries ("questUpdates", "achievementUpdates") are kept as the
-// client computed them and the claimed quest moves to the claimed list. No game rules run here (no objective checks,
+// claimed quest moves to the claimed list. The quest progress and achievement counts that every call carries
+// ("questUpdates", "achievementUpdates") are kept as the client computed them (ParseServer hands each call to Take). No game rules run here (no objective checks,
 // no rewards of its own); the quest and achievement data and the metadata flags, timers and counters are
 // GameFunctions' answers.
 using System;
@@ -14,7 +14,7 @@ namespace Parse.StandIn
         {
             ParseServer.On("ClaimUserQuest", p =>
             {
-                var state = Take(p);
+                var state = GameFunctions.StateOf(ParseServer.CurrentUser.ObjectId);
                 string quest = Convert.ToString(p["questName"]);
                 ((List<object>)state["activeUserQuests"]).RemoveAll(q => Named(q, quest));
                 ((List<object>)state["claimedUserQuests"]).Add(quest);
@@ -22,14 +22,13 @@ namespace Parse.StandIn
             });
         }
 
-        // The signed-in user's state, with the call's quest and achievement updates taken in.
-        static Dictionary<string, object> Take(IDictionary<string, object> p)
+        // Takes a call's quest and achievement updates into the signed-in user's state.
+        internal static void Take(IDictionary<string, object> p)
         {
-            var state = GameFunctions.StateOf(ParseServer.CurrentUser?.ObjectId
-                ?? throw new ParseException(ParseException.ErrorCode.SessionMissing, "No signed-in user."));
+            if (ParseServer.CurrentUser == null) return;
+            var state = GameFunctions.StateOf(ParseServer.CurrentUser.ObjectId);
             Keep(p, "questUpdates", (List<object>)state["activeUserQuests"], "progress");
             Keep(p, "achievementUpdates", (List<object>)state["userAchievements"], "count");
-            return state;
         }
 
         static void Keep(IDictionary<string, object> p, string key, List<object> rows, string field)

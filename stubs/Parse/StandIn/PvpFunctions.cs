@@ -80,13 +80,15 @@ namespace Parse.StandIn
             return user.Fields.TryGetValue("networkUsername", out object n) ? Convert.ToString(n) : user.Username;
         }
 
-        // A user as the client's UserInfoModel reads it.
+        // A user as the client's UserInfoModel reads it (with their guild's id and name and their role in it).
         static Dictionary<string, object> Info(string userId)
         {
             var metadata = GameFunctions.MetadataOf(userId);
             var info = new Dictionary<string, object> { ["objectId"] = userId, ["username"] = Name(userId) };
             foreach (string key in new[] { "level", "tier", "medals", "vipPoints" })
                 if (metadata.TryGetValue(key, out object v)) info[key] = v;
+            if (metadata.TryGetValue("guild", out object g) && g is ParseObject guild)
+                (info["guildObjectId"], info["guildName"], info["guildRole"]) = (guild.ObjectId, guild["name"], metadata["guildRole"]);
             return info;
         }
 

@@ -10,7 +10,8 @@
 // - WWW.LoadFromCacheOrDownload(url, hash or version) is the same as new WWW(url): nothing is cached, the folder is
 //   read in place. So file:///data/bundles/1.0/Android/units is the bundle folder /data/bundles/1.0/Android/units.
 // - Any other URL (http:, https:, ...) fails as on a machine with no network: error "Cannot resolve destination host",
-//   text "", empty bytes, texture and assetBundle null.
+//   text "", empty bytes, texture and assetBundle null. The request is logged ("WWW not sent: <url>" and the form's
+//   fields as name=value lines).
 //
 // An AssetBundle is a folder of the game's files, read like Resources:
 // - GetAllAssetNames(): each file's path inside the folder, lowercase, '/'-separated; a prefab view file
@@ -42,6 +43,7 @@ namespace UnityEngine
         readonly List<KeyValuePair<string, string>> m_Fields = new List<KeyValuePair<string, string>>();
         public void AddField(string fieldName, string value) { m_Fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
         public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
+        public override string ToString() => string.Concat(m_Fields.Select(f => "\n" + f.Key + "=" + f.Value));
     }
 
     public sealed class WWW : IDisposable
@@ -51,18 +53,19 @@ namespace UnityEngine
         AssetBundle m_Bundle;
         Texture2D m_Texture;
 
-        public WWW(string url)
+        public WWW(string url) : this(url, (WWWForm)null) { }
+
+        public WWW(string url, WWWForm form)
         {
             this.url = url;
             string path = null;
             if (url != null && url.StartsWith("file:") && !url.StartsWith("file:/")) path = Path.Combine(StandIn.Engine.ResourcesPath, url.Substring(5));
             else if (Uri.TryCreate(url ?? "", UriKind.Absolute, out Uri uri) && uri.IsFile) path = uri.LocalPath;
-            if (path == null) m_Error = "Cannot resolve destination host";
+            if (path == null) { m_Error = "Cannot resolve destination host"; Debug.Log("WWW not sent: " + url + form); }
             else if (File.Exists(path) || Directory.Exists(path)) m_Path = path;
             else m_Error = "Couldn't open file " + path;
         }
 
-        public WWW(string url, WWWForm form) : this(url) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url) { }
 
         public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) => new WWW(url);

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop: not a Unity API. The host (the start program and the tests) drives
-// frames with Engine.Step/Run at a fixed time step, holds the scene table (RegisterScene) and resets all engine state
+// frames with Engine.Step/Run at a fixed time step, pauses and resumes the application (Pause), holds the scene table (RegisterScene) and resets all engine state
 // between tests (Reset). Each frame: scene loads (then OnLevelWasLoaded), Start, FixedUpdate (once per frame),
 // WaitForFixedUpdate, Update, Invoke, coroutines (null, WaitForSeconds, nested, AsyncOperation), LateUpdate,
 // WaitForEndOfFrame, then pending Destroy calls.
@@ -37,6 +37,16 @@ namespace UnityEngine.StandIn
         public static void Run(int frames) { for (int i = 0; i < frames; i++) Step(); }
 
         public static void Step() => Do(Frame);
+
+        // The device sends the application to the background (paused) and back: each active behaviour gets
+        // OnApplicationPause(paused), run as a coroutine where it is one.
+        public static void Pause(bool paused) => Do(() =>
+        {
+            foreach (var b in s_behaviours.ToArray())
+                if (!b.m_destroyed && b.m_awoken && b.m_enabled && b.m_gameObject.activeInHierarchy
+                    && Call(b, FindMethod(b.GetType(), "OnApplicationPause", typeof(bool)), paused) is System.Collections.IEnumerator routine)
+                    StartCoroutine(b, routine, null);
+        });
 
         // Runs host code (a frame, or a test's call into the game) on the main loop's task scheduler, so that a
         // ContinueWith on a finished Task (the Parse SDK's callbacks) runs at once on this thread, not on the pool.

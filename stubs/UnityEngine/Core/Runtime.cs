@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's runtime statics: Time (driven by the Engine's fixed frame step, not the wall clock),
-// Debug (to Engine.Log, the console by default), Application (a desktop player), Screen, SystemInfo, PlayerPrefs (in
+// Debug (to Engine.Log, the console by default), Application (an Android player, as the game is built), Screen, SystemInfo, PlayerPrefs (in
 // memory, saved as JSON under Application.persistentDataPath) and Random (seeded, deterministic).
 using System;
 using System.Collections.Generic;
@@ -85,7 +85,7 @@ namespace UnityEngine
         }
         internal static void ResetLogHandlers() => logMessageReceived = null;
 
-        public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
+        public static RuntimePlatform platform => RuntimePlatform.Android;   // the game is built for Android
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static string version => "1.0.0";

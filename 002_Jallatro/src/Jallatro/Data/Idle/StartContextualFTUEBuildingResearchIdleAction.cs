@@ -7,6 +7,7 @@ namespace Jallatro.Data.Idle
 	{
 		public override void Execute() {
 			MonoBehaviourSingleton<FTUEManager>.instance.StartFTUE("ContextualFTUEBuildingResearch");
+			OnActionComplete();
 		}
 	}
 }
