@@ -153,7 +153,10 @@ public class SettingsJobTests : IDisposable
         Engine.Do(() => suggest.OnPositiveFeedbackClick(5));
         var positive = (RatingsPositiveFeedbackDialog)Current;
         Assert.Equal("Please rate us in the store!", positive.messageText.text);
+        var logs = new List<string>();
+        Application.logMessageReceived += (m, s, t) => logs.Add(m);
         Engine.Do(() => positive.OnAcceptButtonClick());
+        Assert.Contains("Application.OpenURL: market://details?id=" + Application.bundleIdentifier, logs);   // the Android store
         Assert.Null(Current);
         Assert.True(LocalStorage.Get(LocalStorageConstants.RATINGS_HAS_RATED_POSITIVE, false));
         Assert.False(RatingsManager.instance.CanTriggerRatingsFlow("RevealFlowStartDialog"));
