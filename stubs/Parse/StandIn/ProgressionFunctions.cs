@@ -1,8 +1,8 @@
 // Stand-in answer of the game server's quest claim (ClaimUserQuest), on the user's state that GameFunctions keeps: the
 // claimed quest moves to the claimed list. The quest progress and achievement counts that every call carries
-// ("questUpdates", "achievementUpdates") are kept as the client computed them (ParseServer hands each call to Take). No game rules run here (no objective checks,
-// no rewards of its own); the quest and achievement data and the metadata flags, timers and counters are
-// GameFunctions' answers.
+// ("questUpdates", "achievementUpdates") are kept as the client computed them (ParseServer hands each call to Take).
+// No game rules run here (no objective checks, no rewards of its own); the quest and achievement data and the metadata
+// flags, timers and counters are GameFunctions' answers.
 using System;
 using System.Collections.Generic;
 
@@ -14,7 +14,8 @@ namespace Parse.StandIn
         {
             ParseServer.On("ClaimUserQuest", p =>
             {
-                var state = GameFunctions.StateOf(ParseServer.CurrentUser.ObjectId);
+                var state = GameFunctions.StateOf(ParseServer.CurrentUser?.ObjectId
+                    ?? throw new ParseException(ParseException.ErrorCode.SessionMissing, "No signed-in user."));
                 string quest = Convert.ToString(p["questName"]);
                 ((List<object>)state["activeUserQuests"]).RemoveAll(q => Named(q, quest));
                 ((List<object>)state["claimedUserQuests"]).Add(quest);
