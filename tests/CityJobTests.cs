@@ -164,8 +164,9 @@ public class CityJobTests
         Assert.False(City.isDesignMode);
     }
 
+    // The keep's upgrade sped up with premium to its last level, keep_lv2, which offers no further upgrade.
     [Fact]
-    public void UpgradeTheKeep()
+    public void UpgradeTheKeepToItsLastLevel()
     {
         BootCity();
         ContextButton("keep_lv1", "UpgradeButton");
@@ -175,10 +176,30 @@ public class CityJobTests
         Assert.Equal(200, Resource("Gold"));
         Assert.Equal("keep_lv1", Item(Assert.Single(Calls("StartUpgrade")))["name"]);
 
-        TimeHelper.instance.serverTime += 3600;
-        Engine.Run(90);
-        Assert.NotNull(Building("keep_lv2"));
-        Assert.Equal("keep_lv2", Item(Assert.Single(Calls("OnConstructionComplete")))["name"]);
+        ContextButton("keep_lv1", "CompleteButton");
+        Accept<PurchaseConfirmDialog>();
+        Engine.Run(10);
+        Assert.True((bool)Assert.Single(Calls("OnConstructionComplete")).Parameters["isPayToComplete"]);
+        Assert.Equal("keep_lv2", Item(Calls("OnConstructionComplete")[0])["name"]);
+        Engine.Do(() => Building("keep_lv2").GetComponent<SelectableObjectBehaviour>().OnSimpleTap());
+        Engine.Step();
+        Assert.DoesNotContain("UpgradeButton", HUDManager.instance.contextMenu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>().Select(b => b.name));
+    }
+
+    // The HUD's guild button without a guild hall: its confirm puts the hall in design mode; accepting buys and places it.
+    [Fact]
+    public void BuyAndPlaceTheGuildHallFromTheHUD()
+    {
+        BootCity();
+        Engine.Do(() => HUDManager.instance.OnGuildButtonClick());
+        Engine.Run(5);
+        Accept<ConfirmDialog>();
+        RunUntil(() => ConstructableObjectBehaviour.CurrentPreviewObject != null && !City.isTransitioningBetweenModes);
+        AcceptDesignMode();
+        Engine.Run(10);
+        Assert.Equal(300, Resource("Gold"));
+        Assert.Equal("guild_hall_lv1", ((IDictionary<string, object>)Assert.Single(Calls("SaveCity")).Parameters["newItem"])["name"]);
+        Assert.True(GuildHelper.instance.HasBuiltGuildBuilding());
     }
 
     // The cancel handlers of a construction and of an upgrade: the new building is gone (its cost is not refunded), the
@@ -268,19 +289,19 @@ public class CityJobTests
         Assert.Equal(true, Item(Assert.Single(Calls("ChangeGate")))["hasGate"]);
     }
 
-    // Harvest through the indicator's tap: the mill holds 300 wood but the storage has room for 100.
+    // Harvest through the indicators' taps: the mill holds 300 wood but the storage has room for 100; the gold mine's
+    // 300 gold fit.
     [Fact]
-    public void HarvestWoodCappedByStorage()
+    public void HarvestWoodCappedByStorageAndTheGoldMine()
     {
         BootCity(FullMill);
         SetResource("Wood", 900);
         Engine.Do(() => ResourceHelper.instance.SetAmount("Wood", 900, true));
-        RunUntil(() => UnityEngine.Object.FindObjectOfType<HarvestIndicator>() != null);
-        Engine.Do(() => UnityEngine.Object.FindObjectOfType<HarvestIndicator>().OnSimpleTap());
-        Engine.Run(90);
-        Assert.Equal(1000, Resource("Wood"));
-        var sent = Item(Assert.Single(Calls("Harvest")));
-        Assert.Equal(("mill", 200L), ((string)sent["objectId"], Convert.ToInt64(sent["harvestRemainder"])));
+        RunUntil(() => UnityEngine.Object.FindObjectsOfType<HarvestIndicator>().Length == 2);
+        foreach (var indicator in UnityEngine.Object.FindObjectsOfType<HarvestIndicator>()) { Engine.Do(() => indicator.OnSimpleTap()); Engine.Run(90); }
+        Assert.Equal((1000, 800), (Resource("Wood"), Resource("Gold")));
+        var sent = Calls("Harvest").Select(Item).ToDictionary(i => (string)i["objectId"], i => Convert.ToInt64(i["harvestRemainder"]));
+        Assert.Equal((200L, 0L), (sent["mill"], sent["gold-mine"]));
     }
 
     // HarvestManager's harvest of every producer (a swipe over the city) sends the harvests as one batch.
@@ -292,27 +313,30 @@ public class CityJobTests
         Engine.Run(120);
         Assert.Equal(1000, Resource("Wood"));
         var batch = (List<object>)Assert.Single(Calls("BatchHarvest")).Parameters["batch"];
-        Assert.Equal(new[] { "Harvest", "Harvest" }, batch.Cast<IDictionary<string, object>>().Select(t => (string)t["name"]));
+        Assert.Equal(new[] { "Harvest", "Harvest", "Harvest" }, batch.Cast<IDictionary<string, object>>().Select(t => (string)t["name"]));
         Assert.Empty(Calls("Harvest"));
     }
 
+    // Two heroes take the barracks' two slots (each spawned there), then one is removed.
     [Fact]
-    public void AssignAndRemoveADefender()
+    public void AssignTwoDefendersAndRemoveOne()
     {
-        BootCity(Barracks);
+        BootCity(Barracks, "{'objectId': 'unit-paladin', 'name': 'Order_Paladin', 'level': 1, 'rank': 1}");
         ContextButton("barracks_lv1", "ChangeDefendersButton");
         var dialog = Assert.IsType<ChangeDefendersDialog>(DialogManager.instance.currentDialog);
-        Engine.Do(() => dialog.availableUnitsGrid.GetComponentsInChildren<ExperientialItemGridItem>().Single().OnClick());
+        foreach (var unit in dialog.availableUnitsGrid.GetComponentsInChildren<ExperientialItemGridItem>().OrderBy(i => i.model.objectId))
+            Engine.Do(() => unit.OnClick());
         Engine.Run(5);
-        var add = Assert.Single(Calls("AddDefenderToBuilding")).Parameters;
-        Assert.Equal(("unit-knight", 0L), ((string)add["unitObjectId"], Convert.ToInt64(add["spawnPosition"])));
+        var adds = Calls("AddDefenderToBuilding").Select(c => ((string)c.Parameters["unitObjectId"], Convert.ToInt64(c.Parameters["spawnPosition"])));
+        Assert.Equal(new[] { ("unit-knight", 0L), ("unit-paladin", 1L) }, adds);
         var barracks = (BuildingItemModel)ItemUtil.GetItemModel(Building("barracks_lv1"));
-        Assert.Equal(new[] { "unit-knight" }, barracks.defenderObjectIds);
+        Assert.Equal(new[] { "unit-knight", "unit-paladin" }, barracks.defenderObjectIds);
+        Assert.Equal(new[] { "Order_Knight", "Order_Paladin" }, Building("barracks_lv1").GetComponentsInChildren<SpawnPoint>().Select(p => p.spawnedUnit.name));
 
         Engine.Do(() => dialog.activeUnitsGrid.GetComponentsInChildren<DefenderUnitGridItem>().First(i => i.model != null).OnRemoveButtonClick());
         Engine.Run(5);
         Assert.Equal("unit-knight", Assert.Single(Calls("RemoveDefenderFromBuilding")).Parameters["unitObjectId"]);
-        Assert.Empty(barracks.defenderObjectIds);
+        Assert.Equal(new[] { "unit-paladin" }, barracks.defenderObjectIds);
     }
 
     [Fact]
