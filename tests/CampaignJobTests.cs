@@ -205,6 +205,7 @@ public class CampaignJobTests : IDisposable
         Assert.True(map.ascensionButton.gameObject.activeSelf);
         Engine.Do(() => map.OnAscensionButtonClick());
         var ascension = Dialog<CampaignAscensionDialog>();
+        Assert.Equal("50", Assert.Single(ascension.rewardsGrid.GetComponentsInChildren<IconAndLabelBehaviour>()).labelText);   // the first tier's rewards
         Engine.Do(() => ascension.OnAcceptButtonClick());
         Engine.Do(() => Dialog<ConfirmDialog>().OnAcceptButtonClick());
         RunUntil(() => CampaignHelper.instance.GetAscension("campaign_default") == 1);
@@ -220,6 +221,9 @@ public class CampaignJobTests : IDisposable
         Engine.Do(() => DialogManager.instance.StackDialog<AllySelectDialog>().Populate(null, (items, cost) => hired = items));
         RunUntil(() => Find<AllyGridItem>() != null);
         Assert.Single(Calls("GetBattleAllies"));
+        var stats = Find<AllyGridItem>().GetComponentsInChildren<ItemStatsPanel>(true).Single();
+        RunUntil(() => stats.gameObject.activeSelf);   // the row's stats shown
+        Assert.All(new[] { stats.attackDamageText, stats.armorText, stats.hitPointsText }, t => Assert.True(int.TryParse(t.text, out _)));
         Engine.Do(() => Find<AllyGridItem>().GridItemSelected());
         RunUntil(() => hired != null);
         Assert.Equal(("Order_Knight", 5), (hired[0].resource, hired[0].level));

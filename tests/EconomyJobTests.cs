@@ -207,8 +207,21 @@ public class EconomyJobTests : IDisposable
         City(m => m["level"] = 2L);
         RunUntil(() => Find<TrialPanel>() != null);
         Assert.Equal(new[] { "trial_knights" }, TrialHelper.instance.GetActiveTrials().Select(t => t.name));
+        Assert.Equal("0/1", Find<TrialPanel>().progressText.text);   // its last quest (for finishing the trial) not counted
         Engine.Do(() => Find<TrialPanel>().OnClick());
-        Assert.IsType<QuestDialog>(Current);
+        var quests = Assert.IsType<QuestDialog>(Current);
+        Assert.Equal(new[] { "QuestGridItem_trial_knights_battles" }, quests.itemsGrid.GetComponentsInChildren<QuestGridItem>().Select(q => q.name));
+    }
+
+    // A watched ad's reward step (the ad's success callback invokes it on the battle dialog) flies the bonus text up.
+    [Fact]
+    public void AWatchedAdsBonusFliesUpOverTheBattleRewards()
+    {
+        City();
+        BattleSelectDialog battle = null;
+        Engine.Do(() => battle = DialogManager.instance.StackDialog<BattleSelectDialog>());
+        Engine.Do(() => battle.Invoke("ShowVideoAdRewardsActivated", 0.8f));
+        RunUntil(() => UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == "+Bonus Activated!"));
     }
 
     [Fact]

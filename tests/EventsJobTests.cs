@@ -103,6 +103,26 @@ public class EventsJobTests : IDisposable
         Assert.Equal(4, Assert.Single(UserEventManager.instance.events).progress);
     }
 
+    // The arena's event: its info at login leads to its menu (the defence item); the HUD's attack dialog lists the event,
+    // whose menu's find-opponent item finds the rival.
+    [Fact]
+    public void TheArenaIsReachedFromItsEvent()
+    {
+        BootCity((user, rival) => user["userEvents"] = new List<object> { Row("event_arena_1", 0) });
+        Engine.Do(() => Await<UserEventInfoDialog>().OnCloseButtonClick());
+        var menu = Await<UserEventMenuDialog>();
+        Assert.NotNull(menu.listLayout.transform.Find("UserEventMenuItemAssignArenaDefenders"));
+        Engine.Do(() => menu.OnCloseButtonClick());
+        Engine.Do(() => HUDManager.instance.OnAttackButtonClick());
+        var attack = Assert.IsType<AttackDialog>(Current);
+        for (int i = 0; i < 100 && attack.GetComponentInChildren<UserEventPanel>() == null; i++) Engine.Step();
+        Engine.Do(() => attack.GetComponentInChildren<UserEventPanel>().OnClick());
+        Tap(Assert.IsType<UserEventMenuDialog>(Current), "UserEventMenuItemFindOpponent");
+        var arena = Await<ArenaBattleSelectDialog>();
+        for (int i = 0; i < 300 && arena.currentOpponent == null; i++) Engine.Step();
+        Assert.Equal("Rival", arena.nameText.text);
+    }
+
     [Fact]
     public void ASchoolEventShowsItsBonusesAndTheNextSchoolsThenCloses()
     {

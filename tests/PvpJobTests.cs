@@ -63,6 +63,9 @@ public class PvpJobTests : IDisposable
         RunUntil(() => DialogManager.instance.currentDialog is BattleSelectDialog select && select.GetOpponentName() != null);
         var dialog = (BattleSelectDialog)DialogManager.instance.currentDialog;
         Assert.Equal("Lord Rival", dialog.nameText.text);
+        // The rival's keep has no defender: the PVP config's default boss stands in.
+        RunUntil(() => dialog.defenderGrid.GetComponentInChildren<ExperientialItemGridItem>() != null);
+        Assert.Equal("Order_Knight", dialog.defenderGrid.GetComponentInChildren<ExperientialItemGridItem>().model.name);
         // The rival's tier and its rewards from the PVP config; the tiers' rewards dialog.
         Assert.Equal("Tier 2", dialog.tierText.text);
         Assert.Equal(new[] { "200", "150" }, dialog.rewardLayout.GetComponentsInChildren<IconAndLabelBehaviour>().Select(i => i.labelText).Take(2));

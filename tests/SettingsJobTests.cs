@@ -187,6 +187,8 @@ public class SettingsJobTests : IDisposable
         int calls = ParseServer.Calls.Count;
         Engine.Do(() => UserHelper.instance.SetMetadataFlag("SettingsSeen", true));
         RunUntil(() => Current is UpdateDialog, 30);
+        Engine.Step();
+        Assert.Equal("A new version of the game is available. Please update to continue.", ((UpdateDialog)Current).messageText.text);
         Engine.Do(() => UserHelper.instance.SetMetadataFlag("SettingsSeen2", true));
         Engine.Run(30);
         Assert.Equal(calls + 1, ParseServer.Calls.Count);

@@ -125,7 +125,7 @@ public class AllyGridItem : MonoBehaviour
 		}
 		
 		UnitStats stats = null;
-		ItemStatsPanel unitStatsPanel = base.gameObject.GetComponentInChildren<ItemStatsPanel>();
+		ItemStatsPanel unitStatsPanel = base.gameObject.GetComponentsInChildren<ItemStatsPanel>(true)[0];   // the panel starts hidden
     		
 		if (instance != null) {
 			stats = instance.GetComponent<UnitStats>();
@@ -139,6 +139,7 @@ public class AllyGridItem : MonoBehaviour
 			unitStatsPanel.attackDamageText.text = Mathf.RoundToInt(stats.AttackDamage).ToString();
 			unitStatsPanel.armorText.text = Mathf.RoundToInt(stats.Armor).ToString();
 			unitStatsPanel.hitPointsText.text = Mathf.RoundToInt(stats.HitPoints).ToString();
+			unitStatsPanel.gameObject.SetActive(true);
 		}
 		
 		yield return new WaitForEndOfFrame();	
