@@ -272,6 +272,11 @@ public class CampaignJobTests : IDisposable
         RunUntil(() => FTUEManager.instance.IsFTUECampaignDone(), 200);
         TapPastTheResults();
         RunUntil(() => Host.ActiveScene == "user_city", 3000);
+
+        // The city's first FTUE runs from its template (the battles' own ended): its steps and done flag reach the server.
+        RunUntil(() => Calls("UpdateMetadataFlag").Any(c => (string)c.Parameters["flagName"] == "FTUERubiesDone"), 500);
+        Assert.Equal(new object[] { 1L, 2L, 3L }, Calls("UpdateMetadataCounter").Select(c => c.Parameters["counterValue"]));
+        Assert.False(FTUEManager.instance.IsAnyFTUEActive());
     }
 
     [Fact]

@@ -2,8 +2,6 @@ using static Frames;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HutongGames.PlayMaker;
-using HutongGames.PlayMaker.Actions;
 using Jallatro;
 using Jallatro.Helpers;
 using Parse.StandIn;
@@ -133,49 +131,25 @@ public class ProgressionJobTests : IDisposable
     }
 
     [Fact]
-    public void TheCityTutorialShowsItsStepsAndRecordsItsProgress()
+    public void TheCityTutorialRunsFromItsTemplateAndTheNextSessionShowsTheIdlePopups()
     {
-        Boot(TutorialDone.Where(f => f != "FTUECityDone").ToArray());
-        RunUntil(() => FTUEManager.instance.initialized);
-        var target = HUDManager.instance.AcceptButton;
-        var fsm = new GameObject("FTUECity").AddComponent<PlayMakerFSM>();
-        var f = fsm.Fsm;
-        FsmState State(string name, string onEvent, string next, params FsmStateAction[] actions)
-        {
-            var s = new FsmState(f) { Name = name, Actions = actions };
-            if (onEvent != null) s.Transitions[onEvent] = next;
-            return s;
-        }
-        f.States = new[]
-        {
-            State("Start", "READY", "Message", new SetFTUEStart { ftueName = "FTUECity", initialized = new FsmEvent("READY"), darkenScreen = true, everyFrame = true }),
-            State("Message", "FTUE_MESSAGE_CLOSED", "Done",
-                new FTUEMessageDisplayQueueAction { messageKey = "FTUE_City_Welcome", lockMessage = false },
-                new FTUEFocusShowAction { focus = new FsmGameObject { Value = target }, showArrow = true },
-                new SetUserMetadataCounterAction { counterName = "FTUECity", counterValue = 1 }),
-            State("Done", null, null, new SetUserMetadataFlagAction { flagName = "FTUECityDone" }, new SetFTUEEnd { ftueName = "FTUECity" }, new EndCurrentFTUEAction()),
-        };
-        f.StartState = "Start";
-        Engine.Step();
-        Assert.Equal("Message", fsm.ActiveStateName);
-        Assert.Equal(FTUEName.FTUECity, FTUEManager.instance.activeFTUE);
-        var canvas = UIManager.instance.rootTransform;
-        var focus = canvas.Find("FTUEClickFocus");
-        Assert.True(focus.gameObject.activeSelf && focus.Find("FocusCircle/Arrow").gameObject.activeSelf);
-        Assert.Equal(1L, Metadata("counters")["FTUECity"]);
-        var message = canvas.Find("FTUEMessageDisplay");
-        RunUntil(() => message.Find("TextContainer/TextArea").GetComponent<Text>().text == "Welcome to your city!", 200);
-        Assert.True(message.gameObject.activeSelf);
-
-        Engine.Run(15);   // the message stays up a moment before a tap closes it
-        Engine.Do(() => FTUEManager.instance.ftueMessageDisplay.OnSimpleTap(new Gesture()));   // the player taps
-        Assert.Equal("Done", fsm.ActiveStateName);
-        Engine.Run(2);
-        Assert.True(FTUEManager.instance.IsFTUEDone("FTUECityDone"));
+        // The raid won: the city starts its last FTUE from the start scene's template; no idle popup while it runs.
+        Boot(TutorialDone.Where(f => f != "FTUECityDone").ToArray(), s => ((Dictionary<string, object>)s["metadata"]).Remove("lastLoginBonusAt"));
+        RunUntil(() => FTUEManager.instance.IsFTUEDone("FTUECityDone"), 200);
+        Engine.Run(20);
+        Assert.Equal(new object[] { 1L, 2L }, Calls("UpdateMetadataCounter").Where(c => (string)c.Parameters["counterName"] == "FTUECity").Select(c => c.Parameters["counterValue"]));
         Assert.Equal(true, Metadata("flags")["FTUECityDone"]);
+        Assert.False(FTUEManager.instance.IsAnyFTUEActive());
         Assert.Equal(FTUEName.Invalid, FTUEManager.instance.activeFTUE);
-        Assert.Null(canvas.Find("FTUEClickFocus"));
-        Assert.Null(canvas.Find("FTUEMessageDisplay"));
+        Assert.Null(UIManager.instance.rootTransform.Find("FTUEClickFocus"));
+        Assert.Null(Dialog);
+
+        // The next session greets the user as a returning one: the due login bonus, then the attack dialog.
+        Host.Boot();
+        Assert.True(Host.RunUntilArrived(20000));
+        RunUntil(() => Dialog is LoginBonusDialog);
+        Engine.Do(() => Dialog.OnAcceptButtonClick());
+        RunUntil(() => Dialog is AttackDialog, 100);
     }
 
     [Fact]

@@ -3,6 +3,7 @@
 // until the game's own start-up chain reaches its scene (the tutorial battle or the user's city) or a frame limit
 // (env START_FRAMES, default 20000), printing the log. Exit code 0 when it arrived, 1 otherwise.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -14,11 +15,15 @@ namespace StartGame
         // The scene table, in build order: "start_game" is index 0.
         public static void RegisterScenes()
         {
-            // The start: the object with GameConfigInitializer (found by FindObjectOfType) and the game manager, whose
+            // The start: the object with GameConfigInitializer (found by FindObjectOfType), the tutorial's FSM templates
+            // (shipped under ftue/) that AddFTUETemplates hands to the FTUEManager, and the game manager, whose
             // transaction log level shows each server call in the log.
             Engine.RegisterScene("start_game", () =>
             {
                 SceneObject("GameConfigInitializer").AddComponent<GameConfigInitializer>();
+                var ftue = SceneObject("FTUETemplates", null, false).AddComponent<AddFTUETemplates>();
+                ftue.ftueTemplates = FTUETemplates.Select(name => Resources.Load<FsmTemplate>("ftue/" + name)).ToList();
+                Activate(ftue);
                 var start = SceneObject("GameManager", "game_manager", false).AddComponent<StartGameSceneController>();
                 start.transactionManagerDebugLogLevel = LogType.Log;
                 Activate(start);
@@ -63,6 +68,15 @@ namespace StartGame
                 Activate(preview);
             });
         }
+
+        // The FTUEs that the game's code starts by name.
+        static readonly string[] FTUETemplates =
+        {
+            "FTUELevel_1", "FTUELevel_2", "FTUERubies", "FTUERaid1Start", "FTUERewards", "FTUECity", "ContextualFTUEDefaultCampaignStart",
+            "ContextualFTUERankUp", "ContextualFTUEDustAwarded", "ContextualFTUEPromotion", "ContextualFTUEBuildingCrafting",
+            "ContextualFTUEBuildingResearch", "ContextualFTUEGuildOwnerIntro", "ContextualFTUEGuildResearchIntro",
+            "ContextualFTUEGuildResearchSelected", "ContextualFTUEGuildBoss", "ContextualFTUEGRTAwarded",
+        };
 
         // A root object of the scene; an inactive one gets its serialized fields before Awake (Activate), as Unity
         // loads a scene.

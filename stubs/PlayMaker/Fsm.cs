@@ -1,5 +1,5 @@
 // Stand-in for PlayMaker's FSM runtime (Fsm, FsmState, FsmStateAction, events, owner/target helpers).
-// No FSM assets are loaded: a host or test builds the state graph in code; a small runner enters states,
+// A host builds the state graph in code, or an FsmTemplate reads it from its data file; a small runner enters states,
 // runs their actions' OnEnter/OnUpdate/OnExit and follows transitions on events.
 using System;
 using System.Collections.Generic;
@@ -135,7 +135,7 @@ namespace HutongGames.PlayMaker
         public GameObject GameObject => Owner != null ? Owner.gameObject : null;
         public FsmVariables Variables { get; set; } = new FsmVariables();
 
-        // The state graph, set up in code.
+        // The state graph, set up in code or read from a template's data file.
         public FsmState[] States { get; set; } = new FsmState[0];
         public string StartState { get; set; }
         public Dictionary<string, string> GlobalTransitions { get; set; } = new Dictionary<string, string>();

@@ -1,10 +1,60 @@
 // Stand-in for PlayMaker's global-namespace components: PlayMakerFSM (runs its Fsm from the player loop)
-// and FsmTemplate (a named asset; no FSM data is loaded from it).
+// and FsmTemplate (a named asset holding an Fsm, read from the template's data file, see FsmReader).
+using System;
+using System.Linq;
 using HutongGames.PlayMaker;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 public class FsmTemplate : ScriptableObject
 {
+    [JsonConverter(typeof(FsmReader))] public Fsm fsm;
+}
+
+// A template's FSM from its data file (Resources.Load<FsmTemplate> fills the asset from the JSON at its path):
+// {"fsm":{"startState":"Start","states":[{"name":"Start","actions":[{"type":"SetFTUEStart","ftueName":"FTUECity"}],
+//   "transitions":{"FINISHED":"Done"}}, ...]}}. An action's type is a class of HutongGames.PlayMaker.Actions, its other
+// keys its fields: an Fsm variable takes the value, an FsmEvent the event's name.
+public class FsmReader : JsonConverter<Fsm>
+{
+    public override bool CanWrite => false;
+    public override void WriteJson(JsonWriter writer, Fsm value, JsonSerializer serializer) => throw new NotSupportedException();
+
+    public override Fsm ReadJson(JsonReader reader, Type objectType, Fsm existingValue, bool hasExistingValue, JsonSerializer serializer)
+    {
+        var json = JObject.Load(reader);
+        var fsm = new Fsm { StartState = (string)json["startState"] };
+        fsm.States = json["states"].Select(s => new FsmState(fsm)
+        {
+            Name = (string)s["name"],
+            Actions = (s["actions"] ?? new JArray()).Select(a => Action((JObject)a)).ToArray(),
+            Transitions = s["transitions"]?.ToObject<System.Collections.Generic.Dictionary<string, string>>() ?? new System.Collections.Generic.Dictionary<string, string>()
+        }).ToArray();
+        return fsm;
+    }
+
+    static FsmStateAction Action(JObject json)
+    {
+        string name = "HutongGames.PlayMaker.Actions." + json["type"];
+        var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
+            ?? throw new JsonException("no action " + name);
+        var action = (FsmStateAction)Activator.CreateInstance(type);
+        foreach (var p in json.Properties().Where(p => p.Name != "type"))
+        {
+            var field = type.GetField(p.Name) ?? throw new JsonException(type.Name + " has no field " + p.Name);
+            object value;
+            if (typeof(NamedVariable).IsAssignableFrom(field.FieldType))
+            {
+                value = Activator.CreateInstance(field.FieldType);
+                var v = field.FieldType.GetProperty("Value");
+                v.SetValue(value, p.Value.ToObject(v.PropertyType));
+            }
+            else value = field.FieldType == typeof(FsmEvent) ? new FsmEvent((string)p.Value) : p.Value.ToObject(field.FieldType);
+            field.SetValue(action, value);
+        }
+        return action;
+    }
 }
 
 public class PlayMakerFSM : MonoBehaviour
@@ -28,13 +78,21 @@ public class PlayMakerFSM : MonoBehaviour
     public FsmTemplate FsmTemplate => fsmTemplate;
     public string ActiveStateName => Fsm.ActiveStateName;
 
-    public void SetFsmTemplate(FsmTemplate template) { fsmTemplate = template; }
+    // As PlayMaker: the FSM becomes an own copy of the template's, started now if this component has started already
+    // (else by its Start).
+    public void SetFsmTemplate(FsmTemplate template)
+    {
+        fsmTemplate = template;
+        fsm = template != null && template.fsm != null ? template.fsm.Copy() : null;
+        if (started) Fsm.Start();
+    }
 
     public static void BroadcastEvent(string fsmEventName)
     {
         foreach (var target in FindObjectsOfType<PlayMakerFSM>()) target.Fsm.ReceiveEvent(fsmEventName);
     }
 
-    private void Start() { Fsm.Start(); }
+    [NonSerialized] private bool started;
+    private void Start() { started = true; Fsm.Start(); }
     private void Update() { Fsm.Update(); }
 }

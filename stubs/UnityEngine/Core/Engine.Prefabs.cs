@@ -12,6 +12,7 @@
 // RectTransform. "@prefab:<path>" is any resource (a prefab's GameObject or component, or an art placeholder).
 // Serialized GameObject/Transform/component fields left null get a blank child placeholder (two levels deep); a field
 // given null in "fields" stays null.
+// A ScriptableObject asset (e.g. an FSM template) takes its fields from a JSON file at its path, if there is one.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -49,6 +50,7 @@ namespace UnityEngine.StandIn
             if (s_assets.TryGetValue(key, out var asset)) return asset;
             try { asset = (Object)Activator.CreateInstance(type, true); } catch (Exception) { return null; }
             asset.name = path.Substring(path.LastIndexOf('/') + 1);
+            if (asset is ScriptableObject && LoadText(path) is TextAsset data) JsonConvert.PopulateObject(data.text, asset);
             return s_assets[key] = asset;
         }
 
