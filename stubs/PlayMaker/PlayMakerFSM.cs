@@ -1,6 +1,7 @@
 // Stand-in for PlayMaker's global-namespace components: PlayMakerFSM (runs its Fsm from the player loop)
 // and FsmTemplate (a named asset holding an Fsm, read from the template's data file, see FsmReader).
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using HutongGames.PlayMaker;
 using Newtonsoft.Json;
@@ -29,7 +30,7 @@ public class FsmReader : JsonConverter<Fsm>
         {
             Name = (string)s["name"],
             Actions = (s["actions"] ?? new JArray()).Select(a => Action((JObject)a)).ToArray(),
-            Transitions = s["transitions"]?.ToObject<System.Collections.Generic.Dictionary<string, string>>() ?? new System.Collections.Generic.Dictionary<string, string>()
+            Transitions = s["transitions"]?.ToObject<Dictionary<string, string>>() ?? new Dictionary<string, string>()
         }).ToArray();
         return fsm;
     }
