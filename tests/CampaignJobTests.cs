@@ -53,18 +53,6 @@ public class CampaignJobTests : IDisposable
         return Dialog<CampaignDialog>();
     }
 
-    // Stands in for the battle's result FSM: the global events of the battle's end enter a state whose
-    // VictoryBadgeAction reports the result to the BattleManager.
-    static void AddResultFsm()
-    {
-        var fsm = new GameObject("BattleResultFsm").AddComponent<PlayMakerFSM>().Fsm;
-        HutongGames.PlayMaker.FsmState State(string name, bool victory) => new HutongGames.PlayMaker.FsmState(fsm)
-            { Name = name, Actions = new[] { new HutongGames.PlayMaker.Actions.VictoryBadgeAction { victory = victory } } };
-        fsm.States = new[] { State("Victory", true), State("Defeat", false) };
-        fsm.GlobalTransitions["WIN_OBJECTIVE_COMPLETE"] = "Victory";
-        fsm.GlobalTransitions["WIN_OBJECTIVE_INCOMPLETE"] = "Defeat";
-    }
-
     // From the open map: level 1's node opens the battle select dialog (for its next difficulty).
     static BattleSelectDialog SelectLevelOne(CampaignDialog map)
     {
@@ -80,7 +68,6 @@ public class CampaignJobTests : IDisposable
     {
         Engine.Do(() => select.OnAcceptButtonClick());
         RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance.isBattleReady, 3000);
-        AddResultFsm();
         return BattleManager.instance.CurrentManifest;
     }
 
@@ -230,7 +217,6 @@ public class CampaignJobTests : IDisposable
     static void WinTutorialBattle()
     {
         RunUntil(() => BattleManager.instance.isBattleReady, 3000);
-        AddResultFsm();
         Engine.Do(() => Messenger.Broadcast<GameObject, GameObject>("DESTROYABLE_DESTROYED", Find<KilledGameObjectWinObjective>().gameObject, SwapHero.instance.heroes[0]));
     }
 

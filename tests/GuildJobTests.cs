@@ -388,8 +388,6 @@ public class GuildJobTests
         Engine.Step();
         Engine.Do(() => Current<PauseDialog>().surrenderButton.onClick.Invoke());
         Engine.Do(() => Current<ConfirmDialog>().OnAcceptButtonClick());
-        Engine.Run(10);
-        Engine.Do(() => new HutongGames.PlayMaker.Actions.VictoryBadgeAction { victory = false }.OnEnter());   // the result FSM's badge
         RunUntil(() => ParseServer.Calls.Any(c => c.Name == "OnGuildBossBattleComplete"), 600);
         Engine.Run(10);
         Engine.Do(() => UnityEngine.Object.FindObjectOfType<BattleResultsStampWidget>().OnClick());

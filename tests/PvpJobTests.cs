@@ -2,7 +2,6 @@ using static Frames;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HutongGames.PlayMaker.Actions;
 using Jallatro;
 using Jallatro.Data.Models;
 using Jallatro.Helpers;
@@ -79,7 +78,8 @@ public class PvpJobTests : IDisposable
         Assert.True(manifest.isPVPBattle);
         Assert.Equal(rival.ObjectId, LastCall("StartBattle")["defenderId"]);
         manifest.collectedResources["Gold"] = 120;
-        Engine.Do(() => new VictoryBadgeAction { victory = true }.OnEnter());
+        RunUntil(() => BattleManager.instance.isBattleReady, 2000);   // the rival's keep falls: the scene's result FSM reports the victory
+        Engine.Do(() => Messenger.Broadcast<GameObject, GameObject>("DESTROYABLE_DESTROYED", Find<KilledGameObjectWinObjective>().gameObject, SwapHero.instance.heroes[0]));
         RunUntil(() => CallsOf("OnBattleComplete") == 1);
         Engine.Run(20);
         Assert.Equal(620, ResourceHelper.instance.GetAmount("Gold"));
@@ -192,9 +192,9 @@ public class PvpJobTests : IDisposable
         // The arena's first wave: the user's first attacking wave against the rival's first defence.
         RunUntil(() => Find<SwapHero>().heroes != null, 2000);
         Assert.Equal(new[] { "unit-knight" }, Find<SwapHero>().heroes.Select(h => ItemUtil.GetItemModel(h, false).objectId));
-        Engine.Do(() => new VictoryBadgeAction { victory = true }.OnEnter());
+        Engine.Do(() => BattleManager.instance.StartSurrenderSequence());   // the pause dialog's surrender
         RunUntil(() => CallsOf("OnBattleComplete") == 1);
-        Assert.Equal(true, LastCall("OnBattleComplete")["victory"]);
+        Assert.Equal(false, LastCall("OnBattleComplete")["victory"]);
     }
 
     [Fact]

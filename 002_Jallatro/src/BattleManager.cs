@@ -363,10 +363,10 @@ public class BattleManager : MonoBehaviour {
   public void StartDefeatSequence() {
     if (!m_hasStartedDefeatSequence) {
       m_hasStartedDefeatSequence = true;
-      PlayMakerUtil.SendGlobalEvent("WIN_OBJECTIVE_INCOMPLETE");
       if (CurrentManifest.isGuildBossBattle && guildBoss != null) {
         guildBoss.RecordGuildBossProgress();
       }
+      PlayMakerUtil.SendGlobalEvent("WIN_OBJECTIVE_INCOMPLETE");
       StartCleanup();
       PlayAnimationOnGameObjectsWithLayerAndStopMovement("Death", Layers.HEROES);
       PlayAnimationOnGameObjectsWithLayerAndStopMovement("Victory", Layers.GUARDIANS);

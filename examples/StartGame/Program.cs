@@ -41,7 +41,7 @@ namespace StartGame
             });
             // The battle: its camera rig "_camera" (HeroControls finds its SNCameraController by that name), the
             // BattleManager and SwapHero it holds ("_hero": BattleManager finds the hero controls SwapHero adds to it by that
-            // name), the city object, and the controller with its RequireComponents.
+            // name), the city object, the guild boss, the battle's result FSM and the controller with its RequireComponents.
             Engine.RegisterScene("assault", () =>
             {
                 MainCamera("_camera").gameObject.AddComponent<SNCameraController>();
@@ -49,6 +49,7 @@ namespace StartGame
                 SceneObject("_hero").AddComponent<SwapHero>();
                 SceneObject("City", "user_city");   // where units spawned from plots live (GameHelper.GetCityGameObject)
                 SceneObject("GuildBoss").AddComponent<GuildBoss>();
+                ResultFsm(SceneObject("BattleResult").AddComponent<PlayMakerFSM>().Fsm);
                 SceneObject("GameManager", "game_manager").AddComponent<AssaultSceneController>();
             });
             // The developers' preview scene (opened in the editor, loaded by no code): the unit and weapon preview
@@ -71,6 +72,18 @@ namespace StartGame
             var go = new GameObject(name) { tag = tag };
             go.SetActive(active);
             return go;
+        }
+
+        // The battle's result FSM: BattleManager's global events of the battle's end enter the state whose
+        // VictoryBadgeAction reports the victory or defeat.
+        static void ResultFsm(HutongGames.PlayMaker.Fsm fsm)
+        {
+            HutongGames.PlayMaker.FsmState State(string name, bool victory) => new HutongGames.PlayMaker.FsmState(fsm)
+                { Name = name, Actions = new[] { new HutongGames.PlayMaker.Actions.VictoryBadgeAction { victory = victory } } };
+            fsm.Name = "BattleResult";
+            fsm.States = new[] { State("Victory", true), State("Defeat", false) };
+            fsm.GlobalTransitions["WIN_OBJECTIVE_COMPLETE"] = "Victory";
+            fsm.GlobalTransitions["WIN_OBJECTIVE_INCOMPLETE"] = "Defeat";
         }
 
         static void Activate(Component c) => c.gameObject.SetActive(true);
