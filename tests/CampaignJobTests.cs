@@ -115,8 +115,8 @@ public class CampaignJobTests : IDisposable
         Assert.Equal(("campaign_default", 1, 1), (manifest.campaignName, manifest.campaignLevel, manifest.campaignStars));
 
         // The keep, the level's win objective, falls.
-        var keep = Find<KilledGameObjectWinObjective>().gameObject;
-        Engine.Do(() => Messenger.Broadcast<GameObject, GameObject>("DESTROYABLE_DESTROYED", keep, SwapHero.instance.heroes[0]));
+        var keep = Find<KilledGameObjectWinObjective>().GetComponent<DestroyableObject>();
+        Engine.Do(() => keep.Attacked(new DamageInfo(SwapHero.instance.heroes[0], keep.MaxHealth)));
         RunUntil(() => Calls("OnCampaignLevelVictory").Any(), 200);
         Assert.Equal(manifest.battleId, Calls("OnCampaignLevelVictory")[0].Parameters["objectId"]);
         Assert.Equal(1, CampaignHelper.instance.GetStarsEarnedOnLevel("campaign_default", 1));
@@ -213,11 +213,23 @@ public class CampaignJobTests : IDisposable
         Assert.Equal(400, ResourceHelper.instance.GetAmount("Gold"));
     }
 
-    // The tutorial battle's keep falls to the hero: the result FSM reports the victory.
+    // The player's joystick (a finger held and dragged) walks the hero, a tap swings its attack, and the keep falls to the
+    // hero's hits (applied here: the physics stand-in has no weapon triggers): the scene's result FSM reports the victory.
     static void WinTutorialBattle()
     {
-        RunUntil(() => BattleManager.instance.isBattleReady, 3000);
-        Engine.Do(() => Messenger.Broadcast<GameObject, GameObject>("DESTROYABLE_DESTROYED", Find<KilledGameObjectWinObjective>().gameObject, SwapHero.instance.heroes[0]));
+        RunUntil(() => BattleManager.instance.isBattleReady && !SwapHero.instance.currentHero.GetComponent<DestroyableObject>().isInvulnerable, 3000);
+        var hero = SwapHero.instance.currentHero;
+        var start = hero.transform.position;
+        Engine.Do(() => EasyTouch.Press(new Vector2(100, 100)));
+        Engine.Do(() => EasyTouch.Drag(new Vector2(200, 100)));
+        Engine.Run(30);
+        Engine.Do(() => EasyTouch.Release());
+        Assert.True(Vector3.Distance(start, hero.transform.position) > 1f);
+        Engine.Run(2);
+        Engine.Do(() => EasyTouch.Tap(new Vector2(300, 300)));
+        Assert.True(hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Attack"));   // its swing
+        var keep = Find<KilledGameObjectWinObjective>().GetComponent<DestroyableObject>();
+        Engine.Do(() => keep.Attacked(new DamageInfo(hero, keep.MaxHealth)));
     }
 
     // The results' stamp, then the player's tap (a mouse release) on the mission's summary.

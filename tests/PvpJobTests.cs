@@ -79,7 +79,8 @@ public class PvpJobTests : IDisposable
         Assert.Equal(rival.ObjectId, LastCall("StartBattle")["defenderId"]);
         manifest.collectedResources["Gold"] = 120;
         RunUntil(() => BattleManager.instance.isBattleReady, 2000);   // the rival's keep falls: the scene's result FSM reports the victory
-        Engine.Do(() => Messenger.Broadcast<GameObject, GameObject>("DESTROYABLE_DESTROYED", Find<KilledGameObjectWinObjective>().gameObject, SwapHero.instance.heroes[0]));
+        var keep = Find<KilledGameObjectWinObjective>().GetComponent<DestroyableObject>();
+        Engine.Do(() => keep.Attacked(new DamageInfo(SwapHero.instance.heroes[0], keep.MaxHealth)));
         RunUntil(() => CallsOf("OnBattleComplete") == 1);
         Engine.Run(20);
         Assert.Equal(620, ResourceHelper.instance.GetAmount("Gold"));

@@ -373,6 +373,7 @@ public class SpawnPoint : MonoBehaviour, IObjectPoolable
 			if (BattleManager.instance != null)
 			{
 				BattleManager.instance.AddUnitStatsModifiers(spawnedUnit);
+				BattleManager.instance.RegisterUnitForBattle(spawnedUnit);
 			}
 		}
 		else if (!flag)

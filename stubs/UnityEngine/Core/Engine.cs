@@ -100,6 +100,7 @@ namespace UnityEngine.StandIn
             s_objects.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_pendingDestroy.Clear(); s_loads.Clear();
             ClearResources();
             Loom.Clear();
+            EasyTouch.Clear();
             Localization.Reset();
             s_activeScene = 0;
             QuitRequested = false;
