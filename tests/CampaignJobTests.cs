@@ -250,8 +250,6 @@ public class CampaignJobTests : IDisposable
     {
         ParseServer.Reset();
         GameFunctions.Register();
-        ((List<object>)GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId)["items"]).Add(new Dictionary<string, object> {
-            ["objectId"] = "unit-arcane-archer", ["name"] = "Order_ArcaneArcher", ["level"] = 1L, ["rank"] = 1L });
         Messenger.Cleanup();
         PlatformBindings.callbacks.Clear();
         Host.Boot();
@@ -265,7 +263,7 @@ public class CampaignJobTests : IDisposable
         var first = BattleManager.instance;
         TapPastTheResults();
 
-        // The second battle, level 2: the knight and the archer (the first one's prize, owned by this user).
+        // The second battle, level 2: the knight and the archer (the first one's prize).
         RunUntil(() => BattleManager.instance != first && BattleManager.instance != null, 3000);
         Assert.Equal(("ftue", 2), (UserManager.instance.battleManifest.campaignName, UserManager.instance.battleManifest.campaignLevel));
         Assert.Equal(new[] { "Order_Knight", "Order_ArcaneArcher", null, null }, SquadManager.instance.GetSquadUnitModels().Select(u => u?.name));
@@ -274,6 +272,7 @@ public class CampaignJobTests : IDisposable
         RunUntil(() => FTUEManager.instance.IsFTUECampaignDone(), 200);
         TapPastTheResults();
         RunUntil(() => Host.ActiveScene == "user_city", 3000);
+        Assert.All(new[] { "Order_ArcaneArcher", "NobleIronBroadsword" }, n => Assert.Single(Jallatro.Utils.ItemUtil.FilterItemsByName(UserManager.instance.items, n)));
 
         // The city's first FTUE runs from its template (the battles' own ended): its steps and done flag reach the server.
         RunUntil(() => Calls("UpdateMetadataFlag").Any(c => (string)c.Parameters["flagName"] == "FTUERubiesDone"), 500);

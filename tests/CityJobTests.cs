@@ -343,7 +343,7 @@ public class CityJobTests
         BootCity(Barracks, "{'objectId': 'unit-paladin', 'name': 'Order_Paladin', 'level': 1, 'rank': 1}");
         ContextButton("barracks_lv1", "ChangeDefendersButton");
         var dialog = Assert.IsType<ChangeDefendersDialog>(DialogManager.instance.currentDialog);
-        foreach (var unit in dialog.availableUnitsGrid.GetComponentsInChildren<ExperientialItemGridItem>().OrderBy(i => i.model.objectId))
+        foreach (var unit in dialog.availableUnitsGrid.GetComponentsInChildren<ExperientialItemGridItem>().Where(i => i.model.objectId != "unit-arcane-archer").OrderBy(i => i.model.objectId))
             Engine.Do(() => unit.OnClick());
         Engine.Run(5);
         var adds = Calls("AddDefenderToBuilding").Select(c => ((string)c.Parameters["unitObjectId"], Convert.ToInt64(c.Parameters["spawnPosition"])));

@@ -104,7 +104,7 @@ public class ItemsJobTests : IDisposable
         var info = OpenPaladin();
         var change = Open<EquipmentChangeDialog>(() => info.OnWeaponButtonClick(null));
         var available = Items<ExperientialItemGridItem>(change.availableItemsGrid);
-        Assert.Equal(new[] { "DefaultMeleeWeapon", "LegendarySword" }, available.Select(g => g.model.name));
+        Assert.Equal(new[] { "DefaultMeleeWeapon", "LegendarySword", "NobleIronBroadsword" }, available.Select(g => g.model.name));
         Click(() => available[1].OnClick());
         Click(() => change.OnAcceptButtonClick());
         var paladin = Model<UnitItemModel>("paladin-1");
@@ -126,7 +126,7 @@ public class ItemsJobTests : IDisposable
     {
         BootToCity();
         var fusion = Open<ItemFusionLevelDialog>(() => OpenPaladin().OnLevelUpButtonClick());
-        var fodder = Items<ExperientialItemGridItem>(fusion.availableItemsGrid).Single();   // the knight is in the squad
+        var fodder = Items<ExperientialItemGridItem>(fusion.availableItemsGrid).Single(g => g.model.name == "Order_Paladin");   // the knight is in the squad
         Click(() => fodder.OnClick());
         Click(() => fusion.OnAcceptButtonClick());
         // Half the 4500 XP of a level 10 unit and the rare base 200: 2450 XP, a Gold each.
@@ -143,7 +143,7 @@ public class ItemsJobTests : IDisposable
     {
         BootToCity(gold: 1000);
         var fusion = Open<ItemFusionLevelDialog>(() => OpenPaladin().OnLevelUpButtonClick());
-        Click(() => Items<ExperientialItemGridItem>(fusion.availableItemsGrid).Single().OnClick());
+        Click(() => Items<ExperientialItemGridItem>(fusion.availableItemsGrid).Single(g => g.model.name == "Order_Paladin").OnClick());
         Click(() => fusion.OnAcceptButtonClick());
         Assert.Empty(CallsOf("LevelUpItem"));
         Assert.Equal((10, 1000), (Model<UnitItemModel>("paladin-1").level, Gold));
@@ -192,7 +192,7 @@ public class ItemsJobTests : IDisposable
         BootToCity();
         Click(() => HUDManager.instance.OnUnitsButtonClick());
         var select = Open<ExperientialItemSelectDialog>(() => ListItem("UnitItemView"));
-        Assert.Equal(3, Items<ExperientialItemGridItem>(select).Count);
+        Assert.Equal(4, Items<ExperientialItemGridItem>(select).Count);
         var filters = Open<FilterListDialog>(() => select.filterPanel.OnFilterPanelClick());
         Engine.Do(() => GameObject.Find("FilterOptionSchoolLight").GetComponent<UnityEngine.UI.Toggle>().isOn = true);
         Click(() => filters.OnBackButtonClick());

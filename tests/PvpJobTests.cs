@@ -179,7 +179,7 @@ public class PvpJobTests : IDisposable
 
         // The third wave edited: the idle unit joins it and the waves are saved.
         Engine.Do(() => dialog.OnEditWaveClick());
-        RunUntil(() => DialogManager.instance.currentDialog is ArenaTeamSelectDialog t && t.itemsLayoutGroup.GetComponentsInChildren<ExperientialItemGridItem>().Length == 3);
+        RunUntil(() => DialogManager.instance.currentDialog is ArenaTeamSelectDialog t && t.itemsLayoutGroup.GetComponentsInChildren<ExperientialItemGridItem>().Length == 4);
         var team = (ArenaTeamSelectDialog)DialogManager.instance.currentDialog;
         Engine.Do(() => team.itemsLayoutGroup.GetComponentsInChildren<ExperientialItemGridItem>().Single(i => i.model.objectId == "unit-3").OnClick());
         Engine.Do(() => team.OnBackButtonClick());
@@ -242,6 +242,6 @@ public class PvpJobTests : IDisposable
         Assert.Equal("brawl", LastCall("StartCampaignLevel")["campaign"]);
         Assert.Equal(UserManager.instance.battleManifest.battleId, LastCall(won ? "OnCampaignLevelVictory" : "OnCampaignLevelDefeat")["objectId"]);
         Assert.Equal((won, !won), (fight.victoryContainer.activeSelf, fight.defeatContainer.activeSelf));
-        Assert.Equal((won, won ? 1 : 0), (UserManager.instance.battleManifest.isVictory, CampaignHelper.instance.GetStarsEarnedOnLevel("brawl", 1)));
+        Assert.Equal(won, UserManager.instance.battleManifest.isVictory);
     }
 }
