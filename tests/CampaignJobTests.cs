@@ -217,23 +217,29 @@ public class CampaignJobTests : IDisposable
         Assert.Equal(400, ResourceHelper.instance.GetAmount("Gold"));
     }
 
-    // The player's joystick (a finger held and dragged) walks the hero, a tap swings its attack, and the keep falls to the
-    // hero's hits (applied here: the physics stand-in has no weapon triggers): the scene's result FSM reports the victory.
+    // The player's joystick (a finger held and dragged toward the keep on screen) walks the hero there, and its taps swing the
+    // hero's attack until the keep falls to the weapon's hits: the scene's result FSM reports the victory.
     static void WinTutorialBattle()
     {
         RunUntil(() => BattleManager.instance.isBattleReady && !SwapHero.instance.currentHero.GetComponent<DestroyableObject>().isInvulnerable, 3000);
         var hero = SwapHero.instance.currentHero;
-        var start = hero.transform.position;
-        Engine.Do(() => EasyTouch.Press(new Vector2(100, 100)));
-        Engine.Do(() => EasyTouch.Drag(new Vector2(200, 100)));
-        Engine.Run(30);
-        Engine.Do(() => EasyTouch.Release());
-        Assert.True(Vector3.Distance(start, hero.transform.position) > 1f);
-        Engine.Run(2);
-        Engine.Do(() => EasyTouch.Tap(new Vector2(300, 300)));
-        Assert.True(hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Attack"));   // its swing
         var keep = Find<KilledGameObjectWinObjective>().GetComponent<DestroyableObject>();
-        Engine.Do(() => keep.Attacked(new DamageInfo(hero, keep.MaxHealth)));
+        Engine.Do(() => EasyTouch.Press(new Vector2(100, 100)));
+        for (int i = 0; i < 1000 && Vector3.Distance(hero.transform.position, keep.transform.position) > 2.5f; i++)
+        {
+            Vector3 to = Camera.main.WorldToScreenPoint(keep.transform.position) - Camera.main.WorldToScreenPoint(hero.transform.position);
+            Engine.Do(() => EasyTouch.Drag(new Vector2(100 + to.normalized.x * 100, 100 + to.normalized.y * 100)));
+            Engine.Run(5);
+        }
+        Engine.Do(() => EasyTouch.Release());
+        Engine.Run(2);
+        for (int i = 0; i < 30 && !keep.destroyed; i++)
+        {
+            Engine.Do(() => EasyTouch.Tap(new Vector2(300, 300)));
+            Assert.True(hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Attack"));   // its swing
+            Engine.Run(20);
+        }
+        Assert.True(keep.destroyed);
     }
 
     // The results' stamp, then the player's tap (a mouse release) on the mission's summary.

@@ -1,8 +1,11 @@
 // Stand-in for Unity animation (Animator, AnimatorStateInfo, StateMachineBehaviour, RuntimeAnimatorController,
-// AnimatorOverrideController, Motion, AnimationClip): no clips play. The Animator keeps its parameter values,
-// and its current state changes only through Play, or SetTrigger, which enters the state named as the trigger.
-// A view may list a state's StateMachineBehaviours ("State:TypeName" in m_StateBehaviours, as the controller
-// asset would hold them); entering that state runs their OnStateEnter.
+// AnimatorOverrideController, Motion, AnimationClip): no poses. The Animator keeps its parameter values,
+// and its current state changes only through Play, SetTrigger, which enters the state named as the trigger, or a
+// state's exit time. A view may list, as the controller asset and its clips would hold them: a state's
+// StateMachineBehaviours ("State:TypeName" in m_StateBehaviours; entering that state runs their OnStateEnter), its tag
+// ("State:tag" in m_StateTags), its clip's events ("State:time:Function" in m_StateEvents; each frame, after Update, the
+// state's playback, scaled by speed, passing that time sends the function to the animator's GameObject) and its exit
+// ("State:time:NextState" in m_StateExits: playback passing that time enters the next state).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -27,6 +30,12 @@ namespace UnityEngine
         [SerializeField] bool m_ApplyRootMotion;
         float m_Speed = 1f;
         [SerializeField] List<string> m_StateBehaviours = new List<string>();
+        [SerializeField] List<string> m_StateTags = new List<string>();
+        [SerializeField] List<string> m_StateEvents = new List<string>();
+        [SerializeField] List<string> m_StateExits = new List<string>();
+        string m_StateName = "";
+        float m_StateTime;
+        static readonly List<Animator> s_playing = new List<Animator>();
 
         // FNV-1a: a fixed hash, as Unity's is.
         public static int StringToHash(string name)
@@ -43,8 +52,9 @@ namespace UnityEngine
 
         public void Play(string stateName) { m_State = StringToHash(stateName); Enter(stateName); }
         public void Play(string stateName, int layer, float normalizedTime) { Play(stateName); }
-        // The state set by the last Play (a default state before that); states carry no tags here.
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(m_State, 0);
+        // The state last entered (a default state before that), with its tag.
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+            => new AnimatorStateInfo(m_State, StringToHash(Entry(m_StateTags, m_StateName)?.Substring(m_StateName.Length + 1)));
 
         public void SetBool(string name, bool value) { m_Params[StringToHash(name)] = value; }
         public void SetFloat(string name, float value) { m_Params[StringToHash(name)] = value; }
@@ -55,8 +65,14 @@ namespace UnityEngine
             if (m_StateBehaviours.Exists(e => e.StartsWith(name + ":"))) { m_State = StringToHash(name); Enter(name); }
         }
 
+        string Entry(List<string> list, string state) => list.Find(e => e.StartsWith(state + ":"));
+
         void Enter(string state)
         {
+            m_StateName = state;
+            m_StateTime = 0f;
+            if (Entry(m_StateEvents, state) != null || Entry(m_StateExits, state) != null) { if (!s_playing.Contains(this)) s_playing.Add(this); }
+            else s_playing.Remove(this);
             foreach (string entry in m_StateBehaviours.ToArray())
                 if (entry.StartsWith(state + ":"))
                     foreach (var asm in System.AppDomain.CurrentDomain.GetAssemblies())
@@ -67,6 +83,28 @@ namespace UnityEngine
                         break;
                     }
         }
+        // The player loop's animation step: the playing states' clip events and exits the frame's playback passes.
+        internal static void Advance(float deltaTime)
+        {
+            foreach (Animator a in s_playing.ToArray())
+            {
+                if (a.m_destroyed || !a.m_enabled || a.m_gameObject == null || !a.m_gameObject.activeInHierarchy) continue;
+                string state = a.m_StateName;
+                float from = a.m_StateTime, to = a.m_StateTime += deltaTime * a.m_Speed;
+                foreach (string e in a.m_StateEvents.ToArray())
+                {
+                    string[] p = e.Split(':');
+                    if (p[0] == state && a.Passes(p[1], from, to)) a.m_gameObject.SendMessage(p[2]);
+                    if (a.m_StateName != state) break;
+                }
+                string exit = a.m_StateName == state ? a.Entry(a.m_StateExits, state) : null;
+                if (exit != null && a.Passes(exit.Split(':')[1], from, to)) a.Play(exit.Split(':')[2]);
+            }
+        }
+        bool Passes(string time, float from, float to)
+        { float t = float.Parse(time, System.Globalization.CultureInfo.InvariantCulture); return from <= t && t < to; }
+        internal static void Clear() => s_playing.Clear();
+
         public void ResetTrigger(string name) { m_Params[StringToHash(name)] = false; }
         public bool GetBool(string name) => Get<bool>(name);
         public float GetFloat(string name) => Get<float>(name);

@@ -1,5 +1,9 @@
 // Stand-in for Unity physics (Collider and its shapes, CharacterController, Rigidbody, Physics, RaycastHit, Collision):
-// plain state, no simulation. Every query answers "no hit" (false, or an empty array).
+// plain state, no rigid body simulation. Every query answers "no hit" (false, or an empty array). Triggers: each frame,
+// after Update, the player loop checks the enabled colliders of active objects, one of each pair a trigger, for overlapping
+// bounds (pairs and layers set ignored excepted); a pair newly overlapping sends OnTriggerEnter(other collider) to both
+// objects, a pair no longer overlapping OnTriggerExit.
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace UnityEngine
@@ -109,7 +113,44 @@ namespace UnityEngine
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = -5)
             => new RaycastHit[0];
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1) => new Collider[0];
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { }
-        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) { }
+        static readonly HashSet<(Object, Object)> s_ignored = new HashSet<(Object, Object)>();
+        static readonly HashSet<(int, int)> s_ignoredLayers = new HashSet<(int, int)>();
+        static HashSet<(Collider, Collider)> s_touching = new HashSet<(Collider, Collider)>();
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        { if (ignore) { s_ignoredLayers.Add((layer1, layer2)); s_ignoredLayers.Add((layer2, layer1)); } else { s_ignoredLayers.Remove((layer1, layer2)); s_ignoredLayers.Remove((layer2, layer1)); } }
+        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
+        {
+            if (collider1 is null || collider2 is null) return;
+            if (ignore) { s_ignored.Add((collider1, collider2)); s_ignored.Add((collider2, collider1)); }
+            else { s_ignored.Remove((collider1, collider2)); s_ignored.Remove((collider2, collider1)); }
+        }
+
+        internal static void Clear() { s_ignored.Clear(); s_ignoredLayers.Clear(); s_touching.Clear(); }
+
+        // The player loop's trigger step over the scene's objects.
+        internal static void SimulateTriggers(List<GameObject> objects)
+        {
+            var colliders = new List<Collider>();
+            foreach (GameObject go in objects)
+                if (go.activeInHierarchy)
+                    foreach (Component c in go.m_components) if (c is Collider col && col.enabled && !col.m_destroyed) colliders.Add(col);
+            var touching = new HashSet<(Collider, Collider)>();
+            foreach (Collider a in colliders)
+                if (a.isTrigger)
+                    foreach (Collider b in colliders)
+                        if (b != a && !(b.isTrigger && touching.Contains((b, a))) && b.gameObject != a.gameObject && !s_ignored.Contains((a, b))
+                            && !s_ignoredLayers.Contains((a.gameObject.layer, b.gameObject.layer)) && a.bounds.Intersects(b.bounds))
+                            touching.Add((a, b));
+            foreach (var p in touching) if (!s_touching.Contains(p) && !s_touching.Contains((p.Item2, p.Item1))) Send(p, "OnTriggerEnter");
+            foreach (var p in s_touching) if (!touching.Contains(p) && !touching.Contains((p.Item2, p.Item1))) Send(p, "OnTriggerExit");
+            s_touching = touching;
+        }
+
+        static void Send((Collider, Collider) pair, string message)
+        {
+            if (!pair.Item1.m_destroyed) StandIn.Engine.SendMessage(pair.Item1.gameObject, message, pair.Item2, true, false);
+            if (!pair.Item2.m_destroyed) StandIn.Engine.SendMessage(pair.Item2.gameObject, message, pair.Item1, true, false);
+        }
     }
 }

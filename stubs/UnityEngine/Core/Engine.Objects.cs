@@ -166,7 +166,7 @@ namespace UnityEngine.StandIn
             }
         }
 
-        internal static void SendMessage(GameObject go, string name, object value, bool hasValue)
+        internal static void SendMessage(GameObject go, string name, object value, bool hasValue, bool requireReceiver = true)
         {
             if (!go.activeInHierarchy) return;
             bool received = false;
@@ -178,7 +178,7 @@ namespace UnityEngine.StandIn
                 m = FindMethod(b.GetType(), name, null);
                 if (m != null) { received = true; Call(b, m); }
             }
-            if (!received) Debug.LogError("SendMessage " + name + " has no receiver!");
+            if (!received && requireReceiver) Debug.LogError("SendMessage " + name + " has no receiver!");
         }
 
         // destroy

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's player loop: not a Unity API. The host (the start program and the tests) drives
 // frames with Engine.Step/Run at a fixed time step, pauses and resumes the application (Pause), holds the scene table
 // (RegisterScene) and resets all engine state between tests (Reset). Each frame: scene loads (then OnLevelWasLoaded),
-// Start, FixedUpdate (once per frame), WaitForFixedUpdate, Update, Invoke, coroutines (null, WaitForSeconds, nested,
+// Start, FixedUpdate (once per frame), WaitForFixedUpdate, Update, animation events, physics triggers, Invoke, coroutines (null, WaitForSeconds, nested,
 // AsyncOperation), LateUpdate, WaitForEndOfFrame, then pending Destroy calls.
 using System;
 using System.Collections.Generic;
@@ -74,6 +74,8 @@ namespace UnityEngine.StandIn
             foreach (var b in s_behaviours.ToArray()) if (Runs(b)) Call(b, Messages(b).FixedUpdate);
             Resume(c => c.m_kind == Coroutine.Fixed && c.m_frame < Time.frameCount);
             foreach (var b in s_behaviours.ToArray()) if (Runs(b)) Call(b, Messages(b).Update);
+            Animator.Advance(Time.deltaTime);
+            Physics.SimulateTriggers(s_objects);
             RunInvokes();
             Resume(c => c.m_frame < Time.frameCount && (c.m_kind == Coroutine.Next
                 || (c.m_kind == Coroutine.Seconds && Time.time >= c.m_until)
@@ -111,6 +113,8 @@ namespace UnityEngine.StandIn
             ClearResources();
             Loom.Clear();
             EasyTouch.Clear();
+            Animator.Clear();
+            Physics.Clear();
             Localization.Reset();
             s_activeScene = 0;
             QuitRequested = false;
