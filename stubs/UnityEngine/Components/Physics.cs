@@ -2,7 +2,7 @@
 // plain state, no rigid body simulation. Every query answers "no hit" (false, or an empty array). Triggers: each frame,
 // after Update, the player loop checks the enabled colliders of active objects, one of each pair a trigger, for overlapping
 // bounds (pairs and layers set ignored excepted); a pair newly overlapping sends OnTriggerEnter(other collider) to both
-// objects, a pair no longer overlapping OnTriggerExit.
+// objects, a pair no longer overlapping OnTriggerExit (none when one was disabled, deactivated or destroyed, as in Unity).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -131,7 +131,7 @@ namespace UnityEngine
         // The player loop's trigger step over the scene's objects.
         internal static void SimulateTriggers(List<GameObject> objects)
         {
-            var colliders = new List<Collider>();
+            var colliders = new HashSet<Collider>();
             foreach (GameObject go in objects)
                 if (go.activeInHierarchy)
                     foreach (Component c in go.m_components) if (c is Collider col && col.enabled && !col.m_destroyed) colliders.Add(col);
@@ -143,7 +143,8 @@ namespace UnityEngine
                             && !s_ignoredLayers.Contains((a.gameObject.layer, b.gameObject.layer)) && a.bounds.Intersects(b.bounds))
                             touching.Add((a, b));
             foreach (var p in touching) if (!s_touching.Contains(p) && !s_touching.Contains((p.Item2, p.Item1))) Send(p, "OnTriggerEnter");
-            foreach (var p in s_touching) if (!touching.Contains(p) && !touching.Contains((p.Item2, p.Item1))) Send(p, "OnTriggerExit");
+            foreach (var p in s_touching)
+                if (!touching.Contains(p) && !touching.Contains((p.Item2, p.Item1)) && colliders.Contains(p.Item1) && colliders.Contains(p.Item2)) Send(p, "OnTriggerExit");
             s_touching = touching;
         }
 

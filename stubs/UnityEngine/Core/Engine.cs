@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine's player loop: not a Unity API. The host (the start program and the tests) drives
 // frames with Engine.Step/Run at a fixed time step, pauses and resumes the application (Pause), holds the scene table
 // (RegisterScene) and resets all engine state between tests (Reset). Each frame: scene loads (then OnLevelWasLoaded),
-// Start, FixedUpdate (once per frame), WaitForFixedUpdate, Update, animation events, physics triggers, Invoke, coroutines (null, WaitForSeconds, nested,
-// AsyncOperation), LateUpdate, WaitForEndOfFrame, then pending Destroy calls.
+// Start, FixedUpdate (once per frame), WaitForFixedUpdate, Update, animation events, physics triggers, Invoke, coroutines
+// (null, WaitForSeconds, nested, AsyncOperation), LateUpdate, WaitForEndOfFrame, then pending Destroy calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
