@@ -114,9 +114,7 @@ public class CampaignJobTests : IDisposable
         Assert.Equal(("campaign_default", 1L, 1L), (start["campaign"], start["level"], start["stars"]));
         Assert.Equal(("campaign_default", 1, 1), (manifest.campaignName, manifest.campaignLevel, manifest.campaignStars));
 
-        // The keep, the level's win objective, falls.
-        var keep = Find<KilledGameObjectWinObjective>().GetComponent<DestroyableObject>();
-        Engine.Do(() => keep.Attacked(new DamageInfo(SwapHero.instance.heroes[0], keep.MaxHealth)));
+        WinByTheHero();   // the keep, the level's win objective, falls
         RunUntil(() => Calls("OnCampaignLevelVictory").Any(), 200);
         Assert.Equal(manifest.battleId, Calls("OnCampaignLevelVictory")[0].Parameters["objectId"]);
         Assert.Equal(1, CampaignHelper.instance.GetStarsEarnedOnLevel("campaign_default", 1));
@@ -219,7 +217,7 @@ public class CampaignJobTests : IDisposable
 
     // The player's joystick (a finger held and dragged toward the keep on screen) walks the hero there, and its taps swing the
     // hero's attack until the keep falls to the weapon's hits: the scene's result FSM reports the victory.
-    static void WinTutorialBattle()
+    static void WinByTheHero()
     {
         RunUntil(() => BattleManager.instance.isBattleReady && !SwapHero.instance.currentHero.GetComponent<DestroyableObject>().isInvulnerable, 3000);
         var hero = SwapHero.instance.currentHero;
@@ -264,7 +262,7 @@ public class CampaignJobTests : IDisposable
         ConfigManager.GetInstance().UpdateConfig();
         Assert.True(Host.RunUntilArrived(20000));
         Engine.Do(() => Find<SceneLoaderWidget>().OnTapToExit());   // past the tutorial's cutscene
-        WinTutorialBattle();
+        WinByTheHero();
         RunUntil(() => Calls("UpdateMetadataFlag").Any(c => (string)c.Parameters["flagName"] == "FTUELevel1Done"), 200);
         Assert.True(FTUEManager.instance.IsFTUEDone("FTUELevel1Done") && !FTUEManager.instance.IsFTUECampaignDone());
         Assert.Empty(Calls("OnCampaignLevelVictory"));   // the tutorial's battles are the client's own
@@ -275,7 +273,7 @@ public class CampaignJobTests : IDisposable
         RunUntil(() => BattleManager.instance != first && BattleManager.instance != null, 3000);
         Assert.Equal(("ftue", 2), (UserManager.instance.battleManifest.campaignName, UserManager.instance.battleManifest.campaignLevel));
         Assert.Equal(new[] { "Order_Knight", "Order_ArcaneArcher", null, null }, SquadManager.instance.GetSquadUnitModels().Select(u => u?.name));
-        WinTutorialBattle();
+        WinByTheHero();
         Assert.Equal(2, SwapHero.instance.heroes.Count);
         RunUntil(() => FTUEManager.instance.IsFTUECampaignDone(), 200);
         TapPastTheResults();
