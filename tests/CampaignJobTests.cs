@@ -231,7 +231,7 @@ public class CampaignJobTests : IDisposable
         }
         Engine.Do(() => EasyTouch.Release());
         Engine.Run(2);
-        for (int i = 0; i < 30 && !keep.destroyed; i++)
+        for (int i = 0; i < 60 && !keep.destroyed; i++)
         {
             Engine.Do(() => EasyTouch.Tap(new Vector2(300, 300)));
             Assert.True(hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Attack"));   // its swing
@@ -271,8 +271,13 @@ public class CampaignJobTests : IDisposable
         RunUntil(() => BattleManager.instance != first && BattleManager.instance != null, 3000);
         Assert.Equal(("ftue", 2), (UserManager.instance.battleManifest.campaignName, UserManager.instance.battleManifest.campaignLevel));
         Assert.Equal(new[] { "Order_Knight", "Order_ArcaneArcher", null, null }, SquadManager.instance.GetSquadUnitModels().Select(u => u?.name));
+        RunUntil(() => BattleManager.instance.isBattleReady && SwapHero.instance.heroes.Count == 2, 3000);
+        var archerButton = UnityEngine.Object.FindObjectsOfType<HeroSwapButtonBehaviour>().Single(b => b.hero != null && b.hero.name.StartsWith("Order_ArcaneArcher"));
+        Engine.Do(() => archerButton.ClickHeroButton());   // the player swaps to the archer by its HUD button
+        bool felledByArrow = false;
+        archerButton.hero.GetComponentInChildren<Weapon>().HitCallback += (w, r) => felledByArrow |= r.isKilled;
         WinByTheHero();
-        Assert.Equal(2, SwapHero.instance.heroes.Count);
+        Assert.True(felledByArrow && SwapHero.instance.currentHero == archerButton.hero);   // the archer's arrows felled the keep
         RunUntil(() => FTUEManager.instance.IsFTUECampaignDone(), 200);
         TapPastTheResults();
         RunUntil(() => Host.ActiveScene == "user_city", 3000);

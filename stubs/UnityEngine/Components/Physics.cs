@@ -1,8 +1,9 @@
 // Stand-in for Unity physics (Collider and its shapes, CharacterController, Rigidbody, Physics, RaycastHit, Collision):
-// plain state, no rigid body simulation. Every query answers "no hit" (false, or an empty array). Triggers: each frame,
-// after Update, the player loop checks the enabled colliders of active objects, one of each pair a trigger, for overlapping
-// bounds (pairs and layers set ignored excepted); a pair newly overlapping sends OnTriggerEnter(other collider) to both
-// objects, a pair no longer overlapping OnTriggerExit (none when one was disabled, deactivated or destroyed, as in Unity).
+// plain state; no forces, collisions or drag: each frame, after Update, a non-kinematic body moves by its velocity (gravity
+// added to that when it uses gravity). Every query answers "no hit" (false, or an empty array). Triggers: then the player
+// loop checks the enabled colliders of active objects, one of each pair a trigger, for overlapping bounds (pairs and
+// layers set ignored excepted); a pair newly overlapping sends OnTriggerEnter(other collider) to both objects, a pair no longer
+// overlapping OnTriggerExit (none when one was disabled, deactivated or destroyed, as in Unity).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -69,10 +70,12 @@ namespace UnityEngine
         [SerializeField] float m_Mass = 1f;
         [SerializeField] float m_Drag;
         [SerializeField] bool m_IsKinematic;
+        [SerializeField] bool m_UseGravity = true;
         Vector3 m_Velocity;
 
         public Vector3 velocity { get => m_Velocity; set => m_Velocity = value; }
         public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
+        public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
         public float drag { get => m_Drag; set => m_Drag = value; }
         public float mass { get => m_Mass; set => m_Mass = value; }
         public void AddForce(Vector3 force) { }
@@ -128,13 +131,19 @@ namespace UnityEngine
 
         internal static void Clear() { s_ignored.Clear(); s_ignoredLayers.Clear(); s_touching.Clear(); }
 
-        // The player loop's trigger step over the scene's objects.
+        // The player loop's physics step over the scene's objects: bodies move, then triggers.
         internal static void SimulateTriggers(List<GameObject> objects)
         {
             var colliders = new HashSet<Collider>();
             foreach (GameObject go in objects)
                 if (go.activeInHierarchy)
-                    foreach (Component c in go.m_components) if (c is Collider col && col.enabled && !col.m_destroyed) colliders.Add(col);
+                    foreach (Component c in go.m_components)
+                        if (c is Collider col && col.enabled && !col.m_destroyed) colliders.Add(col);
+                        else if (c is Rigidbody body && !body.isKinematic && !body.m_destroyed)
+                        {
+                            if (body.useGravity) body.velocity += gravity * Time.deltaTime;
+                            body.transform.position += body.velocity * Time.deltaTime;
+                        }
             var touching = new HashSet<(Collider, Collider)>();
             foreach (Collider a in colliders)
                 if (a.isTrigger)
