@@ -217,13 +217,13 @@ public class CampaignJobTests : IDisposable
 
     // The player's joystick (a finger held and dragged toward the keep on screen) walks the hero there, and its taps swing the
     // hero's attack until the keep falls to the weapon's hits: the scene's result FSM reports the victory.
-    static void WinByTheHero()
+    static void WinByTheHero(float reach = 2.5f)
     {
         RunUntil(() => BattleManager.instance.isBattleReady && !SwapHero.instance.currentHero.GetComponent<DestroyableObject>().isInvulnerable, 3000);
         var hero = SwapHero.instance.currentHero;
         var keep = Find<KilledGameObjectWinObjective>().GetComponent<DestroyableObject>();
         Engine.Do(() => EasyTouch.Press(new Vector2(100, 100)));
-        for (int i = 0; i < 1000 && Vector3.Distance(hero.transform.position, keep.transform.position) > 2.5f; i++)
+        for (int i = 0; i < 1000 && Vector3.Distance(hero.transform.position, keep.transform.position) > reach; i++)
         {
             Vector3 to = Camera.main.WorldToScreenPoint(keep.transform.position) - Camera.main.WorldToScreenPoint(hero.transform.position);
             Engine.Do(() => EasyTouch.Drag(new Vector2(100 + to.normalized.x * 100, 100 + to.normalized.y * 100)));
@@ -276,7 +276,7 @@ public class CampaignJobTests : IDisposable
         Engine.Do(() => archerButton.ClickHeroButton());   // the player swaps to the archer by its HUD button
         bool felledByArrow = false;
         archerButton.hero.GetComponentInChildren<Weapon>().HitCallback += (w, r) => felledByArrow |= r.isKilled;
-        WinByTheHero();
+        WinByTheHero(5f);   // shooting from afar
         Assert.True(felledByArrow && SwapHero.instance.currentHero == archerButton.hero);   // the archer's arrows felled the keep
         RunUntil(() => FTUEManager.instance.IsFTUECampaignDone(), 200);
         TapPastTheResults();
