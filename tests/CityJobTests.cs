@@ -35,6 +35,7 @@ public class CityJobTests
         foreach (string item in items) ((List<object>)state["items"]).Add(Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(item));
         change?.Invoke(state);
         Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
         Assert.True(Host.RunUntilArrived(20000), "not arrived: " + Host.ActiveScene + " frame " + Time.frameCount);
         for (int frame = 0; frame < 300; frame++)   // closing the attack dialog that greets the player
         {

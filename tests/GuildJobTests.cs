@@ -48,6 +48,7 @@ public class GuildJobTests
         }
         change?.Invoke(state);
         Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
         Assert.True(Host.RunUntilArrived(20000));
         for (int frame = 0; frame < 300; frame++)   // closing the attack dialog that greets the player
         {
