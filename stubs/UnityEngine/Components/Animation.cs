@@ -62,7 +62,7 @@ namespace UnityEngine
         public void SetTrigger(string name)
         {
             m_Params[StringToHash(name)] = true;
-            if (m_StateBehaviours.Exists(e => e.StartsWith(name + ":"))) { m_State = StringToHash(name); Enter(name); }
+            if (Entry(m_StateBehaviours, name) != null) { m_State = StringToHash(name); Enter(name); }
         }
 
         string Entry(List<string> list, string state) => list.Find(e => e.StartsWith(state + ":"));
