@@ -235,6 +235,34 @@ public class EconomyJobTests : IDisposable
         Assert.True((long)ServerMetadata["lastLoginBonusAt"] >= ParseServer.ServerTime - 5);
     }
 
+    // A new user's login bonus counts from its creation: none in the tutorial it starts with, and the first one, after
+    // the tutorial and a day and an hour away, pays those hours.
+    [Fact]
+    public void ANewUsersFirstLoginBonusCountsFromItsCreation()
+    {
+        ParseServer.Reset();
+        GameFunctions.Register();
+        DateTime created = ParseServer.Now = DateTime.UtcNow.AddHours(-25);
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        Host.Boot();
+        ConfigManager.GetInstance().UpdateConfig();
+        Assert.True(Host.RunUntilArrived(20000));
+        Assert.Equal("assault", Host.ActiveScene);
+        ParseServer.Now = created.AddHours(25);
+        ServerMetadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }
+            .ToDictionary(f => f, f => (object)true);
+        Messenger.Cleanup();
+        PlatformBindings.callbacks.Clear();
+        Host.Boot();
+        Assert.True(Host.RunUntilArrived(20000));
+        var dialog = Await<LoginBonusDialog>();
+        Assert.Equal("Welcome back! You were away for 1d 1h. Here is what your city made:", dialog.subtitleTextfield.text);
+        Engine.Do(() => dialog.OnAcceptButtonClick());
+        RunUntil(() => CallsOf("ClaimLoginBonus") == 1);
+        Assert.Equal(1500L, ParseServer.Calls.Single(c => c.Name == "ClaimLoginBonus").Parameters["minutes"]);
+    }
+
     // The ad network has no video: the reward-video button stays hidden and a tap grants no ad bonus.
     [Fact]
     public void WithNoAdToShowTheRewardVideoGrantsNothing()

@@ -1,7 +1,7 @@
 // Stands in for the game's cloud functions (its Parse Cloud Code) on the server stand-in: each function answers what
 // the client's code reads back, from the signed-in user's state. A user's state starts as a new user's
-// (Data/new_user.json: the metadata object, the items, and the user's campaigns, quests, achievements and gacha boxes)
-// and keeps what the client saves (metadata flags, timers and counters). No game rules run here.
+// (Data/new_user.json: the metadata object, the items, and the user's campaigns, quests, achievements and gacha boxes;
+// its last login bonus at its creation) and keeps what the client saves (metadata flags, timers and counters). No game rules run here.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,8 +32,11 @@ namespace Parse.StandIn
         public static Dictionary<string, object> NewUserState()
         {
             var data = typeof(GameFunctions).Assembly.GetManifestResourceStream("Parse.StandIn.Data.new_user.json");
+            Dictionary<string, object> state;
             using (var reader = new StreamReader(data))
-                return (Dictionary<string, object>)Conversion.Normalize(JObject.Parse(reader.ReadToEnd()));
+                state = (Dictionary<string, object>)Conversion.Normalize(JObject.Parse(reader.ReadToEnd()));
+            ((Dictionary<string, object>)state["metadata"])["lastLoginBonusAt"] = ParseServer.ServerTime;   // the login bonus counts from the user's creation
+            return state;
         }
 
         internal static void Reset() { lock (s_states) s_states.Clear(); }
