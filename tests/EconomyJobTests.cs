@@ -213,15 +213,21 @@ public class EconomyJobTests : IDisposable
         Assert.Equal(new[] { "QuestGridItem_trial_knights_battles" }, quests.itemsGrid.GetComponentsInChildren<QuestGridItem>().Select(q => q.name));
     }
 
-    // A watched ad's reward step (the ad's success callback invokes it on the battle dialog) flies the bonus text up.
+    // The ad network has a rewarded video (the host makes one available): the battle dialog's reward-video button plays
+    // it, the ad bonus starts (the time it was viewed kept on the server) and its text flies up over the battle rewards.
     [Fact]
     public void AWatchedAdsBonusFliesUpOverTheBattleRewards()
     {
         City();
+        Supersonic.Agent.MakeRewardedVideoAvailable();
         BattleSelectDialog battle = null;
         Engine.Do(() => battle = DialogManager.instance.StackDialog<BattleSelectDialog>());
-        Engine.Do(() => battle.Invoke("ShowVideoAdRewardsActivated", 0.8f));
+        Assert.True(battle.rewardVideoButton.gameObject.activeSelf);
+        Engine.Do(() => battle.OnRewardVideoButtonClick());
         RunUntil(() => UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == "+Bonus Activated!"));
+        Assert.Equal(1.0, Convert.ToDouble(AdHelper.instance.GetActiveBonuses()["ResourceFromBattle"]));
+        Assert.Equal(UserHelper.instance.GetMetadataTimer("LastViewedRewardAd"), Convert.ToInt32(((Dictionary<string, object>)ServerMetadata["timers"])["LastViewedRewardAd"]));
+        Assert.False(battle.rewardVideoButton.gameObject.activeSelf);
     }
 
     [Fact]
