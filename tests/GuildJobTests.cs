@@ -391,7 +391,8 @@ public class GuildJobTests
     }
 
     // An officer kicks off the guild's boss level from the boss menu, then fights it: the battle starts in the assault
-    // scene; a surrender records the progress, sends the battle's end, and the complete dialog leads back to the boss menu.
+    // scene; a surrender records the progress and sends the battle's end, which the server keeps; the complete dialog
+    // shows the member's damage, and the next battle's boss starts with the hit points left.
     [Fact]
     public void KickOffAndFightTheGuildBoss()
     {
@@ -420,11 +421,24 @@ public class GuildJobTests
         RunUntil(() => ParseServer.Calls.Any(c => c.Name == "OnGuildBossBattleComplete"), 600);
         Engine.Run(10);
         Engine.Do(() => UnityEngine.Object.FindObjectOfType<BattleResultsStampWidget>().OnClick());
-        RunUntil(() => DialogManager.instance.currentDialog is GuildBossCompleteDialog complete && complete.buttonPanel.activeSelf);
+        RunUntil(() => DialogManager.instance.currentDialog is GuildBossCompleteDialog complete && complete.buttonPanel.activeSelf && !complete.statusPanel.activeSelf);
         var complete = Current<GuildBossCompleteDialog>();
         Assert.True(complete.fightAgainButton.interactable);
-        Engine.Do(() => complete.OnBackToCityClick());
-        RunUntil(() => Host.ActiveScene == "user_city" && DialogManager.instance.currentDialog is GuildBossMenuDialog, 3000);
+        // The server keeps the progress that the client sent (encrypted): the boss's, the member's and its battle.
+        double sent = Convert.ToDouble(ParseServer.Calls.Single(c => c.Name == "OnGuildBossBattleComplete").Parameters["progressToAdd"]);
+        var battle = (Dictionary<string, object>)((List<object>)Guild("guild-1")["bossBattles"]).Single();
+        Assert.Equal(sent, Convert.ToDouble(battle["progress"]));
+        Assert.Equal(new object[] { m_me, sent }, (List<object>)((List<object>)battle["memberProgress"]).Single());
+        Assert.Equal(m_me, ((List<object>)((List<object>)battle["memberBattles"]).Single())[0]);
+        var damage = Assert.Single(complete.damageGrid.GetComponentsInChildren<GuildBossProgressGridItem>());
+        Assert.Equal(("Sir Test", (sent / 100).ToString("0.##%", System.Globalization.CultureInfo.InvariantCulture) + " in 1 battle"),
+            (damage.usernameText.text, damage.progressBar.label.text));
+
+        // The next battle's boss starts with the hit points left.
+        Engine.Do(() => complete.OnFightAgainClick());
+        RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance?.guildBoss?.leader != null, 3000);
+        Assert.Equal(2, ParseServer.Calls.Count(c => c.Name == "StartGuildBossBattle"));
+        Assert.Equal(1 - sent / 100, BattleManager.instance.guildBoss.leader.GetComponent<UnitStats>().StartingHitPointsPercent, 4);
     }
 
     // A member sees a won boss level's progress by member and claims its loot (the boss menu's loot button): the level's

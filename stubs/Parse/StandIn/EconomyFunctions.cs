@@ -22,7 +22,7 @@ namespace Parse.StandIn
             ParseServer.On("ProvisionRewards", Provision);
             ParseServer.On("PullGachaBox", Pull);
             ParseServer.On("ClaimLoginBonus", p => { Metadata()["lastLoginBonusAt"] = ParseServer.ServerTime; return Answer(null); });
-            // The promo's reward travels encrypted; the server stand-in reads no encrypted request and grants nothing.
+            // The server stand-in grants no promo reward.
             ParseServer.On("ClaimXPromoReward", p => Answer(new Dictionary<string, object> { ["loots"] = new List<object>() }));
             ParseServer.On("ClaimGuildChestReward", ClaimChest);
         }

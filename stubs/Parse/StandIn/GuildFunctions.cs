@@ -83,27 +83,41 @@ namespace Parse.StandIn
             });
             ParseServer.On("PollGuildChats", p => Answer(("guildChats", Chats(Mine(), Convert.ToInt64(p["lastPollTime"])))));
             ParseServer.On("PollGuildChestRewards", p => Answer(("guildChestRewards", ChestRewards(Mine()))));
-            // The guild's boss battles ("bossBattles": the levels it may fight, as rows). The battle calls come encrypted
-            // (their parameters unread here): a kickoff starts the first level not yet started, a start answers it.
+            // The guild's boss battles ("bossBattles": the levels it may fight, as rows). Their calls come encrypted (the
+            // server stand-in reads them): a kickoff starts the level named, a start answers the battle, and a battle's end
+            // keeps what the client sends: its progress added to the boss's and the member's, the member's battle counted
+            // (at the server time), and a victory.
             ParseServer.On("PollGuildBossBattles", p => Answer(("guildBossBattles", Battles(Mine())), ("guildBossLoot", Loot(Mine())),
                 ("completedGuildBossLevels", Mine().GetValueOrDefault("completedGuildBossLevels") ?? new List<object>())));
             ParseServer.On("KickoffGuildBossBattle", p =>
             {
-                var battle = ((List<object>)Mine()["bossBattles"]).Cast<Dictionary<string, object>>().First(b => !b.ContainsKey("kickoff"));
+                var battle = ((List<object>)Mine()["bossBattles"]).Cast<Dictionary<string, object>>().First(b => (string)b["name"] == (string)p["levelName"]);
                 battle["kickoff"] = ParseServer.Now;
                 battle["progress"] = 0.0;
                 return Answer(("guildBossBattle", Parse(battle)));
             });
             ParseServer.On("ClaimGuildBossLoot", p =>
             {
-                var battle = ((List<object>)Mine()["bossBattles"]).Cast<Dictionary<string, object>>().First(b => (string)b["objectId"] == (string)p["battleId"]);
-                ((List<object>)battle["memberClaims"]).Add(Me());
+                var battle = Battle(p["battleId"]);
+                Add(battle, "memberClaims", Me());
                 return Answer(("guildBossLoot", Parse(battle)), ("items", new List<object>()), ("loot", new List<object>()));
             });
-            ParseServer.On("OnGuildBossBattleComplete", p => Answer(("guildBossBattle",
-                Parse(((List<object>)Mine()["bossBattles"]).Cast<Dictionary<string, object>>().First(b => b.ContainsKey("kickoff"))))));
-            ParseServer.On("StartGuildBossBattle", p => Answer(("guildBossBattle",
-                Parse(((List<object>)Mine()["bossBattles"]).Cast<Dictionary<string, object>>().First(b => b.ContainsKey("kickoff"))))));
+            ParseServer.On("OnGuildBossBattleComplete", p =>
+            {
+                var battle = Battle(p["battleId"]);
+                double progress = Convert.ToDouble(p["progressToAdd"]);
+                battle["progress"] = Convert.ToDouble(battle.GetValueOrDefault("progress", 0.0)) + progress;
+                Add(battle, "memberProgress", new List<object> { Me(), progress });
+                Add(battle, "memberBattles", new List<object> { Me(), ParseServer.ServerTime });
+                if (true.Equals(p["isVictory"]))
+                {
+                    battle["victory"] = true;
+                    battle["completed"] = ParseServer.Now;
+                    Add(Mine(), "completedGuildBossLevels", battle["name"]);
+                }
+                return Answer(("guildBossBattle", Parse(battle)));
+            });
+            ParseServer.On("StartGuildBossBattle", p => Answer(("guildBossBattle", Parse(Battle(p["battleId"])))));
             // The running tournament's board: the first 100 guilds by the points they hold ("tournamentPoints"), and the user's
             // guild's row when it is beyond them.
             ParseServer.On("GetGuildTournamentLeaderboard", p =>
@@ -189,6 +203,13 @@ namespace Parse.StandIn
         static List<object> Loot(Dictionary<string, object> guild)
             => ((List<object>)guild.GetValueOrDefault("bossBattles", new List<object>())).Cast<Dictionary<string, object>>()
                 .Where(b => true.Equals(b.GetValueOrDefault("victory"))).Select(b => (object)Parse(b)).ToList();
+
+        static Dictionary<string, object> Battle(object id)
+            => ((List<object>)Mine()["bossBattles"]).Cast<Dictionary<string, object>>().First(b => (string)b["objectId"] == (string)id);
+
+        // Adds an entry to a row's list (the list made if the row has none).
+        static void Add(Dictionary<string, object> row, string list, object entry)
+            => ((List<object>)(row.TryGetValue(list, out object had) ? had : row[list] = new List<object>())).Add(entry);
 
         static ParseObject Parse(Dictionary<string, object> fields)
         {

@@ -1,7 +1,10 @@
 // Stands in for the game's Parse backend, in process: it keeps users, the signed-in user, config values and
-// saved objects, and answers cloud functions with the handlers registered for them (or a plain success).
-// It runs no game rules of its own.
+// saved objects, and answers cloud functions with the handlers registered for them (or a plain success). A call that
+// the client's transaction encrypted ("0000": the payload, "0001": its IV) is read as the server reads it: Triple DES
+// (CBC) with the game's key (SecurityUtil's). It runs no game rules of its own.
 using System;
+using System.Security.Cryptography;
+using System.Text;
 using System.Reflection;
 using System.Linq;
 using System.Collections.Generic;
@@ -32,6 +35,7 @@ namespace Parse.StandIn
 
         private static readonly object Sync = new object();
         private static DateTime? s_now;
+        private const string CryptoKey = "CRYPTO_KEY_PLACEHOLDER__";   // the game's key (Jallatro.Utils.SecurityUtil)
         private static int s_lastId;
 
         public static readonly Dictionary<string, User> Users = new Dictionary<string, User>();
@@ -115,7 +119,7 @@ namespace Parse.StandIn
                 object answer;
                 try
                 {
-                    Dictionary<string, object> received = (Dictionary<string, object>)Conversion.Normalize(parameters ?? new Dictionary<string, object>());
+                    Dictionary<string, object> received = Decrypted((Dictionary<string, object>)Conversion.Normalize(parameters ?? new Dictionary<string, object>()));
                     Calls.Add(new Call { Name = name, Parameters = received });
                     ProgressionFunctions.Take(received);
                     Func<IDictionary<string, object>, object> handler;
@@ -130,6 +134,21 @@ namespace Parse.StandIn
                 }
                 catch (ParseException e) { return Task.FromException<T>(e); }
                 catch (Exception e) { return Task.FromException<T>(new ParseException(ParseException.ErrorCode.ScriptFailed, e.Message, e)); }
+            }
+        }
+
+        // An encrypted call's parameters (the transaction's payload), or the parameters as sent.
+        private static Dictionary<string, object> Decrypted(Dictionary<string, object> parameters)
+        {
+            if (!(parameters.TryGetValue("0000", out object payload) && parameters.TryGetValue("0001", out object iv))) return parameters;
+            using (TripleDES tdes = TripleDES.Create())
+            {
+                tdes.Key = Encoding.UTF8.GetBytes(CryptoKey);
+                tdes.IV = Convert.FromBase64String((string)iv);
+                tdes.Mode = CipherMode.CBC;
+                byte[] data = Convert.FromBase64String((string)payload);
+                string json = Encoding.UTF8.GetString(tdes.CreateDecryptor().TransformFinalBlock(data, 0, data.Length));
+                return (Dictionary<string, object>)Conversion.Normalize(Newtonsoft.Json.Linq.JObject.Parse(json));
             }
         }
 
