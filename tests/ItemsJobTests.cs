@@ -293,7 +293,7 @@ public class ItemsJobTests : IDisposable
         Engine.Do(() => fusion.OnBackButtonClick());
         Model<UnitItemModel>("paladin-1").level = 9;
         Click(() => info.OnRankUpButtonClick());
-        Assert.IsNotType<ItemFusionRankDialog>(Dialog);
+        Assert.Equal("Reach level 10 to rank up. Current level: 9.", ((AlertDialog)Dialog).uppercaseMessageText.text);
         Assert.Empty(CallsOf("RankUpItem"));
     }
 }

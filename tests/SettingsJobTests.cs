@@ -115,7 +115,11 @@ public class SettingsJobTests : IDisposable
         RunUntilCity();
         Assert.Equal(2, CallsOf("GetUserData"));
         Assert.Equal("Annuler", LocalizationHelper.Instance.GetText("Cancel"));
-        More("Languages");
+        Assert.Equal("Épée simple", LocalizationHelper.Instance.GetItemName("DefaultMeleeWeapon"));
+        Engine.Do(() => HUDManager.instance.OnSettingsButtonClick());
+        var entry = ((GenericListDialog)Current).listLayout.transform.Find("Languages").GetComponent<GenericListItem>();
+        Assert.Equal(("Langue", "Choisissez la langue du jeu."), (entry.titleText.text, entry.descriptionText.text));
+        Tap("Languages");
         Assert.Equal("Choisissez votre langue", Current.transform.Find("Hint").GetComponent<Text>().text);
     }
 
