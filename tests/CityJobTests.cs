@@ -241,12 +241,21 @@ public class CityJobTests
 
         ContextButton("keep_lv1", "UpgradeButton");
         Accept<BuildingInfoDialog>();
+        Engine.Run(60);
         var keep = Building("keep_lv1").GetComponent<UpgradableObjectBehaviour>();
         Engine.Do(() => keep.OnContextMenuButtonClick("CancelButton"));
         Later(3600);
         Assert.False(keep.IsInProgress());
         Assert.Equal("keep_lv1", Item(Assert.Single(Calls("CancelUpgrade")))["name"]);
         Assert.Empty(Calls("OnConstructionComplete"));
+
+        // the builder is free again: another upgrade starts (its 200 Gold short topped up with gems), finishing none
+        ContextButton("keep_lv1", "UpgradeButton");
+        Accept<BuildingInfoDialog>();
+        Accept<PurchaseConfirmDialog>();
+        Assert.Equal(2, Calls("StartUpgrade").Count);
+        Assert.Empty(Calls("OnConstructionComplete"));
+        Assert.True(keep.IsInProgress());
     }
 
     // Design mode: a building swiped to a free spot, the road redrawn around a bend, then accepted.

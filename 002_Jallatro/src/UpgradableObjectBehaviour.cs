@@ -192,6 +192,8 @@ public class UpgradableObjectBehaviour : ConstructableObjectBehaviour, IObjectPo
         progressBarHidden = true;
 
         MonoBehaviourSingleton<TransactionManager>.instance.AddTransaction(new ItemTransaction("CancelUpgrade", Model, null, null));
+
+        UpgradeHelper.instance.StartRefreshUpgradeWidgetsCoroutine();
     }
 
   
