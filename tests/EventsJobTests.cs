@@ -162,6 +162,16 @@ public class EventsJobTests : IDisposable
         Engine.Do(() => Current.OnBackButtonClick());
         Await<UserTournamentMenuDialog>();
 
+        // The HUD's attack dialog shows the tournament's button beside the PVP panel; the button opens the menu again.
+        Engine.Do(() => Current.OnCloseButtonClick());
+        Engine.Do(() => HUDManager.instance.OnAttackButtonClick());
+        var attack = Assert.IsType<AttackDialog>(Current);
+        for (int i = 0; i < 300 && attack.GetComponentInChildren<PVPPanel>() == null; i++) Engine.Step();
+        Assert.NotNull(attack.GetComponentInChildren<PVPPanel>());
+        Engine.Do(() => attack.GetComponentInChildren<UserTournamentPanel>().OnClick());
+        menu = Await<UserTournamentMenuDialog>();
+        for (int i = 0; i < 100 && menu.listLayout.transform.childCount == 0; i++) Engine.Step();
+
         // The server's clock passes the tournament's end while its leaderboard loads.
         ParseServer.Now = DateTimeOffset.FromUnixTimeSeconds(end + 1).UtcDateTime;
         GameFunctions.StateOf(ParseServer.CurrentUser.ObjectId)["expiredTournament"] =
