@@ -440,7 +440,7 @@ public class CityJobTests
     [Fact]
     public void ContextMenuAndCityProgressPanel()
     {
-        BootCity(Mill);
+        BootCityWith(state => ((List<object>)state["items"]).Cast<Dictionary<string, object>>().Single(i => (string)i["objectId"] == "gold-mine")["lastHarvestedTime"] = ParseServer.ServerTime, new[] { Mill });
         Engine.Do(() => HUDManager.instance.OnAttackButtonClick());
         CityProgressPanel panel = null;
         RunUntil(() => (panel = DialogManager.instance.currentDialog.GetComponentsInChildren<CityProgressPanel>(true).FirstOrDefault()) != null);
@@ -453,6 +453,9 @@ public class CityJobTests
         var menu = HUDManager.instance.contextMenu;
         Assert.Same(Building("lumber_mill_lv1"), menu.selectedItem);
         Assert.Equal(new[] { "InfoButton", "MoveButton", "AddGateButton" }, menu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>().Select(b => b.name));
+
+        ContextButton("gold_mine_lv1", "InfoButton");   // the gold mine's info, from its menu
+        Assert.Equal("Gold Mine - Level 1", Assert.IsType<BuildingInfoDialog>(DialogManager.instance.currentDialog).itemName.text);
     }
 }
 
