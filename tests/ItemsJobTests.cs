@@ -38,6 +38,8 @@ public class ItemsJobTests : IDisposable
         Host.Boot();
         ConfigManager.GetInstance().UpdateConfig();
         Assert.True(Host.RunUntilArrived(20000));
+        RunUntil(() => Dialog is GenericWelcomeDialog);   // the PVP tiers' welcome, then the attack dialog
+        Engine.Do(() => Dialog.OnAcceptButtonClick());
         RunUntil(() => Dialog is AttackDialog);
         Engine.Do(() => Dialog.OnCloseButtonClick());
     }

@@ -41,6 +41,10 @@ public class PvpJobTests : IDisposable
         Host.Boot();
         ConfigManager.GetInstance().UpdateConfig();
         Assert.True(Host.RunUntilArrived(20000));
+        // The PVP tiers' welcome, once on this device, comes before the attack dialog.
+        RunUntil(() => DialogManager.instance.currentDialog is GenericWelcomeDialog);
+        Engine.Do(() => DialogManager.instance.currentDialog.OnAcceptButtonClick());
+        Assert.True(LocalStorage.Get("PVPTiersV2", false));
         RunUntil(() => DialogManager.instance.currentDialog is AttackDialog);
         return rival;
     }
