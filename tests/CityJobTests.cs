@@ -156,18 +156,18 @@ public class CityJobTests
         BuyFromShop();
         Engine.Do(() => HUDManager.instance.OnAcceptButtonClick());
         Engine.Run(5);
-        Accept<PurchaseConfirmDialog>();   // 50 gold short: 1 premium
+        Accept<PurchaseConfirmDialog>();   // 50 gold short: 2 premium
         RunUntil(() => !City.isDesignMode && !City.isTransitioningBetweenModes);
         var remaining = (IDictionary<string, object>)Assert.Single(Calls("PurchaseRemaining")).Parameters["resources"];
-        Assert.Equal((1L, -50L), (Convert.ToInt64(remaining["Premium"]), Convert.ToInt64(remaining["Gold"])));
-        Assert.Equal((0, 49), (Resource("Gold"), Resource("Premium")));
+        Assert.Equal((2L, -50L), (Convert.ToInt64(remaining["Premium"]), Convert.ToInt64(remaining["Gold"])));
+        Assert.Equal((0, 48), (Resource("Gold"), Resource("Premium")));
         Engine.Run(10);
 
         ContextButton("lumber_mill_lv1", "CompleteButton");
         Accept<PurchaseConfirmDialog>();
         var complete = Assert.Single(Calls("OnConstructionComplete")).Parameters;
         Assert.Equal((true, 1L), ((bool)complete["isPayToComplete"], Convert.ToInt64(complete["costToComplete"])));
-        Assert.Equal(48, Resource("Premium"));
+        Assert.Equal(47, Resource("Premium"));
     }
 
     [Fact]

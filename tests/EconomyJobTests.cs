@@ -133,7 +133,7 @@ public class EconomyJobTests : IDisposable
         Engine.Do(() => ((ShopPurchaseConfirmDialog)Current).OnBuyClick());
         var topUp = Assert.IsType<PurchaseConfirmDialog>(Current);
         int premium = topUp.purchaseCost;
-        Assert.InRange(premium, 1, 50);
+        Assert.Equal(7, premium);   // 300 on the Gold curve between 10 (1 gem) and 1000 (20 gems)
         Engine.Do(() => topUp.OnAcceptButtonClick());
         RunUntil(() => CallsOf("PurchaseItemPack") == 1);
         var sent = (Dictionary<string, object>)ParseServer.Calls.Single(c => c.Name == "PurchaseRemaining").Parameters["resources"];
