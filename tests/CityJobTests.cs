@@ -156,18 +156,18 @@ public class CityJobTests
         BuyFromShop();
         Engine.Do(() => HUDManager.instance.OnAcceptButtonClick());
         Engine.Run(5);
-        Accept<PurchaseConfirmDialog>();   // 50 gold short: 1 premium
+        Accept<PurchaseConfirmDialog>();   // 50 gold short: 2 premium
         RunUntil(() => !City.isDesignMode && !City.isTransitioningBetweenModes);
         var remaining = (IDictionary<string, object>)Assert.Single(Calls("PurchaseRemaining")).Parameters["resources"];
-        Assert.Equal((1L, -50L), (Convert.ToInt64(remaining["Premium"]), Convert.ToInt64(remaining["Gold"])));
-        Assert.Equal((0, 49), (Resource("Gold"), Resource("Premium")));
+        Assert.Equal((2L, -50L), (Convert.ToInt64(remaining["Premium"]), Convert.ToInt64(remaining["Gold"])));
+        Assert.Equal((0, 48), (Resource("Gold"), Resource("Premium")));
         Engine.Run(10);
 
         ContextButton("lumber_mill_lv1", "CompleteButton");
         Accept<PurchaseConfirmDialog>();
         var complete = Assert.Single(Calls("OnConstructionComplete")).Parameters;
         Assert.Equal((true, 1L), ((bool)complete["isPayToComplete"], Convert.ToInt64(complete["costToComplete"])));
-        Assert.Equal(48, Resource("Premium"));
+        Assert.Equal(47, Resource("Premium"));
     }
 
     [Fact]
@@ -241,12 +241,21 @@ public class CityJobTests
 
         ContextButton("keep_lv1", "UpgradeButton");
         Accept<BuildingInfoDialog>();
+        Engine.Run(60);
         var keep = Building("keep_lv1").GetComponent<UpgradableObjectBehaviour>();
         Engine.Do(() => keep.OnContextMenuButtonClick("CancelButton"));
         Later(3600);
         Assert.False(keep.IsInProgress());
         Assert.Equal("keep_lv1", Item(Assert.Single(Calls("CancelUpgrade")))["name"]);
         Assert.Empty(Calls("OnConstructionComplete"));
+
+        // the builder is free again: another upgrade starts (its 200 Gold short topped up with gems), finishing none
+        ContextButton("keep_lv1", "UpgradeButton");
+        Accept<BuildingInfoDialog>();
+        Accept<PurchaseConfirmDialog>();
+        Assert.Equal(2, Calls("StartUpgrade").Count);
+        Assert.Empty(Calls("OnConstructionComplete"));
+        Assert.True(keep.IsInProgress());
     }
 
     // Design mode: a building swiped to a free spot, the road redrawn around a bend, then accepted.
@@ -431,7 +440,7 @@ public class CityJobTests
     [Fact]
     public void ContextMenuAndCityProgressPanel()
     {
-        BootCity(Mill);
+        BootCityWith(state => ((List<object>)state["items"]).Cast<Dictionary<string, object>>().Single(i => (string)i["objectId"] == "gold-mine")["lastHarvestedTime"] = ParseServer.ServerTime, new[] { Mill });
         Engine.Do(() => HUDManager.instance.OnAttackButtonClick());
         CityProgressPanel panel = null;
         RunUntil(() => (panel = DialogManager.instance.currentDialog.GetComponentsInChildren<CityProgressPanel>(true).FirstOrDefault()) != null);
@@ -444,6 +453,9 @@ public class CityJobTests
         var menu = HUDManager.instance.contextMenu;
         Assert.Same(Building("lumber_mill_lv1"), menu.selectedItem);
         Assert.Equal(new[] { "InfoButton", "MoveButton", "AddGateButton" }, menu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>().Select(b => b.name));
+
+        ContextButton("gold_mine_lv1", "InfoButton");   // the gold mine's info, from its menu
+        Assert.Equal("Gold Mine - Level 1", Assert.IsType<BuildingInfoDialog>(DialogManager.instance.currentDialog).itemName.text);
     }
 }
 
