@@ -130,7 +130,9 @@ public class CampaignJobTests : IDisposable
     {
         EnterCity(Energy(10));
         var manifest = StartBattle(SelectLevelOne(OpenMap()));
-        Engine.Do(() => BattleManager.instance.PauseBattle());
+        Engine.Pause(true);   // the device sends the battle to the background and back: it comes back paused
+        Engine.Run(3);
+        Engine.Pause(false);
         Engine.Step();
         Engine.Do(() => Dialog<PauseDialog>().surrenderButton.onClick.Invoke());
         Engine.Do(() => Dialog<ConfirmDialog>().OnAcceptButtonClick());

@@ -13,7 +13,8 @@ namespace StartGame
 {
     public static class Host
     {
-        // The scene table, in build order: "start_game" is index 0.
+        // The scene table, in build order: "start_game" is index 0, the battle 1 and the city 2 (as the game reads
+        // them: SessionManager pauses a battle on resume, AnalyticsHelper tells the battle from the city).
         public static void RegisterScenes()
         {
             // The start: the object with GameConfigInitializer (found by FindObjectOfType), the tutorial's FSM templates
@@ -29,12 +30,6 @@ namespace StartGame
                 start.transactionManagerDebugLogLevel = LogType.Log;
                 Activate(start);
             });
-            // The city: its camera rig (zoom and rotation, the controller's `cam`) and the controller with the
-            // components its RequireComponent names (added with it).
-            Engine.RegisterScene("user_city", () =>
-            {
-                City<UserCitySceneController>();
-            });
             // The battle: its camera rig "_camera" (HeroControls finds its SNCameraController by that name), the
             // BattleManager and SwapHero it holds ("_hero": BattleManager finds the hero controls SwapHero adds to it by that
             // name), the city object, the guild boss, the battle's result FSM and the controller with its RequireComponents.
@@ -47,6 +42,12 @@ namespace StartGame
                 SceneObject("GuildBoss").AddComponent<GuildBoss>();
                 ResultFsm(SceneObject("BattleResult").AddComponent<PlayMakerFSM>().Fsm);
                 SceneObject("GameManager", "game_manager").AddComponent<AssaultSceneController>();
+            });
+            // The city: its camera rig (zoom and rotation, the `cam` of the controller and the city controls) and the
+            // controller with the components its RequireComponent names (added with it).
+            Engine.RegisterScene("user_city", () =>
+            {
+                City<UserCitySceneController>();
             });
             // The developers' preview scene (opened in the editor, loaded by no code): the unit and weapon preview
             // panels and the name fields of PreviewPanelSceneController.
