@@ -48,11 +48,17 @@ public class CityJobTests
 
     static GameObject Building(string name) => GridSystemManager.instance.items.First(go => go.name == name);
 
-    // Taps the building (UserCityControls' simple tap) and clicks its context menu's button.
+    // The player's finger taps the building where the city's camera shows it (EasyTouch's tap: UserCityControls).
+    static void Tap(string building)
+    {
+        Engine.Do(() => EasyTouch.Tap(Camera.main.WorldToScreenPoint(Building(building).transform.position)));
+        Engine.Step();
+    }
+
+    // Taps the building and clicks its context menu's button.
     static void ContextButton(string building, string button)
     {
-        Engine.Do(() => Building(building).GetComponent<SelectableObjectBehaviour>().OnSimpleTap());
-        Engine.Step();
+        Tap(building);
         var buttons = HUDManager.instance.contextMenu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>();
         Assert.Contains(button, buttons.Select(b => b.name));
         Engine.Do(() => buttons.First(b => b.name == button).OnClick());
@@ -201,8 +207,7 @@ public class CityJobTests
         Engine.Run(10);
         Assert.True((bool)Assert.Single(Calls("OnConstructionComplete")).Parameters["isPayToComplete"]);
         Assert.Equal("keep_lv2", Item(Calls("OnConstructionComplete")[0])["name"]);
-        Engine.Do(() => Building("keep_lv2").GetComponent<SelectableObjectBehaviour>().OnSimpleTap());
-        Engine.Step();
+        Tap("keep_lv2");
         Assert.DoesNotContain("UpgradeButton", HUDManager.instance.contextMenu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>().Select(b => b.name));
     }
 
@@ -309,8 +314,8 @@ public class CityJobTests
         Assert.Equal(true, Item(Assert.Single(Calls("ChangeGate")))["hasGate"]);
     }
 
-    // Harvest through the indicators' taps: the mill holds 300 wood but the storage has room for 100; the gold mine's
-    // 300 gold fit.
+    // Harvest by the player's taps on the full buildings: the mill holds 300 wood but the storage has room for 100; the
+    // gold mine's 300 gold fit.
     [Fact]
     public void HarvestWoodCappedByStorageAndTheGoldMine()
     {
@@ -318,7 +323,7 @@ public class CityJobTests
         SetResource("Wood", 900);
         Engine.Do(() => ResourceHelper.instance.SetAmount("Wood", 900, true));
         RunUntil(() => UnityEngine.Object.FindObjectsOfType<HarvestIndicator>().Length == 2);
-        foreach (var indicator in UnityEngine.Object.FindObjectsOfType<HarvestIndicator>()) { Engine.Do(() => indicator.OnSimpleTap()); Engine.Run(90); }
+        foreach (var building in new[] { "lumber_mill_lv1", "gold_mine_lv1" }) { Tap(building); Engine.Run(90); }
         Assert.Equal((1000, 800), (Resource("Wood"), Resource("Gold")));
         var sent = Calls("Harvest").Select(Item).ToDictionary(i => (string)i["objectId"], i => Convert.ToInt64(i["harvestRemainder"]));
         Assert.Equal((200L, 0L), (sent["mill"], sent["gold-mine"]));
@@ -408,8 +413,7 @@ public class CityJobTests
     public void ResearchNeedsKeepLevelTwo()
     {
         BootCity(Workshop);
-        Engine.Do(() => Building("workshop_lv1").GetComponent<SelectableObjectBehaviour>().OnSimpleTap());
-        Engine.Step();
+        Tap("workshop_lv1");
         var names = HUDManager.instance.contextMenu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>().Select(b => b.name).ToList();
         Assert.Contains("CraftingButton", names);
         Assert.DoesNotContain("ResearchButton", names);
@@ -439,8 +443,7 @@ public class CityJobTests
         Assert.Equal("1 upgrade available", panel.upgradesAvailableTexfield.text);   // the keep
         Engine.Do(() => DialogManager.instance.currentDialog.OnCloseButtonClick());
         Engine.Run(5);
-        Engine.Do(() => Building("lumber_mill_lv1").GetComponent<SelectableObjectBehaviour>().OnSimpleTap());
-        Engine.Step();
+        Tap("lumber_mill_lv1");
         var menu = HUDManager.instance.contextMenu;
         Assert.Same(Building("lumber_mill_lv1"), menu.selectedItem);
         Assert.Equal(new[] { "InfoButton", "MoveButton", "AddGateButton" }, menu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>().Select(b => b.name));

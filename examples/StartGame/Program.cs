@@ -101,14 +101,19 @@ namespace StartGame
             });
         }
 
-        // The city's scene (the user's city, the level editor) with its controller T.
+        // The city's scene (the user's city, the level editor) with its controller T; its camera looks down on the city
+        // (a ray through the player's tap meets the ground) from within its zoom's bounds, which stay closer than design
+        // mode's view (the controller's designModeDistance, 200, that design mode zooms out to).
         static void City<T>() where T : UserCitySceneController
         {
             var camera = MainCamera("Main Camera");
-            camera.gameObject.AddComponent<DampCameraZoom>();
+            camera.transform.position = new Vector3(0f, 160f, 0f);
+            camera.transform.eulerAngles = new Vector3(45f, 90f, 0f);
+            var zoom = camera.gameObject.AddComponent<DampCameraZoom>();
+            (zoom.minDistance, zoom.maxDistance) = (100f, 180f);
             camera.gameObject.AddComponent<SlerpCameraRotate>();
             var city = SceneObject("GameManager", "game_manager", false).AddComponent<T>();
-            city.cam = camera;
+            city.cam = city.GetComponent<UserCityControls>().cam = camera;
             var grid = city.GetComponent<GridSystemManager>();   // design mode's overlay
             grid.GridLinesPrefab = Resources.Load<GameObject>("gui/GridLines");
             grid.GridValidationPrefab = Resources.Load<GameObject>("gui/GridValidation");
