@@ -416,7 +416,7 @@ public class SettingsJobTests : IDisposable
     }
 
     [Fact]
-    public void TheAdminSceneHostsTheAdminDialogThatLogsAUserIn()
+    public void TheAdminSceneHostsTheAdminDialogThatLogsAUserInAndOut()
     {
         var device = NewServer();
         var admin = ParseServer.AddUser("admin", "secret", new Dictionary<string, object>());
@@ -428,6 +428,12 @@ public class SettingsJobTests : IDisposable
         Engine.Do(() => dialog.OnLoginButtonClick());
         Engine.Run(3);
         Assert.Equal(admin.ObjectId, Parse.ParseUser.CurrentUser.ObjectId);
+        Engine.Do(() => dialog.OnLogoutButtonClick());
+        var confirm = Assert.IsType<ConfirmDialog>(Current);   // it asks first
+        Engine.Do(() => confirm.OnAcceptButtonClick());
+        Engine.Run(3);
+        Assert.Null(Parse.ParseUser.CurrentUser);
+        Assert.Null(admin.SessionToken);
     }
 
     [Fact]

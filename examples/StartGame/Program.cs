@@ -78,10 +78,15 @@ namespace StartGame
                 SceneObject("tower").AddComponent<ItemStats>().transform.parent = SceneObject("AddChildObjectToSerialize").transform;
                 SceneObject("GameManager", "game_manager").AddComponent<SerializerSceneController>();
             });
-            // The admin scene: the controller that starts Parse and the admin dialog it hosts.
+            // The admin scene: the controller that starts Parse, the admin dialog it hosts and the dialog manager with
+            // its panel (where the admin dialog's confirms are stacked).
             Engine.RegisterScene("parse_admin", () =>
             {
                 DebugUtil.EmulateStartGame();
+                var dialogs = SceneObject("DialogManager", null, false).AddComponent<DialogManager>();
+                dialogs.dialogPanel = SceneObject("DialogPanel");
+                dialogs.dialogPanel.AddComponent<RectTransform>();   // a UI panel
+                Activate(dialogs);
                 var admin = SceneObject("ParseAdmin", null, false).AddComponent<ParseAdminSceneController>();
                 admin.adminDialog = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("gui/dialogs/ParseAdminDialog")).GetComponent<ParseAdminDialog>();
                 Activate(admin);
