@@ -13,7 +13,8 @@ namespace StartGame
 {
     public static class Host
     {
-        // The scene table, in build order: "start_game" is index 0.
+        // The scene table, in build order: "start_game" is index 0, the battle 1 and the city 2 (as the game reads
+        // them: SessionManager pauses a battle on resume, AnalyticsHelper tells the battle from the city).
         public static void RegisterScenes()
         {
             // The start: the object with GameConfigInitializer (found by FindObjectOfType), the tutorial's FSM templates
@@ -29,12 +30,6 @@ namespace StartGame
                 start.transactionManagerDebugLogLevel = LogType.Log;
                 Activate(start);
             });
-            // The city: its camera rig (zoom and rotation, the controller's `cam`) and the controller with the
-            // components its RequireComponent names (added with it).
-            Engine.RegisterScene("user_city", () =>
-            {
-                City<UserCitySceneController>();
-            });
             // The battle: its camera rig "_camera" (HeroControls finds its SNCameraController by that name), the
             // BattleManager and SwapHero it holds ("_hero": BattleManager finds the hero controls SwapHero adds to it by that
             // name), the city object, the guild boss, the battle's result FSM and the controller with its RequireComponents.
@@ -47,6 +42,12 @@ namespace StartGame
                 SceneObject("GuildBoss").AddComponent<GuildBoss>();
                 ResultFsm(SceneObject("BattleResult").AddComponent<PlayMakerFSM>().Fsm);
                 SceneObject("GameManager", "game_manager").AddComponent<AssaultSceneController>();
+            });
+            // The city: its camera rig (zoom and rotation, the `cam` of the controller and the city controls) and the
+            // controller with the components its RequireComponent names (added with it).
+            Engine.RegisterScene("user_city", () =>
+            {
+                City<UserCitySceneController>();
             });
             // The developers' preview scene (opened in the editor, loaded by no code): the unit and weapon preview
             // panels and the name fields of PreviewPanelSceneController.
@@ -77,10 +78,15 @@ namespace StartGame
                 SceneObject("tower").AddComponent<ItemStats>().transform.parent = SceneObject("AddChildObjectToSerialize").transform;
                 SceneObject("GameManager", "game_manager").AddComponent<SerializerSceneController>();
             });
-            // The admin scene: the controller that starts Parse and the admin dialog it hosts.
+            // The admin scene: the controller that starts Parse, the admin dialog it hosts and the dialog manager with
+            // its panel (where the admin dialog's confirms are stacked).
             Engine.RegisterScene("parse_admin", () =>
             {
                 DebugUtil.EmulateStartGame();
+                var dialogs = SceneObject("DialogManager", null, false).AddComponent<DialogManager>();
+                dialogs.dialogPanel = SceneObject("DialogPanel");
+                dialogs.dialogPanel.AddComponent<RectTransform>();   // a UI panel
+                Activate(dialogs);
                 var admin = SceneObject("ParseAdmin", null, false).AddComponent<ParseAdminSceneController>();
                 admin.adminDialog = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("gui/dialogs/ParseAdminDialog")).GetComponent<ParseAdminDialog>();
                 Activate(admin);
@@ -100,14 +106,19 @@ namespace StartGame
             });
         }
 
-        // The city's scene (the user's city, the level editor) with its controller T.
+        // The city's scene (the user's city, the level editor) with its controller T; its camera looks down on the city
+        // (a ray through the player's tap meets the ground) from within its zoom's bounds, which stay closer than design
+        // mode's view (the controller's designModeDistance, 200, that design mode zooms out to).
         static void City<T>() where T : UserCitySceneController
         {
             var camera = MainCamera("Main Camera");
-            camera.gameObject.AddComponent<DampCameraZoom>();
+            camera.transform.position = new Vector3(0f, 160f, 0f);
+            camera.transform.eulerAngles = new Vector3(45f, 90f, 0f);
+            var zoom = camera.gameObject.AddComponent<DampCameraZoom>();
+            (zoom.minDistance, zoom.maxDistance) = (100f, 180f);
             camera.gameObject.AddComponent<SlerpCameraRotate>();
             var city = SceneObject("GameManager", "game_manager", false).AddComponent<T>();
-            city.cam = camera;
+            city.cam = city.GetComponent<UserCityControls>().cam = camera;
             var grid = city.GetComponent<GridSystemManager>();   // design mode's overlay
             grid.GridLinesPrefab = Resources.Load<GameObject>("gui/GridLines");
             grid.GridValidationPrefab = Resources.Load<GameObject>("gui/GridValidation");
