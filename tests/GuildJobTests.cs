@@ -97,6 +97,14 @@ public class GuildJobTests
         Assert.Contains("GuildsItemViewGuild", rows);
         Assert.Contains("GuildsItemInviteUser", rows);
         Assert.DoesNotContain("GuildsItemCreateGuild", rows);
+
+        Engine.Do(() => DialogManager.instance.CloseCurrentDialog());   // the hall's info, from its menu
+        var hall = GridSystemManager.instance.items.First(go => go.name == "guild_hall_lv1");
+        Engine.Do(() => hall.GetComponent<SelectableObjectBehaviour>().OnSimpleTap());
+        Engine.Step();
+        Engine.Do(() => HUDManager.instance.contextMenu.buttonGrid.GetComponentsInChildren<HUDContextMenuButton>().Single(b => b.name == "InfoButton").OnClick());
+        Engine.Run(5);
+        Assert.Equal("Guild Hall - Level 1", Current<BuildingInfoDialog>().itemName.text);
     }
 
     [Fact]
