@@ -1,8 +1,9 @@
 /*
  * Runs the arena scene. In Awake it preloads effect prefabs, sets up sound, turns off collisions
  * between some physics layers and subscribes to destroy and damage messages. In Start, once the game
- * data is in, it adds the arena config's items to the user's items and sets up the user's squad as the
- * hero; it builds one fixed wave of five units. Update then
+ * data is in, it gives the sandbox the offline battle manifest, adds the arena config's items to the
+ * user's items, sets up the user's squad as the hero and tells the scene ready (the battle's manager then
+ * readies the battle); it builds one fixed wave of five units. Update then
  * spawns that wave one unit at a time through the shared spawner, starting after five seconds of
  * game time and at most once every three seconds, each at a random point near the world origin.
  * OnDestroy removes the listeners and clears the footstep container.
@@ -14,6 +15,7 @@ using Jallatro.Data.Models;
 using UnityEngine;
 using Jallatro.Data.Transactions;
 using Jallatro.Data.Config;
+using Jallatro.Helpers;
 
 
 public class ArenaSceneController : BaseSceneController{
@@ -98,8 +100,11 @@ public class ArenaSceneController : BaseSceneController{
                 MonoBehaviourSingleton<UserManager>.instance.items.Clear();
             }
 
+            // The sandbox's battle is the offline one, made ready as a battle scene is once it is set up.
+            MonoBehaviourSingleton<UserManager>.instance.battleManifest = OfflineHelper.instance.GetOfflineManifest();
             MonoBehaviourSingleton<UserManager>.instance.items.AddItems(GetItems());
             MonoBehaviourSingleton<SquadManager>.instance.CreateSquadMembers();
+            MonoBehaviourSingleton<UltraLoadManager>.instance.NotifySceneReady();
         });
 
         // Only one wave exists, and m_waveCounter is never advanced, so spawning stops once these

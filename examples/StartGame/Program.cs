@@ -86,10 +86,12 @@ namespace StartGame
                 Activate(admin);
             });
             // The arena sandbox: the controller with its camera (the battle's camera rig "_camera", which the
-            // hero controls find by name), the hero rig, the spawner of its wave and the grid that places the squad.
+            // hero controls find by name), the hero rig, the spawner of its wave, the grid that places the squad and
+            // the BattleManager that lets the hero's attacks land (Attack.DoAttack needs an active battle).
             Engine.RegisterScene("arena", () =>
             {
                 DebugUtil.EmulateStartGame();
+                SceneObject("BattleManager").AddComponent<BattleManager>();
                 var arena = SceneObject("GameManager", "game_manager", false).AddComponent<ArenaSceneController>();
                 arena.gameObject.AddComponent<GridSystemManager>();
                 arena.cam = MainCamera("_camera");
