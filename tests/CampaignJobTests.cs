@@ -215,29 +215,35 @@ public class CampaignJobTests : IDisposable
         Assert.Equal(400, ResourceHelper.instance.GetAmount("Gold"));
     }
 
-    // The player's joystick (a finger held and dragged toward the keep on screen) walks the hero there, and its taps swing the
-    // hero's attack until the keep falls to the weapon's hits: the scene's result FSM reports the victory.
+    // The keep, the level's win objective, felled by the hero once the battle is ready and the hero's starting
+    // invulnerability is over: the scene's result FSM reports the victory.
     static void WinByTheHero(float reach = 2.5f)
     {
         RunUntil(() => BattleManager.instance.isBattleReady && !SwapHero.instance.currentHero.GetComponent<DestroyableObject>().isInvulnerable, 3000);
+        FellByTheHero(Find<KilledGameObjectWinObjective>().GetComponent<DestroyableObject>(), reach);
+    }
+
+    // The player's joystick (a finger held and dragged toward the target on screen) walks the hero there, and its taps swing
+    // the hero's attack until the target falls to the weapon's hits.
+    internal static void FellByTheHero(DestroyableObject target, float reach = 2.5f)
+    {
         var hero = SwapHero.instance.currentHero;
-        var keep = Find<KilledGameObjectWinObjective>().GetComponent<DestroyableObject>();
         Engine.Do(() => EasyTouch.Press(new Vector2(100, 100)));
-        for (int i = 0; i < 1000 && Vector3.Distance(hero.transform.position, keep.transform.position) > reach; i++)
+        for (int i = 0; i < 1000 && Vector3.Distance(hero.transform.position, target.transform.position) > reach; i++)
         {
-            Vector3 to = Camera.main.WorldToScreenPoint(keep.transform.position) - Camera.main.WorldToScreenPoint(hero.transform.position);
+            Vector3 to = Camera.main.WorldToScreenPoint(target.transform.position) - Camera.main.WorldToScreenPoint(hero.transform.position);
             Engine.Do(() => EasyTouch.Drag(new Vector2(100 + to.normalized.x * 100, 100 + to.normalized.y * 100)));
             Engine.Run(5);
         }
         Engine.Do(() => EasyTouch.Release());
         Engine.Run(2);
-        for (int i = 0; i < 60 && !keep.destroyed; i++)
+        for (int i = 0; i < 60 && !target.destroyed; i++)
         {
             Engine.Do(() => EasyTouch.Tap(new Vector2(300, 300)));
             Assert.True(hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Attack"));   // its swing
             Engine.Run(20);
         }
-        Assert.True(keep.destroyed);
+        Assert.True(target.destroyed);
     }
 
     // The results' stamp, then the player's tap (a mouse release) on the mission's summary.
