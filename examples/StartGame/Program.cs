@@ -43,7 +43,7 @@ namespace StartGame
                 MainCamera("_camera").gameObject.AddComponent<SNCameraController>();
                 SceneObject("BattleManager").AddComponent<BattleManager>();
                 SceneObject("_hero").AddComponent<SwapHero>();
-                SceneObject("City", "user_city");   // where units spawned from plots live (GameHelper.GetCityGameObject)
+                SceneObject("user_city", "user_city");   // where units spawned from plots live (GameHelper.GetCityGameObject; the units' goal seeking finds it by name)
                 SceneObject("GuildBoss").AddComponent<GuildBoss>();
                 ResultFsm(SceneObject("BattleResult").AddComponent<PlayMakerFSM>().Fsm);
                 SceneObject("GameManager", "game_manager").AddComponent<AssaultSceneController>();

@@ -62,6 +62,25 @@ namespace HutongGames.PlayMaker
         public virtual void OnExit() { }
         public void Finish() { Finished = true; }
 
+        // As PlayMaker: an action's variable slots that name an FSM variable use that variable (the FSM's own, shared by
+        // its actions and the game's code), the owner default's game object slot too.
+        internal void BindVariables(FsmVariables variables)
+        {
+            foreach (var f in GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            {
+                object value = f.GetValue(this);
+                if (value is NamedVariable v) f.SetValue(this, variables.Bind(v));
+                else if (value is FsmOwnerDefault o && o.GameObject != null && o.GameObject.UseVariable)
+                    f.SetValue(this, new FsmOwnerDefault { OwnerOption = o.OwnerOption, GameObject = (FsmGameObject)variables.Bind(o.GameObject) });
+                else if (value is NamedVariable[] array)
+                {
+                    var bound = (NamedVariable[])array.Clone();
+                    for (int i = 0; i < bound.Length; i++) bound[i] = variables.Bind(array[i]);
+                    f.SetValue(this, bound);
+                }
+            }
+        }
+
         internal FsmStateAction Copy()
         {
             var c = (FsmStateAction)MemberwiseClone();
@@ -96,6 +115,7 @@ namespace HutongGames.PlayMaker
             foreach (var a in Actions)
             {
                 a.Fsm = Fsm; a.Owner = Fsm.GameObject; a.State = this; a.Finished = false;
+                a.BindVariables(Fsm.Variables);
                 a.OnEnter();
                 if (Fsm.ActiveState != this) return;   // an action moved the FSM on
             }

@@ -15,8 +15,9 @@ public class FsmTemplate : ScriptableObject
 
 // A template's FSM from its data file (Resources.Load<FsmTemplate> fills the asset from the JSON at its path):
 // {"fsm":{"startState":"Start","states":[{"name":"Start","actions":[{"type":"SetFTUEStart","ftueName":"FTUECity"}],
-//   "transitions":{"FINISHED":"Done"}}, ...]}}. An action's type is a class of HutongGames.PlayMaker.Actions, its other
-// keys its fields: an Fsm variable takes the value, an FsmEvent the event's name.
+//   "transitions":{"FINISHED":"Done"}}, ...],"globalTransitions":{"EVENT":"Start"}}}. An action's type is a class of HutongGames.PlayMaker.Actions, its other
+// keys its fields: an Fsm variable takes the value, or {"variable":"Name"} for the FSM's variable of that name; an
+// FsmEvent the event's name; an FsmOwnerDefault {"variable":"Name"} for the game object in that variable, left out the owner.
 public class FsmReader : JsonConverter<Fsm>
 {
     public override bool CanWrite => false;
@@ -25,7 +26,8 @@ public class FsmReader : JsonConverter<Fsm>
     public override Fsm ReadJson(JsonReader reader, Type objectType, Fsm existingValue, bool hasExistingValue, JsonSerializer serializer)
     {
         var json = JObject.Load(reader);
-        var fsm = new Fsm { StartState = (string)json["startState"] };
+        var fsm = new Fsm { StartState = (string)json["startState"],
+            GlobalTransitions = json["globalTransitions"]?.ToObject<Dictionary<string, string>>() ?? new Dictionary<string, string>() };
         fsm.States = json["states"].Select(s => new FsmState(fsm)
         {
             Name = (string)s["name"],
@@ -44,17 +46,37 @@ public class FsmReader : JsonConverter<Fsm>
         foreach (var p in json.Properties().Where(p => p.Name != "type"))
         {
             var field = type.GetField(p.Name) ?? throw new JsonException(type.Name + " has no field " + p.Name);
-            object value;
-            if (typeof(NamedVariable).IsAssignableFrom(field.FieldType))
-            {
-                value = Activator.CreateInstance(field.FieldType);
-                var v = field.FieldType.GetProperty("Value");
-                v.SetValue(value, p.Value.ToObject(v.PropertyType));
-            }
-            else value = field.FieldType == typeof(FsmEvent) ? new FsmEvent((string)p.Value) : p.Value.ToObject(field.FieldType);
-            field.SetValue(action, value);
+            field.SetValue(action, Value(field.FieldType, p.Value));
         }
+        foreach (var field in type.GetFields().Where(f => f.FieldType == typeof(FsmOwnerDefault) && f.GetValue(action) == null))
+            field.SetValue(action, new FsmOwnerDefault());
         return action;
+    }
+
+    static object Value(Type type, JToken json)
+    {
+        if (json is JObject o && o["variable"] != null)
+        {
+            var v = (NamedVariable)Activator.CreateInstance(type == typeof(FsmOwnerDefault) ? typeof(FsmGameObject) : type);
+            v.Name = (string)o["variable"]; v.UseVariable = true;
+            return type == typeof(FsmOwnerDefault) ? new FsmOwnerDefault { OwnerOption = OwnerDefaultOption.SpecifyGameObject, GameObject = (FsmGameObject)v } : v;
+        }
+        if (typeof(NamedVariable).IsAssignableFrom(type))
+        {
+            var value = Activator.CreateInstance(type);
+            var v = type.GetProperty("Value");
+            v.SetValue(value, json.ToObject(v.PropertyType));
+            return value;
+        }
+        if (type == typeof(FsmEvent)) return new FsmEvent((string)json);
+        if (type.IsArray)
+        {
+            var items = json.Select(j => Value(type.GetElementType(), j)).ToList();
+            var array = Array.CreateInstance(type.GetElementType(), items.Count);
+            for (int i = 0; i < items.Count; i++) array.SetValue(items[i], i);
+            return array;
+        }
+        return json.ToObject(type);
     }
 }
 
@@ -91,6 +113,15 @@ public class PlayMakerFSM : MonoBehaviour
     public static void BroadcastEvent(string fsmEventName)
     {
         foreach (var target in FindObjectsOfType<PlayMakerFSM>()) target.Fsm.ReceiveEvent(fsmEventName);
+    }
+
+    // As PlayMaker: a component that uses a template runs an own copy of the template's FSM, under the component's FSM name.
+    private void Awake()
+    {
+        if (fsmTemplate == null || fsmTemplate.fsm == null || Fsm.States.Length > 0) return;
+        string name = FsmName;
+        fsm = fsmTemplate.fsm.Copy();
+        FsmName = name;
     }
 
     [NonSerialized] private bool started;

@@ -124,6 +124,16 @@ namespace HutongGames.PlayMaker
         public FsmTexture GetFsmTexture(string name) => Get<FsmTexture>(name);
         public FsmBool GetFsmBool(string name) => Get<FsmBool>(name);
         public FsmString GetFsmString(string name) => Get<FsmString>(name);
+        // The FSM's variable that a slot names (made from the slot, with its value, on first use); other slots as they are.
+        internal NamedVariable Bind(NamedVariable slot)
+        {
+            if (slot == null || !slot.UseVariable || string.IsNullOrEmpty(slot.Name)) return slot;
+            var found = variables.FirstOrDefault(v => v.GetType() == slot.GetType() && v.Name == slot.Name);
+            if (found == null) variables.Add(found = slot.Copy());
+            found.UseVariable = true;
+            return found;
+        }
+
         internal FsmVariables Copy() => new FsmVariables { variables = variables.Select(v => v.Copy()).ToList() };
 
         public FsmGameObject[] GameObjectVariables => variables.OfType<FsmGameObject>().ToArray();

@@ -1,6 +1,8 @@
 // Stand-in for Unity physics (Collider and its shapes, CharacterController, Rigidbody, Physics, RaycastHit, Collision):
 // plain state; no forces, collisions or drag: each frame, after Update, a non-kinematic body moves by its velocity (gravity
-// added to that when it uses gravity). Every query answers "no hit" (false, or an empty array). Triggers: then the player
+// added to that when it uses gravity). OverlapSphere and SphereCastAll answer from the enabled colliders of active objects
+// on the mask's layers (triggers too, as Unity's default) by their bounds; every other query answers "no hit" (false, or
+// an empty array). Triggers: then the player
 // loop checks the enabled colliders of active objects, one of each pair a trigger, for overlapping bounds (pairs and
 // layers set ignored excepted); a pair newly overlapping sends OnTriggerEnter(other collider) to both objects, a pair no longer
 // overlapping OnTriggerExit (none when one was disabled, deactivated or destroyed, as in Unity).
@@ -87,6 +89,7 @@ namespace UnityEngine
         Collider m_Collider;
         Vector3 m_Point;
         float m_Distance;
+        internal RaycastHit(Collider collider, Vector3 point, float distance) { m_Collider = collider; m_Point = point; m_Distance = distance; }
 
         public Collider collider => m_Collider;
         public Vector3 point => m_Point;
@@ -113,9 +116,33 @@ namespace UnityEngine
         { hitInfo = default; return false; }
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -5)
         { hitInfo = default; return false; }
+        // A hit's distance is where along the cast the sphere comes nearest the collider's centre.
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = -5)
-            => new RaycastHit[0];
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1) => new Collider[0];
+        {
+            direction = direction.normalized;
+            var hits = new List<RaycastHit>();
+            foreach (Collider c in Colliders(layerMask))
+            {
+                float t = Mathf.Clamp(Vector3.Dot(c.bounds.center - origin, direction), 0f, maxDistance);
+                Vector3 point = origin + direction * t;
+                if (c.bounds.SqrDistance(point) <= radius * radius) hits.Add(new RaycastHit(c, point, t));
+            }
+            return hits.ToArray();
+        }
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1)
+        {
+            var found = new List<Collider>();
+            foreach (Collider c in Colliders(layerMask)) if (c.bounds.SqrDistance(position) <= radius * radius) found.Add(c);
+            return found.ToArray();
+        }
+
+        static IEnumerable<Collider> Colliders(int layerMask)
+        {
+            foreach (GameObject go in StandIn.Engine.SceneObjects())
+                if (go.activeInHierarchy && (layerMask & (1 << go.layer)) != 0)
+                    foreach (Component c in go.m_components)
+                        if (c is Collider col && col.enabled && !col.m_destroyed) yield return col;
+        }
         static readonly HashSet<(Object, Object)> s_ignored = new HashSet<(Object, Object)>();
         static readonly HashSet<(int, int)> s_ignoredLayers = new HashSet<(int, int)>();
         static HashSet<(Collider, Collider)> s_touching = new HashSet<(Collider, Collider)>();

@@ -53,6 +53,13 @@ namespace UnityEngine
             m_center = min + m_extents;
         }
 
+        public float SqrDistance(Vector3 point)
+        {
+            Vector3 d = point - m_center;
+            float x = Mathf.Max(Mathf.Abs(d.x) - m_extents.x, 0f), y = Mathf.Max(Mathf.Abs(d.y) - m_extents.y, 0f), z = Mathf.Max(Mathf.Abs(d.z) - m_extents.z, 0f);
+            return x * x + y * y + z * z;
+        }
+
         public bool Intersects(Bounds bounds)
         {
             Vector3 d = m_center - bounds.m_center, e = m_extents + bounds.m_extents;
