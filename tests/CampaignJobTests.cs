@@ -215,30 +215,32 @@ public class CampaignJobTests : IDisposable
         Assert.Equal(400, ResourceHelper.instance.GetAmount("Gold"));
     }
 
-    // The player's joystick (a finger held and dragged toward the keep on screen) walks the hero there, and its taps swing the
-    // hero's attack until the keep falls to the weapon's hits: the scene's result FSM reports the victory.
-    static void WinByTheHero(float reach = 2.5f)
+    // The player's joystick (a finger held and dragged toward the target on screen) walks the hero there, and its taps swing the
+    // hero's attack until the target falls to the weapon's hits.
+    static void FellByTheHero(DestroyableObject target, float reach = 2.5f)
     {
         RunUntil(() => BattleManager.instance.isBattleReady && !SwapHero.instance.currentHero.GetComponent<DestroyableObject>().isInvulnerable, 3000);
         var hero = SwapHero.instance.currentHero;
-        var keep = Find<KilledGameObjectWinObjective>().GetComponent<DestroyableObject>();
         Engine.Do(() => EasyTouch.Press(new Vector2(100, 100)));
-        for (int i = 0; i < 1000 && Vector3.Distance(hero.transform.position, keep.transform.position) > reach; i++)
+        for (int i = 0; i < 1000 && Vector3.Distance(hero.transform.position, target.transform.position) > reach; i++)
         {
-            Vector3 to = Camera.main.WorldToScreenPoint(keep.transform.position) - Camera.main.WorldToScreenPoint(hero.transform.position);
+            Vector3 to = Camera.main.WorldToScreenPoint(target.transform.position) - Camera.main.WorldToScreenPoint(hero.transform.position);
             Engine.Do(() => EasyTouch.Drag(new Vector2(100 + to.normalized.x * 100, 100 + to.normalized.y * 100)));
             Engine.Run(5);
         }
         Engine.Do(() => EasyTouch.Release());
         Engine.Run(2);
-        for (int i = 0; i < 60 && !keep.destroyed; i++)
+        for (int i = 0; i < 60 && !target.destroyed; i++)
         {
             Engine.Do(() => EasyTouch.Tap(new Vector2(300, 300)));
             Assert.True(hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Attack"));   // its swing
             Engine.Run(20);
         }
-        Assert.True(keep.destroyed);
+        Assert.True(target.destroyed);
     }
+
+    // The keep, the level's win objective, felled by the hero: the scene's result FSM reports the victory.
+    static void WinByTheHero(float reach = 2.5f) => FellByTheHero(Find<KilledGameObjectWinObjective>().GetComponent<DestroyableObject>(), reach);
 
     // The results' stamp, then the player's tap (a mouse release) on the mission's summary.
     static void TapPastTheResults()
@@ -260,12 +262,19 @@ public class CampaignJobTests : IDisposable
         ConfigManager.GetInstance().UpdateConfig();
         Assert.True(Host.RunUntilArrived(20000));
         Engine.Do(() => Find<SceneLoaderWidget>().OnTapToExit());   // past the tutorial's cutscene
+        var guardian = Find<LootDropper>().GetComponent<UnitStats>();   // the barracks' guardian, holding the battle's prize
+        FellByTheHero(guardian.GetComponent<DestroyableObject>());
+        var knight = SwapHero.instance.currentHero.GetComponent<UnitStats>();
+        Assert.True(knight.HitPoints < knight.MaxHitPoints && guardian.HitPoints <= 0);   // the guardian shot at the hero before it fell
         WinByTheHero();
         RunUntil(() => Calls("UpdateMetadataFlag").Any(c => (string)c.Parameters["flagName"] == "FTUELevel1Done"), 200);
         Assert.True(FTUEManager.instance.IsFTUEDone("FTUELevel1Done") && !FTUEManager.instance.IsFTUECampaignDone());
         Assert.Empty(Calls("OnCampaignLevelVictory"));   // the tutorial's battles are the client's own
         var first = BattleManager.instance;
+        Assert.Equal("Order_ArcaneArcher", ((Jallatro.Data.Models.ItemLootModel)UserManager.instance.battleManifest.collectedLoots.Single()).item.name);
         TapPastTheResults();
+        RunUntil(() => Find<LootRevealGridItem>() != null, 300);   // the guardian's prize revealed, then the player's taps
+        for (int i = 0; i < 100 && Dialog<RevealFlowStartDialog>() != null; i++) { Engine.Run(10); Input.ReleaseMouseButton(0); }
 
         // The second battle, level 2: the knight and the archer (the first one's prize).
         RunUntil(() => BattleManager.instance != first && BattleManager.instance != null, 3000);
@@ -308,7 +317,7 @@ public class CampaignJobTests : IDisposable
     }
 
     [Fact]
-    public void InBattleTheHeroIsSwappedAndAutoModeSpeedsUp()
+    public void InBattleTheHeroIsSwappedAndAutoModeAloneWinsTheLevelAtItsSpeed()
     {
         EnterCity(s => { Energy(10)(s); ((List<object>)s["items"]).Add(new Dictionary<string, object> { ["objectId"] = "unit-knight-2",
             ["name"] = "Order_Knight", ["level"] = 2L, ["rank"] = 1L, ["isInSquad"] = true, ["squadPosition"] = 1L }); });
@@ -324,6 +333,11 @@ public class CampaignJobTests : IDisposable
         Assert.True(SwapHero.instance.isAutoPilotEnabled);
         Assert.Equal(2, SwapHero.instance.autoPilotSpeed);
         Assert.True(TimeScaleManager.instance.HasGameTimeScale(Jallatro.Constants.TimeScaleID.AUTO_PILOT));
+
+        var follower = SwapHero.instance.heroes.Single(h => h != SwapHero.instance.currentHero);
+        var from = follower.transform.position;
+        RunUntil(() => Calls("OnCampaignLevelVictory").Any(), 5000);   // no input: the hero seeks the keep and fells it
+        Assert.True(Vector3.Distance(follower.transform.position, from) > 10);   // its follower kept up with it
     }
 
     [Fact]

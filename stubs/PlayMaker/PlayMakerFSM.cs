@@ -17,7 +17,7 @@ public class FsmTemplate : ScriptableObject
 // {"fsm":{"startState":"Start","states":[{"name":"Start","actions":[{"type":"SetFTUEStart","ftueName":"FTUECity"}],
 //   "transitions":{"FINISHED":"Done"}}, ...],"globalTransitions":{"EVENT":"Start"}}}. An action's type is a class of HutongGames.PlayMaker.Actions, its other
 // keys its fields: an Fsm variable takes the value, or {"variable":"Name"} for the FSM's variable of that name; an
-// FsmEvent the event's name; an FsmOwnerDefault {"variable":"Name"} for the game object in that variable, left out the owner.
+// FsmEvent the event's name; an FsmOwnerDefault {"variable":"Name"} for the game object in that variable, left out (or reset to none) the owner.
 public class FsmReader : JsonConverter<Fsm>
 {
     public override bool CanWrite => false;
@@ -43,6 +43,7 @@ public class FsmReader : JsonConverter<Fsm>
         var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
             ?? throw new JsonException("no action " + name);
         var action = (FsmStateAction)Activator.CreateInstance(type);
+        action.Reset();   // as PlayMaker's editor adds an action: its defaults, then the file's fields
         foreach (var p in json.Properties().Where(p => p.Name != "type"))
         {
             var field = type.GetField(p.Name) ?? throw new JsonException(type.Name + " has no field " + p.Name);
