@@ -114,9 +114,20 @@ public class CampaignJobTests : IDisposable
         Assert.Equal(("campaign_default", 1L, 1L), (start["campaign"], start["level"], start["stars"]));
         Assert.Equal(("campaign_default", 1, 1), (manifest.campaignName, manifest.campaignLevel, manifest.campaignStars));
 
+        // The level's enemy (its barracks' defender) attacks the hero, who fells it: its share of the level's gold is collected.
+        var hero = SwapHero.instance.currentHero;
+        var enemy = Find<DefenderBuildingBehaviour>().spawnPoints[0].spawnedUnit;
+        bool heroHit = false;
+        enemy.GetComponentInChildren<Weapon>().HitCallback += (w, r) => heroHit |= r.defender == hero && r.isDamaged;
+        FellByTheHero(enemy.GetComponent<DestroyableObject>());
+        Assert.True(heroHit);
         WinByTheHero();   // the keep, the level's win objective, falls
         RunUntil(() => Calls("OnCampaignLevelVictory").Any(), 200);
         Assert.Equal(manifest.battleId, Calls("OnCampaignLevelVictory")[0].Parameters["objectId"]);
+        // The won level pays the gold collected: the defenders' share (45 %) of the 100 its manifest offers.
+        Assert.Equal(100, manifest.availableResources["Gold"]);
+        Assert.Equal("{\"Gold\":45}", Calls("OnCampaignLevelVictory")[0].Parameters["collectedResources"]);
+        Assert.Equal(500 + 45, ResourceHelper.instance.GetAmount("Gold"));
         Assert.Equal(1, CampaignHelper.instance.GetStarsEarnedOnLevel("campaign_default", 1));
         Engine.Do(() => Find<BattleResultsStampWidget>().OnClick());
         RunUntil(() => Dialog<MissionCompleteDialog>() != null);
