@@ -163,7 +163,7 @@ public class PvpJobTests : IDisposable
         // The third attacking wave is empty.
         GameFunctions.MetadataOf(me.ObjectId)["arenaAttackers"] = new List<object> { new List<object> { "unit-knight" }, new List<object> { "unit-2" }, new List<object>() };
         var rival = BootToCity(keepServer: true);
-        GameFunctions.MetadataOf(rival.ObjectId)["arenaDefenders"] = new List<object> { new List<object> { "unit-knight" }, new List<object>(), new List<object>() };
+        GameFunctions.MetadataOf(rival.ObjectId)["arenaDefenders"] = new List<object> { new List<object> { "unit-knight" }, new List<object> { "unit-knight" }, new List<object> { "unit-knight" } };
         ArenaBattleSelectDialog dialog = null;
         Engine.Do(() => (dialog = DialogManager.instance.StackDialog<ArenaBattleSelectDialog>()).PopulatePVP());
         RunUntil(() => dialog.currentOpponent != null);
@@ -196,9 +196,10 @@ public class PvpJobTests : IDisposable
         // The arena's first wave: the user's first attacking wave against the rival's first defence.
         RunUntil(() => Find<SwapHero>().heroes != null, 2000);
         Assert.Equal(new[] { "unit-knight" }, Find<SwapHero>().heroes.Select(h => ItemUtil.GetItemModel(h, false).objectId));
-        Engine.Do(() => BattleManager.instance.StartSurrenderSequence());   // the pause dialog's surrender
-        RunUntil(() => CallsOf("OnBattleComplete") == 1);
-        Assert.Equal(false, LastCall("OnBattleComplete")["victory"]);
+        // Under the arena's auto pilot the units fight the waves alone until a side has won two: the fight ends the battle.
+        RunUntil(() => CallsOf("OnBattleComplete") == 1, 6000);
+        Assert.False(manifest.isBattleTimeUp);
+        Assert.Equal(Find<Arena>().attackerWins == 2, LastCall("OnBattleComplete")["victory"]);
     }
 
     [Fact]

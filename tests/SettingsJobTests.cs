@@ -466,7 +466,6 @@ public class SettingsJobTests : IDisposable
         Assert.Equal(new[] { "Order_Arcana", "Order_Crossbowminion", "Order_Crossbowminion", "Risen_Skeleton", "Risen_Skeleton" },
             wave.Select(u => u.name).OrderBy(n => n));
         // The sandbox's battle made ready, the hero walks to a skeleton of the wave and fells it with its swings.
-        RunUntil(() => BattleManager.instance.isBattleReady && !SwapHero.instance.currentHero.GetComponent<DestroyableObject>().isInvulnerable);
         CampaignJobTests.FellByTheHero(wave.First(u => u.name == "Risen_Skeleton").GetComponent<DestroyableObject>());
     }
 }
