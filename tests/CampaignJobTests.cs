@@ -216,8 +216,8 @@ public class CampaignJobTests : IDisposable
     }
 
     // The player's joystick (a finger held and dragged toward the target on screen) walks the hero there, and its taps swing the
-    // hero's attack until the target falls to the weapon's hits.
-    static void FellByTheHero(DestroyableObject target, float reach = 2.5f)
+    // hero's attack until the target falls to the weapon's hits (or the taps run out).
+    internal static void FellByTheHero(DestroyableObject target, float reach = 2.5f, int taps = 60)
     {
         RunUntil(() => BattleManager.instance.isBattleReady && !SwapHero.instance.currentHero.GetComponent<DestroyableObject>().isInvulnerable, 3000);
         var hero = SwapHero.instance.currentHero;
@@ -230,17 +230,21 @@ public class CampaignJobTests : IDisposable
         }
         Engine.Do(() => EasyTouch.Release());
         Engine.Run(2);
-        for (int i = 0; i < 60 && !target.destroyed; i++)
+        for (int i = 0; i < taps && !target.destroyed; i++)
         {
             Engine.Do(() => EasyTouch.Tap(new Vector2(300, 300)));
             Assert.True(hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Attack"));   // its swing
             Engine.Run(20);
         }
-        Assert.True(target.destroyed);
     }
 
     // The keep, the level's win objective, felled by the hero: the scene's result FSM reports the victory.
-    static void WinByTheHero(float reach = 2.5f) => FellByTheHero(Find<KilledGameObjectWinObjective>().GetComponent<DestroyableObject>(), reach);
+    static void WinByTheHero(float reach = 2.5f)
+    {
+        var keep = Find<KilledGameObjectWinObjective>().GetComponent<DestroyableObject>();
+        FellByTheHero(keep, reach);
+        Assert.True(keep.destroyed);
+    }
 
     // The results' stamp, then the player's tap (a mouse release) on the mission's summary.
     static void TapPastTheResults()

@@ -391,7 +391,8 @@ public class GuildJobTests
     }
 
     // An officer kicks off the guild's boss level from the boss menu, then fights it: the battle starts in the assault
-    // scene; a surrender records the progress, sends the battle's end, and the complete dialog leads back to the boss menu.
+    // scene; the hero's hits cost the boss hit points; a surrender records that progress, sends the battle's end, and the
+    // complete dialog leads back to the boss menu.
     [Fact]
     public void KickOffAndFightTheGuildBoss()
     {
@@ -413,11 +414,15 @@ public class GuildJobTests
         RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance?.CurrentManifest?.isGuildBossBattle == true, 3000);
         Assert.Single(ParseServer.Calls, c => c.Name == "StartGuildBossBattle");
         RunUntil(() => BattleManager.instance.guildBoss.leader != null);   // the boss stands at the keep's boss position
+        var boss = BattleManager.instance.guildBoss.leader.GetComponent<UnitStats>();
+        CampaignJobTests.FellByTheHero(boss.GetComponent<DestroyableObject>(), taps: 2);
+        Assert.True(boss.HitPoints < boss.MaxHitPoints);
         Engine.Do(() => BattleManager.instance.PauseBattle());
         Engine.Step();
         Engine.Do(() => Current<PauseDialog>().surrenderButton.onClick.Invoke());
         Engine.Do(() => Current<ConfirmDialog>().OnAcceptButtonClick());
         RunUntil(() => ParseServer.Calls.Any(c => c.Name == "OnGuildBossBattleComplete"), 600);
+        Assert.True(GuildBossHelper.instance.levelInProgress.progressToAdd > 0);   // the progress the call carries (encrypted)
         Engine.Run(10);
         Engine.Do(() => UnityEngine.Object.FindObjectOfType<BattleResultsStampWidget>().OnClick());
         RunUntil(() => DialogManager.instance.currentDialog is GuildBossCompleteDialog complete && complete.buttonPanel.activeSelf);
