@@ -38,7 +38,7 @@ namespace StartGame
                 MainCamera("_camera").gameObject.AddComponent<SNCameraController>();
                 SceneObject("BattleManager").AddComponent<BattleManager>();
                 SceneObject("_hero").AddComponent<SwapHero>();
-                SceneObject("City", "user_city");   // where units spawned from plots live (GameHelper.GetCityGameObject)
+                SceneObject("user_city", "user_city");   // where units spawned from plots live (GameHelper.GetCityGameObject; the units' goal seeking finds it by name)
                 SceneObject("GuildBoss").AddComponent<GuildBoss>();
                 ResultFsm(SceneObject("BattleResult").AddComponent<PlayMakerFSM>().Fsm);
                 SceneObject("GameManager", "game_manager").AddComponent<AssaultSceneController>();
@@ -92,10 +92,12 @@ namespace StartGame
                 Activate(admin);
             });
             // The arena sandbox: the controller with its camera (the battle's camera rig "_camera", which the
-            // hero controls find by name), the hero rig, the spawner of its wave and the grid that places the squad.
+            // hero controls find by name), the hero rig, the spawner of its wave, the grid that places the squad and
+            // the BattleManager that lets the hero's attacks land (Attack.DoAttack needs an active battle).
             Engine.RegisterScene("arena", () =>
             {
                 DebugUtil.EmulateStartGame();
+                SceneObject("BattleManager").AddComponent<BattleManager>();
                 var arena = SceneObject("GameManager", "game_manager", false).AddComponent<ArenaSceneController>();
                 arena.gameObject.AddComponent<GridSystemManager>();
                 arena.cam = MainCamera("_camera");
