@@ -448,7 +448,7 @@ public class GuildJobTests
 
         // The next battle's boss starts with the hit points left.
         Engine.Do(() => complete.OnFightAgainClick());
-        RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance?.guildBoss?.leader != null, 3000);
+        RunUntil(() => BattleManager.instance?.guildBoss?.leader != null && BattleManager.instance.guildBoss.leader != boss.gameObject, 3000);
         Assert.Equal(2, ParseServer.Calls.Count(c => c.Name == "StartGuildBossBattle"));
         Assert.Equal(1 - sent / 100, BattleManager.instance.guildBoss.leader.GetComponent<UnitStats>().StartingHitPointsPercent, 4);
     }
