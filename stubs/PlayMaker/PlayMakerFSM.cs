@@ -15,9 +15,10 @@ public class FsmTemplate : ScriptableObject
 
 // A template's FSM from its data file (Resources.Load<FsmTemplate> fills the asset from the JSON at its path):
 // {"fsm":{"startState":"Start","states":[{"name":"Start","actions":[{"type":"SetFTUEStart","ftueName":"FTUECity"}],
-//   "transitions":{"FINISHED":"Done"}}, ...],"globalTransitions":{"EVENT":"Start"}}}. An action's type is a class of HutongGames.PlayMaker.Actions, its other
-// keys its fields: an Fsm variable takes the value, or {"variable":"Name"} for the FSM's variable of that name; an
-// FsmEvent the event's name; an FsmOwnerDefault {"variable":"Name"} for the game object in that variable, left out (or reset to none) the owner.
+//   "transitions":{"FINISHED":"Done"}}, ...],"globalTransitions":{"EVENT":"Start"}}}. An action's type is a class of
+// HutongGames.PlayMaker.Actions, its other keys its fields: an Fsm variable takes the value, or {"variable":"Name"} for
+// the FSM's variable of that name; an FsmEvent the event's name; an FsmOwnerDefault {"variable":"Name"} for the game
+// object in that variable, left out (or reset to none) the owner.
 public class FsmReader : JsonConverter<Fsm>
 {
     public override bool CanWrite => false;

@@ -2,10 +2,10 @@
 // plain state; no forces, collisions or drag: each frame, after Update, a non-kinematic body moves by its velocity (gravity
 // added to that when it uses gravity). OverlapSphere and SphereCastAll answer from the enabled colliders of active objects
 // on the mask's layers (triggers too, as Unity's default) by their bounds; every other query answers "no hit" (false, or
-// an empty array). Triggers: then the player
-// loop checks the enabled colliders of active objects, one of each pair a trigger, for overlapping bounds (pairs and
-// layers set ignored excepted); a pair newly overlapping sends OnTriggerEnter(other collider) to both objects, a pair no longer
-// overlapping OnTriggerExit (none when one was disabled, deactivated or destroyed, as in Unity).
+// an empty array). Triggers: then the player loop checks the enabled colliders of active objects, one of each pair a
+// trigger, for overlapping bounds (pairs and layers set ignored excepted); a pair newly overlapping sends
+// OnTriggerEnter(other collider) to both objects, a pair no longer overlapping OnTriggerExit (none when one was disabled,
+// deactivated or destroyed, as in Unity).
 using System.Collections.Generic;
 using UnityEngine;
 
