@@ -394,6 +394,9 @@ public class DestroyableObject : GameBehaviour, IPFXControl {
 				eventName = "DAMAGE_UNIT",
 				playMakerEventData = eventData
 			});
+			if (Messenger.HasListener("DAMAGE_UNIT")) {
+				Messenger.Broadcast<GameObject, GameObject>("DAMAGE_UNIT", this.gameObject, info.attacker);
+			}
 		}
 
 		float healthPercentage = CurrentHealth / unitStats.MaxHitPoints;
