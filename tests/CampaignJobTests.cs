@@ -108,7 +108,11 @@ public class CampaignJobTests : IDisposable
     public void ALevelChosenOnTheMapCostsEnergyAndWinningItEarnsItsStars()
     {
         EnterCity(Energy(10));
-        var manifest = StartBattle(SelectLevelOne(OpenMap()));
+        var select = SelectLevelOne(OpenMap());
+        // The dialog shows the level's boss, its keep's first defender.
+        RunUntil(() => select.defenderGrid.GetComponentInChildren<ExperientialItemGridItem>() != null);
+        Assert.Equal(("Knight", "Order_Knight"), (select.bossNameText.text, select.defenderGrid.GetComponentInChildren<ExperientialItemGridItem>().model.name));
+        var manifest = StartBattle(select);
         Assert.Equal(9, EnergyHelper.instance.GetAmount("PVEEnergy"));
         var start = Calls("StartCampaignLevel").Single().Parameters;
         Assert.Equal(("campaign_default", 1L, 1L), (start["campaign"], start["level"], start["stars"]));
@@ -116,18 +120,20 @@ public class CampaignJobTests : IDisposable
 
         // The level's enemy (its barracks' defender) attacks the hero, who fells it: its share of the level's gold is collected.
         var hero = SwapHero.instance.currentHero;
-        var enemy = Find<DefenderBuildingBehaviour>().spawnPoints[0].spawnedUnit;
+        var enemy = GridSystemManager.instance.items.First(go => go.name == "barracks_lv1").GetComponent<DefenderBuildingBehaviour>().spawnPoints[0].spawnedUnit;
         bool heroHit = false;
         enemy.GetComponentInChildren<Weapon>().HitCallback += (w, r) => heroHit |= r.defender == hero && r.isDamaged;
         FellByTheHero(enemy.GetComponent<DestroyableObject>());
         Assert.True(heroHit);
+        FellByTheHero(GameObject.FindWithTag("Boss").GetComponent<DestroyableObject>());   // the boss, before the keep
         WinByTheHero();   // the keep, the level's win objective, falls
         RunUntil(() => Calls("OnCampaignLevelVictory").Any(), 200);
         Assert.Equal(manifest.battleId, Calls("OnCampaignLevelVictory")[0].Parameters["objectId"]);
-        // The won level pays the gold collected: the defenders' share (45 %) of the 100 its manifest offers.
+        // The won level pays the gold collected: the boss's share (50 %) and the defenders' (45 %) of the 100 its manifest
+        // offers (the minions' 5 %: the level has none).
         Assert.Equal(100, manifest.availableResources["Gold"]);
-        Assert.Equal("{\"Gold\":45}", Calls("OnCampaignLevelVictory")[0].Parameters["collectedResources"]);
-        Assert.Equal(500 + 45, ResourceHelper.instance.GetAmount("Gold"));
+        Assert.Equal("{\"Gold\":95}", Calls("OnCampaignLevelVictory")[0].Parameters["collectedResources"]);
+        Assert.Equal(500 + 95, ResourceHelper.instance.GetAmount("Gold"));
         Assert.Equal(1, CampaignHelper.instance.GetStarsEarnedOnLevel("campaign_default", 1));
         Engine.Do(() => Find<BattleResultsStampWidget>().OnClick());
         RunUntil(() => Dialog<MissionCompleteDialog>() != null);
