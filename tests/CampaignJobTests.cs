@@ -32,10 +32,7 @@ public class CampaignJobTests : IDisposable
         metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
         setUp?.Invoke(state);
         LocalStorage.Set(LocalStorageConstants.AUTO_MODE_PREFERRED_SPEED, -1, true);   // the device's auto mode: never chosen
-        Messenger.Cleanup();
-        PlatformBindings.callbacks.Clear();
-        Host.Boot();
-        ConfigManager.GetInstance().UpdateConfig();
+        Frames.BootGame();
         Assert.True(Host.RunUntilArrived(20000));
         RunUntil(() => Dialog<AttackDialog>() != null);
     }
@@ -279,10 +276,7 @@ public class CampaignJobTests : IDisposable
     {
         ParseServer.Reset();
         GameFunctions.Register();
-        Messenger.Cleanup();
-        PlatformBindings.callbacks.Clear();
-        Host.Boot();
-        ConfigManager.GetInstance().UpdateConfig();
+        Frames.BootGame();
         Assert.True(Host.RunUntilArrived(20000));
         Engine.Do(() => Find<SceneLoaderWidget>().OnTapToExit());   // past the tutorial's cutscene
         var guardian = Find<LootDropper>().GetComponent<UnitStats>();   // the barracks' guardian, holding the battle's prize

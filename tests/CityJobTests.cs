@@ -25,8 +25,6 @@ public class CityJobTests
     void BootCityWith(Action<Dictionary<string, object>> change, string[] items)
     {
         ParseServer.Reset();
-        Messenger.Cleanup();
-        PlatformBindings.callbacks.Clear();
         var user = AndroidActivity.DeviceUser();
         var state = GameFunctions.StateOf(user.ObjectId);
         m_metadata = (Dictionary<string, object>)state["metadata"];
@@ -34,8 +32,7 @@ public class CityJobTests
         m_metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
         foreach (string item in items) ((List<object>)state["items"]).Add(Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(item));
         change?.Invoke(state);
-        Host.Boot();
-        ConfigManager.GetInstance().UpdateConfig();
+        Frames.BootGame();
         Assert.True(Host.RunUntilArrived(20000), "not arrived: " + Host.ActiveScene + " frame " + Time.frameCount);
         for (int frame = 0; frame < 300; frame++)   // closing the attack dialog that greets the player
         {

@@ -34,10 +34,7 @@ public class EconomyJobTests : IDisposable
         metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
         metadata["counters"] = new Dictionary<string, object> { ["InventoryLevelUnits"] = 1L };   // room for new heroes
         edit?.Invoke(metadata);
-        Messenger.Cleanup();
-        PlatformBindings.callbacks.Clear();
-        Host.Boot();
-        ConfigManager.GetInstance().UpdateConfig();
+        Frames.BootGame();
         Assert.True(Host.RunUntilArrived(20000));
         if (closeGreeting) Engine.Do(() => Await<AttackDialog>().OnCloseButtonClick());
     }
@@ -249,10 +246,7 @@ public class EconomyJobTests : IDisposable
         ParseServer.Reset();
         GameFunctions.Register();
         DateTime created = ParseServer.Now = DateTime.UtcNow.AddHours(-25);
-        Messenger.Cleanup();
-        PlatformBindings.callbacks.Clear();
-        Host.Boot();
-        ConfigManager.GetInstance().UpdateConfig();
+        Frames.BootGame();
         Assert.True(Host.RunUntilArrived(20000));
         Assert.Equal("assault", Host.ActiveScene);
         ParseServer.Now = created.AddHours(25);

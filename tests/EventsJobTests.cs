@@ -28,10 +28,7 @@ public class EventsJobTests : IDisposable
             .ToDictionary(f => f, f => (object)true);
         metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
         setup(GameFunctions.StateOf(user.ObjectId), GameFunctions.StateOf(rival.ObjectId));
-        Messenger.Cleanup();
-        PlatformBindings.callbacks.Clear();
-        Host.Boot();
-        ConfigManager.GetInstance().UpdateConfig();
+        Frames.BootGame();
         Assert.True(Host.RunUntilArrived(20000));
         Assert.Equal("user_city", Host.ActiveScene);
     }

@@ -24,8 +24,6 @@ public class GuildJobTests
     void BootCity(string role, Action<Dictionary<string, object>> change = null)
     {
         ParseServer.Reset();
-        Messenger.Cleanup();
-        PlatformBindings.callbacks.Clear();
         var user = AndroidActivity.DeviceUser();
         user.Fields["networkUsername"] = "Sir Test";
         m_me = user.ObjectId;
@@ -47,8 +45,7 @@ public class GuildJobTests
             metadata["guildRole"] = role;
         }
         change?.Invoke(state);
-        Host.Boot();
-        ConfigManager.GetInstance().UpdateConfig();
+        Frames.BootGame();
         Assert.True(Host.RunUntilArrived(20000));
         for (int frame = 0; frame < 300; frame++)   // closing the attack dialog that greets the player
         {

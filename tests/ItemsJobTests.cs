@@ -33,10 +33,7 @@ public class ItemsJobTests : IDisposable
         items.Add(Item("sword", "LegendarySword", 1, 2));
         items.Add(Item("ring", "SilverRing"));
         edit?.Invoke();
-        Messenger.Cleanup();
-        PlatformBindings.callbacks.Clear();
-        Host.Boot();
-        ConfigManager.GetInstance().UpdateConfig();
+        Frames.BootGame();
         Assert.True(Host.RunUntilArrived(20000));
         RunUntil(() => Dialog is GenericWelcomeDialog);   // the PVP tiers' welcome, then the attack dialog
         Engine.Do(() => Dialog.OnAcceptButtonClick());

@@ -27,10 +27,7 @@ public class ProgressionJobTests : IDisposable
         metadata["flags"] = flags.ToDictionary(f => f, f => (object)true);
         metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
         setup?.Invoke(GameFunctions.StateOf(user.ObjectId));
-        Messenger.Cleanup();
-        PlatformBindings.callbacks.Clear();
-        Host.Boot();
-        ConfigManager.GetInstance().UpdateConfig();
+        Frames.BootGame();
         Assert.True(Host.RunUntilArrived(20000));
     }
 

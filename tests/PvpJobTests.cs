@@ -36,10 +36,7 @@ public class PvpJobTests : IDisposable
         metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }
             .ToDictionary(f => f, f => (object)true);
         metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
-        Messenger.Cleanup();
-        PlatformBindings.callbacks.Clear();
-        Host.Boot();
-        ConfigManager.GetInstance().UpdateConfig();
+        Frames.BootGame();
         Assert.True(Host.RunUntilArrived(20000));
         // The PVP tiers' welcome, once on this device, comes before the attack dialog.
         RunUntil(() => DialogManager.instance.currentDialog is GenericWelcomeDialog);

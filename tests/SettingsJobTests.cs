@@ -39,10 +39,7 @@ public class SettingsJobTests : IDisposable
     // Boots as the start does, into the city, past the attack dialog that greets the user.
     static void Boot()
     {
-        Messenger.Cleanup();
-        PlatformBindings.callbacks.Clear();
-        Host.Boot();
-        ConfigManager.GetInstance().UpdateConfig();
+        Frames.BootGame();
         Assert.True(Host.RunUntilArrived(20000));
         RunUntilCity();
     }
@@ -171,10 +168,7 @@ public class SettingsJobTests : IDisposable
     {
         var user = NewServer();
         GameFunctions.StateOf(user.ObjectId)["ban"] = new Dictionary<string, object> { ["endTime"] = ParseServer.ServerTime + 7200 };
-        Messenger.Cleanup();
-        PlatformBindings.callbacks.Clear();
-        Host.Boot();
-        ConfigManager.GetInstance().UpdateConfig();
+        Frames.BootGame();
         RunUntil(() => Find<BanDialog>() != null, 3000);
         Engine.Run(200);
         Assert.Matches("^Your account is banned for [^<{]+\\.$", Find<BanDialog>().messageText.text);

@@ -26,10 +26,7 @@ public class StartTests : IDisposable
     // from the game's Resources (a test elsewhere may have first read it from its own folder).
     static void Boot()
     {
-        Messenger.Cleanup();
-        PlatformBindings.callbacks.Clear();
-        Host.Boot();
-        ConfigManager.GetInstance().UpdateConfig();
+        Frames.BootGame();
     }
 
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
