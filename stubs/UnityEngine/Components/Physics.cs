@@ -159,18 +159,17 @@ namespace UnityEngine
         internal static void Clear() { s_ignored.Clear(); s_ignoredLayers.Clear(); s_touching.Clear(); }
 
         // The player loop's physics step over the scene's objects: bodies move, then triggers.
-        internal static void SimulateTriggers(List<GameObject> objects)
+        internal static void SimulateTriggers()
         {
-            var colliders = new HashSet<Collider>();
-            foreach (GameObject go in objects)
+            foreach (GameObject go in StandIn.Engine.SceneObjects())
                 if (go.activeInHierarchy)
                     foreach (Component c in go.m_components)
-                        if (c is Collider col && col.enabled && !col.m_destroyed) colliders.Add(col);
-                        else if (c is Rigidbody body && !body.isKinematic && !body.m_destroyed)
+                        if (c is Rigidbody body && !body.isKinematic && !body.m_destroyed)
                         {
                             if (body.useGravity) body.velocity += gravity * Time.deltaTime;
                             body.transform.position += body.velocity * Time.deltaTime;
                         }
+            var colliders = new HashSet<Collider>(Colliders(~0));
             var touching = new HashSet<(Collider, Collider)>();
             foreach (Collider a in colliders)
                 if (a.isTrigger)

@@ -75,7 +75,7 @@ namespace UnityEngine.StandIn
             Resume(c => c.m_kind == Coroutine.Fixed && c.m_frame < Time.frameCount);
             foreach (var b in s_behaviours.ToArray()) if (Runs(b)) Call(b, Messages(b).Update);
             Animator.Advance(Time.deltaTime);
-            Physics.SimulateTriggers(s_objects);
+            Physics.SimulateTriggers();
             RunInvokes();
             Resume(c => c.m_frame < Time.frameCount && (c.m_kind == Coroutine.Next
                 || (c.m_kind == Coroutine.Seconds && Time.time >= c.m_until)
