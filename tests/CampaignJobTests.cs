@@ -283,6 +283,8 @@ public class CampaignJobTests : IDisposable
         FellByTheHero(guardian.GetComponent<DestroyableObject>());
         var knight = SwapHero.instance.currentHero.GetComponent<UnitStats>();
         Assert.True(knight.HitPoints < knight.MaxHitPoints && guardian.HitPoints <= 0);   // the guardian shot at the hero before it fell
+        RunUntil(() => Find<Doober>() != null, 200);
+        Assert.Equal(Doober.DooberType.Chest, Find<Doober>().type);   // its prize drops as a chest
         WinByTheHero();
         RunUntil(() => Calls("UpdateMetadataFlag").Any(c => (string)c.Parameters["flagName"] == "FTUELevel1Done"), 200);
         Assert.True(FTUEManager.instance.IsFTUEDone("FTUELevel1Done") && !FTUEManager.instance.IsFTUECampaignDone());

@@ -201,6 +201,13 @@ public class PvpJobTests : IDisposable
         RunUntil(() => CallsOf("OnBattleComplete") == 1, 6000);
         Assert.False(manifest.isBattleTimeUp);
         Assert.Equal(Find<Arena>().attackerWins == 2, LastCall("OnBattleComplete")["victory"]);
+        // The results show a row for each of the user's waves, its unit in it.
+        Engine.Do(() => Find<BattleResultsStampWidget>().OnClick());
+        RunUntil(() => DialogManager.instance.currentDialog is MissionCompleteDialog);
+        var results = (MissionCompleteDialog)DialogManager.instance.currentDialog;
+        Engine.Run(2);
+        Assert.Equal(new[] { "Wave 1", "Wave 2", "Wave 3" }, results.teamHeaderTexts.Select(t => t.text));
+        Assert.Equal(new[] { 1, 1, 1 }, results.teamGridLayouts.Select(g => g.transform.childCount));
     }
 
     [Fact]
