@@ -110,6 +110,7 @@ public class CampaignJobTests : IDisposable
         RunUntil(() => select.defenderGrid.GetComponentInChildren<ExperientialItemGridItem>() != null);
         Assert.Equal(("Knight", "Order_Knight"), (select.bossNameText.text, select.defenderGrid.GetComponentInChildren<ExperientialItemGridItem>().model.name));
         var manifest = StartBattle(select);
+        Assert.Null(Find<GuildBoss>());   // only the guild boss battle's layout holds it (elsewhere its Start logs an error)
         Assert.Equal(9, EnergyHelper.instance.GetAmount("PVEEnergy"));
         var start = Calls("StartCampaignLevel").Single().Parameters;
         Assert.Equal(("campaign_default", 1L, 1L), (start["campaign"], start["level"], start["stars"]));
@@ -207,11 +208,14 @@ public class CampaignJobTests : IDisposable
         Engine.Do(() => map.OnAscensionButtonClick());
         var ascension = Dialog<CampaignAscensionDialog>();
         Assert.Equal("50", Assert.Single(ascension.rewardsGrid.GetComponentsInChildren<IconAndLabelBehaviour>()).labelText);   // the first tier's rewards
+        int premium = ResourceHelper.instance.GetAmount("Premium");
         Engine.Do(() => ascension.OnAcceptButtonClick());
         Engine.Do(() => Dialog<ConfirmDialog>().OnAcceptButtonClick());
         RunUntil(() => CampaignHelper.instance.GetAscension("campaign_default") == 1);
         Assert.Equal("campaign_default", Calls("AscendCampaign").Single().Parameters["campaign"]);
         Assert.Equal("1", ascension.currentAscensionText.text);
+        Assert.Equal((premium + 50, premium + 50L), (ResourceHelper.instance.GetAmount("Premium"),   // the tier's reward paid
+            Wallet(GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId))["Premium"]));
     }
 
     [Fact]

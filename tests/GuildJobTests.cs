@@ -321,12 +321,13 @@ public class GuildJobTests
         Assert.Equal(new[] { "Hello", "Hi Bob", "Welcome" }, Shown());
     }
 
-    // The chat's chest panel claims the user's share of the guild chest (EconomyFunctions hands it out); the guild
-    // manager polls the chest rewards while the user is in a guild.
+    // The chat's chest panel: the guild's chest is locked, so the user's tap unlocks it for the guild (the guilds config's
+    // unlock rewards) and the user's share is that unlock; a day later, the chest having locked and Bob having unlocked it
+    // again, the panel claims the user's share (EconomyFunctions hands it out). The guild manager polls the chest rewards.
     [Fact]
-    public void ClaimTheGuildChestFromTheChat()
+    public void UnlockAndClaimTheGuildChestFromTheChat()
     {
-        BootCity("Member", state => state["guildChestReward"] = new Dictionary<string, object> { ["resources"] = new Dictionary<string, object> { ["Gold"] = 10L } });
+        BootCity("Member", state => state["guildChestReward"] = new Dictionary<string, object> { ["resources"] = new Dictionary<string, object> { ["Gold"] = 20L } });
         OpenMenu();
         Row("GuildsItemGuildChat");
         var panel = Current<GuildChatDialog>().chestRewardPanel;
@@ -334,9 +335,20 @@ public class GuildJobTests
         Engine.Do(() => panel.OnClaimButtonClick());
         Engine.Run(10);
         Assert.Equal(510, ResourceHelper.instance.GetAmount("Gold"));
-        Assert.Equal(m_me, GuildManager.instance.lastUserChestRewardClaim.userObjectId);
+        Assert.Equal((m_me, true), (GuildManager.instance.lastGuildChestRewardUnlock.userObjectId, GuildManager.instance.lastGuildChestRewardUnlock.unlock));
+        Assert.True((bool)((Dictionary<string, object>)((List<object>)Guild("guild-1")["chestRewards"]).Single())["unlock"]);
+        Assert.False(GuildHelper.instance.IsChestLocked() || panel.claimButton.interactable);
         Engine.Do(() => Current<RewardDialog>().OnAcceptButtonClick());
-        RunUntil(() => ParseServer.Calls.Any(c => c.Name == "PollGuildChestRewards"), 6000);
+
+        ParseServer.Now = ParseServer.Now.AddDays(1);
+        ((List<object>)Guild("guild-1")["chestRewards"]).Add(new Dictionary<string, object>
+            { ["objectId"] = "chest-bob", ["user"] = new Dictionary<string, object> { ["objectId"] = "bob" }, ["timestamp"] = ParseServer.ServerTime, ["unlock"] = true });
+        RunUntil(() => panel.claimButton.interactable, 6000);   // the guild manager's poll
+        Engine.Do(() => panel.OnClaimButtonClick());
+        Engine.Run(10);
+        Assert.Equal(530, ResourceHelper.instance.GetAmount("Gold"));
+        Assert.False(GuildManager.instance.lastUserChestRewardClaim.unlock);
+        Assert.False(panel.claimButton.interactable);
     }
 
     // A member invests gold in the guild's XP research.
@@ -418,7 +430,7 @@ public class GuildJobTests
         Engine.Do(() => select.OnAcceptButtonClick());
         RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance?.CurrentManifest?.isGuildBossBattle == true, 3000);
         Assert.Single(ParseServer.Calls, c => c.Name == "StartGuildBossBattle");
-        RunUntil(() => BattleManager.instance.guildBoss.leader != null);   // the boss stands at the keep's boss position
+        RunUntil(() => BattleManager.instance.guildBoss?.leader != null);   // the boss stands at the keep's boss position
         var boss = BattleManager.instance.guildBoss.leader.GetComponent<UnitStats>();
         CampaignJobTests.FellByTheHero(boss.GetComponent<DestroyableObject>(), taps: 2);
         Assert.True(boss.HitPoints < boss.MaxHitPoints);

@@ -32,14 +32,14 @@ namespace StartGame
             });
             // The battle: its camera rig "_camera" (HeroControls finds its SNCameraController by that name), the
             // BattleManager and SwapHero it holds ("_hero": BattleManager finds the hero controls SwapHero adds to it by that
-            // name), the city object, the guild boss, the battle's result FSM and the controller with its RequireComponents.
+            // name), the city object, the battle's result FSM and the controller with its RequireComponents. (The guild boss
+            // stands in the guild boss battle's layout, data/arena/arena_guild_boss, as the arena stands in the arena's.)
             Engine.RegisterScene("assault", () =>
             {
                 MainCamera("_camera").gameObject.AddComponent<SNCameraController>();
                 SceneObject("BattleManager").AddComponent<BattleManager>();
                 SceneObject("_hero").AddComponent<SwapHero>();
                 SceneObject("user_city", "user_city");   // where units spawned from plots live (GameHelper.GetCityGameObject; the units' goal seeking finds it by name)
-                SceneObject("GuildBoss").AddComponent<GuildBoss>();
                 ResultFsm(SceneObject("BattleResult").AddComponent<PlayMakerFSM>().Fsm);
                 SceneObject("GameManager", "game_manager").AddComponent<AssaultSceneController>();
             });

@@ -1,9 +1,14 @@
 // Stand-in answers of the game's campaign cloud functions: the user's campaigns (stars per level, ascension) are kept in
 // the user's state (GameFunctions, which answers GetCampaignData), campaign battles among the server's saved objects;
 // each answer carries what the client reads back.
-// No game rules: loot rolls and rewards are the server's, so battles and raids answer no extra loot.
+// No game rules: loot rolls and rewards are the server's, so battles and raids answer no extra loot; an ascension pays
+// the rewards of the tier it reaches as the campaign's config (ascensionTiers, the data the server holds too) names them.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using Parse.Internal;
+using UnityEngine.StandIn;
 
 namespace Parse.StandIn
 {
@@ -37,7 +42,17 @@ namespace Parse.StandIn
                 string name = Convert.ToString(p["campaign"]);
                 var campaign = Campaign(name);
                 campaign["ascension"] = Convert.ToInt64(campaign["ascension"]) + 1;
-                return Data("campaign", ToParse("campaigns", Convert.ToString(campaign["objectId"]), campaign));
+                var data = Data("campaign", ToParse("campaigns", Convert.ToString(campaign["objectId"]), campaign));
+                JToken tier = AscensionTier(name, Convert.ToInt64(campaign["ascension"]));
+                if (tier != null)
+                {
+                    var rewards = (Dictionary<string, object>)Conversion.Normalize(tier["rewards"]);
+                    var wallet = (Dictionary<string, object>)GameFunctions.MetadataOf(ParseServer.CurrentUser.ObjectId)["resources"];
+                    foreach (var r in (Dictionary<string, object>)rewards.GetValueOrDefault("resources", new Dictionary<string, object>()))
+                        wallet[r.Key] = Convert.ToInt64(wallet.GetValueOrDefault(r.Key, 0L)) + Convert.ToInt64(r.Value);
+                    ((Dictionary<string, object>)data["data"])["rewards"] = rewards;
+                }
+                return data;
             });
             ParseServer.On("PurchaseEnergyRefill", p => Data());
             ParseServer.On("GetBattleAllies", p => new Dictionary<string, object>
@@ -56,6 +71,17 @@ namespace Parse.StandIn
             var campaign = new Dictionary<string, object> { ["objectId"] = "campaign-" + name, ["name"] = name, ["progress"] = new List<object>(), ["ascension"] = 0L };
             campaigns.Add(campaign);
             return campaign;
+        }
+
+        // The campaign config's ascension tier reached (the highest at or below the ascension), or null.
+        static JToken AscensionTier(string name, long ascension)
+        {
+            string file = Path.Combine(Engine.ResourcesPath, "data", "campaign_levels", name, name + "_config.json");
+            JToken tier = null;
+            if (File.Exists(file))
+                foreach (JToken t in JObject.Parse(File.ReadAllText(file))["ascensionTiers"] ?? new JArray())
+                    if ((long)t["ascension"] <= ascension && (tier == null || (long)t["ascension"] > (long)tier["ascension"])) tier = t;
+            return tier;
         }
 
         static List<object> Progress(Dictionary<string, object> campaign) { return (List<object>)campaign["progress"]; }

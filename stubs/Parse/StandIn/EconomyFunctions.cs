@@ -6,7 +6,9 @@
 // last login bonus.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
+using Parse.Internal;
 using UnityEngine.StandIn;
 
 namespace Parse.StandIn
@@ -27,13 +29,20 @@ namespace Parse.StandIn
             ParseServer.On("ClaimGuildChestReward", ClaimChest);
         }
 
-        // The user's share of the guild chest (the user's state "guildChestReward", the rewards the server holds for
-        // them), handed out once: its resources added to the user's, answered as the guild's chest reward row of this
-        // user with the user's metadata.
+        // A claim of the guild chest. When the user's guild holds no unlock within the chest's loot period (the guilds
+        // config), the claim unlocks the chest: the config's unlock rewards. Otherwise it is the user's share (the user's
+        // state "guildChestReward", the rewards the server holds for them), handed out once. The rewards' resources are
+        // added to the user's; the claim is kept as a row on the guild ("chestRewards") and answered with the guild's
+        // rows, an unlock also as the user's unlock, with the user's metadata.
         static object ClaimChest(IDictionary<string, object> p)
         {
-            if (!(State().TryGetValue("guildChestReward", out object rewards) && rewards is Dictionary<string, object> granted)) return Refuse("NoGuildChestReward");
-            State().Remove("guildChestReward");
+            var guild = Metadata().GetValueOrDefault("guild") is ParseObject g ? ParseServer.Objects[g.ObjectId] : null;
+            var rows = (List<object>)guild?["chestRewards"];
+            bool unlock = rows != null && !rows.Cast<Dictionary<string, object>>().Any(c => true.Equals(c["unlock"])
+                && System.Convert.ToInt64(c["timestamp"]) + (long)Config("guilds")["chestLootPeriod"] > ParseServer.ServerTime);
+            object rewards = unlock ? Conversion.Normalize(Config("guilds")["chestUnlockRewards"]) : State().GetValueOrDefault("guildChestReward");
+            if (!(rewards is Dictionary<string, object> granted)) return Refuse("NoGuildChestReward");
+            if (!unlock) State().Remove("guildChestReward");
             var wallet = (Dictionary<string, object>)Metadata()["resources"];
             if (granted.TryGetValue("resources", out object resources))
                 foreach (var r in (Dictionary<string, object>)resources)
@@ -44,8 +53,15 @@ namespace Parse.StandIn
             row["user"] = new Dictionary<string, object> { ["objectId"] = ParseServer.CurrentUser.ObjectId };
             row["rewards"] = rewards;
             row["timestamp"] = ParseServer.ServerTime;
-            row["unlock"] = false;
-            return Answer(new Dictionary<string, object> { ["guildChestRewards"] = new List<object> { row }, ["metadata"] = metadata });
+            row["unlock"] = unlock;
+            var answer = new Dictionary<string, object> { ["guildChestRewards"] = new List<object> { row }, ["metadata"] = metadata };
+            if (rows != null)
+            {
+                rows.Add(new Dictionary<string, object>(row.fields) { ["objectId"] = row.ObjectId });
+                answer["guildChestRewards"] = GuildFunctions.ChestRewards(guild);
+            }
+            if (unlock) answer["guildChestUnlock"] = row;
+            return Answer(answer);
         }
 
         static Dictionary<string, object> State() => GameFunctions.StateOf(ParseServer.CurrentUser.ObjectId);

@@ -193,7 +193,7 @@ namespace Parse.StandIn
             => ((List<object>)guild["chats"]).Cast<Dictionary<string, object>>().Where(c => Convert.ToInt64(c["timestamp"]) >= since)
                 .Reverse().Select(c => (object)Parse(c)).ToList();
 
-        static List<object> ChestRewards(Dictionary<string, object> guild)
+        internal static List<object> ChestRewards(Dictionary<string, object> guild)
             => ((List<object>)guild["chestRewards"]).Cast<Dictionary<string, object>>().Select(c => (object)Parse(c)).ToList();
 
         static List<object> Battles(Dictionary<string, object> guild)
