@@ -1,5 +1,6 @@
-// Stand-in for Hedgehog Team's EasyTouch / EasyJoystick: plain state. There is no device here: only the host's one finger
-// (Press, Drag, Release, Tap; a test standing in for the player) raises the touch events; EasyJoystick's never are.
+// Stand-in for Hedgehog Team's EasyTouch / EasyJoystick: plain state. There is no device here: only the host's finger
+// (Press, Drag, Release, Tap; a test standing in for the player) and its two fingers' pinch (Press, Drag and Release of
+// two positions) raise the touch, swipe and pinch events; EasyJoystick's never are.
 // EasyTouch.instance creates the "EasyTouch" object when none is in the scene.
 using System;
 using UnityEngine;
@@ -37,21 +38,92 @@ public class EasyTouch : MonoBehaviour
         }
     }
 
-    static Gesture s_finger;
+    static Gesture s_finger, s_second;   // the host's finger; the second one while two are down
+    static float s_pressTime;
+    static bool s_swiping, s_pinching;
 
-    public int TouchCount { get { return s_finger != null ? 1 : 0; } }
+    public int TouchCount { get { return s_finger == null ? 0 : s_second == null ? 1 : 2; } }
 
-    // The host's finger: down at a screen position (On_TouchStart, then On_TouchDown each frame while held), moved, lifted
-    // (On_TouchUp); a tap (On_SimpleTap).
-    public static void Press(Vector2 position) { s_finger = new Gesture { position = position, startPosition = position }; On_TouchStart?.Invoke(s_finger); }
-    public static void Drag(Vector2 position) { s_finger.deltaPosition = position - s_finger.position; s_finger.position = position; }
-    public static void Release() { var finger = s_finger; s_finger = null; On_TouchUp?.Invoke(finger); }
+    // The host's finger: down at a screen position (On_TouchStart, then On_TouchDown each frame while held), moved (the
+    // first move starts a swipe, On_SwipeStart; each later one is On_Swipe), lifted (On_SwipeEnd after a swipe, then
+    // On_TouchUp); a tap (On_SimpleTap). A swipe's gesture holds its vector and length from the start position, the time
+    // since the press and the last move's delta.
+    public static void Press(Vector2 position)
+    {
+        s_finger = new Gesture { position = position, startPosition = position };
+        s_pressTime = Time.time;
+        On_TouchStart?.Invoke(s_finger);
+    }
+
+    public static void Drag(Vector2 position)
+    {
+        s_finger.deltaPosition = position - s_finger.position;
+        s_finger.position = position;
+        Swiped(s_finger);
+        if (!s_swiping) { s_swiping = true; On_SwipeStart?.Invoke(s_finger); }
+        else On_Swipe?.Invoke(s_finger);
+    }
+
+    public static void Release()
+    {
+        if (s_second != null) { ReleaseTwo(); return; }
+        var finger = s_finger;
+        s_finger = null;
+        if (s_swiping) { s_swiping = false; Swiped(finger); On_SwipeEnd?.Invoke(finger); }
+        On_TouchUp?.Invoke(finger);
+    }
+
     public static void Tap(Vector2 position) { On_SimpleTap?.Invoke(new Gesture { position = position, startPosition = position }); }
+
+    static void Swiped(Gesture finger)
+    {
+        finger.swipeVector = finger.position - finger.startPosition;
+        finger.swipeLength = finger.swipeVector.magnitude;
+        finger.actionTime = Time.time - s_pressTime;
+    }
+
+    // The host's two fingers: down (On_TouchStart2Fingers), moved closer (On_PinchIn) or apart (On_PinchOut), the gesture's
+    // deltaPinch the change of their distance and deltaTime the frame's, lifted (On_PinchEnd after a pinch, then
+    // On_TouchUp2Fingers). The two fingers' gesture is at their middle.
+    public static void Press(Vector2 position, Vector2 second)
+    {
+        s_finger = new Gesture { position = position, startPosition = position };
+        s_second = new Gesture { position = second, startPosition = second };
+        s_pressTime = Time.time;
+        On_TouchStart2Fingers?.Invoke(TwoFingers(0f));
+    }
+
+    public static void Drag(Vector2 position, Vector2 second)
+    {
+        float before = Vector2.Distance(s_finger.position, s_second.position);
+        s_finger.position = position;
+        s_second.position = second;
+        float pinch = Vector2.Distance(position, second) - before;
+        if (pinch == 0f) return;
+        s_pinching = true;
+        if (pinch < 0f) On_PinchIn?.Invoke(TwoFingers(-pinch));
+        else On_PinchOut?.Invoke(TwoFingers(pinch));
+    }
+
+    static void ReleaseTwo()
+    {
+        var gesture = TwoFingers(0f);
+        s_finger = s_second = null;
+        if (s_pinching) { s_pinching = false; On_PinchEnd?.Invoke(gesture); }
+        On_TouchUp2Fingers?.Invoke(gesture);
+    }
+
+    static Gesture TwoFingers(float deltaPinch)
+    {
+        return new Gesture { position = (s_finger.position + s_second.position) / 2f, startPosition = (s_finger.startPosition + s_second.startPosition) / 2f,
+            deltaPinch = deltaPinch, deltaTime = Time.deltaTime, actionTime = Time.time - s_pressTime };
+    }
 
     // A fresh engine (Engine.Reset) drops the handlers of the objects it discarded without OnDestroy.
     internal static void Clear()
     {
-        s_finger = null;
+        s_finger = s_second = null;
+        s_swiping = s_pinching = false;
         On_TouchStart = On_TouchDown = On_TouchUp = On_SimpleTap = On_DoubleTap = On_LongTapStart = On_LongTap = null;
         On_SwipeStart = On_Swipe = On_SwipeEnd = On_PinchIn = On_PinchOut = On_PinchEnd = null;
         On_TouchStart2Fingers = On_TouchUp2Fingers = On_SwipeStart2Fingers = On_Swipe2Fingers = On_SwipeEnd2Fingers = null;
