@@ -357,6 +357,40 @@ public class CampaignJobTests : IDisposable
         Assert.True(Vector3.Distance(follower.transform.position, from) > 10);   // its follower kept up with it
     }
 
+    // The player's finger in battle: a slow joystick walk walks the hero without rolling it, a quick swipe rolls it, and two
+    // fingers pinching in zoom the battle camera out.
+    [Fact]
+    public void AQuickSwipeRollsTheHeroAndAPinchZoomsTheCamera()
+    {
+        EnterCity(Energy(10));
+        StartBattle(SelectLevelOne(OpenMap()));
+        RunUntil(() => !SwapHero.instance.currentHero.GetComponent<DestroyableObject>().isInvulnerable, 3000);
+        var hero = SwapHero.instance.currentHero;
+        var from = hero.transform.position;
+        Engine.Do(() => EasyTouch.Press(new Vector2(100, 100)));
+        Engine.Run(5);
+        Engine.Do(() => EasyTouch.Drag(new Vector2(200, 100)));
+        Engine.Run(20);
+        Engine.Do(() => EasyTouch.Release());
+        Engine.Run(2);
+        Assert.True(Vector3.Distance(hero.transform.position, from) > 1);
+        Assert.False(hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Rolling"));
+
+        Engine.Do(() => EasyTouch.Press(new Vector2(100, 100)));
+        Engine.Step();
+        Engine.Do(() => EasyTouch.Drag(new Vector2(250, 100)));
+        Engine.Do(() => EasyTouch.Release());
+        Assert.True(hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Rolling"));
+
+        var camera = Camera.main.transform;
+        float distance = Vector3.Distance(camera.position, hero.transform.position);
+        Engine.Do(() => EasyTouch.Press(new Vector2(400, 300), new Vector2(800, 300)));
+        for (int i = 1; i <= 5; i++) { Engine.Do(() => EasyTouch.Drag(new Vector2(400 + 20 * i, 300), new Vector2(800 - 20 * i, 300))); Engine.Step(); }
+        Engine.Do(() => EasyTouch.Release());
+        Engine.Run(30);
+        Assert.True(Vector3.Distance(camera.position, hero.transform.position) > distance + 1);
+    }
+
     [Fact]
     public void TheBattleClockRunningOutLosesTheBattle()
     {

@@ -48,9 +48,38 @@ public class CityJobTests
     // The player's finger taps the building where the city's camera shows it (EasyTouch's tap: UserCityControls).
     static void Tap(string building)
     {
-        Engine.Do(() => EasyTouch.Tap(Camera.main.WorldToScreenPoint(Building(building).transform.position)));
+        PanTo(Building(building).transform.position);
+        var at = Camera.main.WorldToScreenPoint(Building(building).transform.position);
+        Assert.True(InView(at));
+        Engine.Do(() => EasyTouch.Tap(at));
         Engine.Step();
     }
+
+    // A spot out of view: the player's finger drags the city until it shows it in the middle of the screen.
+    static void PanTo(Vector3 spot)
+    {
+        var centre = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+        var at = Camera.main.WorldToScreenPoint(spot);
+        if (InView(at)) return;
+        Drag(Enumerable.Range(0, 21).Select(i => Vector3.Lerp(centre - (centre - at) / 2, centre + (centre - at) / 2, i / 20f)).ToArray());
+        Engine.Run(30);
+    }
+
+    static bool InView(Vector3 screen) => screen.x >= 0 && screen.y >= 0 && screen.x <= Screen.width && screen.y <= Screen.height;
+
+    // The player's finger pressed at the first point of the screen, dragged over the others (a frame each), lifted: EasyTouch's
+    // swipe, by which UserCityControls pans the camera, drags a building or draws the road.
+    static void Drag(params Vector3[] points)
+    {
+        Assert.All(points, point => Assert.True(InView(point)));
+        Engine.Do(() => EasyTouch.Press(points[0]));
+        foreach (var point in points.Skip(1)) { Engine.Do(() => EasyTouch.Drag(point)); Engine.Step(); }
+        Engine.Do(() => EasyTouch.Release());
+        Engine.Step();
+    }
+
+    // Where the city's camera shows a grid cell (the middle of a footprint of that size at it).
+    static Vector3 OnScreen(int x, int z, int size = 1) => Camera.main.WorldToScreenPoint(GridUtil.GetTransformPosition(new GridCoordinates(x, z), size));
 
     // Taps the building and clicks its context menu's button.
     static void ContextButton(string building, string button)
@@ -268,14 +297,10 @@ public class CityJobTests
         ContextButton("lumber_mill_lv1", "MoveButton");
         RunUntil(() => City.isDesignMode && !City.isTransitioningBetweenModes);
         Swipe(Building("lumber_mill_lv1"), 24, 13);
-        var roads = RoadManager.instance;
-        Engine.Do(() =>
-        {
-            roads.OnSimpleTap();
-            roads.StartDraw(new GridCoordinates(4, 12));
-            foreach (var (x, z) in new[] { (4, 13), (5, 13), (6, 13), (7, 13), (7, 12) }) roads.Draw(new GridCoordinates(x, z));
-            roads.EndDraw(new GridCoordinates(8, 12));
-        });
+        PanTo(GridUtil.GetTransformPosition(new GridCoordinates(4, 12), 1));
+        Engine.Do(() => EasyTouch.Tap(OnScreen(4, 12)));   // the road, selected
+        Engine.Step();
+        Drag(new[] { (4, 12), (4, 13), (5, 13), (6, 13), (7, 13), (7, 12), (8, 12) }.Select(c => OnScreen(c.Item1, c.Item2)).ToArray());
         AcceptDesignMode();
         Engine.Run(5);
 
@@ -302,13 +327,31 @@ public class CityJobTests
         Assert.Empty(Calls("SaveCity"));
     }
 
-    static void Swipe(GameObject item, int x, int z)
+    // The player's finger drags the building to a cell.
+    static void Swipe(GameObject item, int x, int z) => Drag(Camera.main.WorldToScreenPoint(item.transform.position), OnScreen(x, z, 2));
+
+    // The city's camera: the player's drag pans it (as far as the grid's clamp) to the workshop out of view, which a tap
+    // then selects; two fingers pinching zoom it within its bounds.
+    [Fact]
+    public void TheCameraPansToABuildingOutOfViewAndPinchZooms()
     {
-        var drag = item.GetComponent<DraggableObjectBehaviour>();
-        var from = item.transform.position;
-        var to = GridUtil.GetTransformPosition(new GridCoordinates(x, z), 2);
-        Engine.Do(() => { drag.OnSwipeStart(from, from); drag.OnSwipe(to); drag.OnSwipeEnd(to); });
-        Engine.Step();
+        BootCity(Workshop);
+        Assert.False(InView(Camera.main.WorldToScreenPoint(Building("workshop_lv1").transform.position)));
+        Tap("workshop_lv1");   // once dragged into view
+        Assert.Same(Building("workshop_lv1"), HUDManager.instance.contextMenu.selectedItem);
+
+        Drag(Enumerable.Range(0, 21).Select(i => new Vector3(640, 100 + 25 * i, 0)).ToArray());   // far towards the city's start
+        Engine.Run(60);
+        Assert.Equal(20f, CameraUtil.GetCameraFocusCoordinates(Camera.main).x, 1);   // the clamp's padding of 2 cells
+
+        foreach (int spread in new[] { 1, -1 })   // apart (closer), then together (farther)
+        {
+            Engine.Do(() => EasyTouch.Press(new Vector2(340, 360), new Vector2(940, 360)));
+            for (int i = 1; i <= 10; i++) { Engine.Do(() => EasyTouch.Drag(new Vector2(340 - spread * 15 * i, 360), new Vector2(940 + spread * 15 * i, 360))); Engine.Step(); }
+            Engine.Do(() => EasyTouch.Release());
+            Engine.Run(60);
+            Assert.Equal(spread > 0 ? 100f : 180f, CameraUtil.GetCurrentDistanceFromFocus(Camera.main), 1);   // the zoom's bounds
+        }
     }
 
     [Fact]

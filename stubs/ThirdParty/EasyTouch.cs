@@ -45,7 +45,7 @@ public class EasyTouch : MonoBehaviour
     public int TouchCount { get { return s_finger == null ? 0 : s_second == null ? 1 : 2; } }
 
     // The host's finger: down at a screen position (On_TouchStart, then On_TouchDown each frame while held), moved (the
-    // first move starts a swipe, On_SwipeStart; each later one is On_Swipe), lifted (On_SwipeEnd after a swipe, then
+    // first move starts a swipe, On_SwipeStart; each move is On_Swipe), lifted (On_SwipeEnd after a swipe, then
     // On_TouchUp); a tap (On_SimpleTap). A swipe's gesture holds its vector and length from the start position, the time
     // since the press and the last move's delta.
     public static void Press(Vector2 position)
@@ -61,7 +61,7 @@ public class EasyTouch : MonoBehaviour
         s_finger.position = position;
         Swiped(s_finger);
         if (!s_swiping) { s_swiping = true; On_SwipeStart?.Invoke(s_finger); }
-        else On_Swipe?.Invoke(s_finger);
+        On_Swipe?.Invoke(s_finger);
     }
 
     public static void Release()
