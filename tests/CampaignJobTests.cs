@@ -106,9 +106,10 @@ public class CampaignJobTests : IDisposable
     {
         EnterCity(Energy(10));
         var select = SelectLevelOne(OpenMap());
-        // The dialog shows the level's boss, its keep's first defender.
+        // The dialog shows the level's boss, its keep's first defender, then its barracks' defender.
         RunUntil(() => select.defenderGrid.GetComponentInChildren<ExperientialItemGridItem>() != null);
-        Assert.Equal(("Knight", "Order_Knight"), (select.bossNameText.text, select.defenderGrid.GetComponentInChildren<ExperientialItemGridItem>().model.name));
+        Assert.Equal("Knight", select.bossNameText.text);
+        Assert.Equal(new[] { "Order_Knight", "Order_Archer" }, select.defenderGrid.GetComponentsInChildren<ExperientialItemGridItem>().Select(i => i.model.name));
         var manifest = StartBattle(select);
         Assert.Equal(9, EnergyHelper.instance.GetAmount("PVEEnergy"));
         var start = Calls("StartCampaignLevel").Single().Parameters;

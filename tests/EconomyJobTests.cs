@@ -208,23 +208,38 @@ public class EconomyJobTests : IDisposable
         Engine.Do(() => Find<TrialPanel>().OnClick());
         var quests = Assert.IsType<QuestDialog>(Current);
         Assert.Equal(new[] { "QuestGridItem_trial_knights_battles" }, quests.itemsGrid.GetComponentsInChildren<QuestGridItem>().Select(q => q.name));
+        // The HUD's quest menu lists the trial by its text.
+        Engine.Do(() => HUDManager.instance.OnQuestButtonClick());
+        var row = Assert.IsType<GenericListDialog>(Current).listLayout.transform.Find("trial_knights").GetComponent<GenericListItem>();
+        Assert.Equal(("Trial of the Knights", "Prove yourself to the knights."), (row.titleText.text, row.descriptionText.text));
     }
 
-    // The ad network has a rewarded video (the host makes one available): the battle dialog's reward-video button plays
-    // it, the ad bonus starts (the time it was viewed kept on the server) and its text flies up over the battle rewards.
+    // The ad network has a rewarded video (the host makes one available): campaign level 1's battle dialog's reward-video
+    // button plays it, the ad bonus starts (the time it was viewed kept on the server), its text flies up over the battle
+    // rewards, whose gold doubles, and the battle offers the doubled gold.
     [Fact]
     public void AWatchedAdsBonusFliesUpOverTheBattleRewards()
     {
-        City();
+        City(closeGreeting: false);
         Supersonic.Agent.MakeRewardedVideoAvailable();
-        BattleSelectDialog battle = null;
-        Engine.Do(() => battle = DialogManager.instance.StackDialog<BattleSelectDialog>());
+        Await<AttackDialog>();
+        RunUntil(() => Find<CampaignProgressPanel>() != null);
+        Engine.Do(() => Find<CampaignProgressPanel>().OnClick());
+        var node = Await<CampaignDialog>().mapPanel.transform.Find("campaign_default_1(Clone)/CampaignLevel1");
+        RunUntil(() => node.GetComponentInChildren<Button>() != null);
+        Engine.Do(() => node.GetComponentInChildren<Button>().onClick.Invoke());
+        var battle = Await<BattleSelectDialog>();
+        string[] Rewards() => battle.rewardLayout.GetComponentsInChildren<IconAndLabelBehaviour>().Select(i => i.label.text).ToArray();
+        Assert.Equal(new[] { "1", "100" }, Rewards());   // its loot and its gold
         Assert.True(battle.rewardVideoButton.gameObject.activeSelf);
         Engine.Do(() => battle.OnRewardVideoButtonClick());
         RunUntil(() => UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == "+Bonus Activated!"));
-        Assert.Equal(1.0, Convert.ToDouble(AdHelper.instance.GetActiveBonuses()["ResourceFromBattle"]));
         Assert.Equal(UserHelper.instance.GetMetadataTimer("LastViewedRewardAd"), Convert.ToInt32(((Dictionary<string, object>)ServerMetadata["timers"])["LastViewedRewardAd"]));
         Assert.False(battle.rewardVideoButton.gameObject.activeSelf);
+        RunUntil(() => Rewards().SequenceEqual(new[] { "2", "200" }));
+        Engine.Do(() => battle.OnAcceptButtonClick());
+        RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance.isBattleReady, 3000);
+        Assert.Equal(200, BattleManager.instance.CurrentManifest.availableResources["Gold"]);
     }
 
     [Fact]

@@ -22,8 +22,8 @@ public class PvpJobTests : IDisposable
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
     // A user of level 5 (PVP opens at 5) whose tutorial is done, a rival the server holds, and the boot to the city
-    // with the attack dialog that greets the user.
-    static ParseServer.User BootToCity(bool keepServer = false)
+    // with the attack dialog that greets the user; with `tournament`, a user tournament runs (its welcome closed).
+    static ParseServer.User BootToCity(bool keepServer = false, bool tournament = false)
     {
         if (!keepServer) ParseServer.Reset();
         var rival = ParseServer.AddUser("rival", "pw", new Dictionary<string, object> { ["networkUsername"] = "Lord Rival" });
@@ -36,8 +36,15 @@ public class PvpJobTests : IDisposable
         metadata["flags"] = new[] { "FTUELevel1Done", "FTUELevel2Done", "FTUERaid1Done", "FTUERubiesDone", "FTUECityDone" }
             .ToDictionary(f => f, f => (object)true);
         metadata["lastLoginBonusAt"] = ParseServer.ServerTime;
+        if (tournament) GameFunctions.StateOf(me.ObjectId)["userTournament"] = new Dictionary<string, object> { ["timestamp"] = 1L, ["points"] = 40, ["expires"] = ParseServer.ServerTime + 3600 };
         Frames.BootGame();
         Assert.True(Host.RunUntilArrived(20000));
+        if (tournament)
+        {
+            RunUntil(() => DialogManager.instance.currentDialog is GenericWelcomeDialog);
+            Engine.Do(() => DialogManager.instance.currentDialog.OnCloseButtonClick());
+            Assert.True(LocalStorage.Get("tourney_1", false));
+        }
         // The PVP tiers' welcome, once on this device, comes before the attack dialog.
         RunUntil(() => DialogManager.instance.currentDialog is GenericWelcomeDialog);
         Engine.Do(() => DialogManager.instance.currentDialog.OnAcceptButtonClick());
@@ -56,7 +63,7 @@ public class PvpJobTests : IDisposable
     [Fact]
     public void AttackingAPlayerTakesTheResourcesCollectedInTheBattle()
     {
-        var rival = BootToCity();
+        var rival = BootToCity(tournament: true);
         var attack = (AttackDialog)DialogManager.instance.currentDialog;
         RunUntil(() => attack.GetComponentInChildren<PVPPanel>() != null);
         Engine.Do(() => attack.GetComponentInChildren<PVPPanel>().OnClick());
@@ -66,9 +73,11 @@ public class PvpJobTests : IDisposable
         // The rival's keep has no defender: the PVP config's default boss stands in.
         RunUntil(() => dialog.defenderGrid.GetComponentInChildren<ExperientialItemGridItem>() != null);
         Assert.Equal("Order_Knight", dialog.defenderGrid.GetComponentInChildren<ExperientialItemGridItem>().model.name);
-        // The rival's tier and its rewards from the PVP config; the tiers' rewards dialog.
+        // The rival's tier and its rewards from the PVP config (last, the tournament points a win earns); the tiers' rewards dialog.
         Assert.Equal("Tier 2", dialog.tierText.text);
-        Assert.Equal(new[] { "200", "150" }, dialog.rewardLayout.GetComponentsInChildren<IconAndLabelBehaviour>().Select(i => i.labelText).Take(2));
+        var rewards = dialog.rewardLayout.GetComponentsInChildren<IconAndLabelBehaviour>().Select(i => i.labelText);
+        Assert.Equal(new[] { "200", "150" }, rewards.Take(2));
+        Assert.Equal("10", rewards.Last());
         Engine.Do(() => dialog.OnTierRewardsButtonClick());
         RunUntil(() => DialogManager.instance.currentDialog is PVPTierRewardsDialog);
         Engine.Run(2);
@@ -92,11 +101,13 @@ public class PvpJobTests : IDisposable
         // The rival's activity feed holds the raid, lost by the defence.
         var raid = (Dictionary<string, object>)((Dictionary<string, object>)((List<object>)GameFunctions.StateOf(rival.ObjectId)["activityFeedItems"]).Single())["props"];
         Assert.Equal(("Sir Test", false), ((string)raid["attackerName"], (bool)raid["victory"]));
-        // The stamp shows the user's PVP bar at its tier; tapping it opens the mission's result.
+        // The stamp shows the user's PVP bar at its tier; tapping it opens the mission's result, the won tournament points last.
         var stamp = Find<BattleResultsStampWidget>();
         Assert.Equal("3", stamp.pvpBar.tierText.text);
         Engine.Do(() => stamp.OnClick());
         RunUntil(() => DialogManager.instance.currentDialog is MissionCompleteDialog);
+        Assert.Equal(10, manifest.userTournamentPointsDelta);
+        RunUntil(() => ((MissionCompleteDialog)DialogManager.instance.currentDialog).resourceGrid.GetComponentsInChildren<ResourceSummaryGridItem>().LastOrDefault()?.labelText == "10");
     }
 
     [Fact]
