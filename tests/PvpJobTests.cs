@@ -164,12 +164,16 @@ public class PvpJobTests : IDisposable
         // The third attacking wave is empty.
         GameFunctions.MetadataOf(me.ObjectId)["arenaAttackers"] = new List<object> { new List<object> { "unit-knight" }, new List<object> { "unit-2" }, new List<object>() };
         var rival = BootToCity(keepServer: true);
-        GameFunctions.MetadataOf(rival.ObjectId)["arenaDefenders"] = new List<object> { new List<object> { "unit-knight" }, new List<object> { "unit-knight" }, new List<object> { "unit-knight" } };
+        // The rival defends with its paladin, then an empty wave (the city's guard stands in), then its knight.
+        ((List<object>)GameFunctions.StateOf(rival.ObjectId)["items"]).Add(new Dictionary<string, object> { ["objectId"] = "unit-paladin", ["name"] = "Order_Paladin", ["level"] = 1L, ["rank"] = 1L });
+        GameFunctions.MetadataOf(rival.ObjectId)["arenaDefenders"] = new List<object> { new List<object> { "unit-paladin" }, new List<object>(), new List<object> { "unit-knight" } };
         ArenaBattleSelectDialog dialog = null;
         Engine.Do(() => (dialog = DialogManager.instance.StackDialog<ArenaBattleSelectDialog>()).PopulatePVP());
         RunUntil(() => dialog.currentOpponent != null);
         Assert.Equal("Lord Rival", dialog.nameText.text);
-        Assert.Equal(new[] { "unit-knight" }, dialog.defenderWaves[0].Select(u => u.objectId));
+        Assert.Equal(new[] { "unit-paladin" }, dialog.defenderWaves[0].Select(u => u.objectId));
+        Assert.Equal("CityGuard", dialog.defenderWaves[1].Single().name);
+        RunUntil(() => dialog.defenderHitPoints.text == "400");   // the paladin's hit points
 
         // An empty wave: the attack is refused with an alert and nothing reaches the server.
         Engine.Do(() => dialog.OnAttackClick());
@@ -193,10 +197,13 @@ public class PvpJobTests : IDisposable
         Assert.Equal(rival.ObjectId, LastCall("StartArenaBattle")["defenderId"]);
         var manifest = UserManager.instance.battleManifest;
         Assert.True(manifest.isArenaBattle);
-        Assert.Equal(new[] { "unit-knight" }, manifest.defenderWaves[0].Select(u => u.objectId));
+        Assert.Equal(new[] { "unit-paladin" }, manifest.defenderWaves[0].Select(u => u.objectId));
         // The arena's first wave: the user's first attacking wave against the rival's first defence.
         RunUntil(() => Find<SwapHero>().heroes != null, 2000);
         Assert.Equal(new[] { "unit-knight" }, Find<SwapHero>().heroes.Select(h => ItemUtil.GetItemModel(h, false).objectId));
+        // The rival's paladin, then the city's guard of its empty wave, stand alive in the first two waves.
+        foreach (string defender in new[] { "Order_Paladin", "CityGuard" })
+            RunUntil(() => UnityEngine.Object.FindObjectsOfType<UnitStats>().Any(u => u.gameObject.layer == Layers.GUARDIANS && u.name == defender && u.HitPoints > 0), 3000);
         // Under the arena's auto pilot the units fight the waves alone until a side has won two: the fight ends the battle.
         RunUntil(() => CallsOf("OnBattleComplete") == 1, 6000);
         Assert.False(manifest.isBattleTimeUp);
@@ -225,7 +232,9 @@ public class PvpJobTests : IDisposable
     [Fact]
     public void ArmyAgainstArmyFightsTheBrawlToItsEndAndSendsTheResult()
     {
-        BootToCity();
+        ParseServer.Reset();
+        ((List<object>)GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId)["items"]).Add(new Dictionary<string, object> { ["objectId"] = "unit-paladin", ["name"] = "Order_Paladin", ["level"] = 1L, ["rank"] = 1L });
+        BootToCity(keepServer: true);
         // The brawl event's first level, from the event's level list.
         Engine.Do(() => DialogManager.instance.StackDialog<CampaignUserEventLevelSelectDialog>().Populate(UserEventHelper.instance.GetScheduleConfig("event_brawl_1")));
         Engine.Run(5);
@@ -238,7 +247,9 @@ public class PvpJobTests : IDisposable
         // Both armies drawn to their hands, autopilot: the armies deploy and fight on their own.
         RunUntil(() => fight.playerHandLayout.GetComponentInChildren<ArmyHeroItem>() != null && fight.enemyHandLayout.GetComponentInChildren<ArmyHeroItem>() != null);
         Engine.Do(() => fight.OnSpeedUpClick());
-        // The deploy slots and summon delays are random: either side may win, or both knights fall (a draw, lost).
+        // The user's paladin deploys alive beside its other heroes.
+        RunUntil(() => fight.playerDeployedHeroesLayout.GetComponentsInChildren<ArmyHeroItem>().Any(h => h.experientialGridItemInstance.model.name == "Order_Paladin" && h.hitpointsTextfield.text != "0"), 5000);
+        // The deploy slots and summon delays are random: either side may win, or all heroes fall (a draw, lost).
         RunUntil(() => CallsOf("OnCampaignLevelVictory") + CallsOf("OnCampaignLevelDefeat") == 1, 20000);
         bool won = CallsOf("OnCampaignLevelVictory") == 1;
         Assert.Equal("brawl", LastCall("StartCampaignLevel")["campaign"]);

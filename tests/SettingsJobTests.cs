@@ -471,5 +471,9 @@ public class SettingsJobTests : IDisposable
             wave.Select(u => u.name).OrderBy(n => n));
         // The sandbox's battle made ready, the hero walks to a skeleton of the wave and fells it with its swings.
         CampaignJobTests.FellByTheHero(wave.First(u => u.name == "Risen_Skeleton").GetComponent<DestroyableObject>());
+        // The wave fights back: the hero walks up to its Arcana, and the wave hits it.
+        var hero = SwapHero.instance.currentHero.GetComponent<UnitStats>();
+        CampaignJobTests.FellByTheHero(wave.First(u => u.name == "Order_Arcana").GetComponent<DestroyableObject>(), taps: 0);
+        RunUntil(() => hero.HitPoints < hero.MaxHitPoints, 3000);
     }
 }
