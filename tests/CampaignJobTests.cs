@@ -388,6 +388,7 @@ public class CampaignJobTests : IDisposable
         Engine.Do(() => EasyTouch.Drag(new Vector2(250, 100)));
         Engine.Do(() => EasyTouch.Release());
         Assert.True(hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Rolling"));
+        RunUntil(() => hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Locomotion"), 200);   // the roll ends
 
         var camera = Camera.main.transform;
         float distance = Vector3.Distance(camera.position, hero.transform.position);
