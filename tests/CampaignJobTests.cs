@@ -41,7 +41,7 @@ public class CampaignJobTests : IDisposable
         => (Dictionary<string, object>)((Dictionary<string, object>)state["metadata"])["resources"];
 
     // The campaign map from the attack dialog's campaign button.
-    static CampaignDialog OpenMap()
+    internal static CampaignDialog OpenMap()
     {
         RunUntil(() => Find<CampaignProgressPanel>() != null);
         Engine.Do(() => Find<CampaignProgressPanel>().OnClick());
@@ -50,10 +50,10 @@ public class CampaignJobTests : IDisposable
         return Dialog<CampaignDialog>();
     }
 
-    // From the open map: level 1's node opens the battle select dialog (for its next difficulty).
-    static BattleSelectDialog SelectLevelOne(CampaignDialog map)
+    // From the open map: a level's node opens the battle select dialog (for its next difficulty).
+    internal static BattleSelectDialog SelectLevel(CampaignDialog map, int level = 1)
     {
-        var node = map.mapPanel.transform.Find("campaign_default_1(Clone)/CampaignLevel1");
+        var node = map.mapPanel.transform.Find("campaign_default_1(Clone)/CampaignLevel" + level);
         RunUntil(() => node.GetComponentInChildren<Button>() != null);
         Engine.Do(() => node.GetComponentInChildren<Button>().onClick.Invoke());
         RunUntil(() => Dialog<BattleSelectDialog>() != null);
@@ -105,7 +105,7 @@ public class CampaignJobTests : IDisposable
     public void ALevelChosenOnTheMapCostsEnergyAndWinningItEarnsItsStars()
     {
         EnterCity(Energy(10));
-        var select = SelectLevelOne(OpenMap());
+        var select = SelectLevel(OpenMap());
         // The dialog shows the level's boss, its keep's first defender, then its barracks' defender.
         RunUntil(() => select.defenderGrid.GetComponentInChildren<ExperientialItemGridItem>() != null);
         Assert.Equal("Knight", select.bossNameText.text);
@@ -145,7 +145,7 @@ public class CampaignJobTests : IDisposable
     public void SurrenderingFromThePauseDialogLosesTheBattle()
     {
         EnterCity(Energy(10));
-        var manifest = StartBattle(SelectLevelOne(OpenMap()));
+        var manifest = StartBattle(SelectLevel(OpenMap()));
         Engine.Pause(true);   // the device sends the battle to the background and back: it comes back paused
         Engine.Run(3);
         Engine.Pause(false);
@@ -164,7 +164,7 @@ public class CampaignJobTests : IDisposable
     public void WithoutEnergyARefillIsBoughtWithPremiumAndTheLevelStarts()
     {
         EnterCity(Energy(0));
-        Engine.Do(() => SelectLevelOne(OpenMap()).OnAcceptButtonClick());
+        Engine.Do(() => SelectLevel(OpenMap()).OnAcceptButtonClick());
         Engine.Do(() => Dialog<PurchaseEnergyDialog>().OnAcceptButtonClick());
         RunUntil(() => Calls("StartCampaignLevel").Any());
         Assert.Equal("PVEEnergy", Calls("PurchaseEnergyRefill").Single().Parameters["energyType"]);
@@ -175,7 +175,7 @@ public class CampaignJobTests : IDisposable
     public void NoLevelStartsWithoutTheEnergyItCostsOrThePremiumToRefillIt()
     {
         EnterCity(Energy(0, premium: 5));
-        Engine.Do(() => SelectLevelOne(OpenMap()).OnAcceptButtonClick());
+        Engine.Do(() => SelectLevel(OpenMap()).OnAcceptButtonClick());
         Engine.Do(() => Dialog<PurchaseEnergyDialog>().OnAcceptButtonClick());
         Engine.Run(30);
         Assert.NotNull(Dialog<AsyncConfirmDialog>());   // the offer to buy premium
@@ -189,7 +189,7 @@ public class CampaignJobTests : IDisposable
     public void RaidingAClearedLevelSpendsTicketsAndEnergyForItsRewards()
     {
         EnterCity(s => { Energy(10)(s); Progress(3)(s); Wallet(s)["RaidTickets"] = 2L; });
-        var select = SelectLevelOne(OpenMap());
+        var select = SelectLevel(OpenMap());
         Engine.Do(() => select.OnRaidButtonClick());
         Engine.Do(() => Dialog<RaidDialog>().OnAcceptButtonClick());
         RunUntil(() => Calls("RaidCampaignLevel").Any());
@@ -345,7 +345,7 @@ public class CampaignJobTests : IDisposable
     {
         EnterCity(s => { Energy(10)(s); ((List<object>)s["items"]).Add(new Dictionary<string, object> { ["objectId"] = "unit-knight-2",
             ["name"] = "Order_Knight", ["level"] = 2L, ["rank"] = 1L, ["isInSquad"] = true, ["squadPosition"] = 1L }); });
-        StartBattle(SelectLevelOne(OpenMap()));
+        StartBattle(SelectLevel(OpenMap()));
         Assert.Equal(2, SwapHero.instance.heroes.Count);
         var other = UnityEngine.Object.FindObjectsOfType<HeroSwapButtonBehaviour>().Single(b => b.hero != SwapHero.instance.currentHero);
         Engine.Do(() => other.ClickHeroButton());
@@ -370,7 +370,7 @@ public class CampaignJobTests : IDisposable
     public void AQuickSwipeRollsTheHeroAndAPinchZoomsTheCamera()
     {
         EnterCity(Energy(10));
-        StartBattle(SelectLevelOne(OpenMap()));
+        StartBattle(SelectLevel(OpenMap()));
         RunUntil(() => !SwapHero.instance.currentHero.GetComponent<DestroyableObject>().isInvulnerable, 3000);
         var hero = SwapHero.instance.currentHero;
         var from = hero.transform.position;
@@ -403,7 +403,7 @@ public class CampaignJobTests : IDisposable
     public void TheBattleClockRunningOutLosesTheBattle()
     {
         EnterCity(Energy(10));
-        var manifest = StartBattle(SelectLevelOne(OpenMap()));
+        var manifest = StartBattle(SelectLevel(OpenMap()));
         RunUntil(() => Calls("OnCampaignLevelDefeat").Any(), 20000);   // the config's 180 s of battle
         Assert.True(manifest.isBattleTimeUp && !manifest.isVictory && !manifest.isSurrender);
         Assert.Equal(manifest.battleId, Calls("OnCampaignLevelDefeat")[0].Parameters["objectId"]);
@@ -413,7 +413,7 @@ public class CampaignJobTests : IDisposable
     public void NoRaidWithoutRaidTickets()
     {
         EnterCity(s => { Energy(10)(s); Progress(3)(s); });
-        Engine.Do(() => SelectLevelOne(OpenMap()).OnRaidButtonClick());
+        Engine.Do(() => SelectLevel(OpenMap()).OnRaidButtonClick());
         Assert.IsType<AlertDialog>(DialogManager.instance.currentDialog);   // how raids work
         Engine.Run(10);
         Assert.Empty(Calls("RaidCampaignLevel"));
@@ -424,7 +424,7 @@ public class CampaignJobTests : IDisposable
     public void TheHerosAbilityButtonStartsItsAbilityUntilItsTrackerTimesOut()
     {
         EnterCity(Energy(10));
-        StartBattle(SelectLevelOne(OpenMap()));
+        StartBattle(SelectLevel(OpenMap()));
         var hero = SwapHero.instance.currentHero;
         var button = UnityEngine.Object.FindObjectsOfType<HeroSwapButtonBehaviour>().Single(b => b.hero == hero);
         Engine.Run(2);

@@ -223,12 +223,7 @@ public class EconomyJobTests : IDisposable
         City(closeGreeting: false);
         Supersonic.Agent.MakeRewardedVideoAvailable();
         Await<AttackDialog>();
-        RunUntil(() => Find<CampaignProgressPanel>() != null);
-        Engine.Do(() => Find<CampaignProgressPanel>().OnClick());
-        var node = Await<CampaignDialog>().mapPanel.transform.Find("campaign_default_1(Clone)/CampaignLevel1");
-        RunUntil(() => node.GetComponentInChildren<Button>() != null);
-        Engine.Do(() => node.GetComponentInChildren<Button>().onClick.Invoke());
-        var battle = Await<BattleSelectDialog>();
+        var battle = CampaignJobTests.SelectLevel(CampaignJobTests.OpenMap());
         string[] Rewards() => battle.rewardLayout.GetComponentsInChildren<IconAndLabelBehaviour>().Select(i => i.label.text).ToArray();
         Assert.Equal(new[] { "1", "100" }, Rewards());   // its loot and its gold
         Assert.True(battle.rewardVideoButton.gameObject.activeSelf);
@@ -344,12 +339,8 @@ public class EconomyJobTests : IDisposable
                 ["objectId"] = "c1", ["name"] = "campaign_default", ["progress"] = new List<object> { 3L }, ["ascension"] = 0L } };
         }, false);
         Await<AttackDialog>();
-        RunUntil(() => Find<CampaignProgressPanel>() != null);
-        Engine.Do(() => Find<CampaignProgressPanel>().OnClick());
-        var node = Await<CampaignDialog>().mapPanel.transform.Find("campaign_default_1(Clone)/CampaignLevel2");
-        RunUntil(() => node.GetComponentInChildren<Button>() != null);
-        Engine.Do(() => node.GetComponentInChildren<Button>().onClick.Invoke());
-        Engine.Do(() => Await<BattleSelectDialog>().OnAcceptButtonClick());
+        var battle = CampaignJobTests.SelectLevel(CampaignJobTests.OpenMap(), 2);
+        Engine.Do(() => battle.OnAcceptButtonClick());
         RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance.isBattleReady && Find<LootDropper>() != null, 3000);
         var hero = SwapHero.instance.currentHero.GetComponent<DestroyableObject>();
         var guardian = Find<LootDropper>().GetComponent<DestroyableObject>();
