@@ -47,9 +47,7 @@ namespace Parse.StandIn
                 if (tier != null)
                 {
                     var rewards = (Dictionary<string, object>)Conversion.Normalize(tier["rewards"]);
-                    var wallet = (Dictionary<string, object>)GameFunctions.MetadataOf(ParseServer.CurrentUser.ObjectId)["resources"];
-                    foreach (var r in (Dictionary<string, object>)rewards.GetValueOrDefault("resources", new Dictionary<string, object>()))
-                        wallet[r.Key] = Convert.ToInt64(wallet.GetValueOrDefault(r.Key, 0L)) + Convert.ToInt64(r.Value);
+                    GameFunctions.AddRewards(ParseServer.CurrentUser.ObjectId, rewards);
                     ((Dictionary<string, object>)data["data"])["rewards"] = rewards;
                 }
                 return data;

@@ -43,10 +43,7 @@ namespace Parse.StandIn
             object rewards = unlock ? Conversion.Normalize(Config("guilds")["chestUnlockRewards"]) : State().GetValueOrDefault("guildChestReward");
             if (!(rewards is Dictionary<string, object> granted)) return Refuse("NoGuildChestReward");
             if (!unlock) State().Remove("guildChestReward");
-            var wallet = (Dictionary<string, object>)Metadata()["resources"];
-            if (granted.TryGetValue("resources", out object resources))
-                foreach (var r in (Dictionary<string, object>)resources)
-                    wallet[r.Key] = System.Convert.ToInt64(wallet.TryGetValue(r.Key, out object had) ? had : 0L) + System.Convert.ToInt64(r.Value);
+            GameFunctions.AddRewards(ParseServer.CurrentUser.ObjectId, granted);
             var metadata = new ParseObject("UserMetadata") { ObjectId = "metadata-" + ParseServer.CurrentUser.ObjectId };
             foreach (var field in Metadata()) metadata[field.Key] = field.Value;
             var row = new ParseObject("GuildChestReward") { ObjectId = "chest-" + ParseServer.ServerTime };

@@ -50,10 +50,7 @@ namespace Parse.StandIn
                 {
                     State().Remove("expiredTournament");
                     var rewards = expired.TryGetValue("rewards", out object r) ? (Dictionary<string, object>)r : new Dictionary<string, object>();
-                    var resources = (Dictionary<string, object>)((Dictionary<string, object>)State()["metadata"])["resources"];
-                    var resourceRewards = rewards.TryGetValue("resources", out object rr) ? (Dictionary<string, object>)rr : new Dictionary<string, object>();
-                    foreach (var reward in resourceRewards)
-                        resources[reward.Key] = Convert.ToInt64(resources.TryGetValue(reward.Key, out object had) ? had : 0) + Convert.ToInt64(reward.Value);
+                    GameFunctions.AddRewards(ParseServer.CurrentUser.ObjectId, rewards);
                     answer["expiredTournament"] = Row("UserTournament", expired);
                     answer["rewards"] = rewards;
                     answer["items"] = new List<object>();

@@ -29,6 +29,15 @@ namespace Parse.StandIn
         public static Dictionary<string, object> MetadataOf(string userObjectId)
             => (Dictionary<string, object>)StateOf(userObjectId)["metadata"];
 
+        // Rewards (a "resources" dictionary of amounts, if any) added to the user's resources.
+        internal static void AddRewards(string userObjectId, Dictionary<string, object> rewards)
+        {
+            var wallet = (Dictionary<string, object>)MetadataOf(userObjectId)["resources"];
+            if (rewards.TryGetValue("resources", out object resources))
+                foreach (var r in (Dictionary<string, object>)resources)
+                    wallet[r.Key] = Convert.ToInt64(wallet.GetValueOrDefault(r.Key, 0L)) + Convert.ToInt64(r.Value);
+        }
+
         public static Dictionary<string, object> NewUserState()
         {
             var data = typeof(GameFunctions).Assembly.GetManifestResourceStream("Parse.StandIn.Data.new_user.json");
