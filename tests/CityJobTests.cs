@@ -391,6 +391,38 @@ public class CityJobTests
         Assert.Empty(Calls("Harvest"));
     }
 
+    // The player's long press (EasyTouch's long tap: UserCityControls) on the full mill harvests it and every other full
+    // building (HarvestManager.HarvestAll: the gold mine), each once; held on a building when nothing is full, it harvests
+    // and selects nothing; on the road, it selects the road.
+    [Fact]
+    public void ALongPressHarvestsAllAndSelectsTheRoad()
+    {
+        BootCity(FullMill);
+        RunUntil(() => UnityEngine.Object.FindObjectsOfType<HarvestIndicator>().Length == 2);
+        LongPress(Building("lumber_mill_lv1").transform.position);
+        Assert.Equal((700, 800), (Resource("Wood"), Resource("Gold")));
+        Assert.Equal(new object[] { "gold-mine", "mill" }, Harvested().OrderBy(id => id));
+        LongPress(Building("gold_mine_lv1").transform.position);
+        Assert.Equal((700, 800, 2), (Resource("Wood"), Resource("Gold"), Harvested().Count()));
+        Assert.False(SelectableObjectBehaviour.currentObject);   // (none, or a destroyed one of an earlier boot)
+        LongPress(GridUtil.GetTransformPosition(new GridCoordinates(4, 12), 1));
+        Assert.True(RoadManager.instance.isSelected);
+    }
+
+    // The player's finger held still on a spot of the city for three seconds, then lifted.
+    static void LongPress(Vector3 spot)
+    {
+        PanTo(spot);
+        Engine.Do(() => EasyTouch.Press(Camera.main.WorldToScreenPoint(spot)));
+        Engine.Run(90);
+        Engine.Do(() => EasyTouch.Release());
+        Engine.Run(90);
+    }
+
+    // The items whose harvests the server received, alone or in a batch.
+    static IEnumerable<object> Harvested() => Calls("Harvest").Select(Item).Concat(Calls("BatchHarvest").SelectMany(c => ((List<object>)c.Parameters["batch"])
+        .Select(t => (IDictionary<string, object>)((IDictionary<string, object>)((IDictionary<string, object>)t)["parameters"])["item"]))).Select(i => i["objectId"]);
+
     // Two heroes take the barracks' two slots (each spawned there), then one is removed.
     [Fact]
     public void AssignTwoDefendersAndRemoveOne()

@@ -111,7 +111,7 @@ namespace StartGame
         // The city's scene (the user's city, the level editor) with its controller T; its camera looks down on the city
         // (a ray through the player's tap meets the ground) from within its zoom's bounds, which stay closer than design
         // mode's view (the controller's designModeDistance, 200, that design mode zooms out to), and pans over it (the
-        // player's swipe, clamped by UserCityControls to the grid).
+        // player's swipe, clamped by UserCityControls to the grid); EasyTouch's object raises the held finger's events.
         static void City<T>() where T : UserCitySceneController
         {
             var camera = MainCamera("Main Camera");
@@ -121,6 +121,7 @@ namespace StartGame
             (zoom.minDistance, zoom.maxDistance) = (100f, 180f);
             camera.gameObject.AddComponent<SlerpCameraRotate>();
             camera.gameObject.AddComponent<DampCameraPan>();
+            SceneObject("EasyTouch").AddComponent<EasyTouch>();
             var city = SceneObject("GameManager", "game_manager", false).AddComponent<T>();
             city.cam = city.GetComponent<UserCityControls>().cam = camera;
             var grid = city.GetComponent<GridSystemManager>();   // design mode's overlay

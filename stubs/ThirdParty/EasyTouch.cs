@@ -1,6 +1,7 @@
 // Stand-in for Hedgehog Team's EasyTouch / EasyJoystick: plain state. There is no device here: only the host's finger
-// (Press, Drag, Release, Tap; a test standing in for the player) and its two fingers' pinch (Press, Drag and Release of
-// two positions) raise the touch, swipe and pinch events; EasyJoystick's never are.
+// (Press, Drag, Release, Tap; a test standing in for the player; held still, a long press) and its two fingers' pinch
+// (Press, Drag and Release of two positions) raise the touch, swipe, long tap and pinch events; EasyJoystick's never are.
+// A held finger's events (On_TouchDown, the long press) come with the frames of the scene's EasyTouch object;
 // EasyTouch.instance creates the "EasyTouch" object when none is in the scene.
 using System;
 using UnityEngine;
@@ -40,14 +41,15 @@ public class EasyTouch : MonoBehaviour
 
     static Gesture s_finger, s_second;   // the host's finger; the second one while two are down
     static float s_pressTime;
-    static bool s_swiping, s_pinching;
+    static bool s_swiping, s_pinching, s_longTap;
 
     public int TouchCount { get { return s_finger == null ? 0 : s_second == null ? 1 : 2; } }
 
     // The host's finger: down at a screen position (On_TouchStart, then On_TouchDown each frame while held), moved (the
     // first move starts a swipe, On_SwipeStart; each move is On_Swipe), lifted (On_SwipeEnd after a swipe, then
     // On_TouchUp); a tap (On_SimpleTap). A swipe's gesture holds its vector and length from the start position, the time
-    // since the press and the last move's delta.
+    // since the press and the last move's delta. Held without moving for longTapTime, it long-presses: On_LongTapStart, then
+    // On_LongTap each frame until it moves or lifts.
     public static void Press(Vector2 position)
     {
         s_finger = new Gesture { position = position, startPosition = position };
@@ -59,6 +61,7 @@ public class EasyTouch : MonoBehaviour
     {
         s_finger.deltaPosition = position - s_finger.position;
         s_finger.position = position;
+        s_longTap = false;
         Swiped(s_finger);
         if (!s_swiping) { s_swiping = true; On_SwipeStart?.Invoke(s_finger); }
         On_Swipe?.Invoke(s_finger);
@@ -69,6 +72,7 @@ public class EasyTouch : MonoBehaviour
         if (s_second != null) { ReleaseTwo(); return; }
         var finger = s_finger;
         s_finger = null;
+        s_longTap = false;
         if (s_swiping) { s_swiping = false; Swiped(finger); On_SwipeEnd?.Invoke(finger); }
         On_TouchUp?.Invoke(finger);
     }
@@ -123,7 +127,7 @@ public class EasyTouch : MonoBehaviour
     internal static void Clear()
     {
         s_finger = s_second = null;
-        s_swiping = s_pinching = false;
+        s_swiping = s_pinching = s_longTap = false;
         On_TouchStart = On_TouchDown = On_TouchUp = On_SimpleTap = On_DoubleTap = On_LongTapStart = On_LongTap = null;
         On_SwipeStart = On_Swipe = On_SwipeEnd = On_PinchIn = On_PinchOut = On_PinchEnd = null;
         On_TouchStart2Fingers = On_TouchUp2Fingers = On_SwipeStart2Fingers = On_Swipe2Fingers = On_SwipeEnd2Fingers = null;
@@ -131,7 +135,10 @@ public class EasyTouch : MonoBehaviour
 
     void Update()
     {
-        if (s_finger != null) On_TouchDown?.Invoke(s_finger);
+        if (s_finger == null) return;
+        if (TouchCount == 1 && !s_swiping && !s_longTap && Time.time - s_pressTime >= longTapTime) { s_longTap = true; On_LongTapStart?.Invoke(s_finger); }
+        if (s_longTap) On_LongTap?.Invoke(s_finger);
+        On_TouchDown?.Invoke(s_finger);
     }
 
     void Awake()
