@@ -178,19 +178,33 @@ public class EconomyJobTests : IDisposable
         Assert.True(UserHelper.instance.GetMetadataFlag("isPayer"));
     }
 
+    // The box's pulls, until the last one empties it: its box reward (a rank 2 archer) is revealed and the box is full again.
     [Fact]
     public void AGachaPullAddsTheNextBoxItemAndRevealsIt()
     {
-        City(m => ((Dictionary<string, object>)m["flags"])["GachaHeroesOffered"] = true, false);
+        City(m => { ((Dictionary<string, object>)m["flags"])["GachaHeroesOffered"] = true; Resources(m)["Premium"] = 140L; }, false);
         Engine.Do(() => Await<GachaBoxWelcomeDialog>().OnAcceptButtonClick());
         var box = Assert.IsType<GachaBoxDialog>(Current);
+        var entry = GachaBoxManager.instance.GetGachaBoxEntryByName("gacha_heroes");
         Assert.Equal("30", box.singlePurchasePrice.text);
-        Engine.Do(() => box.OnSinglePurchaseButtonClick());
-        var reveal = Await<RevealFlowStartDialog>();
+        RevealFlowStartDialog Pull(Action purchase)
+        {
+            for (int i = 0; i < 100 && !(Current is GachaBoxDialog); i++) { Engine.Run(10); Input.ReleaseMouseButton(0); }   // the last reveal tapped through
+            Engine.Do(purchase);
+            return Await<RevealFlowStartDialog>();
+        }
+        var reveal = Pull(box.OnSinglePurchaseButtonClick);
         RunUntil(() => reveal.newItemContainer.gameObject.activeSelf && reveal.newItemContainer.nameText.text == "Archer");
-        Assert.Equal(20, Amount("Premium"));
+        Assert.Equal(110, Amount("Premium"));
         Assert.Contains(UserManager.instance.items, i => i.name == "Order_Archer");
-        Assert.Equal(3, GachaBoxManager.instance.GetGachaBoxEntryByName("gacha_heroes").GetPullsLeft());
+        Assert.Equal(3, entry.GetPullsLeft());
+        reveal = Pull(box.OnMultiPurchaseButtonClick);
+        RunUntil(() => reveal.lootRevealGrid.transform.childCount == 4);
+        Assert.Contains(UserManager.instance.items, i => i is Jallatro.Data.Models.ExperientialItemModel { name: "Order_Archer", rank: 2 });
+        Assert.Equal((1, 4), (entry.completeCount, entry.GetPullsLeft()));
+        Pull(box.OnSinglePurchaseButtonClick);
+        RunUntil(() => UserManager.instance.items.Count(i => i.name == "Order_Archer") == 3);
+        Assert.Equal((0, 3), (Amount("Premium"), entry.GetPullsLeft()));
     }
 
     // A trial's button shows only while the trial's prerequisites hold.
@@ -352,21 +366,6 @@ public class EconomyJobTests : IDisposable
         Assert.Equal(Doober.DooberType.Health, Find<Doober>().type);
         RunUntil(() => hero.CurrentHealth > 100);
         Assert.Equal(300, hero.CurrentHealth);
-    }
-
-    // The guild chest's claim (what the chest panel's claim button calls): the server hands out the user's share, which
-    // the client applies and shows in the RewardDialog.
-    [Fact]
-    public void AClaimedGuildChestRewardIsAppliedAndShown()
-    {
-        City(m => GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId)["guildChestReward"] =
-            new Dictionary<string, object> { ["resources"] = new Dictionary<string, object> { ["Gold"] = 250L } });
-        Engine.Do(() => GuildManager.instance.ClaimGuildChestReward());
-        var reward = Await<RewardDialog>();
-        Assert.Equal((750, 750L), (Amount("Gold"), Resources(ServerMetadata)["Gold"]));
-        Assert.Equal("250", reward.rewardsGrid.GetComponentsInChildren<IconAndLabelBehaviour>()[0].labelText);
-        Engine.Do(() => reward.OnAcceptButtonClick());
-        Assert.IsNotType<RewardDialog>(Current);
     }
 
     // Kongregate awards a cross-promotion: the game claims its reward from the server and tells the SDK it is done.

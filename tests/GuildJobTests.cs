@@ -323,11 +323,11 @@ public class GuildJobTests
 
     // The chat's chest panel: the guild's chest is locked, so the user's tap unlocks it for the guild (the guilds config's
     // unlock rewards) and the user's share is that unlock; a day later, the chest having locked and Bob having unlocked it
-    // again, the panel claims the user's share (EconomyFunctions hands it out). The guild manager polls the chest rewards.
+    // again, the panel claims the looted chest (the config's looted rewards), once in that round. The guild manager polls the chest rewards.
     [Fact]
     public void UnlockAndClaimTheGuildChestFromTheChat()
     {
-        BootCity("Member", state => state["guildChestReward"] = new Dictionary<string, object> { ["resources"] = new Dictionary<string, object> { ["Gold"] = 20L } });
+        BootCity("Member");
         OpenMenu();
         Row("GuildsItemGuildChat");
         var panel = Current<GuildChatDialog>().chestRewardPanel;
@@ -346,9 +346,15 @@ public class GuildJobTests
         RunUntil(() => panel.claimButton.interactable, 6000);   // the guild manager's poll
         Engine.Do(() => panel.OnClaimButtonClick());
         Engine.Run(10);
-        Assert.Equal(530, ResourceHelper.instance.GetAmount("Gold"));
+        Assert.Equal((530, 530L), (ResourceHelper.instance.GetAmount("Gold"), ((Dictionary<string, object>)GameFunctions.MetadataOf(m_me)["resources"])["Gold"]));
+        Assert.Equal("20", Current<RewardDialog>().rewardsGrid.GetComponentsInChildren<IconAndLabelBehaviour>()[0].labelText);
         Assert.False(GuildManager.instance.lastUserChestRewardClaim.unlock);
         Assert.False(panel.claimButton.interactable);
+        Engine.Do(() => Current<RewardDialog>().OnAcceptButtonClick());
+        Engine.Do(() => panel.OnClaimButtonClick());   // a second tap in the round: the server refuses it
+        Engine.Run(10);
+        Assert.Equal((3, 530L, 3), (ParseServer.Calls.Count(c => c.Name == "ClaimGuildChestReward"),
+            ((Dictionary<string, object>)GameFunctions.MetadataOf(m_me)["resources"])["Gold"], ((List<object>)Guild("guild-1")["chestRewards"]).Count));
     }
 
     // A member invests gold in the guild's XP research.

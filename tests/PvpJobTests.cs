@@ -108,6 +108,24 @@ public class PvpJobTests : IDisposable
         RunUntil(() => DialogManager.instance.currentDialog is MissionCompleteDialog);
         Assert.Equal(10, manifest.userTournamentPointsDelta);
         RunUntil(() => ((MissionCompleteDialog)DialogManager.instance.currentDialog).resourceGrid.GetComponentsInChildren<ResourceSummaryGridItem>().LastOrDefault()?.labelText == "10");
+        // The tournament's total moves by the win's 10 points: on the HUD's tournament button and at the server (which its leaderboard reads).
+        var tournament = (Dictionary<string, object>)GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId)["userTournament"];
+        Engine.Run(5);
+        Input.ReleaseMouseButton(0);
+        RunUntil(() => Host.ActiveScene == "user_city" && DialogManager.instance.currentDialog is BattleSelectDialog select && select.GetOpponentName() != null, 3000);
+        Assert.Equal(("50", 50L), (HUDManager.instance.featureButtonsPanel.userTournamentPanel.userPointsText.text, tournament["points"]));
+        // The next raid, lost (surrendered), takes the loss's 10 points off.
+        Engine.Do(() => DialogManager.instance.currentDialog.OnAcceptButtonClick());
+        RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance?.isBattleReady == true, 2000);
+        Engine.Pause(true);   // sent to the background and back, the battle comes back paused
+        Engine.Run(3);
+        Engine.Pause(false);
+        Engine.Step();
+        Engine.Do(() => ((PauseDialog)DialogManager.instance.currentDialog).surrenderButton.onClick.Invoke());
+        Engine.Do(() => DialogManager.instance.currentDialog.OnAcceptButtonClick());
+        RunUntil(() => CallsOf("OnBattleComplete") == 2);
+        Engine.Run(20);
+        Assert.Equal((-10, 40, 40L), (BattleManager.instance.CurrentManifest.userTournamentPointsDelta, UserTournamentHelper.instance.GetCurrentUserTournamentPoints(), tournament["points"]));
     }
 
     [Fact]

@@ -1,5 +1,5 @@
 // The server stand-in's answers to the economy's cloud functions: shop packs and resources, premium top-ups, in-app
-// purchase provisioning, gacha pulls, the login bonus, x-promo rewards and the guild chest's share. What it hands out
+// purchase provisioning, gacha pulls, the login bonus, x-promo rewards and the guild chest's claim. What it hands out
 // comes from the game's own configs as shipped (data/config: the server holds the same data); a store purchase is
 // provisioned only when the billing stand-in holds it with that signature. The client applies costs and resources
 // itself; the user's state (GameFunctions) keeps the items handed out, the gacha boxes' progress and the time of the
@@ -30,20 +30,22 @@ namespace Parse.StandIn
         }
 
         // A claim of the guild chest. When the user's guild holds no unlock within the chest's loot period (the guilds
-        // config), the claim unlocks the chest: the config's unlock rewards. Otherwise it is the user's share (the user's
-        // state "guildChestReward", the rewards the server holds for them), handed out once. The rewards' resources are
-        // added to the user's; the claim is kept as a row on the guild ("chestRewards") and answered with the guild's
-        // rows, an unlock also as the user's unlock, with the user's metadata.
+        // config), the claim unlocks the chest: the config's unlock rewards. Otherwise it is a claim of the unlocked
+        // chest: the config's looted rewards, refused when the user has claimed since the guild's latest unlock. The
+        // rewards' resources are added to the user's; the claim is kept as a row on the guild ("chestRewards") and
+        // answered with the guild's rows, an unlock also as the user's unlock, with the user's metadata.
         static object ClaimChest(IDictionary<string, object> p)
         {
             var guild = Metadata().GetValueOrDefault("guild") is ParseObject g ? ParseServer.Objects[g.ObjectId] : null;
-            var rows = (List<object>)guild?["chestRewards"];
-            bool unlock = rows != null && !rows.Cast<Dictionary<string, object>>().Any(c => true.Equals(c["unlock"])
+            var rows = ((List<object>)guild?["chestRewards"])?.Cast<Dictionary<string, object>>().ToList();
+            var latest = rows?.LastOrDefault(c => true.Equals(c["unlock"])
                 && System.Convert.ToInt64(c["timestamp"]) + (long)Config("guilds")["chestLootPeriod"] > ParseServer.ServerTime);
-            object rewards = unlock ? Conversion.Normalize(Config("guilds")["chestUnlockRewards"]) : State().GetValueOrDefault("guildChestReward");
-            if (!(rewards is Dictionary<string, object> granted)) return Refuse("NoGuildChestReward");
-            if (!unlock) State().Remove("guildChestReward");
-            GameFunctions.AddRewards(ParseServer.CurrentUser.ObjectId, granted);
+            bool unlock = latest == null;
+            if (rows == null || !unlock && rows.Any(c => (string)((Dictionary<string, object>)c["user"])["objectId"] == ParseServer.CurrentUser.ObjectId
+                && System.Convert.ToInt64(c["timestamp"]) >= System.Convert.ToInt64(latest["timestamp"])))
+                return Refuse("NoGuildChestReward");
+            var rewards = (Dictionary<string, object>)Conversion.Normalize(Config("guilds")[unlock ? "chestUnlockRewards" : "chestLootedRewards"]);
+            GameFunctions.AddRewards(ParseServer.CurrentUser.ObjectId, rewards);
             var metadata = new ParseObject("UserMetadata") { ObjectId = "metadata-" + ParseServer.CurrentUser.ObjectId };
             foreach (var field in Metadata()) metadata[field.Key] = field.Value;
             var row = new ParseObject("GuildChestReward") { ObjectId = "chest-" + ParseServer.ServerTime };
@@ -51,12 +53,8 @@ namespace Parse.StandIn
             row["rewards"] = rewards;
             row["timestamp"] = ParseServer.ServerTime;
             row["unlock"] = unlock;
-            var answer = new Dictionary<string, object> { ["guildChestRewards"] = new List<object> { row }, ["metadata"] = metadata };
-            if (rows != null)
-            {
-                rows.Add(new Dictionary<string, object>(row.fields) { ["objectId"] = row.ObjectId });
-                answer["guildChestRewards"] = GuildFunctions.ChestRewards(guild);
-            }
+            ((List<object>)guild["chestRewards"]).Add(new Dictionary<string, object>(row.fields) { ["objectId"] = row.ObjectId });
+            var answer = new Dictionary<string, object> { ["guildChestRewards"] = GuildFunctions.ChestRewards(guild), ["metadata"] = metadata };
             if (unlock) answer["guildChestUnlock"] = row;
             return Answer(answer);
         }
@@ -68,7 +66,7 @@ namespace Parse.StandIn
         static object Refuse(string message)
             => new Dictionary<string, object> { ["success"] = false, ["error"] = new Dictionary<string, object> { ["message"] = message, ["code"] = message } };
 
-        static JToken Config(string name)
+        internal static JToken Config(string name)
         {
             string file = Path.Combine(Engine.ResourcesPath, "data", "config", name + ".json");
             return File.Exists(file) ? JToken.Parse(File.ReadAllText(file)) : new JArray();
@@ -80,13 +78,14 @@ namespace Parse.StandIn
             return null;
         }
 
-        // A new item of the user (kept in the user's items), answered as the server's row.
-        static ParseObject GiveItem(string name)
+        // A new item of the user with the reward item's fields (its name, a rank), kept in the user's items and answered as the server's row.
+        static ParseObject GiveItem(JToken reward)
         {
             var items = (List<object>)State()["items"];
-            var row = new ParseObject("Item") { ObjectId = "item-" + (items.Count + 1) + "-" + name };
-            row["name"] = name;
-            items.Add(new Dictionary<string, object> { ["objectId"] = row.ObjectId, ["name"] = name });
+            var fields = (Dictionary<string, object>)Conversion.Normalize(reward);
+            var row = new ParseObject("Item") { ObjectId = "item-" + (items.Count + 1) + "-" + fields["name"] };
+            foreach (var field in fields) row[field.Key] = field.Value;
+            items.Add(new Dictionary<string, object>(fields) { ["objectId"] = row.ObjectId });
             return row;
         }
 
@@ -110,7 +109,7 @@ namespace Parse.StandIn
                 {
                     JToken names = Named("item_sets", (string)set)?["items"]?[roll.Name];
                     if (names == null || !names.HasValues) continue;
-                    for (int i = 0; i < (int)roll.Value; i++) items.Add(GiveItem((string)names[0]));
+                    for (int i = 0; i < (int)roll.Value; i++) items.Add(GiveItem(new JObject { ["name"] = names[0] }));
                     break;
                 }
             return Answer(new Dictionary<string, object> { ["items"] = items, ["shopItemName"] = p["shopItemName"] });
@@ -128,7 +127,9 @@ namespace Parse.StandIn
             return Refuse("UnknownProduct");
         }
 
-        // Each pull takes the next box item not yet pulled in full; the box's progress is kept in the user's boxes.
+        // Each pull takes the next box item not yet pulled in full; the box's progress is kept in the user's boxes. The pull
+        // that takes the box's last item completes the box: its boxRewards' items are awarded, its complete count goes up
+        // by one and its pulled items are cleared.
         static object Pull(IDictionary<string, object> p)
         {
             string name = (string)p["gachaBoxName"];
@@ -144,11 +145,19 @@ namespace Parse.StandIn
                 for (long n; items.Count < count && (n = pulled.TryGetValue(entry.Name, out object v) ? (long)v : 0L) < (int)entry.Value["count"];)
                 {
                     pulled[entry.Name] = n + 1;
-                    items.Add(GiveItem((string)entry.Value["rewards"]["items"][0]["name"]));
+                    items.Add(GiveItem(entry.Value["rewards"]["items"][0]));
                 }
+            var answer = new Dictionary<string, object> { ["itemsPulled"] = items };
+            if (((JObject)box["boxItems"]).Properties().All(e => pulled.TryGetValue(e.Name, out object v) && (long)v >= (int)e.Value["count"]))
+            {
+                answer["itemsAwarded"] = box["boxRewards"]["items"].Select(i => (object)GiveItem(i)).ToList();
+                user["completeCount"] = System.Convert.ToInt64(user["completeCount"]) + 1;
+                pulled.Clear();
+            }
             var row = new ParseObject("UserGachaBox");
             foreach (var field in user) row[field.Key] = field.Value;
-            return Answer(new Dictionary<string, object> { ["itemsPulled"] = items, ["userGachaBox"] = row });
+            answer["userGachaBox"] = row;
+            return Answer(answer);
         }
     }
 }

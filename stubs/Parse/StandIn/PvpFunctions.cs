@@ -1,7 +1,8 @@
 // Stand-in answers of the game's PVP cloud functions: opponents are the other users that the server holds (their state
 // in GameFunctions), battles are kept among the server's saved objects, and a finished battle is written to the
 // defender's activity feed. Each answer carries what the client reads back; the client's own results (collected
-// resources, waves) are kept as it sent them. No game rules: medals, tiers and loot are the server's, so none change.
+// resources, waves) are kept as it sent them. No game rules: medals, tiers and loot are the server's, so none change; a
+// battle during the user's tournament adds pvp.json's points for its win or loss to that tournament.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,7 +35,18 @@ namespace Parse.StandIn
                         ["attackerSquad"] = JsonConvert.DeserializeObject<List<object>>(Convert.ToString(p["squad"])),
                     },
                 });
-                return Data(("metadata", Row("UserMetadata", "metadata-" + Me(), GameFunctions.MetadataOf(Me()))), ("loot", new List<object>()));
+                var answer = Data(("metadata", Row("UserMetadata", "metadata-" + Me(), GameFunctions.MetadataOf(Me()))), ("loot", new List<object>()));
+                // While the user's tournament runs, pvp.json's points for the win or the loss go to it (its total never below 0).
+                if (GameFunctions.StateOf(Me()).GetValueOrDefault("userTournament") is Dictionary<string, object> tournament
+                    && Convert.ToInt64(tournament["expires"]) > ParseServer.ServerTime)
+                {
+                    long points = Convert.ToInt64(tournament["points"]);
+                    tournament["points"] = Math.Max(points + (long)EconomyFunctions.Config("pvp")[Convert.ToBoolean(p["victory"]) ? "userTournamentPointsForWin" : "userTournamentPointsForLoss"], 0L);
+                    var data = (Dictionary<string, object>)answer["data"];
+                    data["currentTournament"] = Row("UserTournament", tournament.GetValueOrDefault("objectId") as string, tournament);
+                    data["tournamentPointsDelta"] = (long)tournament["points"] - points;
+                }
+                return answer;
             });
             ParseServer.On("SaveArenaWaves", p =>
             {
