@@ -132,6 +132,10 @@ public class EventsJobTests : IDisposable
         Engine.Step();
         Assert.Null(Current);
         Assert.True(LocalStorage.Get(LocalStorage.GetHasSeenKey("event_school_fire_1"), false));
+        // The HUD's quest menu lists the running event by its text.
+        Engine.Do(() => HUDManager.instance.OnQuestButtonClick());
+        var row = Assert.IsType<GenericListDialog>(Current).listLayout.transform.Find("event_school_fire").GetComponent<GenericListItem>();
+        Assert.Equal(("Fire School Week", "Fire heroes hit harder."), (row.titleText.text, row.descriptionText.text));
     }
 
     [Fact]

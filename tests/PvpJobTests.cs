@@ -274,5 +274,31 @@ public class PvpJobTests : IDisposable
         Assert.Equal(UserManager.instance.battleManifest.battleId, LastCall(won ? "OnCampaignLevelVictory" : "OnCampaignLevelDefeat")["objectId"]);
         Assert.Equal((won, !won), (fight.victoryContainer.activeSelf, fight.defeatContainer.activeSelf));
         Assert.Equal(won, UserManager.instance.battleManifest.isVictory);
+        // The end badge's results show the brawl's army without a throw; the player's tap returns to the brawl's select.
+        void ResultsReturnToTheSelect(ArmyVersusArmyDialog end, int heroes)
+        {
+            var thrown = new List<string>();
+            Application.logMessageReceived += (m, s, t) => { if (t == LogType.Exception) thrown.Add(m); };
+            Engine.Do(() => end.OnVictoryBadgeClick());
+            Engine.Run(2);
+            Assert.Empty(thrown);
+            Assert.Equal(heroes, ((MissionCompleteDialog)DialogManager.instance.currentDialog).brawlTeamGrid.transform.childCount);
+            Input.ReleaseMouseButton(0);
+            RunUntil(() => DialogManager.instance.currentDialog is ArmyVersusArmyBattleSelectDialog);
+        }
+        ResultsReturnToTheSelect(fight, 3);
+        // A lost brawl: a user with no heroes falls to the level's knight at its first round.
+        ParseServer.Reset();
+        ((List<object>)GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId)["items"]).RemoveAll(i => ((string)((Dictionary<string, object>)i)["objectId"]).StartsWith("unit-"));
+        BootToCity(keepServer: true);
+        Engine.Do(() => DialogManager.instance.StackDialog<CampaignUserEventLevelSelectDialog>().Populate(UserEventHelper.instance.GetScheduleConfig("event_brawl_1")));
+        Engine.Run(5);
+        Engine.Do(() => ((CampaignUserEventLevelSelectDialog)DialogManager.instance.currentDialog).OnCampaignLevelButtonClick(1));
+        Engine.Run(5);
+        Engine.Do(() => ((ArmyVersusArmyBattleSelectDialog)DialogManager.instance.currentDialog).OnAcceptButtonClick());
+        RunUntil(() => (fight = DialogManager.instance.currentDialog as ArmyVersusArmyDialog)?.enemyHandLayout.GetComponentInChildren<ArmyHeroItem>() != null);
+        Engine.Do(() => fight.OnSpeedUpClick());
+        RunUntil(() => CallsOf("OnCampaignLevelDefeat") == 1, 20000);
+        ResultsReturnToTheSelect(fight, 0);
     }
 }

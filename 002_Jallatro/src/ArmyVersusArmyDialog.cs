@@ -498,6 +498,7 @@ using Jallatro.Utils;
         void Lose()
         {
             ScaleInEndGameContainer(defeatContainer);
+            MonoBehaviourSingleton<UserManager>.instance.battleManifest.EndBattle(false, false, false);
             SendResult(false);
         }
 
