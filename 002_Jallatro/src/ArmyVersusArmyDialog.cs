@@ -367,7 +367,7 @@ using Jallatro.Utils;
             {
                 DecrementSummonDelay(army.hand[i]);
             }
-            int deployedSize = army.deployedCount;
+            int deployedSize = ArmyVersusArmyHelper.instance.GetDeployedSize();
             for (int i = 0; i < deployedSize; i++)
             {
                 DecrementSummonDelay(army.deployed[i]);
