@@ -378,7 +378,7 @@ public class CityJobTests
         Assert.Equal((200L, 0L), (sent["mill"], sent["gold-mine"]));
     }
 
-    // HarvestManager's harvest of every producer (a swipe over the city) sends the harvests as one batch.
+    // HarvestManager's harvest of every producer (the player's long press on a full one) sends the harvests as one batch.
     [Fact]
     public void HarvestAllSendsOneBatch()
     {
