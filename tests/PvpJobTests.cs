@@ -271,13 +271,16 @@ public class PvpJobTests : IDisposable
         ParseServer.Reset();
         ((List<object>)GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId)["items"]).Add(new Dictionary<string, object> { ["objectId"] = "unit-paladin", ["name"] = "Order_Paladin", ["level"] = 1L, ["rank"] = 1L });
         BootToCity(keepServer: true);
-        // The brawl event's first level, from the event's level list.
-        Engine.Do(() => DialogManager.instance.StackDialog<CampaignUserEventLevelSelectDialog>().Populate(UserEventHelper.instance.GetScheduleConfig("event_brawl_1")));
-        Engine.Run(5);
-        Engine.Do(() => ((CampaignUserEventLevelSelectDialog)DialogManager.instance.currentDialog).OnCampaignLevelButtonClick(1));
-        Engine.Run(5);
-        var select = (ArmyVersusArmyBattleSelectDialog)DialogManager.instance.currentDialog;
-        Engine.Do(() => select.OnAcceptButtonClick());
+        // The brawl event's first level, from the event's level list, accepted on its select.
+        void OpenTheBrawl()
+        {
+            Engine.Do(() => DialogManager.instance.StackDialog<CampaignUserEventLevelSelectDialog>().Populate(UserEventHelper.instance.GetScheduleConfig("event_brawl_1")));
+            Engine.Run(5);
+            Engine.Do(() => ((CampaignUserEventLevelSelectDialog)DialogManager.instance.currentDialog).OnCampaignLevelButtonClick(1));
+            Engine.Run(5);
+            Engine.Do(() => ((ArmyVersusArmyBattleSelectDialog)DialogManager.instance.currentDialog).OnAcceptButtonClick());
+        }
+        OpenTheBrawl();
         RunUntil(() => DialogManager.instance.currentDialog is ArmyVersusArmyDialog && CallsOf("StartCampaignLevel") == 1);
         var fight = (ArmyVersusArmyDialog)DialogManager.instance.currentDialog;
         // Both armies drawn to their hands, autopilot: the armies deploy and fight on their own.
@@ -309,11 +312,7 @@ public class PvpJobTests : IDisposable
         ParseServer.Reset();
         ((List<object>)GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId)["items"]).RemoveAll(i => ((string)((Dictionary<string, object>)i)["objectId"]).StartsWith("unit-"));
         BootToCity(keepServer: true);
-        Engine.Do(() => DialogManager.instance.StackDialog<CampaignUserEventLevelSelectDialog>().Populate(UserEventHelper.instance.GetScheduleConfig("event_brawl_1")));
-        Engine.Run(5);
-        Engine.Do(() => ((CampaignUserEventLevelSelectDialog)DialogManager.instance.currentDialog).OnCampaignLevelButtonClick(1));
-        Engine.Run(5);
-        Engine.Do(() => ((ArmyVersusArmyBattleSelectDialog)DialogManager.instance.currentDialog).OnAcceptButtonClick());
+        OpenTheBrawl();
         RunUntil(() => (fight = DialogManager.instance.currentDialog as ArmyVersusArmyDialog)?.enemyHandLayout.GetComponentInChildren<ArmyHeroItem>() != null);
         Engine.Do(() => fight.OnSpeedUpClick());
         RunUntil(() => CallsOf("OnCampaignLevelDefeat") == 1, 20000);
