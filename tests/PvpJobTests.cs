@@ -308,6 +308,10 @@ public class PvpJobTests : IDisposable
             RunUntil(() => DialogManager.instance.currentDialog is ArmyVersusArmyBattleSelectDialog);
         }
         ResultsReturnToTheSelect(fight, 3);
+        // The next brawl from the select, the autopilot kept from the last one: it fights to its end on its own.
+        Engine.Run(30);
+        Engine.Do(() => DialogManager.instance.currentDialog.OnAcceptButtonClick());
+        RunUntil(() => CallsOf("OnCampaignLevelVictory") + CallsOf("OnCampaignLevelDefeat") == 2, 20000);
         // A lost brawl: a user with no heroes falls to the level's knight at its first round.
         ParseServer.Reset();
         ((List<object>)GameFunctions.StateOf(AndroidActivity.DeviceUser().ObjectId)["items"]).RemoveAll(i => ((string)((Dictionary<string, object>)i)["objectId"]).StartsWith("unit-"));

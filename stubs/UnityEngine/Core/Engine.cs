@@ -2,7 +2,8 @@
 // frames with Engine.Step/Run at a fixed time step, pauses and resumes the application (Pause), holds the scene table
 // (RegisterScene) and resets all engine state between tests (Reset). Each frame: scene loads (then OnLevelWasLoaded),
 // Start, FixedUpdate (once per frame), WaitForFixedUpdate, Update, animation events, physics triggers, Invoke, coroutines
-// (null, WaitForSeconds, nested, AsyncOperation), LateUpdate, WaitForEndOfFrame, then pending Destroy calls.
+// (null, WaitForSeconds, nested, AsyncOperation), LateUpdate, WaitForEndOfFrame, then pending Destroy calls. Host code
+// run with Do (the player's input) ends as a frame's input does: the WaitForEndOfFrame that it starts resumes after it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,7 +37,7 @@ namespace UnityEngine.StandIn
 
         public static void Run(int frames) { for (int i = 0; i < frames; i++) Step(); }
 
-        public static void Step() => Do(Frame);
+        public static void Step() => OnMainLoop(Frame);
 
         // The device sends the application to the background (paused) and back: each active behaviour gets
         // OnApplicationPause(paused), run as a coroutine where it is one.
@@ -48,9 +49,18 @@ namespace UnityEngine.StandIn
                     StartCoroutine(b, routine, null);
         });
 
-        // Runs host code (a frame, or a test's call into the game) on the main loop's task scheduler, so that a
-        // ContinueWith on a finished Task (the Parse SDK's callbacks) runs at once on this thread, not on the pool.
-        public static void Do(Action action)
+        // Runs host code (a test's call into the game, the player's hand) as a frame's input runs: the coroutines that it
+        // leaves waiting for the end of the frame resume after it.
+        public static void Do(Action action) => OnMainLoop(() =>
+        {
+            int phase = ++s_phase;
+            action();
+            Resume(c => c.m_kind == Coroutine.EndOfFrame && c.m_phase >= phase);
+        });
+
+        // Runs a frame or host code on the main loop's task scheduler, so that a ContinueWith on a finished Task (the
+        // Parse SDK's callbacks) runs at once on this thread, not on the pool.
+        static void OnMainLoop(Action action)
         {
             if (TaskScheduler.Current == s_mainLoop) { action(); return; }
             var task = new Task(action);
