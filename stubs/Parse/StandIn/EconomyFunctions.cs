@@ -38,13 +38,14 @@ namespace Parse.StandIn
         {
             var guild = Metadata().GetValueOrDefault("guild") is ParseObject g ? ParseServer.Objects[g.ObjectId] : null;
             var rows = ((List<object>)guild?["chestRewards"])?.Cast<Dictionary<string, object>>().ToList();
+            var config = Config("guilds");
             var latest = rows?.LastOrDefault(c => true.Equals(c["unlock"])
-                && System.Convert.ToInt64(c["timestamp"]) + (long)Config("guilds")["chestLootPeriod"] > ParseServer.ServerTime);
+                && System.Convert.ToInt64(c["timestamp"]) + (long)config["chestLootPeriod"] > ParseServer.ServerTime);
             bool unlock = latest == null;
             if (rows == null || !unlock && rows.Any(c => (string)((Dictionary<string, object>)c["user"])["objectId"] == ParseServer.CurrentUser.ObjectId
                 && System.Convert.ToInt64(c["timestamp"]) >= System.Convert.ToInt64(latest["timestamp"])))
                 return Refuse("NoGuildChestReward");
-            var rewards = (Dictionary<string, object>)Conversion.Normalize(Config("guilds")[unlock ? "chestUnlockRewards" : "chestLootedRewards"]);
+            var rewards = (Dictionary<string, object>)Conversion.Normalize(config[unlock ? "chestUnlockRewards" : "chestLootedRewards"]);
             GameFunctions.AddRewards(ParseServer.CurrentUser.ObjectId, rewards);
             var metadata = new ParseObject("UserMetadata") { ObjectId = "metadata-" + ParseServer.CurrentUser.ObjectId };
             foreach (var field in Metadata()) metadata[field.Key] = field.Value;
