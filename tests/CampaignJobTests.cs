@@ -191,7 +191,16 @@ public class CampaignJobTests : IDisposable
         EnterCity(s => { Energy(10)(s); Progress(3)(s); Wallet(s)["RaidTickets"] = 2L; });
         var select = SelectLevel(OpenMap());
         Engine.Do(() => select.OnRaidButtonClick());
-        Engine.Do(() => Dialog<RaidDialog>().OnAcceptButtonClick());
+        var dialog = Dialog<RaidDialog>();
+        string Rows() => string.Join(" ", new[] { dialog.rewardLayout, dialog.costLayout }.Select(l => string.Join(",", l.GetComponentsInChildren<IconAndLabelBehaviour>().Select(i => i.labelText))));
+        Assert.Equal("300 2,2", Rows());   // as many raids as the tickets allow: twice the Gold, two tickets, two energy
+        Engine.Do(() => dialog.OnSubtractButtonClick());
+        Engine.Run(1);   // the rows it replaced go at the frame's end
+        Assert.Equal("150 1,1", Rows());
+        Engine.Do(() => dialog.OnAddButtonClick());
+        Engine.Run(1);
+        Assert.Equal("300 2,2", Rows());
+        Engine.Do(() => dialog.OnAcceptButtonClick());
         RunUntil(() => Calls("RaidCampaignLevel").Any());
         var raid = Calls("RaidCampaignLevel").Single().Parameters;
         Assert.Equal(("campaign_default", 1L, 3L, 2L), (raid["campaign"], raid["level"], raid["stars"], raid["count"]));

@@ -160,6 +160,7 @@ public class EventsJobTests : IDisposable
         var tiers = rewards.rewardsLayout.GetComponentsInChildren<UserTournamentRewardsGridItem>();
         Assert.Equal(new[] { "gold", "silver" }, tiers.Select(t => t.tierConfig.name));
         Assert.Equal(new[] { false, true }, tiers.Select(t => t.isCurrentTier));   // rank 2 is in the silver tier
+        Assert.Equal(new[] { "100", "50" }, tiers.Select(t => t.rewardLayout.GetComponentInChildren<IconAndLabelBehaviour>().labelText));   // each tier's Premium
         Engine.Do(() => Current.OnBackButtonClick());
         Await<UserTournamentMenuDialog>();
 

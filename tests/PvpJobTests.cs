@@ -83,6 +83,7 @@ public class PvpJobTests : IDisposable
         Engine.Run(2);
         var tiers = ((PVPTierRewardsDialog)DialogManager.instance.currentDialog).gridLayout.GetComponentsInChildren<PVPTierRewardsGridItem>();
         Assert.Equal(new[] { "1", "2", "3" }, tiers.Select(t => t.tierText.text));
+        Assert.Equal(new[] { "400 300", "200 150", "100 80" }, tiers.Select(t => string.Join(" ", t.rewardLayout.GetComponentsInChildren<IconAndLabelBehaviour>().Select(i => i.labelText))));
         Engine.Do(() => DialogManager.instance.currentDialog.OnBackButtonClick());
         RunUntil(() => DialogManager.instance.currentDialog == dialog);
         Engine.Do(() => dialog.OnAcceptButtonClick());
