@@ -427,11 +427,13 @@ public class GuildJobTests
         Engine.Do(() => menu.itemLayout.GetComponentsInChildren<GuildBossMenuItem>().Single().OnClick());
         Engine.Run(5);
         var select = Current<GuildBossBattleSelectDialog>();
+        Assert.Equal("100", Assert.Single(select.bossRewards.rewardsLayout.GetComponentsInChildren<IconAndLabelBehaviour>()).labelText);   // the level's first rewards: 100 Gold
         Engine.Do(() => select.OnAcceptButtonClick());
         Engine.Run(10);
         var level = GuildBossHelper.instance.GetLevelEntry("boss_tr1_lv1");
         Assert.Equal(("battle-1", GuildBossLevelState.Active), (level.battleId, level.GetState()));
         Assert.Single(ParseServer.Calls, c => c.Name == "KickoffGuildBossBattle");
+        Assert.Equal("Order_Knight", Assert.Single(select.bossSquad.squadLayout.GetComponentsInChildren<ExperientialItemGridItem>()).model.name);   // the user's squad, to fight with
 
         Engine.Do(() => select.OnAcceptButtonClick());
         RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance?.CurrentManifest?.isGuildBossBattle == true, 3000);
@@ -451,6 +453,7 @@ public class GuildJobTests
         RunUntil(() => DialogManager.instance.currentDialog is GuildBossCompleteDialog complete && complete.buttonPanel.activeSelf && !complete.statusPanel.activeSelf);
         var complete = Current<GuildBossCompleteDialog>();
         Assert.True(complete.fightAgainButton.interactable);
+        Assert.Equal("Order_Knight", Assert.Single(complete.squadLayout.squadLayout.GetComponentsInChildren<ExperientialItemGridItem>()).model.name);
         // The server keeps the progress that the client sent (encrypted): the boss's, the member's and its battle.
         double sent = Convert.ToDouble(ParseServer.Calls.Single(c => c.Name == "OnGuildBossBattleComplete").Parameters["progressToAdd"]);
         var battle = (Dictionary<string, object>)((List<object>)Guild("guild-1")["bossBattles"]).Single();
@@ -493,6 +496,7 @@ public class GuildJobTests
         Engine.Do(() => menu.OnLootButtonClick());
         Engine.Run(5);
         var loot = Current<GuildBossLootDialog>();
+        Assert.Equal("100", Assert.Single(loot.itemLayout.GetComponentInChildren<GuildBossLootItem>().rewards.rewardsLayout.GetComponentsInChildren<IconAndLabelBehaviour>()).labelText);
         Engine.Do(() => loot.itemLayout.GetComponentsInChildren<GuildBossLootItem>().Single().OnClick());
         Engine.Run(10);
         Assert.Equal("battle-0", Assert.Single(ParseServer.Calls, c => c.Name == "ClaimGuildBossLoot").Parameters["battleId"]);
