@@ -11,11 +11,13 @@ namespace AssemblyLister
         {
             get
             {
-                var seen = new HashSet<String>();
-                return AppDomain.CurrentDomain.GetAssemblies()
-                    .SelectMany(asm => {
-                        return asm.DeepWalkReferences(seen);
-                    });
+                return Enumerable.Repeat(0, 1).SelectMany(_ => {
+                    var seen = new HashSet<String>();
+                    return AppDomain.CurrentDomain.GetAssemblies()
+                        .SelectMany(asm => {
+                            return asm.DeepWalkReferences(seen);
+                        });
+                });
             }
         }
 
@@ -34,7 +36,23 @@ namespace AssemblyLister
             {
                 if(seen.Contains(dependency.FullName))
                     continue;
-                var dependentAssembly = Assembly.Load(dependency.FullName);
+                Assembly dependentAssembly;
+                try
+                {
+                    dependentAssembly = Assembly.Load(dependency.FullName);
+                }
+                catch (System.IO.FileNotFoundException)
+                {
+                    continue;
+                }
+                catch (System.IO.FileLoadException)
+                {
+                    continue;
+                }
+                catch (BadImageFormatException)
+                {
+                    continue;
+                }
                 assemblies.AddRange(DeepWalkReferences(dependentAssembly, seen));
             }
             return assemblies;
