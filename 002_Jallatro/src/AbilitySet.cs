@@ -42,6 +42,9 @@ public class AbilitySet : MonoBehaviour {
 
         UnitItemModel model = ItemUtil.GetItemModel(gameObject, false) as UnitItemModel;
         Ability[] unlockedAbilities = GetUnlockedAbilities(model);
+        if (unlockedAbilities == null) {
+            return;
+        }
 
         for (int i = 0; i < unlockedAbilities.Length; ++i) {
             Ability ability = unlockedAbilities[i];
