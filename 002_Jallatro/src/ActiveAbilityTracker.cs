@@ -71,6 +71,7 @@ public class ActiveAbilityTracker : MonoBehaviour {
 
         if (ability == null) {
             Debug.LogWarning("Ability to track is null!");
+            return;
         }
 
         m_abilityFSM = ability;
