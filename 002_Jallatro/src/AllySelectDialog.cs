@@ -52,7 +52,7 @@ public class AllySelectDialog : BaseDialog {
 		foreach(KeyValuePair<string, System.Object> item in mercenaries){
 			Dictionary<string, System.Object> itemPropsValue = item.Value as Dictionary<string, System.Object>;
 			
-			if(m_resetValues){
+			if(m_resetValues && itemPropsValue != null){
 				m_refreshCost = System.Convert.ToInt32(itemPropsValue["RefreshCost"].ToString());
 			}
 			
