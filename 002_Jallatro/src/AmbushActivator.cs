@@ -20,6 +20,9 @@ public class AmbushActivator : MonoBehaviour {
     
     private List<GameObject> m_spawnedEntities;
 
+    // The frame by which every spawn point has turned its unit on.
+    private int m_allSpawnedFrame;
+
     private void Start() {
         m_spawnedEntities = new List<GameObject>();
     }
@@ -86,6 +89,7 @@ public class AmbushActivator : MonoBehaviour {
             // Offset the spawning of the enemies to accomodate batch spawn rate.
             frameOffset += ACTIVATE_SPAWN_POINT_FRAME_INTERVAL;
         }
+        m_allSpawnedFrame = Time.frameCount + frameOffset;
         
         if (hasBoss) {
             BossBattleEnemyGroup bossGroup = GameObjectUtil.GetOrCreateComponent<BossBattleEnemyGroup>(GameHelper.GetGameManager());
@@ -141,22 +145,24 @@ public class AmbushActivator : MonoBehaviour {
     }
 
     private void Update() {
-        if (!m_hasTriggered) {
+        if (!m_hasTriggered || Time.frameCount <= m_allSpawnedFrame) {
             return;
         }
 
         // Check if we need to resolve the ambush.
-        if (m_spawnedEntities.Count == 0) {
+        if (m_spawnedEntities.Count > 0) {
             for (var i = m_spawnedEntities.Count - 1; i >= 0; --i) {
                 var entity = m_spawnedEntities[i];
 
-                var destroyableObject = entity.GetComponent<DestroyableObject>();
+                var destroyableObject = entity != null ? entity.GetComponent<DestroyableObject>() : null;
 
                 if (entity == null || !entity.activeInHierarchy || destroyableObject == null || (destroyableObject.destroyed)) {
                     m_spawnedEntities.RemoveAt(i);
                 }
             }
+        }
 
+        if (m_spawnedEntities.Count == 0) {
             ResolveAmbush();
         }
     }
