@@ -72,13 +72,13 @@ public class Arena : MonoBehaviour
         if (battleManifest == null)
         {
             Debug.LogError("Battle must be present");
-            yield return null;
+            yield break;
         }
 
         if (!battleManifest.isArenaBattle)
         {
             Debug.LogError("Must be a arena battle manifest.");
-            yield return null;
+            yield break;
         }
 
         // Get the attackers items and waves
@@ -167,7 +167,8 @@ public class Arena : MonoBehaviour
         // Create the defenders.
         yield return StartCoroutine(CreateArenaUnits(Layers.GUARDIANS));
         
-        SwapHero.instance.SwapInHero(m_attackerLeader);
+        if (SwapHero.instance)
+            SwapHero.instance.SwapInHero(m_attackerLeader);
         
         PlayStartWaveAnimation();
 
@@ -244,6 +245,11 @@ public class Arena : MonoBehaviour
 
             GameObject unitGameObject = InstantiateUnit(unitItemModel, spawnPosition, Quaternion.identity);
 
+            if (unitGameObject == null)
+            {
+                continue;
+            }
+
             unitGameObject.layer = unitLayer;
 
             if (unitLayer == Layers.GUARDIANS)
@@ -286,9 +292,10 @@ public class Arena : MonoBehaviour
 
                 int bossLevelBuff = 2;
 
-                ExperientialItemModel itemModel = stats.model as ExperientialItemModel;
+                ExperientialItemModel itemModel = stats != null ? stats.model as ExperientialItemModel : null;
 
-                itemModel.level += bossLevelBuff;
+                if (itemModel != null)
+                    itemModel.level += bossLevelBuff;
             }
 
             if(stats != null)
