@@ -423,6 +423,9 @@ public class ArenaBattleSelectDialog : BaseDialog
             }
 		}
 
+		if (defenderWaves == null)
+			return;
+
 		PopulateCampaignRewards();
 		ShowWave(0);
 	}
