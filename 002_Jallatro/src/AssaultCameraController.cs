@@ -122,6 +122,7 @@ public class AssaultCameraController : MonoBehaviour {
                 isBooted = true;
                 Invoke("CheckAttackRange", 1f );
             }
+            break;
         }
     }
 
@@ -129,7 +130,7 @@ public class AssaultCameraController : MonoBehaviour {
     {
     
         // Sometimes the camera controller is not destroyed even after leaving battle scene, this is just a temporary fix
-        if( isDestroyed || attacker == null || target == null )
+        if( isDestroyed || attacker == null || target == null || m_hero == null )
             return;
 
         if(attacker.name.Equals(m_hero.name))
