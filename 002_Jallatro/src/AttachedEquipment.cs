@@ -186,7 +186,8 @@ public class AttachedEquipment : MonoBehaviour
 				}
 				else
 				{
-					if (callback != null) callback(EquipmentSlot.Amulet, null, false);
+					GameObject.Destroy(equipmentObject);
+					if (callback != null) callback(equipmentSlot, null, false);
 					Debug.LogWarning("Attempted to attach " + equipmentModel.name +
 					                " but the item does not have an Equipment (or Equipment sub-class) component.");
 					return null;
@@ -194,7 +195,7 @@ public class AttachedEquipment : MonoBehaviour
 			}
 			else
 			{
-				if (callback != null) callback(EquipmentSlot.Amulet, null, false);
+				if (callback != null) callback(equipmentSlot, null, false);
 				Debug.LogWarning("Attempted to attach " + equipmentModel.name +
 				                " but the resource could not be found.");
 				return null;
@@ -202,7 +203,7 @@ public class AttachedEquipment : MonoBehaviour
 		}
 		else
 		{
-			if (callback != null) callback(EquipmentSlot.Amulet, null, false);
+			if (callback != null) callback(equipmentSlot, null, false);
 			Debug.LogWarning("Attempted to attach " + equipmentModel.name +
 			                " but this object doesn't have an attach point for the slot " + equipmentSlot);
 			return null;
