@@ -128,7 +128,7 @@ public class BaseDialog : MonoBehaviour
 				// If we are unstacking a dialog, set up the tween different than if we are adding a new dialog.
 				if (isUnstacking)
 				{
-					LeanTween.move(rect, Vector3.one / 2.0f, TWEEN_TIME).setOnComplete(OnUnstacked).setEase(LeanTweenType.easeOutExpo).setUseEstimatedTime(true);
+					LeanTween.move(rect, Vector3.zero, TWEEN_TIME).setOnComplete(OnUnstacked).setEase(LeanTweenType.easeOutExpo).setUseEstimatedTime(true);
 				}
 				else
 				{
@@ -172,7 +172,7 @@ public class BaseDialog : MonoBehaviour
 			if (rect)
 			{
 				LeanTween.move(rect, new Vector3(-900, 0, 0), TWEEN_TIME).setOnComplete(OnHidden).setEase(LeanTweenType.easeOutExpo).setUseEstimatedTime(true);
-				LeanTween.value(dialogRoot, UpdateCanvasGroup, 1.0f, 0.0f, TWEEN_TIME);
+				LeanTween.value(dialogRoot, UpdateCanvasGroup, 1.0f, 0.0f, TWEEN_TIME).setUseEstimatedTime(true);
 			}
 		}
 		else
@@ -462,8 +462,11 @@ public class BaseDialog : MonoBehaviour
             ScrollRect[] scrollableComponents = dialogRoot.GetComponentsInChildren<ScrollRect>();
             foreach (ScrollRect scrollableComponent in scrollableComponents)
             {
-                scrollableComponent.vertical = false;
-                m_disabledScrollableComponents.Add(scrollableComponent);
+                if (scrollableComponent.vertical)
+                {
+                    scrollableComponent.vertical = false;
+                    m_disabledScrollableComponents.Add(scrollableComponent);
+                }
             }
         }
         else
