@@ -799,9 +799,9 @@ public class BattleSelectDialog : BaseDialog
             int hardCap = 3;
             foreach (UnitItemModel defenderUnitModel in defenderUnitModels)
             {
-                if (defenderUnitModel != null && bossUnitModel != null &&
+                if (defenderUnitModel != null &&
                     !string.IsNullOrEmpty(defenderUnitModel.buildingObjectId) &&
-                    defenderUnitModel.objectId != bossUnitModel.objectId)
+                    (bossUnitModel == null || defenderUnitModel.objectId != bossUnitModel.objectId))
                 {
                     var defenderGridItem = UIUtil.AddChild(defenderGrid.gameObject, unitGridItemPrefab);
                     var defenderItem = defenderGridItem.GetComponent<ExperientialItemGridItem>();
