@@ -42,6 +42,9 @@ public class BuffBuilding : GameBehaviour {
     void buffObject() {
         isBuffing = true;
         Debug.Log("Some code has been deprecated in BuffBuilding");
+        if (buffFX != null) {
+            Destroy(buffFX);
+        }
         buffFX = Instantiate(MonoBehaviourSingleton<UltraAssetManager>.instance.ResourcesLoad("Prefab/particles/buffFX")) as GameObject;
         buffFX.SetActive(true);
         buffFX.transform.parent = buffTarget.transform;
