@@ -315,7 +315,10 @@ public class BuildingCraftingInfoDialog : BaseDialog
 		}
 		else if (BuildingCraftingManager.IsCrafting(this.buildingModel))
 		{
-			this.DisplayPayToCompleteDialog();
+			if (this.buildingModel.craftingRecipe == this.recipeConfig.name)
+			{
+				this.DisplayPayToCompleteDialog();
+			}
 		}
 		else if (ResourceHelper.instance.HasAmounts(RewardHelper.instance.GetResourcesReward(this.recipeConfig.input)))
 		{
