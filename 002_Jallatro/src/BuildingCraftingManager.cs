@@ -140,7 +140,7 @@ public class BuildingCraftingManager
 		if (unlockRecipes != null)
 		{
 			// Get the recipes unlocked for the current level
-			List<string> recipes = unlockRecipes[buildingLevel - 1];
+			List<string> recipes = unlockRecipes.Count > 0 ? unlockRecipes[Math.Min(buildingLevel, unlockRecipes.Count) - 1] : null;
 
 			// Loop through levels above the current level
 			for (int level = buildingLevel; level < unlockRecipes.Count; level++)
