@@ -116,6 +116,11 @@ public class BuildingCraftingMenuItem : MonoBehaviour
                 actionText.text = LocalizationHelper.Instance.GetText("BuildingCraftingInfoDialog_CraftButton_Label");
             }
 
+            if(button)
+            {
+                button.interactable = true;
+            }
+
             if(recipePeriodText)
             {
                 recipePeriodText.gameObject.SetActive(true);
