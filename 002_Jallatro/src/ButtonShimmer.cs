@@ -22,6 +22,7 @@ public class ButtonShimmer : MonoBehaviour {
 		if (m_initialized) { yield break; }
 		if(QualitySettingsUtil.IsLowEndDevice()){
             Destroy(this);
+            yield break;
         }
 
         shimmerGO = UltraAssetManager.Instantiate("intro/Shimmer");
