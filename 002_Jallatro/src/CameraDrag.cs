@@ -73,14 +73,11 @@ public class CameraDrag : MonoBehaviour {
        
         // on the frame you let go of your left mouse button or the touch ends
         // reset the drag state
-        if (!UIUtil.DoesUIHaveFocus())
+        if(Input.GetMouseButtonUp(0) || currentPhase == TouchPhase.Ended )
         {
-            if(Input.GetMouseButtonUp(0) || currentPhase == TouchPhase.Ended )
-            {
-                m_lengthDragged = 0;
-                
-                m_startDrag = Vector3.zero;
-            }
+            m_lengthDragged = 0;
+            
+            m_startDrag = Vector3.zero;
         }
 
         m_lastMousePosition = currentMousePosition;
