@@ -109,9 +109,15 @@ public class CampaignManager : MonoBehaviourSingleton<CampaignManager>
 		{
 			isAscendPending = true;
 
-			MonoBehaviourSingleton<AchievementManager>.instance.SetMaxUserAchievement("MaxAscension_" + campaignName, CampaignHelper.instance.GetAscension(campaignName) + 1);
+			int nextAscension = CampaignHelper.instance.GetAscension(campaignName) + 1;
 
 			Transaction.TransactionResultDelegate onTransactionResult = delegate(TransactionResult result) {
+				Dictionary<string, object> resultData = result.data as Dictionary<string, object>;
+				if (resultData != null && resultData.ContainsKey("campaign") && resultData["campaign"] is ParseObject)
+				{
+					MonoBehaviourSingleton<AchievementManager>.instance.SetMaxUserAchievement("MaxAscension_" + campaignName, nextAscension);
+				}
+
 				OnAscendCampaignTransactionResult(result);
 
 				if (callback != null)
