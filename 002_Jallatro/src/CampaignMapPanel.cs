@@ -19,6 +19,8 @@ public class CampaignMapPanel : MonoBehaviour
 	// Private Global Variables
 	private int m_nextLevelButtonIndex;
 	private float m_ySpawnPosition;
+	private bool m_hasBaseHeight;
+	private float m_baseHeight;
 
 	private List<GameObject> m_tiles;
 
@@ -33,6 +35,14 @@ public class CampaignMapPanel : MonoBehaviour
 
 		m_nextLevelButtonIndex = 1;
 		m_ySpawnPosition = 0;
+
+		// Restore the panel height it had before any tiles were added
+		if (!m_hasBaseHeight)
+		{
+			m_baseHeight = rectTransform.sizeDelta.y;
+			m_hasBaseHeight = true;
+		}
+		rectTransform.sizeDelta = new Vector2(rectTransform.sizeDelta.x, m_baseHeight);
 
 		m_tiles = new List<GameObject>();
 		if (!string.IsNullOrEmpty(campaignName))
