@@ -184,6 +184,7 @@ public class ChangeDefendersDialog : BaseDialog {
         if(availableUnitsGrid) {
             GameObjectUtil.DestroyChildren(availableUnitsGrid.gameObject);
         }
+        m_availableGridItems.Clear();
 
         // required variables
         BuildingItemModel buildingModel                =  defenderBuildingComponent.Model as BuildingItemModel;
