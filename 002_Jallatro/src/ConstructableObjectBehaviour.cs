@@ -517,9 +517,11 @@ public class ConstructableObjectBehaviour : ProgressableObjectBehaviour, IObject
             else
             {
                 replacementObject = gameObject;
+                HideConstructionState();
+                GameObjectUtil.SetChildrenActive(gameObject, true);
             }
             			
-            StorageObjectBehaviour storageObject = replacementObject.GetComponent<StorageObjectBehaviour>();
+            StorageObjectBehaviour storageObject = replacementObject != null ? replacementObject.GetComponent<StorageObjectBehaviour>() : null;
             if (storageObject != null)
             {
                 ResourceHelper.instance.RefreshMaxAmounts();
