@@ -65,7 +65,7 @@ public class CraftingBuildingBehaviour : ComponentizedObjectBehaviour, IObjectPo
     protected override void UpdateOncePerSecond()
     {
         base.UpdateOncePerSecond();
-        if (enabled)
+        if (enabled && Enabled)
         {
             BuildingItemModel buildingModel = m_model as BuildingItemModel;
 			if (buildingModel != null && BuildingCraftingManager.IsCrafting(buildingModel))
