@@ -83,8 +83,8 @@ public class DampCameraPan : MonoBehaviour
 
     public void StartPan()
     {
-        // Seeds the target from the camera transform, and later PanBy deltas accumulate from it.
-        m_targetFocusCoordinates = GetComponent<Camera>().transform.position;
+        // Seeds the target from the camera's focus point, and later PanBy deltas accumulate from it.
+        m_targetFocusCoordinates = CameraUtil.GetCameraFocusCoordinates(GetComponent<Camera>());
     }
 
     public void CancelPan()
