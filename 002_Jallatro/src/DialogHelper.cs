@@ -35,6 +35,11 @@ public class DialogHelper
     {
         ConfirmDialog dialog = DialogManager.instance.StackDialog<ConfirmDialog>();
 
+        if(!dialog)
+        {
+            return dialog;
+        }
+
         dialog.confirmMessage = confirmMessage;
         dialog.SetTitleText(confirmTitle);
         dialog.onAccept = onAcceptCallback;
@@ -50,6 +55,11 @@ public class DialogHelper
     public static AsyncConfirmDialog DisplayAsyncConfirm(string confirmTitle, string confirmMessage, UnityAction<AsyncConfirmDialog> onAcceptCallback, UnityAction onCancelCallback = null, Sprite acceptSprite = null, Sprite cancelSprite = null, string acceptLabel = "Accept", string cancelLabel = "Cancel", bool showSpinner = true)
     {
         AsyncConfirmDialog dialog = DialogManager.instance.StackDialog<AsyncConfirmDialog>();
+
+        if(!dialog)
+        {
+            return dialog;
+        }
 
         dialog.confirmMessage = confirmMessage;
         dialog.SetTitleText(confirmTitle);
