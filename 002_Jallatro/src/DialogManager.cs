@@ -253,7 +253,20 @@ public class DialogManager : MonoBehaviour
 			dialogStack.Clear();
 		}
 
-		GameObjectUtil.DestroyChildren(dialogPanel);
+		if (exception == null)
+		{
+			GameObjectUtil.DestroyChildren(dialogPanel);
+		}
+		else if (dialogPanel)
+		{
+			foreach (Transform child in dialogPanel.transform)
+			{
+				if (!exception.transform.IsChildOf(child))
+				{
+					Destroy(child.gameObject);
+				}
+			}
+		}
 		this.UpdateStackListeners(true);
 	}
 

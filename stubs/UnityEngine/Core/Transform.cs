@@ -17,6 +17,7 @@ namespace UnityEngine
 
         // hierarchy
         public Transform parent { get => m_parent; set => SetParent(value, true); }
+        public bool IsChildOf(Transform parent) { for (var t = this; t != null; t = t.m_parent) if (t == parent) return true; return false; }
         public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount => m_children.Count;
         public Transform GetChild(int index) => m_children[index];
