@@ -126,11 +126,18 @@ public class DownloadManager : MonoBehaviourSingleton<DownloadManager> {
 		}
 #endif
 
-		m_rootUrl = downloadURL;
 		if (string.IsNullOrEmpty(dlcVersion))
 		{
-			var currentVersionWWW = new WWW(m_rootUrl + "/versions/" + platform + "_current.info", null, m_headers);
+			var currentVersionWWW = new WWW(downloadURL + "/versions/" + platform + "_current.info", null, m_headers);
 			yield return currentVersionWWW;
+
+			if (!string.IsNullOrEmpty(currentVersionWWW.error))
+			{
+				LogError("DownloadManager WWW Error (" + currentVersionWWW.url + "): " + currentVersionWWW.error);
+				if (callback != null)
+					callback(false, false);
+				yield break;
+			}
 
 			dlcVersion = currentVersionWWW.text;
 		}
@@ -139,7 +146,7 @@ public class DownloadManager : MonoBehaviourSingleton<DownloadManager> {
 		if (updateRequired)
 		{
 			m_contentVersion = dlcVersion;
-			m_rootUrl = m_rootUrl + "/" + m_contentVersion + "/" + platform.ToString();
+			m_rootUrl = downloadURL + "/" + m_contentVersion + "/" + platform.ToString();
 			yield return StartCoroutine( PrepareForUpdate() );
 			string manifestPath  = "/" + platform.ToString() + ".unity3d";
 			string initUrl = m_rootUrl + manifestPath;
@@ -196,6 +203,12 @@ public class DownloadManager : MonoBehaviourSingleton<DownloadManager> {
 					if (callback != null)
 						callback(true, updateRequired);
 				}
+			}
+			else
+			{
+				m_contentVersion = string.Empty;
+				if (callback != null)
+					callback(false, false);
 			}
 		}
 		else if (callback != null)
@@ -280,6 +293,13 @@ public class DownloadManager : MonoBehaviourSingleton<DownloadManager> {
 		if( !ConfigLoaded )
 			return;
 
+		if (requestedBeforeInit.Count > 0)
+		{
+			foreach (var item in requestedBeforeInit)
+				download(item.bundleName);
+			requestedBeforeInit.Clear();
+		}
+
 		if( m_isDownloadingInBackground )
 		{
 			if( MonoBehaviourSingleton<UltraAssetManager>.instance.BackgroundDLCComplete )
@@ -318,7 +338,7 @@ public class DownloadManager : MonoBehaviourSingleton<DownloadManager> {
 		var i = 0;
 		while (processingRequest.Count < concurrentDownloadsAllowed && i < waitingRequests.Count)
 		{
-			var item = waitingRequests[i++];
+			var item = waitingRequests[i];
 			waitingRequests.Remove(item);
 			item.Send();
 			processingRequest.Add(item.bundleName, item);
@@ -619,7 +639,7 @@ public class DownloadManager : MonoBehaviourSingleton<DownloadManager> {
 	{
 		foreach (var item in waitingRequests)
 		{
-			if (item.url == bundleName) {
+			if (item.bundleName == bundleName) {
 				return true;
 			}
 		}
