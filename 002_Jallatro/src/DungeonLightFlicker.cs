@@ -23,6 +23,7 @@ public class DungeonLightFlicker : MonoBehaviour
 			return;
 		}
 		m_intensityTarget = m_light.intensity;
+		m_intensityBase = m_light.intensity;
 		ScheduleIntensityChange();
 	}
 	
