@@ -42,6 +42,7 @@ public class ExperientialItemPanel : MonoBehaviour
 		{
 			if(m_model != null)
 			{
+				iconImage.gameObject.SetActive(true);
 				iconImage.sprite = SpriteHelper.instance.GetItemIcon (m_model);
 			}
 			else
@@ -55,6 +56,7 @@ public class ExperientialItemPanel : MonoBehaviour
 		{
 			if(m_model != null)
 			{
+				nameText.gameObject.SetActive(true);
 				nameText.text = LocalizationHelper.Instance.GetItemName(m_model.name);
 			}
 			else
@@ -68,6 +70,7 @@ public class ExperientialItemPanel : MonoBehaviour
 		{
 			if(m_model != null)
 			{
+				rankStars.gameObject.SetActive(true);
 				rankStars.Initialize(m_model, true);
 			} 
 			else 
@@ -80,6 +83,7 @@ public class ExperientialItemPanel : MonoBehaviour
 		{
 			if(m_model != null)
 			{
+				xpBar.gameObject.SetActive(true);
 				xpBar.Initialize(m_model);
 			} 
 			else 
