@@ -37,6 +37,7 @@ public class ExperientialItemSelectDialog : BaseDialog
     private FilterOption m_filterOptions;
     private InteractableOption m_interactableOptions;
     private string m_filterId;
+    private Coroutine m_populateCoroutine;
 
     public event ExperientialItemGridItem.ButtonClickDelegate gridItemClickListeners;
 
@@ -69,7 +70,7 @@ public class ExperientialItemSelectDialog : BaseDialog
         {
             if (filterPanel != null && filterPanel.gameObject.activeInHierarchy)
             {
-                this.Populate(m_itemType, filterPanel.filterId, InteractableOption.All);
+                this.Populate(m_itemType, filterPanel.filterId, m_interactableOptions);
             }
             else
             {
@@ -100,14 +101,14 @@ public class ExperientialItemSelectDialog : BaseDialog
 
     public void Populate(Type itemType, FilterOption filterOptions = FilterOption.None, InteractableOption interactableOptions = InteractableOption.All)
     {
-        StopCoroutine("PopulateAsync");
-        StartCoroutine(PopulateAsync(itemType, filterOptions, interactableOptions));
+        if (m_populateCoroutine != null) StopCoroutine(m_populateCoroutine);
+        m_populateCoroutine = StartCoroutine(PopulateAsync(itemType, filterOptions, interactableOptions));
     }
 
     public void Populate(Type itemType, string filterId, InteractableOption interactableOptions = InteractableOption.All)
     {
-        StopCoroutine("PopulateAsync");
-        StartCoroutine(PopulateAsync(itemType, FilterOption.None, interactableOptions, filterId, true));
+        if (m_populateCoroutine != null) StopCoroutine(m_populateCoroutine);
+        m_populateCoroutine = StartCoroutine(PopulateAsync(itemType, FilterOption.None, interactableOptions, filterId, true));
     }
 
     public IEnumerator PopulateAsync(Type itemType, FilterOption filterOptions = FilterOption.None, InteractableOption interactableOptions = InteractableOption.All, string filterId = "", bool readFilterOptionsLocally = false)
@@ -453,7 +454,7 @@ public class ExperientialItemSelectDialog : BaseDialog
 
     public void Refresh()
     {
-        Populate(m_itemType, m_filterId, InteractableOption.All);
+        Populate(m_itemType, m_filterId, m_interactableOptions);
     }
 
     public static FilterOption GetLocalFilter(string type)
