@@ -80,7 +80,7 @@ public class FPSStatTracker : MonoBehaviour
     {
         m_deltaTime = 0.0f;
         m_frameCount = 0.0f;
-        m_lastUpdate = 0.0f;
+        m_lastUpdate = Time.realtimeSinceStartup;
         m_lastDeltaTime = 0.0f;
         m_lastFrameCount = 0.0f;
         
