@@ -190,13 +190,13 @@ public class FTUEMessageDisplay : MonoBehaviour {
                 skipDelay = true;
             } else if (currChar == '<') {
                 inHTMLText = true;
-                countHTMLBracket++;
-            } else if (currChar == '>') { countHTMLBracket++; }
+                countHTMLBracket += (i + 1 < m_message.Length && m_message[i + 1] == '/') ? -1 : 1;
+            }
 
             if (inHTMLText) {
                 skipDelay = true;
 
-                if (countHTMLBracket == 4) {
+                if (currChar == '>' && countHTMLBracket <= 0) {
                     inHTMLText = false;
                     countHTMLBracket = 0;
                 }
