@@ -17,7 +17,7 @@ public class FlyToGameObject : MonoBehaviour {
 
     void Update () {
         if (delayBeforeStart > 0) {
-            delayBeforeStart -= Time.timeScale;
+            delayBeforeStart -= Time.deltaTime;
         }
         else {   
             if (target != null) {
