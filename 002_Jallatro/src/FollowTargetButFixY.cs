@@ -23,7 +23,7 @@ public class FollowTargetButFixY : MonoBehaviour {
 
         // Skip the y movements.
         if (Mathf.Abs(positionDiff.y) > 0.01f) {
-            return;
+            positionDiff.y = 0f;
         }
 
         this.transform.position -= positionDiff;
