@@ -131,7 +131,7 @@ public class GachaBoxWelcomeDialog : ItemPreviewDialog
     
     /// <summary>
     /// Fills the title, image, message and optional accept label. It then loads the box entry and
-    /// previews the box's reward, with the index reset to 0.
+    /// previews the box's reward, with the index reset to -1.
     /// </summary>
     public void Populate(string title, string imagePath, string message, string accept = null, string subNavElementName = "", string navActionContent = null)
     {
@@ -164,7 +164,7 @@ public class GachaBoxWelcomeDialog : ItemPreviewDialog
         }
         
         m_gachaBoxEntry = MonoBehaviourSingleton<GachaBoxManager>.instance.GetGachaBoxEntryByName(config.name);
-        m_index = 0;
+        m_index = -1;
         RenderBoxReward();
     }
     
@@ -246,7 +246,7 @@ public class GachaBoxWelcomeDialog : ItemPreviewDialog
                     timerText.gameObject.SetActive(true);
                 }
             }
-            else
+            else if (timerText != null)
             {
                 timerText.gameObject.SetActive(false);
             }
