@@ -128,7 +128,7 @@ public class GameHelper
 	*/
 	public static string GenerateUID()
 	{
-		System.Random rand = new System.Random();
+		System.Random rand = new System.Random(System.Guid.NewGuid().GetHashCode());
 	  
 		System.TimeSpan diff = System.DateTime.UtcNow - System.DateTime.MinValue;
 		double seconds = diff.TotalSeconds;
