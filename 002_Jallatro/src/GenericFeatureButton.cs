@@ -67,7 +67,7 @@ public class GenericFeatureButton : MonoBehaviour
             timerText.gameObject.SetActive(true);
           }
         }
-        else
+        else if (timerText != null)
         {
           timerText.gameObject.SetActive(false);
         }
