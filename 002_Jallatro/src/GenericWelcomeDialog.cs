@@ -202,7 +202,10 @@ public class GenericWelcomeDialog : BaseDialog
                 }
                 else
                 {
-                    timerText.gameObject.SetActive(false);
+                    if (timerText != null)
+                    {
+                        timerText.gameObject.SetActive(false);
+                    }
                 }
             }
             else
@@ -212,7 +215,7 @@ public class GenericWelcomeDialog : BaseDialog
                 OnActionComplete();
             }
         }
-        else
+        else if (timerText != null)
         {
             timerText.gameObject.SetActive(false);
         }
