@@ -49,7 +49,7 @@ public class GridOverlay : MonoBehaviour
       DrawGrid(origin, offsetY, gridSizeX, gridSizeY, gridSizeZ, mainStep, mainColor);
     }
 
-    if (highlightOrigin.x != highlightGridSizeX && highlightOrigin.z != highlightGridSizeZ)
+    if (highlightGridSizeX != 0 && highlightGridSizeZ != 0)
     {
       DrawGrid(highlightOrigin, offsetY, highlightGridSizeX, 0, highlightGridSizeZ, highlightStep, highlightColor);
     }
