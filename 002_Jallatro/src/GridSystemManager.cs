@@ -311,13 +311,16 @@ public class GridSystemManager : MonoBehaviour
 			loadCount++;
 			totalLoaded++;
 
-			if (cityGO != null){
-				gridItem.transform.parent = cityGO.transform; 
-			}
+			if (gridItem != null)
+			{
+				if (cityGO != null){
+					gridItem.transform.parent = cityGO.transform; 
+				}
 
-			ProcessItem(gridItem);
-			addedGameObjects.Add(gridItem);
-			RoadManager.instance.RotateItemToRoad(gridItem);
+				ProcessItem(gridItem);
+				addedGameObjects.Add(gridItem);
+				RoadManager.instance.RotateItemToRoad(gridItem);
+			}
 
 
 
@@ -327,11 +330,12 @@ public class GridSystemManager : MonoBehaviour
 
 				LogTimingMessage("Loaded " + loadCount + " before needing to take a break");
 				loadCount = 0;
+				System.DateTime previousYieldDeadline = timeForNextYield;
 				timeForNextYield = System.DateTime.UtcNow.AddMilliseconds(millisecondsBeforeYield);
 
 				if (lazierLoad)
 				{
-					float timeToYield = Mathf.Min((float)System.DateTime.UtcNow.Subtract(timeForNextYield).TotalSeconds *2, 3);
+					float timeToYield = Mathf.Min((float)System.DateTime.UtcNow.Subtract(previousYieldDeadline).TotalSeconds *2, 3);
 
 					yield return new WaitForSeconds(timeToYield);
 				}
@@ -346,7 +350,7 @@ public class GridSystemManager : MonoBehaviour
 
 		
 		LogTimingMessage("Time of instantiate complete " + (System.DateTime.UtcNow - timeOfInstantiateStart).Milliseconds + "ms");
-		StartCoroutine(FinishSetup());
+		yield return StartCoroutine(FinishSetup());
 
 		m_hasCompletedSetup = true;
 
@@ -447,7 +451,7 @@ public class GridSystemManager : MonoBehaviour
 				GridCoordinates coordsToThisItem = new GridCoordinates(x, z);
 				if (!GridUtil.AreCoordinatesWithinGridBounds(coordsToThisItem))
 				{
-					return;
+					continue;
 				}
 
 				List<GameObject> itemsAtCoordinates = m_grid[x, z];
@@ -954,6 +958,10 @@ public class GridSystemManager : MonoBehaviour
 		{
 			bool isItemValid = IsItemAdjacentToRoadAndNonOverlapping(item);
 			m_validationState[item] = isItemValid;
+			if (!isItemValid)
+			{
+				isGridValid = false;
+			}
 			
 			if (IsOverlayVisible)
 			{
