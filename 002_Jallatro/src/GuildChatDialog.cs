@@ -136,7 +136,13 @@ public class GuildChatDialog : BaseDialog
 			if (data != null && data.ContainsKey("guildChat"))
 			{
 				ParseObject entity = data["guildChat"] as ParseObject;
-				if (entity != null)
+				if (entity != null && m_chatModels.ContainsKey(entity.ObjectId))
+				{
+					// Already shown from a poll result, drop the local copy
+					m_chatGridItems.Remove(guildChatGridItem);
+					Destroy(guildChatGridItem.gameObject);
+				}
+				else if (entity != null)
 				{
 					guildChatGridItem.guildChat.objectId = entity.ObjectId;
 
