@@ -1018,7 +1018,10 @@ public class GuildManager : MonoBehaviourSingleton<GuildManager>
 
 			foreach(GuildChatModel chatModel in this.polledGuildChats)
 			{
-				this.guildChats.Add(chatModel);
+				if (this.guildChats != null)
+				{
+					this.guildChats.Add(chatModel);
+				}
 
 				// Check guild boss messages and send out poll
 				if (chatModel.senderObjectId != UserHelper.instance.GetUserId())
@@ -1198,11 +1201,12 @@ public class GuildManager : MonoBehaviourSingleton<GuildManager>
 	void OnClaimGuildChestRewardTransactionResult(TransactionResult result)
 	{
 		this.CheckTransactionResultForGuildDisabledWarning(result);
+		GuildChestRewardModel previousClaim = this.lastUserChestRewardClaim;
 		this.ProcessGuild(result);
 		this.ProcessGuildChestRewards(result);
 		
 		// track ANALYTICS
-		if (this.lastUserChestRewardClaim != null)
+		if (this.lastUserChestRewardClaim != previousClaim)
 		{
 			GuildHelper.instance.TrackNavAction("guild_button_chest", this.lastUserChestRewardClaim.unlock ? "charge" : "collect");
 
@@ -1219,8 +1223,11 @@ public class GuildManager : MonoBehaviourSingleton<GuildManager>
 			}
 		}
         
-        RewardDialog dlg = DialogManager.instance.StackDialog<RewardDialog>();
-        dlg.Populate(this.lastUserChestRewardClaim.rewards);
+        if (this.lastUserChestRewardClaim != previousClaim)
+        {
+            RewardDialog dlg = DialogManager.instance.StackDialog<RewardDialog>();
+            dlg.Populate(this.lastUserChestRewardClaim.rewards);
+        }
 	}
 
 	void PeriodicPollGuildChestRewards()
