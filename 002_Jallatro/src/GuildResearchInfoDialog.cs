@@ -139,7 +139,7 @@ public class GuildResearchInfoDialog : BaseDialog
   private void OnProgressBarTween(ProgressBarBehaviour progressBar)
   {
     // Wait for the tween reset signal
-    if (progressBar.currentValue == float.MinValue && progressBar.currentValue == progressBar.maxValue)
+    if (progressBar.tweenValue == float.MinValue && progressBar.currentValue == progressBar.maxValue)
     {
       // Refresh with the new values
       if (guildResearchPanel)
