@@ -1156,7 +1156,6 @@ public class HUDManager : MonoBehaviour
 
 			dialog.AddItem("UnitItemView", "gui/icons/buttons/HeroInfoIcon", OpenUnitInfoDialog);
 
-			dialog.type = GenericListDialog.GenericListDialogType.Equipment;
 			dialog.AddItem("EquipmentItemView", "gui/icons/buttons/ItemInfoIcon", OpenEquipmentInfoDialog);
 
 			// The Materials entry appears when either equipment or unit promotion is enabled.
