@@ -80,7 +80,7 @@ public class HarvestableObjectBehaviour : ComponentizedObjectBehaviour, IObjectP
 
         // Destroy the old clicker when re-populating from the pool.
         if (m_harvestIndicator) {
-            Destroy(m_harvestIndicator);
+            Destroy(m_harvestIndicator.gameObject);
         }
 
         base.RequestObjectPoolInit();
