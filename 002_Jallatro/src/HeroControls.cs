@@ -26,7 +26,7 @@ public class HeroControls : MonoBehaviour {
     private static int rollingTagHash = Animator.StringToHash("rolling");
     private static int knockbackTagHash = Animator.StringToHash("knockback");
     private static int locomotionTagHash = Animator.StringToHash("Locomotion");
-    private float m_lastIdleTriggerTime = Time.fixedTime;
+    private float m_lastIdleTriggerTime;
 
     public bool IsAttacking() {
         return m_currHeroTagHash == combatTagHash;
@@ -80,6 +80,7 @@ public class HeroControls : MonoBehaviour {
 
     protected virtual void Start() {
         ResetCurrentHeroValues();
+        ResetIdleTimer();
     }
 
     protected virtual void Update() {
