@@ -70,6 +70,7 @@ public class HeroSwapButtonBehaviour : HotKeyButtonBehaviour
       m_allowInput = value;
       if (heroButton != null)
         heroButton.enabled = value;
+      Refresh();
     }
   }
 
