@@ -6,6 +6,8 @@ public class HideOnTap : MonoBehaviour
 	public float hideAmount = 1f;
 
 	float m_timeHidden = 0f; 
+
+	Coroutine m_hideRoutine;
 	
 	void Awake () 
 	{
@@ -23,7 +25,11 @@ public class HideOnTap : MonoBehaviour
 		m_timeHidden = hideAmount;
 
 		if (gameObject != null && gameObject.activeInHierarchy)
-			StartCoroutine(Hide());
+		{
+			if (m_hideRoutine != null)
+				StopCoroutine(m_hideRoutine);
+			m_hideRoutine = StartCoroutine(Hide());
+		}
 	}
 
 	private IEnumerator Hide()
