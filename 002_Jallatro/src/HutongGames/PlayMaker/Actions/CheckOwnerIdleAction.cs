@@ -32,7 +32,7 @@ namespace HutongGames.PlayMaker.Actions
 			
 			DoCheckForIdle();
 			
-			if (!everyFrame)
+			if (!everyFrame && currentTime > time.Value)
 			{
 				Finish();
 			}
@@ -41,6 +41,11 @@ namespace HutongGames.PlayMaker.Actions
 	 	public override void OnUpdate()
 		{
 			DoCheckForIdle();
+			
+			if (!everyFrame && currentTime > time.Value)
+			{
+				Finish();
+			}
 		}
 		
 		private void DoCheckForIdle()
