@@ -40,6 +40,15 @@ namespace HutongGames.PlayMaker.Actions
 			
 			if (!everyInterval)
 			{
+				if (m_fireWithinRangeEvent && ifWithinRange != null)
+				{
+					Fsm.Event(ifWithinRange);
+				}
+				else if (m_fireOutOfRangeEvent && ifOutOfRange != null)
+				{
+					Fsm.Event(ifOutOfRange);
+				}
+				
 				Finish();
 			}
 		}
