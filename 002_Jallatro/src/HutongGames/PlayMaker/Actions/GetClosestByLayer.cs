@@ -121,6 +121,10 @@ namespace HutongGames.PlayMaker.Actions
             if(m_gameObject == null)
             {
                 m_gameObject = Fsm.GetOwnerDefaultTarget(fsmOwnerObject);
+                if (m_gameObject == null)
+                {
+                    return;
+                }
                 m_unitStats = m_gameObject.GetComponent<UnitStats>();
                 m_destroyable = m_gameObject.GetComponent<DestroyableObject>();
                 m_checkSize = areaSize.Value;
