@@ -61,6 +61,8 @@ namespace HutongGames.PlayMaker.Actions
                             RectTransform rect = behaviour.GetComponent<RectTransform> ();
                             if (pulseableValue.Value)
                             {
+                                LeanTween.cancel(behaviour.gameObject);
+                                rect.localScale = Vector3.one;
                                 LeanTween.scale(rect, Vector3.one * 1.3f, 0.5f)
                                     .setEase(LeanTweenType.easeOutBack)
                                     .setLoopType(LeanTweenType.pingPong)
@@ -76,7 +78,7 @@ namespace HutongGames.PlayMaker.Actions
                     if (currentIndex < abilityHelpers.Length)
                     {
                         Transform ability = heroButton.transform.Find("Ability");
-                        if (ability)
+                        if (ability && abilityHelpers[currentIndex].Value)
                         {
                             DisplayGUIOnActive display = GameObjectUtil.GetOrCreateComponent<DisplayGUIOnActive>(ability.gameObject);
                             display.position = new Vector3(0, 160, 0);
