@@ -1,9 +1,10 @@
 /*
  * Pushes every collider on the chosen layers inside a sphere around the owner directly away from
- * it, through that collider's Impact component. Each pushed unit is turned to face back along the
- * push. When the force that AddImpact returns is strong enough, the unit plays a knockback
- * animation and its attack is cancelled. All of this happens in a single OnEnter pass, after which
- * the action finishes, so it runs once each time the state is entered.
+ * it (or toward it when towardsOwner is set), through that collider's Impact component. Each
+ * pushed unit is turned, level, to face back along the push. When the force that AddImpact
+ * returns is strong enough, the unit plays a knockback animation and its attack is cancelled. All
+ * of this happens in a single OnEnter pass, after which the action finishes, so it runs once each
+ * time the state is entered.
  */
 using UnityEngine;
 using Jallatro;
@@ -56,6 +57,10 @@ namespace HutongGames.PlayMaker.Actions{
             {
                 Vector3 forceDirection = coll.transform.position - owner.transform.position;
                 forceDirection.Normalize();
+                if(towardsOwner.Value)
+                {
+                    forceDirection = -forceDirection;
+                }
                 forceDirection *= forceAmount.Value;
                 // After normalizing, the horizontal push has length forceAmount, and y is then
                 // replaced outright. For example, an offset of (3,0,4) with forceAmount 2 and
@@ -74,7 +79,9 @@ namespace HutongGames.PlayMaker.Actions{
 
                     // Looking at the unit's own position minus the force makes it face back toward
                     // the source of the push.
-                    coll.transform.LookAt(coll.transform.position - forceDirection);
+                    Vector3 lookDirection = forceDirection;
+                    lookDirection.y = 0f;
+                    coll.transform.LookAt(coll.transform.position - lookDirection);
                     // The knockdown test uses the force that AddImpact returned, not the force
                     // requested. With the default threshold of 13, a returned magnitude of 12.9
                     // only pushes the unit.
