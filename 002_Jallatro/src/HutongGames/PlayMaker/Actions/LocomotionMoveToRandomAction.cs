@@ -36,7 +36,7 @@ namespace HutongGames.PlayMaker.Actions
 
 			if(moveToBack.Value == true && target != null)
 			{
-				owner.transform.LookAt(owner.transform.position);
+				owner.transform.LookAt(target.transform.position);
 				float angle = Quaternion.Angle(owner.transform.rotation, target.transform.rotation);
 				List<Vector3> goodPositions = new List<Vector3>();
 				Vector3 targetAngles = target.transform.rotation.eulerAngles;
@@ -68,10 +68,10 @@ namespace HutongGames.PlayMaker.Actions
 					(sampledPosition != Vector3.zero) ?
 					sampledPosition : (target.transform.TransformPoint(new Vector3(UnityEngine.Random.Range(-randomArc.Value, randomArc.Value), 0, distance.Value)));
 				NavMeshHit hit;
-				NavMesh.SamplePosition(sampledPosition, out hit, 5f, 1);
+				bool found = NavMesh.SamplePosition(sampledPosition, out hit, 5f, 1);
 
 				Locomotion locomotion = owner.GetComponent<Locomotion>();
-				if (locomotion != null)
+				if (found && locomotion != null)
 				{
 					locomotion.MoveTo(hit.position);
 				}
