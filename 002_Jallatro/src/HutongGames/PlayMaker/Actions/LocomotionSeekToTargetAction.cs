@@ -28,9 +28,9 @@ namespace HutongGames.PlayMaker.Actions
             var keys = castle.GetComponentsInChildren<KeyHolder>();
 
             var locomotion = self.GetComponent<Locomotion>();
-            // Whenever any KeyHolder exists, the nearest one replaces the target set in the
-            // inspector.
-            if(keys != null && keys.Length > 0)
+            // Whenever any KeyHolder exists and the owner has Locomotion, the nearest one
+            // replaces the target set in the inspector.
+            if(locomotion != null && keys != null && keys.Length > 0)
             {
                 float closestDistance = float.MaxValue;
                 foreach(KeyHolder holder in keys)
