@@ -58,6 +58,7 @@ namespace HutongGames.PlayMaker.Actions
         /// </summary>
 		public override void OnEnter()
 		{
+			m_outOfRangeCounter = 0;
 			DoMaintainTargetInAttackRange();
 			
 			if (!everyInterval)
