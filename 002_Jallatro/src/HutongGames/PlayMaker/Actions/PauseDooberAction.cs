@@ -22,7 +22,7 @@ namespace HutongGames.PlayMaker.Actions
 		
 		public override void OnEnter()
 		{
-			Doober doober = GameObjectUtil.GetComponent<Doober>(target.GameObject.Value, false);
+			Doober doober = GameObjectUtil.GetComponent<Doober>(Fsm.GetOwnerDefaultTarget(target), false);
 			if(doober != null)
 			{
 				if(paused.Value)
