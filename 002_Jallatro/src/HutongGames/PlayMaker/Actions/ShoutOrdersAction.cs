@@ -49,5 +49,9 @@ namespace HutongGames.PlayMaker.Actions {
                 Finish();
             }
         }
+
+        public override void OnUpdate() {
+            OnEnter();
+        }
     }
 }
