@@ -211,9 +211,11 @@ namespace HutongGames.PlayMaker.Actions {
                     DestroyableObject leaderDestroyable = leader.GetComponent<DestroyableObject>();
                     // The summon follows the leader unless the leader has no DestroyableObject, or
                     // is already destroyed while SwapHero has a current hero; in those cases it
-                    // follows SwapHero's current hero.
+                    // follows SwapHero's current hero when a SwapHero instance exists.
                     if (leaderDestroyable == null || (leaderDestroyable.destroyed && SwapHero.instance != null && SwapHero.instance.currentHero != null)) {
-                        unitToFollow = SwapHero.instance.currentHero;
+                        if (SwapHero.instance != null) {
+                            unitToFollow = SwapHero.instance.currentHero;
+                        }
                     }
 
                     // The NPC FSM must expose a GameObject variable named "Leader" for the follow
