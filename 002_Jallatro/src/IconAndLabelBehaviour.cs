@@ -13,7 +13,7 @@ public class IconAndLabelBehaviour : MonoBehaviour
 	// Use this for initialization
 	private void Start () 
     {
-        if (toolTip != null && icon.sprite != null)
+        if (toolTip != null && icon != null && icon.sprite != null)
         {
             toolTip.Populate("ToolTip_" + SpriteHelper.SanitizedSpriteName(icon.sprite.name));
         }
