@@ -36,10 +36,12 @@ using UnityEngine.UI;
             if (model.attributeNameText != null && model.attributeNameText.Contains("Max Capacity"))
             {
                 iconOverlay.sprite = Jallatro.Helpers.SpriteHelper.instance.LoadSprite("gui/icons/attributes/ResourceStorageIcon");
+                iconOverlay.gameObject.SetActive(true);
             }
             else if(model.attributeNameText != null && model.attributeNameText.Contains("Amount Per Hour"))
             {
                 iconOverlay.sprite = Jallatro.Helpers.SpriteHelper.instance.LoadSprite("gui/icons/attributes/ResourceRateIcon");
+                iconOverlay.gameObject.SetActive(true);
                 labelText += " /hr";
             }
             else
