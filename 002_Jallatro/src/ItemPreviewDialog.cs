@@ -75,7 +75,7 @@ public class ItemPreviewDialog : BaseDialog
         {
             schoolContainer.SetActive(true);
             SchoolDisplayWidget schoolDisplay = schoolContainer.GetComponentInChildren<SchoolDisplayWidget>();
-            if(schoolDisplay) 
+            if(schoolDisplay && m_itemModel != null) 
             {
                 var isUnit = m_itemModel is UnitItemModel;
                 schoolDisplay.Populate(m_itemModel.name, isUnit);
@@ -149,6 +149,7 @@ public class ItemPreviewDialog : BaseDialog
 
         if(m_itemModel is UnitItemModel)
         {
+            abilityGrid.SetActive(true);
             AbilitySet abilitySet = GameObjectUtil.GetComponent<AbilitySet>(unitPreviewPanel.previewObject, false);
             if(abilitySet != null && abilitySet.abilities.Length > 0) 
             {
