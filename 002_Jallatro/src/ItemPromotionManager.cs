@@ -137,6 +137,18 @@ public class ItemPromotionManager
                     }
                 }
 
+                // Check other resource requirements
+                if (cost.resourceCosts != null)
+                {
+                    foreach (string resourceName in cost.resourceCosts.Keys)
+                    {
+                        if (metadata.GetResourceAmount(resourceName) < cost.resourceCosts[resourceName])
+                        {
+                            return false;
+                        }
+                    }
+                }
+
                 return true;
             }
         }
