@@ -83,6 +83,11 @@ public class ItemStatsPanel : MonoBehaviour
 	/// </summary>
 	private bool m_displayNextPromotionLevel;
 
+	/// <summary>
+	/// source unit stats being listened to
+	/// </summary>
+	private UnitStats m_subscribedStats;
+
 	//---------------------------------------------
 	// Getters/Setters
 	//---------------------------------------------
@@ -181,9 +186,10 @@ public class ItemStatsPanel : MonoBehaviour
 		// end listening to this unit's stats
 		if ( m_currentStats != null )
 		{
-			if ( m_currentStats is UnitStats )
+			if ( m_subscribedStats != null )
 			{
-				( m_currentStats as UnitStats ).ModifierAddedOrRemovedListeners -= OnCurrentUnitStatsModifierAddedOrRemoved;
+				m_subscribedStats.ModifierAddedOrRemovedListeners -= OnCurrentUnitStatsModifierAddedOrRemoved;
+				m_subscribedStats = null;
 			}
 
 			Destroy( m_currentStats );
@@ -208,6 +214,13 @@ public class ItemStatsPanel : MonoBehaviour
 
 		Clear();
 
+		// lose previous preview stats, if any
+		if ( m_previewStats )
+		{
+			Destroy( m_previewStats );
+			m_previewStats = null;
+		}
+
 		// clone stats onto this object
 		if ( currentStats != null )
 		{
@@ -217,7 +230,8 @@ public class ItemStatsPanel : MonoBehaviour
 			// start listening to this unit's stats when wave progresses
 			if ( currentStats is UnitStats )
 			{
-				( currentStats as UnitStats ).ModifierAddedOrRemovedListeners += OnCurrentUnitStatsModifierAddedOrRemoved;
+				m_subscribedStats = currentStats as UnitStats;
+				m_subscribedStats.ModifierAddedOrRemovedListeners += OnCurrentUnitStatsModifierAddedOrRemoved;
 			}
 		}
 
