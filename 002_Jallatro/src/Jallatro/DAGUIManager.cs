@@ -36,7 +36,7 @@ namespace Jallatro
 
                 if (typeof(T) == typeof(int) || typeof(T) == typeof(float))
                 {
-                    t = Convert.ToInt32(currentValue) - Convert.ToInt32(startValue);
+                    t = Convert.ToInt32(Convert.ToDouble(currentValue) - Convert.ToDouble(startValue));
 
                 }
 
