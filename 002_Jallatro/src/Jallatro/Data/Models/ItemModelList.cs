@@ -173,6 +173,7 @@ namespace Jallatro.Data.Models
 
 			set
 			{
+				RemoveFromDictionary(m_items[index]);
 				m_items[index] = value;
 				AddToDictionary(value);
 			}
@@ -243,9 +244,12 @@ namespace Jallatro.Data.Models
 			if (item != null)
 			{
 				success = m_items.Remove(item);
-				RemoveFromDictionary(item);
+				if (success)
+				{
+					RemoveFromDictionary(item);
 
-				RemoveObjectIdReferences(item);
+					RemoveObjectIdReferences(item);
+				}
 			}
 			return success;
 		}
