@@ -280,6 +280,8 @@ namespace Jallatro.Data.Models
 		public object Clone()
 		{
 			UserMetadataModel model = JsonConvert.DeserializeObject<UserMetadataModel>(JsonConvert.SerializeObject(this));
+			model.guild = guild != null ? guild.Clone() as GuildModel : null;
+			model.guildRole = guildRole;
 			return model;
 		}
 
