@@ -269,6 +269,10 @@ namespace Jallatro.Data.Transactions
 									hasResourceDeltaChanged = true;
 								}
 							}
+							else
+							{
+								oosResourceDeltas.Remove(resourceKey);
+							}
 						}
 					}
 
@@ -290,11 +294,19 @@ namespace Jallatro.Data.Transactions
 					oosXPDelta = xpDelta;
 					hasOutOfSyncXPLevel = true;
 				}
+				else if (xpDelta == 0)
+				{
+					oosXPDelta = 0;
+				}
 				int levelDelta = metadata.level - resultMetadata.level;
 				if (levelDelta != 0 && levelDelta != oosLevelDelta)
 				{
 					oosLevelDelta = levelDelta;
 					hasOutOfSyncXPLevel = true;
+				}
+				else if (levelDelta == 0)
+				{
+					oosLevelDelta = 0;
 				}
 
 				if (hasOutOfSyncXPLevel)
