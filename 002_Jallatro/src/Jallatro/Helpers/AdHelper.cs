@@ -243,7 +243,7 @@ namespace Jallatro.Helpers
 		private void OnClaimXPromoReward(TransactionResult result)
 		{
 			Dictionary<string, object> json = result.data as Dictionary<string, object>;
-			List<object> loots = json["loots"] as List<object>;
+			List<object> loots = (json != null && json.ContainsKey("loots")) ? json["loots"] as List<object> : null;
 			if (loots != null)
 			{
 				List<LootModel> lootModels = new List<LootModel>();
