@@ -169,7 +169,14 @@ namespace Jallatro.Helpers
             switch (applicationBonusType)
             {
                 case BonusApplicationType.Add:
-                    newValue = Convert.ToInt32(value) + Convert.ToInt32(bonusValue);
+                    if (value is float || value is double)
+                    {
+                        newValue = Convert.ChangeType(Convert.ToDouble(value) + Convert.ToInt32(bonusValue), value.GetType(), CultureInfo.InvariantCulture);
+                    }
+                    else
+                    {
+                        newValue = Convert.ToInt32(value) + Convert.ToInt32(bonusValue);
+                    }
                     break;
                 case BonusApplicationType.Bool:
                     newValue = (Convert.ToBoolean(value) || Convert.ToBoolean(bonusValue));
