@@ -53,7 +53,7 @@ namespace Jallatro.Helpers
 		{
 			int result = 0;
 			CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
-			if (campaignConfig != null && !string.IsNullOrEmpty(campaignConfig.energyType))
+			if (campaignConfig != null)
 			{
 				result = campaignConfig.levelCount;
 			}
@@ -421,7 +421,7 @@ namespace Jallatro.Helpers
 				return num + 1;
 			}
 			int starsPerLevel = GetStarsPerLevel(campaignName);
-			for (int num2 = 1; num2 < starsPerLevel; num2++)
+			for (int num2 = 1; num2 <= starsPerLevel; num2++)
 			{
 				for (int i = 1; i < campaignConfig.levelCount + 1; i++)
 				{
