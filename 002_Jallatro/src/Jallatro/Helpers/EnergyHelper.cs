@@ -182,7 +182,8 @@ namespace Jallatro.Helpers
 				int timer = GetTimer(energyType);
 				
 				int timeElapsedSinceTimer = currentTime - timer;
-				int timeRemainder = timeElapsedSinceTimer % GetRechargePeriod(energyType);
+				int rechargePeriod = GetRechargePeriod(energyType);
+				int timeRemainder = rechargePeriod > 0 ? timeElapsedSinceTimer % rechargePeriod : 0;
 
 				nextTimer = currentTime - timeRemainder;
 			}
@@ -232,7 +233,8 @@ namespace Jallatro.Helpers
 						int timer = GetTimer(energyType);
 						
 						int timeElapsedSinceTimer = currentTime - timer;
-						int timeRemainder = timeElapsedSinceTimer % GetRechargePeriod(energyType);
+						int rechargePeriod = GetRechargePeriod(energyType);
+						int timeRemainder = rechargePeriod > 0 ? timeElapsedSinceTimer % rechargePeriod : 0;
 
 						nextTimer = currentTime - timeRemainder;
 					}
