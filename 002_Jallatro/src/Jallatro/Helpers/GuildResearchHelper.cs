@@ -378,6 +378,13 @@ namespace Jallatro.Helpers
 
                                 SetInvestment(guild, bonusType, 0);
 
+                                if (bonusType.IndexOf("ResourceStorageLimit") == 0)
+                                {
+
+                                    ResourceHelper.instance.RefreshMaxAmounts();
+
+                                }
+
                             }
 
                         }
