@@ -198,8 +198,8 @@ public class CityJobTests
         ContextButton("lumber_mill_lv1", "CompleteButton");
         Accept<PurchaseConfirmDialog>();
         var complete = Assert.Single(Calls("OnConstructionComplete")).Parameters;
-        Assert.Equal((true, 1L), ((bool)complete["isPayToComplete"], Convert.ToInt64(complete["costToComplete"])));
-        Assert.Equal(47, Resource("Premium"));
+        Assert.Equal((true, 2L), ((bool)complete["isPayToComplete"], Convert.ToInt64(complete["costToComplete"])));   // under a minute left: interpolated toward the minute's 2
+        Assert.Equal(46, Resource("Premium"));
     }
 
     [Fact]

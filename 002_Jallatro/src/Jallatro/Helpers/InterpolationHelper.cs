@@ -146,7 +146,7 @@ namespace Jallatro.Helpers
 
             }
 
-            if (startInd > 0)
+            if (cost > targetVolumes[0] && targetVolumes.Count > 1)
             {
 
                 if (startInd >= targetVolumes.Count - 1)
