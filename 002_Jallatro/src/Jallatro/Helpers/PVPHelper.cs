@@ -265,7 +265,7 @@ namespace Jallatro.Helpers
 			if (metadata != null)
 			{
 				tier = metadata.tier;
-				if (tier <= 0)
+				if (tier < GetMaximumTier())
 				{
 					tier = GetMinimumTier();
 				}
