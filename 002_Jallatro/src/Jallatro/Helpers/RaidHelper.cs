@@ -90,7 +90,8 @@ namespace Jallatro.Helpers
 
             // display mission complete dialog
             MissionCompleteDialog dialog = DialogManager.instance.StackDialog<MissionCompleteDialog>(true);
-            dialog.loadCityOnClose = false;
+            if (dialog != null)
+                dialog.loadCityOnClose = false;
 
             AchievementManager.instance.IncrementUserAchievement("WinPVE", raidCount);
             ObjectiveHelper.instance.IncrementTriggerObjectives("CampaignLevelWon_" + campaignName + "_" + campaignLevel, raidCount);
