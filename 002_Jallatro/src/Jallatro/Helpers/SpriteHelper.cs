@@ -30,7 +30,10 @@ namespace Jallatro.Helpers
 				{
 				    if (csvValues.size == 2)
 				    {
-                        m_spriteNames.Add(csvValues[0], csvValues[1]);
+                        if (!m_spriteNames.ContainsKey(csvValues[0]))
+                        {
+                            m_spriteNames.Add(csvValues[0], csvValues[1]);
+                        }
                     }
                     csvValues = reader.ReadCSV(); 
 				}
