@@ -463,7 +463,7 @@ namespace Jallatro.Helpers
 						}
 
 						foreach (KeyValuePair<string, System.Object> pair in templateConfig.schoolBonuses) {
-							bonuses.Add(pair.Key, pair.Value);
+							bonuses[pair.Key] = pair.Value;
 						}
 					}
 				}
