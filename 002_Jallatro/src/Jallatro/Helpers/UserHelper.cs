@@ -529,7 +529,7 @@ namespace Jallatro.Helpers
 					System.Collections.Generic.Dictionary<string, object> parameters = new System.Collections.Generic.Dictionary<string, object>()
 					{
 						{ "counterName", counter },
-						{ "counterValue", oldCount }
+						{ "counterValue", oldCount + delta }
 					};
 
                     MonoBehaviourSingleton<TransactionManager>.instance.AddTransaction(new Data.Transactions.Transaction("UpdateMetadataCounter", parameters));
