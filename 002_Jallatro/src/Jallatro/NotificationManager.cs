@@ -14,6 +14,8 @@ namespace Jallatro {
     private NotificationsConfig m_config;
     private List<LocalNotif> m_notifications = new List<LocalNotif>();
     private List<LocalNotif> m_lastScheduled = new List<LocalNotif>();
+    private Coroutine m_processCoroutine;
+    private Coroutine m_scheduleCoroutine;
 
     #region MonoBehaviour
 
@@ -76,6 +78,16 @@ namespace Jallatro {
     {
       StopCoroutine("ProcessSessionNotifications");
       StopCoroutine("ScheduleNotifications");
+      if (m_processCoroutine != null)
+      {
+        StopCoroutine(m_processCoroutine);
+        m_processCoroutine = null;
+      }
+      if (m_scheduleCoroutine != null)
+      {
+        StopCoroutine(m_scheduleCoroutine);
+        m_scheduleCoroutine = null;
+      }
 
       m_notifications.Clear();
       PlatformBindings.CancelAllNotifications();
@@ -84,7 +96,8 @@ namespace Jallatro {
 
       if(AreLocalNotificationsEnabled())
       {
-        yield return StartCoroutine(ProcessSessionNotifications());
+        m_processCoroutine = StartCoroutine(ProcessSessionNotifications());
+        yield return m_processCoroutine;
       }
     }
 
@@ -417,7 +430,8 @@ namespace Jallatro {
         }
 
         m_notifications.Clear();
-        yield return StartCoroutine(ScheduleNotifications(freshNotifList));
+        m_scheduleCoroutine = StartCoroutine(ScheduleNotifications(freshNotifList));
+        yield return m_scheduleCoroutine;
       }
       else
       {
