@@ -177,30 +177,42 @@ namespace Jallatro
         {
             ParseUser.BecomeAsync(token).ContinueWith(task =>
             {
-                if (task.IsCanceled)
+                Loom.QueueOnMainThread(() =>
                 {
-                    Exception e = new Exception("ParseUser.BecomeAsync task was cancelled.");
-                    Debug.LogException(e);
-                    throw e;
-                }
-                else if (task.IsFaulted)
-                {
-                    AggregateException ex = task.Exception;
-                    foreach (Exception e in ex.InnerExceptions)
+                    if (task.IsCanceled)
                     {
+                        Exception e = new Exception("ParseUser.BecomeAsync task was cancelled.");
                         Debug.LogException(e);
+                        NotifyCallbacks(null);
                     }
-                    throw ex;
-                }
-                else
-                {
-                    foreach (BecomeUserCallback callback in callbacks)
+                    else if (task.IsFaulted)
                     {
-                        callback(ParseUser.CurrentUser);
+                        AggregateException ex = task.Exception;
+                        foreach (Exception e in ex.InnerExceptions)
+                        {
+                            Debug.LogException(e);
+                        }
+                        NotifyCallbacks(null);
                     }
-                    callbacks.Clear();
-                }
+                    else
+                    {
+                        foreach (BecomeUserCallback callback in callbacks)
+                        {
+                            callback(ParseUser.CurrentUser);
+                        }
+                        callbacks.Clear();
+                    }
+                });
             });
+        }
+
+        private static void NotifyCallbacks(ParseUser user)
+        {
+            foreach (BecomeUserCallback callback in callbacks)
+            {
+                callback(user);
+            }
+            callbacks.Clear();
         }
 
         class AndroidNativeRunnable : AndroidJavaProxy
@@ -333,7 +345,7 @@ namespace Jallatro
                 {
                     if (t.IsCanceled)
                     {
-                        //Do nothing
+                        NotifyCallbacks(null);
                     }
                     else if (t.IsFaulted)
                     {
@@ -353,6 +365,7 @@ namespace Jallatro
                                 }
                             }
                         }
+                        NotifyCallbacks(null);
                     }
                     else
                     {
@@ -360,6 +373,7 @@ namespace Jallatro
                         {
                             callback(ParseUser.CurrentUser);
                         }
+                        callbacks.Clear();
                     }
                 });
             });
@@ -379,6 +393,7 @@ namespace Jallatro
                     if (t.IsCanceled)
                     {
                         Debug.Log("Canceled");
+                        NotifyCallbacks(null);
                     }
                     else if (t.IsFaulted)
                     {
@@ -407,6 +422,7 @@ namespace Jallatro
                         {
                             callback(ParseUser.CurrentUser);
                         }
+                        callbacks.Clear();
                     }
                 });
             });
@@ -429,6 +445,7 @@ namespace Jallatro
                     if (t.IsCanceled)
                     {
                         Debug.Log("Canceled");
+                        NotifyCallbacks(null);
                     }
                     else if (t.IsFaulted)
                     {
@@ -456,6 +473,7 @@ namespace Jallatro
                         {
                             callback(ParseUser.CurrentUser);
                         }
+                        callbacks.Clear();
                     }
                 });
             });
@@ -470,11 +488,20 @@ namespace Jallatro
                 string token = dic["token"] as string;
                 ParseUser.BecomeAsync(token).ContinueWith(task =>
                 {
-                    foreach (BecomeUserCallback callback in callbacks)
+                    Loom.QueueOnMainThread(() =>
                     {
-                        callback(ParseUser.CurrentUser);
-                    }
-                    callbacks.Clear();
+                        if (task.IsFaulted || task.IsCanceled)
+                        {
+                            Debug.LogError("ParseUser.BecomeAsync failed for Kongregate token.");
+                            NotifyCallbacks(null);
+                            return;
+                        }
+                        foreach (BecomeUserCallback callback in callbacks)
+                        {
+                            callback(ParseUser.CurrentUser);
+                        }
+                        callbacks.Clear();
+                    });
                 });
             } else
             {

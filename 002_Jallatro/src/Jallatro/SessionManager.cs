@@ -460,6 +460,10 @@ namespace Jallatro {
             if ((cacheKID == null || !cacheKID.Equals(id) || !kUsername.Equals( networkUsername )) && token != null) {
                 string cacheCurrentUserID = ParseUser.CurrentUser != null ? ParseUser.CurrentUser.ObjectId : string.Empty;
                 PlatformBindings.BecomeKongregateUser((user) => {
+                  if (user == null) {
+                    m_updateInProgress = false;
+                    return;
+                  }
                   // after user changes to the kid, must RefresState and RefreshContext
                   RefreshStateAndContext();
                   m_updateInProgress = false;
