@@ -31,7 +31,7 @@ namespace Jallatro.Serialization
             else
             {
                 Dictionary<string, object> dictionary = value as Dictionary<string, object>;
-                if (dictionary != null && dictionary.Count > 0)
+                if (dictionary != null)
                 {
                     result = new Dictionary<T1, T2>();
                     foreach (KeyValuePair<string, object> kv in dictionary)
