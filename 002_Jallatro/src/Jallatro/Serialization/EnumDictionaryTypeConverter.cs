@@ -32,7 +32,7 @@ namespace Jallatro.Serialization
 		{            
             Dictionary<T1, T2> result = new Dictionary<T1, T2>();
             var dicObject = value is JObject ? ((JObject)value).ToObject<Dictionary<string, object>>() : (Dictionary<string, object>)value;
-            if (dicObject is Dictionary<string, object> && dicObject.Count > 0)
+            if (dicObject is Dictionary<string, object>)
             {
                 foreach (T1 key in EnumUtil.GetValues<T1>())
                 {
