@@ -35,6 +35,7 @@ namespace Jallatro {
     protected SessionState m_sessionState;
 
     Queue<string> m_eventQueue = new Queue<string>();
+    Queue<string> m_eventJsonQueue = new Queue<string>();
     Type m_launchedSceneControllerType;
 
     int m_sessionStartScene = -1;
@@ -131,7 +132,7 @@ namespace Jallatro {
         if (ConfigManager.GetInstance().initialized && gameConfigInit.initialized && !m_restartSession && !m_userInitialized && ParseUser.CurrentUser != null) {
             m_userInitialized = true;
             while (m_eventQueue.Count > 0) {
-                HandleKongregateEvent(m_eventQueue.Dequeue());
+                HandleKongregateEvent(m_eventQueue.Dequeue(), m_eventJsonQueue.Dequeue());
             }
         }
     }
@@ -384,6 +385,8 @@ namespace Jallatro {
 
       if (!m_userInitialized) {
           m_eventQueue.Enqueue (eventName);
+          m_eventJsonQueue.Enqueue (eventJson);
+          return;
       }
 
       switch (eventName) {
