@@ -69,10 +69,10 @@ namespace Jallatro.Utils
                     }
                     break;
                 case ValueType.STRING:
-                    value = (string)raw;
+                    value = raw.ToString();
                     break;
                 case ValueType.DATE:
-                    string dateString = (string)raw;
+                    string dateString = raw is DateTime ? ((DateTime)raw).ToString("o") : raw.ToString();
                     DateTime date_value;
                     if (DateTime.TryParse(dateString, out date_value))
                     {
