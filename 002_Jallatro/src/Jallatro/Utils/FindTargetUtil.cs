@@ -178,7 +178,7 @@ namespace Jallatro.Utils
             if (currTarget != null && DistanceUtil.CalculateRelativeAttackRange(owner, currTarget, 0.8f, 0f, out currTargetRelativeDistance))
             {
                 // We have a current target and were able to calculate its relative distance. Set the minimum threshold of range for potential new targets.
-                currTargetRelativeDistance += distanceThreshold;
+                currTargetRelativeDistance -= distanceThreshold;
             }
 
             GameObject closestTarget = null;
@@ -241,7 +241,7 @@ namespace Jallatro.Utils
             if (currTarget != null && DistanceUtil.CalculateDistance(owner, currTarget, usePathingDistance, out currTargetDistance))
             {
                 // We have a current target and were able to calculate its relative distance. Set the minimum threshold of range for potential new targets.
-                currTargetDistance += distanceThreshold;
+                currTargetDistance -= distanceThreshold;
             }
 
             GameObject closestTarget = null;
