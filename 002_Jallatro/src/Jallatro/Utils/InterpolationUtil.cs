@@ -53,7 +53,7 @@ namespace Jallatro.Utils
 				// If the xs array length is greater than 0
 				else if (xs.Length > 0) 
 				{
-					int currentx = 0;
+					int currentx = xs[0];
 					int nextx = 0;
 					int currenti = 0;
 
