@@ -37,8 +37,13 @@ namespace Jallatro.Utils
 
                 fromFsm.Fsm.Event(fsmTarget, fsmEvent);
                 PlayMakerFSM[] childrenFsms = target.GetComponentsInChildren<PlayMakerFSM>();
+                HashSet<GameObject> sentObjects = new HashSet<GameObject>();
                 foreach (PlayMakerFSM childFsm in childrenFsms)
                 {
+                    if (!sentObjects.Add(childFsm.gameObject))
+                    {
+                        continue;
+                    }
                     HutongGames.PlayMaker.FsmOwnerDefault od = new HutongGames.PlayMaker.FsmOwnerDefault();
                     od.OwnerOption = HutongGames.PlayMaker.OwnerDefaultOption.SpecifyGameObject;
                     od.GameObject = new HutongGames.PlayMaker.FsmGameObject();
