@@ -599,7 +599,7 @@ namespace Jallatro.Utils
 							notification.transform.SetSiblingIndex(parent.transform.childCount);
 						}
 
-						if(correctZPosition)
+						if(correctZPosition && notification != null)
 						{				
 							RectTransform rt = notification.GetComponent<RectTransform>();
 
@@ -620,6 +620,7 @@ namespace Jallatro.Utils
 				{
 					if(notification != null)
 					{
+						notification.SetActive(false);
 						GameObject.Destroy(notification);					
 					}
 				}
