@@ -21,6 +21,8 @@ public class LayerMaskCreator
       string layerAsString = LayersToMask[i];
       
       int layerToMask = GetLayerFromString(layerAsString);
+      if (layerToMask < 0)
+        continue;
       int bitMask = (1 << (layerToMask & 0x1F));
       mask = (LayerMask)(((int)mask) | bitMask);
     }
@@ -33,7 +35,7 @@ public class LayerMaskCreator
     Type layerType = typeof(Layers);
     FieldInfo field = layerType.GetField(layerAsString.ToUpper());
     if (field == null)
-      return 0;
+      return -1;
 
     return (int)field.GetValue(null);
   }
