@@ -11,7 +11,7 @@ public class Leader : MonoBehaviour
   {
     foreach (DestroyableObject destroyable in destroyables)
     {
-      if (destroyable)
+      if (destroyUnitsOnDisable && destroyable)
         destroyable.StartDestructionSequence();
     }
     destroyables.Clear();
