@@ -31,7 +31,7 @@ public class LeaderboardDialog : BaseDialog
 	//----------------------------------------------------------------------------------------------------------------
 	public void OnLeftButtonClick()
 	{
-		m_pageIndex--;
+		m_pageIndex = Mathf.Max(0, m_pageIndex - 1);
 		GetLeaderboardData();
 	}
 
@@ -48,9 +48,11 @@ public class LeaderboardDialog : BaseDialog
 		if (itemsLayout && itemPrefab && m_players.Count > 0)
 		{
 			int i = 0;
+			int skip = m_pageIndex * maxEntries;
 			Sprite pointsIconSprite = SpriteHelper.instance.LoadSprite("gui/icons/campaign/PVPMedalIcon");
 			foreach (LeaderboardInfoModel player in m_players)
 			{
+				if (skip-- > 0) { continue; }
 				GameObject itemObject = UIUtil.AddChild(itemsLayout.gameObject, itemPrefab);
 				LeaderboardGridItem item = GameObjectUtil.GetComponent<LeaderboardGridItem>(itemObject);
 				if (item)
