@@ -128,5 +128,6 @@ public class LogManager : MonoBehaviourSingleton<LogManager>
 		}
 
 		m_currentConnections --;
+		data.Dispose();
 	}
 }
