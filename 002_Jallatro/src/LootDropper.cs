@@ -59,7 +59,7 @@ public class LootDropper : GameBehaviour
 
             // Potions roll only when IsInFTUECampaignLevel returns false.
             bool isFTUECampaign = !MonoBehaviourSingleton<FTUEManager>.instance.IsInFTUECampaignLevel();
-            if (isFTUECampaign)
+            if (isFTUECampaign && BattleManager.instance != null && BattleManager.instance.CurrentManifest != null)
             {
                 // Random.value lies in 0 to 1, so a chance of 0.25 gives a potion about one drop
                 // in four, and each potion rolls on its own.
