@@ -84,7 +84,7 @@ public class MissionCompleteDialog : BaseDialog
 			else
 			{
 				BattleManifest manifest = UserManager.instance.battleManifest;
-				if (manifest.isVictory && !m_equipmentRevealed)
+				if (manifest != null && manifest.isVictory && !m_equipmentRevealed)
 				{
 					if(manifest.collectedLoots.Count > 0)
 					{
@@ -116,7 +116,7 @@ public class MissionCompleteDialog : BaseDialog
 					m_equipmentRevealed = true;
 
 				}
-				else if (!manifest.isVictory)
+				else if (manifest == null || !manifest.isVictory)
 				{
 					CloseDialog();
 				}
