@@ -48,6 +48,7 @@ public class OverlapHider : MonoBehaviour
 			{
 				if(t)
 				{
+					Destroy(t.GetComponent<Renderer>().sharedMaterial);
 					t.GetComponent<Renderer>().material = m_changedTransforms[t];
 				}
 			}
@@ -73,14 +74,15 @@ public class OverlapHider : MonoBehaviour
 				{
 					foreach (RaycastHit hit in hits)
 					{
-						if(hit.collider.gameObject.transform != g && hit.collider.transform.root != g && !m_changedTransforms.ContainsKey(hit.collider.gameObject.transform))
+						if(hit.collider.gameObject.transform != g.transform && hit.collider.transform.root != g.transform && !m_changedTransforms.ContainsKey(hit.collider.gameObject.transform))
 						{
 							
 							m_changedTransforms.Add(hit.collider.gameObject.transform, hit.collider.gameObject.GetComponent<Renderer>().material);
 							
-							HiderMaterial.SetTexture("_MainTex",hit.collider.gameObject.GetComponent<Renderer>().material.GetTexture("_MainTex"));
+							Material hider = new Material(HiderMaterial);
+							hider.SetTexture("_MainTex",hit.collider.gameObject.GetComponent<Renderer>().material.GetTexture("_MainTex"));
 							
-							hit.collider.gameObject.GetComponent<Renderer>().material = HiderMaterial;
+							hit.collider.gameObject.GetComponent<Renderer>().material = hider;
 													
 							
 						}

@@ -72,6 +72,7 @@ namespace UnityEngine
         readonly Dictionary<string, object> m_props = new Dictionary<string, object>();
         internal Material() { }
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
+        public Material(Material source) { shader = source.shader; name = source.name; foreach (var p in source.m_props) m_props[p.Key] = p.Value; }
 
         public Shader shader { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
