@@ -36,7 +36,7 @@ public static class PFX
             if (other != null)
                 effects = other.GetAllPFXForEvent(eventName);
 
-            if (effects != null)
+            if (effects != null && controller != null)
             {
                 foreach (PFXEntry entry in effects)
                 {
