@@ -164,9 +164,12 @@ public class ParseAdminDialog : BaseDialog
 								{
 									foreach (var e in t.Exception.InnerExceptions)
 									{
-										ParseException error = (ParseException)e;
-										Debug.Log ("Error message " + error.Message);
-										Debug.Log ("Error code: " + error.Code);
+										ParseException error = e as ParseException;
+										Debug.Log ("Error message " + e.Message);
+										if (error != null)
+										{
+											Debug.Log ("Error code: " + error.Code);
+										}
 									}
 								}
 							}
