@@ -36,6 +36,7 @@ public class Projectile : GameBehaviour
     private int m_desiredTargetLayer = -1;
 
     private Vector3 m_scaleAtAwakeTime;
+    private int m_hitCountAtAwakeTime;
 
     private bool m_speedMultiplierApplied = false;
     private DamageInfo m_damageInfo;
@@ -75,6 +76,7 @@ public class Projectile : GameBehaviour
         m_targetsTriedToHit = new List<GameObject>();
         m_targetsActuallyHit = new List<GameObject>();
         transform.localScale = m_scaleAtAwakeTime;
+        hitCountBeforeExploding = m_hitCountAtAwakeTime;
 
         if (GetComponent<Renderer>())
         {
@@ -91,6 +93,7 @@ public class Projectile : GameBehaviour
     private void Awake()
     {
         m_scaleAtAwakeTime = transform.localScale;
+        m_hitCountAtAwakeTime = hitCountBeforeExploding;
         Reset();
     }
 
@@ -155,7 +158,7 @@ public class Projectile : GameBehaviour
         {
             // Bounding boxes of robot and rocket collided - time to check if rocket shouldn't explode
             RaycastHit hit;
-            int avoidLayerMask = (1 << gameObject.layer) | (~(1 << target.layer));
+            int avoidLayerMask = ~((1 << gameObject.layer) | (1 << target.layer));
             if (Physics.Linecast(other.transform.position, gameObject.transform.position, out hit, avoidLayerMask))
             {
                 if (hit.distance <= m_nonTargetCollisionThreshold)
@@ -301,6 +304,7 @@ public class Projectile : GameBehaviour
         if (splashExplosion != null)
         {
             GameObject splashExplosionInstance = MonoBehaviourSingleton<ObjectPoolManager>.instance.Get(splashExplosion, transform.position, Quaternion.identity);
+            splashExplosionInstance.transform.position = transform.position;
 
             if (splashExplosionInstance.transform.position.y <= 0.01f )
             {
@@ -308,7 +312,6 @@ public class Projectile : GameBehaviour
             }
 
             Explosive splashExplosive = splashExplosionInstance.GetComponent<Explosive>();
-            splashExplosionInstance.transform.position = transform.position;
 
             if (splashExplosive != null && m_damageInfo != null && m_damageInfo.attacker != null)
             {
