@@ -1,7 +1,8 @@
 /*
  * Picks a graphics tier for the running device from tables and memory thresholds filled in by
  * configuration. A model listed for the current platform gets its mapped tier directly; otherwise
- * the device is ranked by its video and system memory.
+ * an iOS device gets the configured iOS default and any other device is ranked by its video and
+ * system memory.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -43,6 +44,11 @@ public class QualitySettingsConfig{
 		    && IPhonePlayer.ContainsKey(deviceId))
 		{
 			return IPhonePlayer[deviceId];
+		}
+
+		if (Application.platform == RuntimePlatform.IPhonePlayer)
+		{
+			return GetIOSDefault();
 		}
 
 		return GetAndroidDefault();
