@@ -17,6 +17,8 @@ public class QuestGridItem : MonoBehaviour
 	
 	private QuestEntry m_entry;
 	private bool m_isRecommended = false;
+	private Color m_descriptionColor;
+	private bool m_hasDescriptionColor = false;
 
 	public void Populate(QuestEntry entry, bool isRecommended)
 	{
@@ -85,7 +87,12 @@ public class QuestGridItem : MonoBehaviour
 			{
 				description.text = LocalizationHelper.Instance.GetPrefixedText(m_entry.name, "QuestDesc_", args);
 
-				description.color = claimable ? title.color : description.color;
+				if (!m_hasDescriptionColor)
+				{
+					m_descriptionColor = description.color;
+					m_hasDescriptionColor = true;
+				}
+				description.color = claimable ? title.color : m_descriptionColor;
 				
 				if(!claimable && m_entry.showProgress)
 				{
