@@ -406,13 +406,6 @@ public class QuestManager : MonoBehaviourSingleton<QuestManager> {
 			return;
 		}
 
-		// Refresh new quest notification dot.
-		UserCitySceneController userCitySceneController = GameHelper.GetGameManagerComponent<UserCitySceneController>();
-		bool isInGame = (userCitySceneController != null);
-		if (isInGame) {
-			userCitySceneController.RefreshNotificationDots();
-		}
-
 		// Add any active quests not currently in active quests.
 		List<QuestItemConfig> questConfigs = GetQuestItemConfigs();
 		bool displayDotFound = false;
@@ -463,6 +456,13 @@ public class QuestManager : MonoBehaviourSingleton<QuestManager> {
 			activeQuests.Add(questEntry);
 			displayDotFound = true;
 			_debug("activated new quest, " + questEntry.name);
+		}
+
+		// Refresh new quest notification dot.
+		UserCitySceneController userCitySceneController = GameHelper.GetGameManagerComponent<UserCitySceneController>();
+		bool isInGame = (userCitySceneController != null);
+		if (isInGame) {
+			userCitySceneController.RefreshNotificationDots();
 		}
 
 		if (displayDotFound && activeQuestDialog != null) {
@@ -636,6 +636,7 @@ public class QuestManager : MonoBehaviourSingleton<QuestManager> {
 		var transactionData = result.data as Dictionary<string, object>;
 		if (transactionData == null) {
 			_warn("ClaimQuestResult - claim quest did not return valid data.");
+			ReleasePendingClaim();
 			return;
 		}
 
@@ -646,6 +647,7 @@ public class QuestManager : MonoBehaviourSingleton<QuestManager> {
 		}
 		else {
 			_warn("ClaimQuestResult - claim quest did not contain a valid quest name.");
+			ReleasePendingClaim();
 			return;
 		}
 
@@ -667,6 +669,18 @@ public class QuestManager : MonoBehaviourSingleton<QuestManager> {
 			pendingClaim = null;
 			m_revealFlowDialog = null;
 		}
+	}
+
+	// Releases the pending claim and enables all actions again.
+	private void ReleasePendingClaim() {
+		if (pendingClaim == null) {
+			return;
+		}
+		if (activeQuestDialog != null) {
+			activeQuestDialog.ReenableSelectableComponents();
+		}
+		pendingClaim = null;
+		m_revealFlowDialog = null;
 	}
 
 	// Gets the number of quests claimed by category.
