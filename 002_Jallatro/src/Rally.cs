@@ -62,6 +62,10 @@ public class Rally : MonoBehaviour
         if (m_timeElapsed >= AUTO_DESTROY_DELAY)
         {
             m_markForDestruction = true;
+            if (!m_markForTeleport && m_locomotion.GetAnimationSpeed() == RALLY_ANIMATION_SPEED)
+            {
+                m_locomotion.ChangeAnimationSpeed(m_cachedAnimationSpeed);
+            }
         }
 
         if (m_markForTeleport)
