@@ -278,7 +278,7 @@ public class RoadManager : MonoBehaviour, IHUDContextMenuButtonHelper
 		for (int i = (container.transform.childCount - 1); i >= 0; i--) {
 			Transform t = container.transform.GetChild(i);
 
-			t.parent.SetParent(t.parent.parent);
+			t.SetParent(t.parent.parent);
 			t.position = new Vector3(0, 50000, 0);
 			MonoBehaviourSingleton<ObjectPoolManager>.instance.Release(t.gameObject, 0.0f);
 		}
@@ -620,6 +620,7 @@ public class RoadManager : MonoBehaviour, IHUDContextMenuButtonHelper
         HideContextMenu();
         HideSelectionBorder();
         StopPulse();
+        LeanTween.cancel(this.gameObject);
     }
 
     private void Scale()
