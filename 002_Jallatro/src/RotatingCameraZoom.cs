@@ -70,9 +70,9 @@ public class RotatingCameraZoom : MonoBehaviour
     void Start()
     {
         Vector3 focusPosition = GetCameraFocusPosition();
-        // Distance is measured from this object's own Camera component, while rotation and
-        // movement apply to CameraToZoom.
-        float currentDistance = Vector3.Distance(GetComponent<Camera>().transform.position, focusPosition);
+        // Distance is measured from CameraToZoom, the same camera that rotation and
+        // movement apply to.
+        float currentDistance = Vector3.Distance(CameraToZoom.transform.position, focusPosition);
         m_currentZoomPercentage = GetZoomPercentage(currentDistance);
 
         float percentage = Mathf.Clamp(m_currentZoomPercentage, 0f, 1f);
@@ -101,7 +101,7 @@ public class RotatingCameraZoom : MonoBehaviour
             }
             
             Vector3 focusPosition = GetCameraFocusPosition();
-            float currentDistance = Vector3.Distance(GetComponent<Camera>().transform.position, focusPosition);
+            float currentDistance = Vector3.Distance(CameraToZoom.transform.position, focusPosition);
 
             if (!AreAlmostEqual(currentDistance, m_targetDistance))
             {
