@@ -228,7 +228,7 @@ public class SNCameraController : MonoBehaviour
     {
         var point = move.joystickAxis;
         var value = Mathf.Atan2(point.x, point.y) * Mathf.Rad2Deg + GetComponent<Camera>().transform.rotation.eulerAngles.y;
-        value = value < 0.0f ? value + 360.0f : value;
+        value = Mathf.Repeat(value, 360.0f);
 
         ActionDirection newDirection = m_actionDirection;
 
