@@ -416,7 +416,7 @@ public class SceneLoaderWidget : MonoBehaviour
         if (ftueValeriaPanel != null)
         {
             ftueValeriaPanel.SetActive(false);
-            Text t = ftueValeriaPanel.GetComponentInChildren<Text>();
+            Text t = ftueValeriaPanel.GetComponentInChildren<Text>(true);
             if (t != null)
                 t.gameObject.SetActive(true);
         }

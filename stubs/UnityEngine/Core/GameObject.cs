@@ -46,7 +46,8 @@ namespace UnityEngine
         public Component[] GetComponents(Type type) => m_components.FindAll(type.IsInstanceOfType).ToArray();
         public T[] GetComponents<T>() { var l = new List<T>(); foreach (var c in m_components) if (c is T t) l.Add(t); return l.ToArray(); }
 
-        public T GetComponentInChildren<T>() { var l = new List<T>(); Collect(this, l, false, true); return l.Count > 0 ? l[0] : default; }
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive) { var l = new List<T>(); Collect(this, l, includeInactive, true); return l.Count > 0 ? l[0] : default; }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); Collect(this, l, includeInactive, false); return l.ToArray(); }
         public T GetComponentInParent<T>()
