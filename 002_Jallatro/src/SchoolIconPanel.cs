@@ -66,6 +66,13 @@ public class SchoolIconPanel : MonoBehaviour
 
     public void Clear()
     {
+        foreach (Image image in m_schoolImages.Values)
+        {
+            if (image)
+            {
+                UnityEngine.Object.Destroy(image.gameObject);
+            }
+        }
         m_schoolImages.Clear();
 
         if (grid)
