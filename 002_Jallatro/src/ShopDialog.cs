@@ -18,6 +18,7 @@ public class ShopDialog : BaseDialog
     public GameObject itemPrefab;
 
     private string m_activeCategory;
+    private Coroutine m_updateGridRoutine;
 
     protected override void Awake()
     {
@@ -72,8 +73,11 @@ public class ShopDialog : BaseDialog
         UpdateMessage();
 		UpdatePromoPack();
 
-        StopCoroutine("UpdateGrid");
-        StartCoroutine(UpdateGrid());
+        if (m_updateGridRoutine != null)
+        {
+            StopCoroutine(m_updateGridRoutine);
+        }
+        m_updateGridRoutine = StartCoroutine(UpdateGrid());
     }
 
 	private void UpdateMessage()
@@ -150,11 +154,13 @@ public class ShopDialog : BaseDialog
 
         if (shopItemConfigs != null)
         { 
-            yield return StartCoroutine(CreateShopItems(shopItemConfigs, true));
+            IEnumerator items = CreateShopItems(shopItemConfigs, true);
+            while (items.MoveNext()) yield return items.Current;
 
 			if (m_activeCategory == "Buildings")
             {
-                yield return StartCoroutine(CreateShopItems(shopItemConfigs, false));
+                items = CreateShopItems(shopItemConfigs, false);
+                while (items.MoveNext()) yield return items.Current;
             }
 		}
 	}
