@@ -59,6 +59,9 @@ public class ShopGridItem : MonoBehaviour
 	// Our shop item config containing DB values
 	private ShopItemConfig m_shopItemConfig;
 
+	// Click listener added while the item is locked behind a level limit
+	private UnityAction m_levelLimitListener;
+
 	/// Called by client objects to populate the shop item with the shop item data model from the DB
 	public void Populate(ShopItemConfig shopItemConfig)
 	{
@@ -82,6 +85,16 @@ public class ShopGridItem : MonoBehaviour
 			SetLockedContainerText (null);
 			SetResourceCostGrid(false);
 			SetHighlightBackground (m_shopItemConfig.highlightStyle == 1);
+
+			if(m_levelLimitListener != null)
+			{
+				Button limitButton = gameObject.GetComponentInChildren<Button>();
+				if(limitButton != null)
+				{
+					limitButton.onClick.RemoveListener(m_levelLimitListener);
+				}
+				m_levelLimitListener = null;
+			}
 
 			bool showYellowNotification = false;
 			bool showOrangeNotification = false;
@@ -194,7 +207,7 @@ public class ShopGridItem : MonoBehaviour
 
 				// Clicking shows the keep so the player can see how to expand the limit
 				Button button = gameObject.GetComponentInChildren<Button>();
-				button.onClick.AddListener(() => {
+				m_levelLimitListener = () => {
 
 					// Only one instance allowed in existence
 					BuildingInfoDialog dialog = DialogManager.instance.StackDialog<BuildingInfoDialog>();
@@ -204,7 +217,8 @@ public class ShopGridItem : MonoBehaviour
 						GameObject item = GameHelper.GetKeep();
 						dialog.Populate(item, true);
 					}
-				});
+				};
+				button.onClick.AddListener(m_levelLimitListener);
 			}
 		}
 	}
@@ -531,7 +545,7 @@ public class ShopGridItem : MonoBehaviour
 			shimmer.shimmerTweenTime = 0.7f;
 			if(shimmer.shimmerContainer != null)
 			{
-				shimmer.shimmerContainer.localScale = new Vector2(3f, 3f);
+				shimmer.shimmerContainer.localScale = new Vector3(3f, 3f, shimmer.shimmerContainer.localScale.z);
 			}
 		}
 	}
