@@ -28,6 +28,8 @@ public class ShopPurchaseConfirmDialog : BaseDialog
 
     private ShopItemConfig m_shopItemConfig = null;
 
+    private Coroutine m_refreshRoutine = null;
+
     public void Populate(ShopItemConfig itemConfig)
     {
         m_shopItemConfig = itemConfig;
@@ -39,8 +41,25 @@ public class ShopPurchaseConfirmDialog : BaseDialog
                                           ItemRarity.Uncommon,
                                           ItemRarity.Common };
 
-        StopCoroutine("Refresh");
-        StartCoroutine(Refresh());
+        if (m_refreshRoutine != null)
+        {
+            StopCoroutine(m_refreshRoutine);
+        }
+        ClearGrid(previewGrid);
+        ClearGrid(pullTypesGrid);
+        m_refreshRoutine = StartCoroutine(Refresh());
+    }
+
+    private void ClearGrid(GridLayoutGroup grid)
+    {
+        if (grid == null)
+        {
+            return;
+        }
+        foreach (Transform child in grid.transform)
+        {
+            Destroy(child.gameObject);
+        }
     }
 
     private IEnumerator Refresh()
