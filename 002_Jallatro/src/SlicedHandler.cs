@@ -65,7 +65,7 @@ public class SlicedHandler : AbstractSliceHandler
 			pushUp.z += UnityEngine.Random.Range(-range, range);
 
 			 rb.AddForce(pushUp);
-			Vector3 randomRot = new Vector3(UnityEngine.Random.Range(-1, 1), UnityEngine.Random.Range(-1, 1), UnityEngine.Random.Range(-1, 1));
+			Vector3 randomRot = new Vector3(UnityEngine.Random.Range(-1.0f, 1.0f), UnityEngine.Random.Range(-1.0f, 1.0f), UnityEngine.Random.Range(-1.0f, 1.0f));
 			randomRot.Normalize();
 			randomRot *= 20.0f;
 			rb.AddTorque(randomRot);
