@@ -357,8 +357,8 @@ public class SpawnPoint : MonoBehaviour, IObjectPoolable
 			if (unitModel != null && !string.IsNullOrEmpty(unitModel.name))
 			{
 				// Defender items from the battle manifest are used only in assault scenes.
-				// Elsewhere null is passed.
-				ItemModelList defenderItems = ((!flag4) ? null : MonoBehaviourSingleton<UserManager>.instance.battleManifest.defenderItems);
+				// Elsewhere, or when there is no manifest, null is passed.
+				ItemModelList defenderItems = ((!flag4 || MonoBehaviourSingleton<UserManager>.instance.battleManifest == null) ? null : MonoBehaviourSingleton<UserManager>.instance.battleManifest.defenderItems);
 				Provision.AttachEquipment(spawnedUnit, defenderItems);
 			}
 			else if (!string.IsNullOrEmpty(Weapon))
