@@ -42,7 +42,7 @@ public class SquadDialog : BaseDialog
 	{
 		// Stop any existing routines
 		StopCoroutine("PopulateAsync");
-		StartCoroutine(PopulateAsync());
+		StartCoroutine("PopulateAsync");
 	}
 
 	private IEnumerator PopulateAsync()
