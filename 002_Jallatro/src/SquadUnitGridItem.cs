@@ -17,6 +17,7 @@ public class SquadUnitGridItem : ExperientialItemGridItem
 	public Image lockIcon;
 
 	private int m_position;
+	private Coroutine m_populateCoroutine;
 
 	public delegate void ItemAddedOrRemovedDelegate(SquadUnitGridItem gridItem);
 	private event ItemAddedOrRemovedDelegate m_itemAddedCallback;
@@ -145,8 +146,11 @@ public class SquadUnitGridItem : ExperientialItemGridItem
 
 	public void Populate(UnitItemModel popModel, string onLoadAnimationName = "", float delay = 0.25f)
 	{
-		StopCoroutine("PopulateAsync");
-		StartCoroutine(PopulateAsync(popModel, onLoadAnimationName, delay));
+		if(m_populateCoroutine != null)
+		{
+			StopCoroutine(m_populateCoroutine);
+		}
+		m_populateCoroutine = StartCoroutine(PopulateAsync(popModel, onLoadAnimationName, delay));
 	}
 	
 	public IEnumerator PopulateAsync(UnitItemModel popModel, string onLoadAnimationName = "", float delay = 0.25f)
