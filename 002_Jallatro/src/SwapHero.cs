@@ -596,8 +596,11 @@ public class SwapHero : GameBehaviour
                 targetting.enabled = false;
             }
 
-            FsmGameObject fsmLeader = heroAi.FsmVariables.GetFsmGameObject("Leader");
-            fsmLeader.Value = null;
+            if (heroAi)
+            {
+                FsmGameObject fsmLeader = heroAi.FsmVariables.GetFsmGameObject("Leader");
+                fsmLeader.Value = null;
+            }
 
             foreach (GameObject heroInParty in m_heroes)
             {
@@ -611,6 +614,11 @@ public class SwapHero : GameBehaviour
 
     protected void DeActivateHeroAutoPilot(GameObject hero)
     {
+        if (hero == null)
+        {
+            return;
+        }
+
         if (hero == currentHero)
         {
             PlayMakerFSM heroAi = PlayMakerUtil.GetPlayMakerFSM(hero, PlayMakerFsmName.NPC);
