@@ -241,7 +241,22 @@ public class TransactionManager : MonoBehaviourSingleton<TransactionManager>
 		ParseConfig.CurrentConfig.TryGetValue("RetryDelaySeconds", out serverRetryDelay);
 		int retryDelay = serverRetryDelay > 0 ? serverRetryDelay : RETRY_DELAY_SECONDS;
 		yield return new WaitForSeconds(retryDelay);
-		ExecuteTransaction(transaction);
+		if (m_paused)
+		{
+			if (transaction.ignoreQueue)
+			{
+				m_transactionNonQueue.Add(transaction);
+			}
+			else
+			{
+				// Put the transaction back at the head of the queue so it runs when un-paused
+				m_transactionQueue.Insert(0, transaction);
+			}
+		}
+		else
+		{
+			ExecuteTransaction(transaction);
+		}
 	}
 
 	public IList<int> GetServerRetryCodes()
@@ -282,7 +297,7 @@ public class TransactionManager : MonoBehaviourSingleton<TransactionManager>
 		{
 			Log("OnTransactionComplete: " + transaction.name + " - " + JsonConvert.SerializeObject(task.Result), LogType.Log);
 
-			var type = transaction.resultType != null && transaction.resultType.IsInstanceOfType(typeof(TransactionResult))
+			var type = transaction.resultType != null && typeof(TransactionResult).IsAssignableFrom(transaction.resultType)
 				? transaction.resultType
 				: typeof(TransactionResult);
 
@@ -330,6 +345,14 @@ public class TransactionManager : MonoBehaviourSingleton<TransactionManager>
 		if (doRetry)
 		{
 			RetryTransaction("TransactionCancelled", transaction);
+		}
+		else
+		{
+			string faultMessage = "Transaction:" + transaction.name + " canceled";
+			TrackOOS(faultMessage);
+			LogClientOOS(faultMessage, transaction);
+			string strErrorMessage = LocalizationHelper.Instance.GetText("Error_OOS");
+			DialogHelper.DisplayErrorDialog(strErrorMessage);
 		}
 	}
 
@@ -417,7 +440,10 @@ public class TransactionManager : MonoBehaviourSingleton<TransactionManager>
 		transaction.OnSuccess(result);
 
 		// Transaction is complete
-		m_currentTransaction = null;
+		if (m_currentTransaction == transaction)
+		{
+			m_currentTransaction = null;
+		}
 
 		QuestManager.instance.ActivateNewQuests();
 
@@ -442,7 +468,10 @@ public class TransactionManager : MonoBehaviourSingleton<TransactionManager>
 		transaction.OnSuccess(result);
 
 		// Transaction is complete - do not block next commands for warning transactions
-		m_currentTransaction = null;
+		if (m_currentTransaction == transaction)
+		{
+			m_currentTransaction = null;
+		}
 		
 		DialogHelper.DisplayAlert(result.warningType.ToString());
 
