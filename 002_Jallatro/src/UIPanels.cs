@@ -66,7 +66,7 @@ public class ToolTipWindow : MonoBehaviour
 
         m_hiding = true;
         
-        LeanTween.value(gameObject, OnTween, 1.0f, 0.0f, tweenInTime).setOnComplete(OnTweenOut);
+        LeanTween.value(gameObject, OnTween, 1.0f, 0.0f, tweenOutTime).setOnComplete(OnTweenOut);
     }
     
     public void OnTweenOut()
