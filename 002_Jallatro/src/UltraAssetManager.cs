@@ -113,21 +113,13 @@ public class UltraAssetManager : MonoBehaviourSingleton<UltraAssetManager>
 		}
 
 
-		m_initializing = false;
         yield return null;
     }
 
     private void FinishInit()
     {
         m_initialized = true;
-
-        foreach (UltraAssetManagerCallback c in m_initCallbacks)
-        {
-            if (c != null)
-            {
-                c.Invoke();
-            }
-        }
+        m_initializing = false;
         
         // now load up all the initial assets required, localization, sprite index
         TextAsset localizationAsset = GetConfig("Localization", true);
@@ -142,8 +134,17 @@ public class UltraAssetManager : MonoBehaviourSingleton<UltraAssetManager>
             SpriteHelper.instance.UpdateConfig(spriteConfigAsset);
         }
 
-        m_initCallbacks.Clear();
         m_dataDownloaded = true;
+
+        foreach (UltraAssetManagerCallback c in m_initCallbacks)
+        {
+            if (c != null)
+            {
+                c.Invoke();
+            }
+        }
+
+        m_initCallbacks.Clear();
 
         if (m_useBundles)
         {
@@ -223,6 +224,7 @@ public class UltraAssetManager : MonoBehaviourSingleton<UltraAssetManager>
 
                     UltraLoadManager.LoadAssets(dl.BundlesInBuild, ()=>{
                     
+                        m_resourceCache.Clear();
                         foreach (string b in dl.BundlesInBuild)
                         {
                             ParseBundleAssets(b, dl.GetWWW(b).assetBundle.GetAllAssetNames());
@@ -239,14 +241,14 @@ public class UltraAssetManager : MonoBehaviourSingleton<UltraAssetManager>
                         {
                             SpriteHelper.instance.UpdateConfig(spriteConfigAsset);
                         }
+                
+                        m_dataDownloaded = true;
+                        m_backgroundDLCComplete = true;
 
                         if (callback != null)
                         {
                             callback();
                         }
-                
-                        m_dataDownloaded = true;
-                        m_backgroundDLCComplete = true;
                     },standalone,false);
                 }
                 else if (needsUpdate && requireRestart == true) 
@@ -293,7 +295,7 @@ public class UltraAssetManager : MonoBehaviourSingleton<UltraAssetManager>
 
     public Object ResourcesLoad(string path, Type typeReference)
     {
-        if (m_resourceCache.ContainsKey(path)) {
+        if (m_resourceCache.ContainsKey(path) && typeReference.IsInstanceOfType(m_resourceCache[path])) {
             return m_resourceCache[path];
         }
 
@@ -569,6 +571,8 @@ public class UltraAssetManager : MonoBehaviourSingleton<UltraAssetManager>
                 if (!assetManifest.ContainsKey(Path.GetFileNameWithoutExtension(itm)))
                 {
                     assetManifest.Add(Path.GetFileNameWithoutExtension(itm), bundleName);
+                } else {
+                    assetManifest[Path.GetFileNameWithoutExtension(itm)] = bundleName;
                 }
             }
         }
