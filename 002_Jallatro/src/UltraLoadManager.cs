@@ -135,11 +135,11 @@ public class UltraLoadManager : MonoBehaviourSingleton<UltraLoadManager>
 	{
 		m_frameQueued++;
 
-		if (sceneName.Equals("user_city") || sceneName.Equals("level_editor"))
-			--m_loadingSteps;
-
 		if (sceneName.GetHashCode() == m_loadingLevelHash)
 			return;
+
+		if (sceneName.Equals("user_city") || sceneName.Equals("level_editor"))
+			--m_loadingSteps;
 
 		m_loadingLevelHash = sceneName.GetHashCode();
 
@@ -180,7 +180,7 @@ public class UltraLoadManager : MonoBehaviourSingleton<UltraLoadManager>
 
 		foreach (string scene in additives)
 		{
-			SceneManager.LoadScene(scene);
+			SceneManager.LoadScene(scene, LoadSceneMode.Additive);
 			yield return new WaitForEndOfFrame();
 		}
 
@@ -281,7 +281,7 @@ public class UltraLoadManager : MonoBehaviourSingleton<UltraLoadManager>
 
 		foreach (string scene in additives)
 		{
-			AsyncOperation additiveAsync = SceneManager.LoadSceneAsync(scene);
+			AsyncOperation additiveAsync = SceneManager.LoadSceneAsync(scene, LoadSceneMode.Additive);
 
 			while (!additiveAsync.isDone)
 			{
@@ -350,6 +350,7 @@ public class UltraLoadManager : MonoBehaviourSingleton<UltraLoadManager>
 		{
 			if (Messenger.HasListener("SCENES_LOADED"))
 			{
+				m_stepsCompleted++;
 				Messenger.Broadcast("SCENES_LOADED");
 				hasListener = true;
 				yield break;
@@ -357,7 +358,6 @@ public class UltraLoadManager : MonoBehaviourSingleton<UltraLoadManager>
 
 			yield return new WaitForSeconds(.5f);
 		}
-		m_stepsCompleted++;
 	}
 
 	public void NotifySceneReady()
@@ -627,6 +627,7 @@ public class UltraLoadManager : MonoBehaviourSingleton<UltraLoadManager>
 						yield return StartCoroutine(SendTransaction(transaction));
 					}
 				}
+				pending.Remove(processingSDO.sceneName);
 				processingSDO = null;
 				yield return new WaitForSeconds(.5f);
 			}
@@ -786,13 +787,9 @@ public class UltraLoadManager : MonoBehaviourSingleton<UltraLoadManager>
 		{
 			sdo.transactionResults = new Dictionary<string, TransactionResult>();
 		}
-		if (!sdo.transactionResults.ContainsKey(currentTransactionName))
-		{
-			sdo.transactionResults.Add(currentTransactionName, result);
-		}
+		sdo.transactionResults[currentTransactionName] = result;
 		currentTransactionName = null;
 		loadedSDOs.Add(sdo);
-		pending.Remove(sdo.sceneName);
 		transactionInProgress = false;
 	}
 

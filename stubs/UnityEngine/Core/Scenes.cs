@@ -14,11 +14,15 @@ namespace UnityEngine.SceneManagement
         public int buildIndex => m_index;
     }
 
+    public enum LoadSceneMode { Single, Additive }
+
     public static class SceneManager
     {
         public static Scene GetActiveScene() => Engine.ActiveScene;
         public static void LoadScene(string sceneName) => Engine.QueueSceneLoad(sceneName, -1, false);
         public static void LoadScene(int sceneBuildIndex) => Engine.QueueSceneLoad(null, sceneBuildIndex, false);
         public static AsyncOperation LoadSceneAsync(string sceneName) => Engine.QueueSceneLoad(sceneName, -1, false);
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => Engine.QueueSceneLoad(sceneName, -1, mode == LoadSceneMode.Additive);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Engine.QueueSceneLoad(sceneName, -1, mode == LoadSceneMode.Additive);
     }
 }
