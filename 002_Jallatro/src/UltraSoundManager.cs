@@ -83,7 +83,7 @@ public class UltraSoundManager : MonoBehaviourSingleton<UltraSoundManager>
 		AudioClip audioClip = CacheClip(clipName);
 		if(audioClip != null) {
 			AudioSource audioSource = GetClipPlaying(clipName);
-			if(audioSource == null) {
+			if(audioSource == null || !loop || !audioSource.loop) {
 				audioSource = gameObject.AddComponent<AudioSource>();
 				audioSource.loop = loop;
 				audioSource.clip = audioClip;
@@ -100,8 +100,10 @@ public class UltraSoundManager : MonoBehaviourSingleton<UltraSoundManager>
 	}
 
 	public AudioSource GetClipPlaying(string clipName) {
+		AudioClip audioClip = null;
+		m_audioClipsCache.TryGetValue(clipName, out audioClip);
 		foreach(AudioSource source in m_activeSources) {
-			if(source.name == clipName) {
+			if(audioClip != null && source.clip == audioClip) {
 				return source;
 			}
 		}
