@@ -104,7 +104,7 @@ public class UnitControlsMobile : UnitControls
 
         // Movement is suppressed in combat-tagged states, but the joystick value is still stored
         // above. The axis is doubled before it is passed to MoveRelative.
-        if (m_currentHeroState.tagHash != combatTagHash)
+        if (unit && m_currentHeroState.tagHash != combatTagHash)
         {
             float speedMultiplier = 2.0f;
             unit.GetComponent<Locomotion>().MoveRelative(move.joystickAxis * speedMultiplier);
