@@ -23,6 +23,8 @@ public class UnitItemInfoDialog : ExperientialItemInfoDialog
 	public GameObject abilityGrid;
 	public GameObject abilityPrefab;
 
+	private Coroutine m_populateRoutine;
+
 	public Jallatro.Data.Models.UnitItemModel model
 	{
 		get { return m_model as Jallatro.Data.Models.UnitItemModel; }
@@ -78,8 +80,11 @@ public class UnitItemInfoDialog : ExperientialItemInfoDialog
 	{
 		base.Populate(model);
 		
-		StopCoroutine("PopulateAsync");
-		StartCoroutine(PopulateAsync(model));
+		if (m_populateRoutine != null)
+		{
+			StopCoroutine(m_populateRoutine);
+		}
+		m_populateRoutine = StartCoroutine(PopulateAsync(model));
 	}
 	
 	public IEnumerator PopulateAsync(Jallatro.Data.Models.ExperientialItemModel model)
