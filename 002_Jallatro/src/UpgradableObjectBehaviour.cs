@@ -150,7 +150,7 @@ public class UpgradableObjectBehaviour : ConstructableObjectBehaviour, IObjectPo
             return false;
         }
 
-        if(RequiredUserLevel > 0 && UserHelper.instance.GetLevel() <= RequiredUserLevel)
+        if(RequiredUserLevel > 0 && UserHelper.instance.GetLevel() < RequiredUserLevel)
         {
             return false;
         }
