@@ -634,7 +634,7 @@ public class UserCityControls : MonoBehaviour
             // Min: entire left edge of left most cell
             // Max: entire bottom edge of top most cell
             // Clamp to POPULATED grid, so there's no padding
-            Vector3 gridCoordMin = new Vector3((float)(10 * panGridPaddingXMin), 0.0f, 10 * (populatedGrid.yMin));
+            Vector3 gridCoordMin = new Vector3(10 * (populatedGrid.xMin), 0.0f, 10 * (populatedGrid.yMin));
             Vector3 gridCoordMax = new Vector3(10 * (populatedGrid.xMax + 1), 0.0f, 10 * (populatedGrid.yMax + 1));
             if (enableClamp)
             {
