@@ -54,7 +54,7 @@ public class UserEventDialog : BaseDialog
 
             if (userEventPanel)
             {
-                userEventPanel.Populate(scheduleConfig, "city");
+                userEventPanel.Populate(scheduleConfig, navActionOrigin);
             }
         }
     }
