@@ -48,6 +48,8 @@ public class UserEventLeaderboardDialog : UserEventDialog
 
         Dictionary<string, object> dictionary = result.data as Dictionary<string, object>;
 
+        m_infoModels = null;
+
         if (dictionary != null && dictionary.ContainsKey("users"))
         {
             m_infoModels = dictionary["users"] as List<Jallatro.Data.Models.UserLeaderboardInfoModel>;
