@@ -45,6 +45,11 @@ public class UserEventPanel : MonoBehaviour
   // Shows a dialog for this user event
   public void OnClick()
   {
+    if (templateConfig == null)
+    {
+      return;
+    }
+
     if (templateConfig.infoDialogOnly)
     {
       UserEventHelper.instance.DisplayInfoDialog(scheduleConfig, navActionOrigin);
