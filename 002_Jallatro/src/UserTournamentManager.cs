@@ -281,17 +281,20 @@ public class UserTournamentManager : MonoBehaviourSingleton<UserTournamentManage
 					LootHelper.instance.ApplyLoots(Jallatro.Utils.LootUtil.ConvertRewardsToLoot(rewards), true);
 				}
 
-				Dictionary<string, object> parameters = new Dictionary<string, object>()
+				if (expiredTournament != null)
 				{
-					{ "tourney_points", expiredTournament.points },
-					{ "tourney_rank", userRank },
-					{ "tourney_tier", UserTournamentHelper.instance.GetUserTournamentTier(userRank) },
-					{ "guild_tourney_points", guildPoints },
-					{ "guild_tourney_rank", guildRank },
-					{ "guild_tourney_tier", UserTournamentHelper.instance.GetGuildTournamentTier(guildRank) },
-				};
-				AnalyticsHelper.TrackEconomyEventStart("Tournament Reward", "tourney_" + expiredTournament.timestamp, string.Join(",", excitementNames.ToArray()), parameters, string.Empty);
-				AnalyticsHelper.TrackEconomyEventEnd(resources, false);
+					Dictionary<string, object> parameters = new Dictionary<string, object>()
+					{
+						{ "tourney_points", expiredTournament.points },
+						{ "tourney_rank", userRank },
+						{ "tourney_tier", UserTournamentHelper.instance.GetUserTournamentTier(userRank) },
+						{ "guild_tourney_points", guildPoints },
+						{ "guild_tourney_rank", guildRank },
+						{ "guild_tourney_tier", UserTournamentHelper.instance.GetGuildTournamentTier(guildRank) },
+					};
+					AnalyticsHelper.TrackEconomyEventStart("Tournament Reward", "tourney_" + expiredTournament.timestamp, string.Join(",", excitementNames.ToArray()), parameters, string.Empty);
+					AnalyticsHelper.TrackEconomyEventEnd(resources, false);
+				}
 			}
 			
 			ProcessCurrentTournamentData(result);
@@ -361,7 +364,7 @@ public class UserTournamentManager : MonoBehaviourSingleton<UserTournamentManage
 							
 							if (isUser)
 							{
-								userRank = rank;
+								userRank = usedRank;
 							}
 
 							lastPoints = points;
@@ -456,7 +459,7 @@ public class UserTournamentManager : MonoBehaviourSingleton<UserTournamentManage
 							
 							if (isGuild)
 							{
-								guildRank = rank;
+								guildRank = usedRank;
 							}
 
 							lastPoints = points;
