@@ -78,7 +78,7 @@ public class UserTournamentRewardsDialog : UserTournamentDialog
                     if(rewardsScrollRect)
                     {
                         int maxTier = pvpConfig.userTournamentTiers.Count;
-                        if(maxTier > 0)
+                        if(maxTier > 1)
                         {
                             float maxTierF = (float)(maxTier - 1);
                             float currentTierF = (float)(UserTournamentHelper.instance.GetCurrentUserTournamentTier() - 1);
