@@ -27,18 +27,20 @@ public class WWWImageLoader : MonoBehaviour
             yield return new WaitForEndOfFrame();
         }
 
+        Texture2D tex = null;
         if (!string.IsNullOrEmpty(www.error))
         {
             string errMessage = "Error downloading image: " + www.url;
             Debug.LogError(errMessage);
         }
-        else if (www.texture != null)
+        else if ((tex = www.texture) != null)
         {
             Sprite needleSprite = new Sprite();
-            needleSprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), Vector2.zero);
+            needleSprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.zero);
             m_image.sprite = needleSprite;
             m_image.enabled = true;
         }
+        www.Dispose();
         
     }
 }
