@@ -1,5 +1,5 @@
 /*
- * Weapon categories declared as flags, with implicit values 0 to 3 and All fixed at 7.
+ * Weapon categories declared as flags, with values 0, 1, 2 and 4 and All fixed at 7.
  */
 using System;
 
@@ -9,6 +9,6 @@ public enum WeaponType
     None,
     Melee,
     Ranged,
-    Caster,
+    Caster = 4,
     All = 7
 }
