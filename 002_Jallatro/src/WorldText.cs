@@ -72,7 +72,12 @@ public class WorldText : MonoBehaviour
     m_follow = entry.follow;
     m_text = GetComponentInChildren<Text>();
     m_outline = GetComponentInChildren<Outline>();
+    Color textColor = m_text.color;
+    textColor.a = 1f;
+    m_text.color = textColor;
+    m_outline.effectColor = Color.black;
 
+    m_followTarget = null;
     m_yStep = 0f;
     m_flyOffStartTime = 0f;
     m_fadeout = false;
