@@ -36,6 +36,7 @@ namespace graphics {
 			// set styles based on window dimensions.
 			int w = Screen.width, h = Screen.height;
 			// Get the milliseconds per frame. 
+			if(m_lastFrameCount == 0.0f) return;
 			float deltaTime = m_lastDeltaTime/m_lastFrameCount;
 			float msec = deltaTime * 1000.0f;
 			float fps = 1.0f / deltaTime;
