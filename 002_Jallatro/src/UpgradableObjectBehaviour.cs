@@ -189,6 +189,7 @@ public class UpgradableObjectBehaviour : ConstructableObjectBehaviour, IObjectPo
         }
 
         HideConstructionState();
+        GameObjectUtil.SetChildrenActive(gameObject, true);
         progressBarHidden = true;
 
         MonoBehaviourSingleton<TransactionManager>.instance.AddTransaction(new ItemTransaction("CancelUpgrade", Model, null, null));
