@@ -160,6 +160,21 @@ public class CityJobTests
         Assert.Equal(mill.objectId, Item(Assert.Single(Calls("OnConstructionComplete")))["objectId"]);
     }
 
+    // A finished construction shows the building again: its construction prefab is gone.
+    [Fact]
+    public void AFinishedConstructionTakesItsScaffoldAway()
+    {
+        BootCity();
+        BuyFromShop();
+        AcceptDesignMode();
+        Engine.Run(10);
+        var mill = Building("lumber_mill_lv1");
+        Assert.Contains(mill.transform.Cast<Transform>(), t => t.name == "construction_2x2");
+        Later(60);
+        Assert.Equal(0, ((BuildingItemModel)ItemUtil.GetItemModel(mill)).startTime);
+        Assert.DoesNotContain(mill.transform.Cast<Transform>(), t => t.name == "construction_2x2");
+    }
+
     // The context menu's cancel of a building under construction takes it out of the city and the server, so another
     // one placed after it is kept.
     [Fact]
