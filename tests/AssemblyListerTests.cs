@@ -21,4 +21,12 @@ public class AssemblyListerTests
         Assert.Contains(onlyThroughAnother, names);
         Assert.Equal(names.Count, names.Distinct().Count());
     }
+
+    [Fact]
+    public void ListsTheAssembliesAgainWhenEnumeratedAgain()
+    {
+        var all = Lister.AllAssemblies;
+        int first = all.Count();
+        Assert.Equal(first, all.Count());
+    }
 }
