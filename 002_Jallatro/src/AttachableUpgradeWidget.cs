@@ -25,7 +25,7 @@ public class AttachableUpgradeWidget : BaseAttachableWidget
                 float offsetXZ = (size * 10.0f) / 2.0f;
                 Vector3 offsetPos = Vector3.zero;
 
-                int rotationY = Mathf.RoundToInt(upgradableObject.gameObject.transform.localRotation.eulerAngles.y);
+                int rotationY = Mathf.RoundToInt(upgradableObject.gameObject.transform.localRotation.eulerAngles.y) % 360;
                 switch (rotationY)
                 {
                     case 0: // Top Corner
