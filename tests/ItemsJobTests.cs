@@ -295,4 +295,15 @@ public class ItemsJobTests : IDisposable
         Assert.Equal("Reach level 10 to rank up. Current level: 9.", ((AlertDialog)Dialog).uppercaseMessageText.text);
         Assert.Empty(CallsOf("RankUpItem"));
     }
+
+    // The HUD's Equipment button opens the items list while the units list is shown.
+    [Fact]
+    public void TheEquipmentButtonOpensTheItemsListOverTheUnitsList()
+    {
+        BootToCity();
+        Click(() => HUDManager.instance.OnUnitsButtonClick());
+        Click(() => HUDManager.instance.OnEquipmentButtonClick());
+        Assert.Contains(Dialog.GetComponentsInChildren<UnityEngine.UI.Button>(true), b => b.name == "EquipmentItemBuy");
+    }
+
 }
