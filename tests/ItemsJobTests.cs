@@ -306,4 +306,18 @@ public class ItemsJobTests : IDisposable
         Assert.Contains(Dialog.GetComponentsInChildren<UnityEngine.UI.Button>(true), b => b.name == "EquipmentItemBuy");
     }
 
+    // A squad slot's select dialog, filtered by the user, still keeps the squad's units out.
+    [Fact]
+    public void TheSquadsSelectDialogKeepsSquadUnitsOutWhenFiltered()
+    {
+        BootToCity(() => { Stored("paladin-1")["isInSquad"] = true; Stored("paladin-1")["squadPosition"] = 1L; });
+        Click(() => HUDManager.instance.OnUnitsButtonClick());
+        var squad = Open<SquadDialog>(() => ListItem("UnitItemEditSquad"));
+        var select = Open<ExperientialItemSelectDialog>(() => Items<SquadUnitGridItem>(squad)[2].OnAddButtonClick());
+        var filters = Open<FilterListDialog>(() => select.filterPanel.OnFilterPanelClick());
+        Engine.Do(() => GameObject.Find("FilterOptionSchoolLight").GetComponent<UnityEngine.UI.Toggle>().isOn = true);
+        Click(() => filters.OnBackButtonClick());
+        Assert.Same(select, Dialog);
+        Assert.Equal((false, true), (Pick(select, "paladin-1").interactable, Pick(select, "paladin-2").interactable));
+    }
 }
