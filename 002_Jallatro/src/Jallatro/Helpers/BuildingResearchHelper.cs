@@ -335,6 +335,10 @@ namespace Jallatro.Helpers
                                     // Level did not need any investment...
                                     SetLevel(buildingName, bonusType, nextLevel);
                                     SetInvestment(buildingName, bonusType, 0);
+                                    if (bonusType.IndexOf("ResourceStorageLimit") == 0)
+                                    {
+                                        ResourceHelper.instance.RefreshMaxAmounts();
+                                    }
                                 }
                             }
                             else
