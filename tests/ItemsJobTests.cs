@@ -186,6 +186,17 @@ public class ItemsJobTests : IDisposable
     }
 
     [Fact]
+    public void AnItemIsNotPromotedWithoutTheGoldItCosts()
+    {
+        BootToCity(gold: 100);
+        Click(() => HUDManager.instance.OnUnitsButtonClick());
+        var select = Open<ExperientialItemSelectDialog>(() => HUDManager.instance.OpenEquipmentInfoDialog());
+        var info = Open<EquipmentItemInfoDialog>(() => Pick(select, "ring").OnClick());
+        var promotion = Open<ItemPromotionDialog>(() => info.OnItemPromotionButtonClick());
+        Assert.False(promotion.promoteButton.interactable);   // the dust is there, the 200 Gold is not
+    }
+
+    [Fact]
     public void TheFilterListNarrowsTheUnitListToASchool()
     {
         BootToCity();
