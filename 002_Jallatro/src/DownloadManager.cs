@@ -134,12 +134,14 @@ public class DownloadManager : MonoBehaviourSingleton<DownloadManager> {
 			if (!string.IsNullOrEmpty(currentVersionWWW.error))
 			{
 				LogError("DownloadManager WWW Error (" + currentVersionWWW.url + "): " + currentVersionWWW.error);
+				currentVersionWWW.Dispose();
 				if (callback != null)
 					callback(false, false);
 				yield break;
 			}
 
 			dlcVersion = currentVersionWWW.text;
+			currentVersionWWW.Dispose();
 		}
 
 		bool updateRequired = !m_contentVersion.Equals(dlcVersion);
