@@ -142,6 +142,23 @@ public class SettingsJobTests : IDisposable
     }
 
     [Fact]
+    public void NotificationsRescheduledWhileSchedulingAreEachScheduledOnce()
+    {
+        NewServer();
+        Boot();
+        void Flush() => Engine.Do(() => TransactionManager.instance.StartCoroutine(NotificationManager.instance.FlushAndScheduleNotifications()));
+        Flush();
+        Engine.Run(60);
+        int once = AndroidActivity.Notifications.Count;
+        Assert.True(once > 2);
+        Flush();
+        Engine.Run(3);   // another transaction ends while the first run still schedules
+        Flush();
+        Engine.Run(60);
+        Assert.Equal(once, AndroidActivity.Notifications.Count);
+    }
+
+    [Fact]
     public void APositiveRatingSendsThePlayerToTheStoreOnceAndNotAgain()
     {
         NewServer();
