@@ -31,7 +31,7 @@ public class DefenderBuildingBehaviour : ComponentizedObjectBehaviour, IObjectPo
 	public void SpawnDefenders()
 	{
 		bool isAssault = GameHelper.GetSceneController() is AssaultSceneController;
-		ItemModelList items = isAssault ? MonoBehaviourSingleton<UserManager>.instance.battleManifest.defenderItems : null;
+		ItemModelList items = isAssault && MonoBehaviourSingleton<UserManager>.instance.battleManifest != null ? MonoBehaviourSingleton<UserManager>.instance.battleManifest.defenderItems : null;
 		List<UnitItemModel> defenders = ItemHelper.instance.GetDefenders(Model as BuildingItemModel, items);
 
 		for (int i = 0; i < spawnPoints.Count; i++)
