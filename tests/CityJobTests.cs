@@ -424,6 +424,21 @@ public class CityJobTests
         Assert.True(RoadManager.instance.isSelected);
     }
 
+    // The road tapped, selected (its border pulses), then tapped again: deselected, its border stops pulsing.
+    [Fact]
+    public void ARoadTappedTwiceIsDeselectedAndItsBorderStopsPulsing()
+    {
+        BootCity();
+        PanTo(GridUtil.GetTransformPosition(new GridCoordinates(4, 12), 1));
+        Engine.Do(() => EasyTouch.Tap(OnScreen(4, 12)));
+        Engine.Step();
+        Assert.True(RoadManager.instance.isSelected && LeanTween.isTweening(RoadManager.instance.gameObject));
+        Engine.Do(() => EasyTouch.Tap(OnScreen(4, 12)));
+        Engine.Run(30);
+        Assert.False(RoadManager.instance.isSelected);
+        Assert.False(LeanTween.isTweening(RoadManager.instance.gameObject));
+    }
+
     // The player's finger held still on a spot of the city for three seconds, then lifted.
     static void LongPress(Vector3 spot)
     {
