@@ -28,6 +28,7 @@ public class UltraLoadManager : MonoBehaviourSingleton<UltraLoadManager>
 	private Queue<LoaderAction> m_executionQueue = new Queue<LoaderAction>();
 	private bool m_flushInProgress = false;
 	private GameObject m_sceneLoader;
+	private Coroutine m_dlcProgressRoutine;
 
 	//When we attempt to load something, queue it's hash such that when an UpdateFrame is called in the Progress Bar We don't disable the IL panel
 	private int m_frameQueued = 0;
@@ -403,8 +404,11 @@ public class UltraLoadManager : MonoBehaviourSingleton<UltraLoadManager>
 		GameObject LoadingPanel = DisplayLoaderWidget();
 		ProgressBarBehaviour progressBar = LoadingPanel.GetComponentInChildren<ProgressBarBehaviour>();
 
-		StopCoroutine("UpdateDLCProgressBar");
-		StartCoroutine(UpdateDLCProgressBar(progressBar, DownloadManager.instance.BundlesInBuild));
+		if (m_dlcProgressRoutine != null)
+		{
+			StopCoroutine(m_dlcProgressRoutine);
+		}
+		m_dlcProgressRoutine = StartCoroutine(UpdateDLCProgressBar(progressBar, DownloadManager.instance.BundlesInBuild));
 	}
 
 	public string GetProgressBarText(ProgressBarBehaviour progressBar)
