@@ -471,6 +471,37 @@ public class GuildJobTests
         Assert.Equal(1 - sent / 100, BattleManager.instance.guildBoss.leader.GetComponent<UnitStats>().StartingHitPointsPercent, 4);
     }
 
+    // The boss battle's complete dialog: its back-to-city button tapped twice brings the player back to the city.
+    [Fact]
+    public void BackToCityTappedTwiceAfterABossBattleLoadsTheCity()
+    {
+        BootCity("Officer", state => Guild("guild-1")["bossBattles"] = new List<object> { new Dictionary<string, object> { ["objectId"] = "battle-1", ["name"] = "boss_tr1_lv1" } });
+        OpenMenu();
+        Row("GuildsItemGuildBoss");
+        var menu = Current<GuildBossMenuDialog>();
+        RunUntil(() => menu.itemLayout.GetComponentsInChildren<GuildBossMenuItem>().Length == 1);
+        Engine.Do(() => menu.itemLayout.GetComponentsInChildren<GuildBossMenuItem>().Single().OnClick());
+        Engine.Run(5);
+        var select = Current<GuildBossBattleSelectDialog>();
+        Engine.Do(() => select.OnAcceptButtonClick());
+        Engine.Run(10);
+        Engine.Do(() => select.OnAcceptButtonClick());
+        RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance?.isBattleReady == true, 3000);
+        Engine.Do(() => BattleManager.instance.PauseBattle());
+        Engine.Step();
+        Engine.Do(() => Current<PauseDialog>().surrenderButton.onClick.Invoke());
+        Engine.Do(() => Current<ConfirmDialog>().OnAcceptButtonClick());
+        RunUntil(() => ParseServer.Calls.Any(c => c.Name == "OnGuildBossBattleComplete"), 600);
+        Engine.Run(10);
+        Engine.Do(() => UnityEngine.Object.FindObjectOfType<BattleResultsStampWidget>().OnClick());
+        RunUntil(() => DialogManager.instance.currentDialog is GuildBossCompleteDialog complete && complete.buttonPanel.activeSelf);
+        var complete = Current<GuildBossCompleteDialog>();
+        Engine.Do(() => complete.OnBackToCityClick());
+        Engine.Step();
+        Engine.Do(() => complete.OnBackToCityClick());
+        RunUntil(() => Host.ActiveScene == "user_city" && !UltraLoadManager.instance.sceneLoader.activeSelf, 3000);
+    }
+
     // A member sees a won boss level's progress by member and claims its loot (the boss menu's loot button): the level's
     // first rewards.
     [Fact]
