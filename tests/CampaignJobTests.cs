@@ -11,7 +11,7 @@ using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
-// The campaign jobs (issue 8): each booted as the start boots a returning user into the city, reached through the
+// The campaign jobs: each booted as the start boots a returning user into the city, reached through the
 // handler its button calls, and checked in the user's model, on the screen and at the server stand-in.
 public class CampaignJobTests : IDisposable
 {

@@ -12,7 +12,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// The city's jobs (issue 7), each reached as the player reaches it in the booted city: the HUD's context menu of a
+// The city's jobs, each reached as the player reaches it in the booted city: the HUD's context menu of a
 // tapped building, the dialogs its buttons open, the shop, design mode's accept and cancel, the harvest indicator.
 public class CityJobTests
 {

@@ -10,7 +10,7 @@ using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
-// The economy's jobs (issue 11), each reached in the city of a returning user (tutorial done) through the entry the
+// The economy's jobs, each reached in the city of a returning user (tutorial done) through the entry the
 // player's tap or the game's host takes.
 public class EconomyJobTests : IDisposable
 {

@@ -10,7 +10,7 @@ using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
-// Events (issue 14): user events with their campaign levels and leaderboard, user tournaments with their leaderboard
+// Events: user events with their campaign levels and leaderboard, user tournaments with their leaderboard
 // and end-of-tournament rewards, and the lifetime leaderboard, each reached from the city as a returning user.
 public class EventsJobTests : IDisposable
 {

@@ -12,7 +12,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// The guild's jobs (issue 13), each reached as the player reaches it in the booted city: the guild hall's context
+// The guild's jobs, each reached as the player reaches it in the booted city: the guild hall's context
 // button, the guild menu's rows and the dialogs they open. Guilds are rows of the server stand-in (GuildFunctions).
 public class GuildJobTests
 {

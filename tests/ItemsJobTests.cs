@@ -11,7 +11,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Units and items (issue 10): each job reached from the city that the game boots into (as the start boots it), through
+// Units and items: each job reached from the city that the game boots into (as the start boots it), through
 // the handler its button calls, with the result in the user's items, on the dialog and in what reached the server.
 public class ItemsJobTests : IDisposable
 {

@@ -11,7 +11,7 @@ using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
-// Progression (issue 12): quests, achievements, calls to action, the user's metadata, the tutorial's steps in the city
+// Progression: quests, achievements, calls to action, the user's metadata, the tutorial's steps in the city
 // and the idle-action queue, each reached from the city of a user that the start boots.
 public class ProgressionJobTests : IDisposable
 {

@@ -12,7 +12,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// The PVP jobs (issue 9): a returning user of PVP level, booted to the city as the start boots, attacks, searches,
+// The PVP jobs: a returning user of PVP level, booted to the city as the start boots, attacks, searches,
 // fights the arena, picks an army-versus-army opponent and reads the activity feed; the opponent is another user of the
 // server stand-in.
 public class PvpJobTests : IDisposable

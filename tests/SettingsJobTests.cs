@@ -10,7 +10,7 @@ using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
-// Settings and tool jobs (issue 15): each booted as the start boots a returning user into the city, then reached
+// Settings and tool jobs: each booted as the start boots a returning user into the city, then reached
 // through the handler a button calls or the call the host makes.
 public class SettingsJobTests : IDisposable
 {

@@ -11,7 +11,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// The start (issue 6): the game booted as the example boots it (StartGame.Host), through the game's own chain to its
+// The start: the game booted as the example boots it (StartGame.Host), through the game's own chain to its
 // two ends, and the server's answers that stop it on the way.
 public class StartTests : IDisposable
 {
