@@ -49,10 +49,10 @@ public class BuildingCraftingMenuDialog : BaseDialog
 				itemLevelFromName.ToString()
 			} });
 		}
-		// transform holds the item for the running recipe, and flag records whether that item came
+		// runningItemTransform holds the item for the running recipe, and isRunningRecipeAvailable records whether that item came
 		// from the available list.
-		Transform transform = null;
-		bool flag = false;
+		Transform runningItemTransform = null;
+		bool isRunningRecipeAvailable = false;
 		if (this.itemLayout)
 		{
 			GameObjectUtil.DestroyChildren(this.itemLayout.gameObject);
@@ -60,34 +60,34 @@ public class BuildingCraftingMenuDialog : BaseDialog
 			{
 				foreach (CraftingRecipeConfig recipeConfig in this.availableRecipes)
 				{
-					GameObject gameObject = UIUtil.AddChild(this.itemLayout.gameObject, this.itemPrefab, false);
-					BuildingCraftingMenuItem component = GameObjectUtil.GetComponent<BuildingCraftingMenuItem>(gameObject, false);
-					if (component)
+					GameObject recipeItemObject = UIUtil.AddChild(this.itemLayout.gameObject, this.itemPrefab, false);
+					BuildingCraftingMenuItem recipeItem = GameObjectUtil.GetComponent<BuildingCraftingMenuItem>(recipeItemObject, false);
+					if (recipeItem)
 					{
-						component.Populate(this.buildingModel, recipeConfig);
+						recipeItem.Populate(this.buildingModel, recipeConfig);
 					}
 					// Matches on the model's craftingRecipe name; an idle building has no match,
 					// so no item is marked.
 					if (recipeConfig.name == model.craftingRecipe)
 					{
-						flag = true;
-						transform = gameObject.transform;
+						isRunningRecipeAvailable = true;
+						runningItemTransform = recipeItemObject.transform;
 					}
 				}
 			}
 		}
 		// A running recipe that is no longer in the available list still gets an item, so its
 		// progress stays visible.
-		if (!flag && BuildingCraftingManager.IsCrafting(this.buildingModel))
+		if (!isRunningRecipeAvailable && BuildingCraftingManager.IsCrafting(this.buildingModel))
 		{
-			GameObject gameObject2 = UIUtil.AddChild(this.itemLayout.gameObject, this.itemPrefab, false);
-			BuildingCraftingMenuItem component2 = GameObjectUtil.GetComponent<BuildingCraftingMenuItem>(gameObject2, false);
-			CraftingRecipeConfig recipeConfig2 = BuildingCraftingManager.GetRecipeConfig(this.buildingModel.craftingRecipe);
-			if (component2)
+			GameObject runningItemObject = UIUtil.AddChild(this.itemLayout.gameObject, this.itemPrefab, false);
+			BuildingCraftingMenuItem runningItem = GameObjectUtil.GetComponent<BuildingCraftingMenuItem>(runningItemObject, false);
+			CraftingRecipeConfig runningRecipeConfig = BuildingCraftingManager.GetRecipeConfig(this.buildingModel.craftingRecipe);
+			if (runningItem)
 			{
-				component2.Populate(this.buildingModel, recipeConfig2);
+				runningItem.Populate(this.buildingModel, runningRecipeConfig);
 			}
-			transform = gameObject2.transform;
+			runningItemTransform = runningItemObject.transform;
 		}
 		// maxLockedRecipes caps how many locked entries the manager returns.
 		List<CraftingRecipeUnlock> lockedCraftingRecipes = BuildingCraftingManager.GetLockedCraftingRecipes(this.buildingModel, this.maxLockedRecipes);
@@ -95,19 +95,19 @@ public class BuildingCraftingMenuDialog : BaseDialog
 		{
 			foreach (CraftingRecipeUnlock recipeUnlock in lockedCraftingRecipes)
 			{
-				GameObject gameObject3 = UIUtil.AddChild(this.itemLayout.gameObject, this.lockedItemPrefab, false);
-				BuildingCraftingMenuItem component3 = GameObjectUtil.GetComponent<BuildingCraftingMenuItem>(gameObject3, false);
-				if (component3)
+				GameObject lockedItemObject = UIUtil.AddChild(this.itemLayout.gameObject, this.lockedItemPrefab, false);
+				BuildingCraftingMenuItem lockedItem = GameObjectUtil.GetComponent<BuildingCraftingMenuItem>(lockedItemObject, false);
+				if (lockedItem)
 				{
-					component3.Populate(this.buildingModel, recipeUnlock);
+					lockedItem.Populate(this.buildingModel, recipeUnlock);
 				}
 			}
 		}
 		// Sibling index 0 places the running recipe first in the layout order, ahead of the
 		// available and locked items.
-		if (transform != null)
+		if (runningItemTransform != null)
 		{
-			transform.SetSiblingIndex(0);
+			runningItemTransform.SetSiblingIndex(0);
 		}
 		if (BuildingCraftingManager.HasRecipesAvailable(model))
 		{
