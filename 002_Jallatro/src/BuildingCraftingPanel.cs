@@ -95,53 +95,53 @@ public class BuildingCraftingPanel : MonoBehaviour
 		{
 			foreach (ExperientialItemModel item in itemsReward)
 			{
-				GameObject child = UIUtil.AddChild(grid.gameObject, materialGridItemPrefab.gameObject);
-				IconAndLabelBehaviour component = child.GetComponent<IconAndLabelBehaviour>();
-				if (component != null)
+				GameObject itemChild = UIUtil.AddChild(grid.gameObject, materialGridItemPrefab.gameObject);
+				IconAndLabelBehaviour itemGridItem = itemChild.GetComponent<IconAndLabelBehaviour>();
+				if (itemGridItem != null)
 				{
-					component.iconSprite = SpriteHelper.instance.GetItemIcon(item.name);
-					component.labelText = "x1";
+					itemGridItem.iconSprite = SpriteHelper.instance.GetItemIcon(item.name);
+					itemGridItem.labelText = "x1";
 				}
-				allGridItems.Add(component);
+				allGridItems.Add(itemGridItem);
 			}
 		}
 
 		string itemPackReward = RewardHelper.instance.GetItemPackReward(payload);
 		if (itemPackReward != null)
 		{
-			GameObject child2 = UIUtil.AddChild(grid.gameObject, materialGridItemPrefab.gameObject);
-			IconAndLabelBehaviour component2 = child2.GetComponent<IconAndLabelBehaviour>();
-			if (component2 != null)
+			GameObject itemPackChild = UIUtil.AddChild(grid.gameObject, materialGridItemPrefab.gameObject);
+			IconAndLabelBehaviour itemPackGridItem = itemPackChild.GetComponent<IconAndLabelBehaviour>();
+			if (itemPackGridItem != null)
 			{
-				component2.iconSprite = SpriteHelper.instance.GetItemIcon(itemPackReward);
-				component2.labelText = "x1";
+				itemPackGridItem.iconSprite = SpriteHelper.instance.GetItemIcon(itemPackReward);
+				itemPackGridItem.labelText = "x1";
 			}
-			allGridItems.Add(component2);
+			allGridItems.Add(itemPackGridItem);
 		}
 		int playerXPReward = RewardHelper.instance.GetPlayerXPReward(payload);
 		if (playerXPReward > 0)
 		{
-			GameObject child3 = UIUtil.AddChild(grid.gameObject, materialGridItemPrefab.gameObject);
-			IconAndLabelBehaviour component3 = child3.GetComponent<IconAndLabelBehaviour>();
-			if (component3 != null)
+			GameObject xpChild = UIUtil.AddChild(grid.gameObject, materialGridItemPrefab.gameObject);
+			IconAndLabelBehaviour xpGridItem = xpChild.GetComponent<IconAndLabelBehaviour>();
+			if (xpGridItem != null)
 			{
-				component3.iconSprite = SpriteHelper.instance.GetXPIcon();
-				component3.labelText = "+" + Jallatro.Utils.StringUtil.AbbreviateNumber(playerXPReward);
+				xpGridItem.iconSprite = SpriteHelper.instance.GetXPIcon();
+				xpGridItem.labelText = "+" + Jallatro.Utils.StringUtil.AbbreviateNumber(playerXPReward);
 			}
-			allGridItems.Add(component3);
+			allGridItems.Add(xpGridItem);
 		}
 		Dictionary<string, int> resourcesReward = RewardHelper.instance.GetResourcesReward(payload);
-		foreach (KeyValuePair<string, int> item2 in resourcesReward)
+		foreach (KeyValuePair<string, int> resourceReward in resourcesReward)
 		{
-			string key = item2.Key;
-			int rewardValue = item2.Value;
-			GameObject child4 = UIUtil.AddChild(grid.gameObject, materialGridItemPrefab.gameObject);
-			MaterialGridItem component4 = child4.GetComponent<MaterialGridItem>();
-			if (component4 != null)
+			string key = resourceReward.Key;
+			int rewardValue = resourceReward.Value;
+			GameObject resourceChild = UIUtil.AddChild(grid.gameObject, materialGridItemPrefab.gameObject);
+			MaterialGridItem resourceGridItem = resourceChild.GetComponent<MaterialGridItem>();
+			if (resourceGridItem != null)
 			{
-				component4.Populate(key, rewardValue);
+				resourceGridItem.Populate(key, rewardValue);
 			}
-			allGridItems.Add(component4);
+			allGridItems.Add(resourceGridItem);
 		}
 	}
 
@@ -150,29 +150,29 @@ public class BuildingCraftingPanel : MonoBehaviour
 		if (grid != null)
 		{
 			Dictionary<string, int> resourcesReward = RewardHelper.instance.GetResourcesReward(payload);
-			foreach (KeyValuePair<string, int> item in resourcesReward)
+			foreach (KeyValuePair<string, int> resourceReward in resourcesReward)
 			{
-				string key = item.Key;
-				int rewardValue = item.Value;
-				GameObject child = UIUtil.AddChild(grid.gameObject, materialGridItemPrefab.gameObject);
-				MaterialGridItem component = child.GetComponent<MaterialGridItem>();
-				if (component != null)
+				string key = resourceReward.Key;
+				int rewardValue = resourceReward.Value;
+				GameObject resourceChild = UIUtil.AddChild(grid.gameObject, materialGridItemPrefab.gameObject);
+				MaterialGridItem resourceGridItem = resourceChild.GetComponent<MaterialGridItem>();
+				if (resourceGridItem != null)
 				{
-					component.Populate(key, rewardValue);
+					resourceGridItem.Populate(key, rewardValue);
 					if (BuildingCraftingManager.IsCrafting(buildingModel) && buildingModel.craftingRecipe == recipeConfig.name)
 					{
-						component.label.color = Color.white;
+						resourceGridItem.label.color = Color.white;
 					}
 					else if (ResourceHelper.instance.HasAmount(key, rewardValue))
 					{
-						component.label.color = Color.green;
+						resourceGridItem.label.color = Color.green;
 					}
 					else
 					{
-						component.label.color = Color.red;
+						resourceGridItem.label.color = Color.red;
 					}
 				}
-				allGridItems.Add(component);
+				allGridItems.Add(resourceGridItem);
 			}
 		}
 	}
