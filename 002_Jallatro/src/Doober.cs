@@ -118,10 +118,10 @@ public class Doober : GameBehaviour
 									this.dooberVelocity = 10f;
 								}
 								Vector3 position = base.transform.position;
-								Vector3 vector = this.DeterministicPointOnCircle(position, this.dooberDistance, false);
+								Vector3 targetPoint = this.DeterministicPointOnCircle(position, this.dooberDistance, false);
 								// Only the XZ direction to the chosen point is kept; the height
 								// comes from heightAlongCurve.
-								this.m_velocity = vector - position;
+								this.m_velocity = targetPoint - position;
 								this.m_velocity.y = 0f;
 								this.m_velocity.Normalize();
 								this.m_velocity *= this.dooberDistance / this.time;
@@ -166,22 +166,22 @@ public class Doober : GameBehaviour
 									UnityEngine.Object.Destroy(this.gameObject);
 								}
 
-								float num = Time.time - this.startCount;
-								// Normalised progress from 0 to 1; flag marks that the flight time
+								float elapsedTime = Time.time - this.startCount;
+								// Normalised progress from 0 to 1; isFlightOver marks that the flight time
 								// has passed.
-								float num2 = Mathf.Clamp01(num / this.time);
-								bool flag = false;
-								if (num > this.time)
+								float flightProgress = Mathf.Clamp01(elapsedTime / this.time);
+								bool isFlightOver = false;
+								if (elapsedTime > this.time)
 								{
-									flag = true;
+									isFlightOver = true;
 								}
 								if (!this.collected)
 								{
 									if (this.m_hero != null)
 									{
-										Vector3 vector = this.m_hero.transform.position - base.transform.position;
-										vector.y = 0f;
-										float magnitude = vector.magnitude;
+										Vector3 toHero = this.m_hero.transform.position - base.transform.position;
+										toHero.y = 0f;
+										float magnitude = toHero.magnitude;
 										// The collection test uses flat XZ distance only, so
 										// height differences are ignored.
 										if (magnitude <= this.m_collectionRadius)
@@ -203,7 +203,7 @@ public class Doober : GameBehaviour
 											// so a reused pickup starts upright.
 											MonoBehaviourSingleton<ObjectPoolManager>.instance.Release(base.gameObject, 0f);
 										}
-										else if (flag)
+										else if (isFlightOver)
 										{
 											// A trail is spawned at most once per flight and never
 											// on low-end devices.
@@ -216,26 +216,26 @@ public class Doober : GameBehaviour
 											// The pull is added on every frame and the speed is
 											// capped at ten times the pull; with a pull of 2 the
 											// cap is 20.
-											this.m_velocity += vector.normalized * this.m_heroPullStrength;
-											float num3 = this.m_heroPullStrength * 10f;
-											if (this.m_velocity.magnitude > num3)
+											this.m_velocity += toHero.normalized * this.m_heroPullStrength;
+											float maxSpeed = this.m_heroPullStrength * 10f;
+											if (this.m_velocity.magnitude > maxSpeed)
 											{
-												this.m_velocity = this.m_velocity.normalized * num3;
+												this.m_velocity = this.m_velocity.normalized * maxSpeed;
 											}
 										}
 									}
 									// Height follows the arc for the distance flown so far, raised
 									// by 1. Progress stops at 1, so after the flight the height
 									// holds at the value for the full distance.
-									float num4 = this.heightAlongCurve(this.dooberAngle, this.dooberVelocity, this.dooberDistance * num2);
-									base.transform.position = new Vector3(base.transform.position.x + this.m_velocity.x * Time.deltaTime, num4 + 1f, base.transform.position.z + this.m_velocity.z * Time.deltaTime);
+									float arcHeight = this.heightAlongCurve(this.dooberAngle, this.dooberVelocity, this.dooberDistance * flightProgress);
+									base.transform.position = new Vector3(base.transform.position.x + this.m_velocity.x * Time.deltaTime, arcHeight + 1f, base.transform.position.z + this.m_velocity.z * Time.deltaTime);
 								}
 								else
 								{
 									this.m_rotationSpeed += 4f * Time.deltaTime;
 									base.transform.position += this.m_velocity * Time.deltaTime;
 								}
-								if (flag)
+								if (isFlightOver)
 								{
 									// After the flight the velocity eases toward zero at a rate of
 									// the frame time times m_dampAmount, which works against the
@@ -245,36 +245,36 @@ public class Doober : GameBehaviour
 							}
 
 							/// <summary>
-							/// Makes up to six tries (num counts 5 down to 0). Each try picks a
+							/// Makes up to six tries (triesLeft counts 5 down to 0). Each try picks a
 							/// random angle, or a fixed 90 degrees for a flyoff, and sphere-casts
 							/// toward that point. It stops at the first point with no hit;
 							/// otherwise it returns the last point it tried.
 							/// </summary>
 							private Vector3 DeterministicPointOnCircle(Vector3 center, float radius, bool isFlyoff = false)
 {
-								Vector3 vector = base.transform.position;
-								int num = 5;
+								Vector3 point = base.transform.position;
+								int triesLeft = 5;
 								float height = 0.5f;
-								while (num-- >= 0)
+								while (triesLeft-- >= 0)
 {
 									// Reseeds the global Random generator with a value drawn from
 									// it.
 									UnityEngine.Random.seed = UnityEngine.Random.Range(0, 1000);
-									float num2 = (!isFlyoff) ? (UnityEngine.Random.value * 360f) : 90f;
+									float angleDegrees = (!isFlyoff) ? (UnityEngine.Random.value * 360f) : 90f;
 									// Multiplying by 0.017453292 turns the angle from degrees into
 									// the radians that Mathf.Sin and Cos take.
-									float x = center.x + radius * Mathf.Sin(num2 * 0.017453292f);
+									float x = center.x + radius * Mathf.Sin(angleDegrees * 0.017453292f);
 									float y = height;
-									float z = center.z + radius * Mathf.Cos(num2 * 0.017453292f);
-									vector = new Vector3(x, y, z);
+									float z = center.z + radius * Mathf.Cos(angleDegrees * 0.017453292f);
+									point = new Vector3(x, y, z);
 									RaycastHit raycastHit;
 									LayerMask layerMask = 262401;
-									if (!UnityEngine.Physics.SphereCast(base.transform.position, height, vector - base.transform.position, out raycastHit, (vector - base.transform.position).magnitude, layerMask))
+									if (!UnityEngine.Physics.SphereCast(base.transform.position, height, point - base.transform.position, out raycastHit, (point - base.transform.position).magnitude, layerMask))
 {
 										break;
 									}
 								}
-								return vector;
+								return point;
 							}
 
 							/// <summary>
@@ -285,13 +285,13 @@ public class Doober : GameBehaviour
 							/// </summary>
 							private float heightAlongCurve(float angle, float velocity, float distance)
 {
-								float num = distance * Mathf.Tan(angle);
-								float num2 = 9.8f * (distance * distance);
-								float num3 = velocity * Mathf.Cos(angle);
-								float num4 = num3 * num3 * 2f;
-								float num5 = num2 / num4;
-								float num6 = Mathf.Clamp(num - num5, 0f, 1000f);
-								return num6;
+								float linearHeight = distance * Mathf.Tan(angle);
+								float gravityTerm = 9.8f * (distance * distance);
+								float horizontalVelocity = velocity * Mathf.Cos(angle);
+								float twiceHorizontalVelocitySquared = horizontalVelocity * horizontalVelocity * 2f;
+								float gravityDrop = gravityTerm / twiceHorizontalVelocitySquared;
+								float height = Mathf.Clamp(linearHeight - gravityDrop, 0f, 1000f);
+								return height;
 							}
 
 							private void BroadcastCollectedMessages()
