@@ -18,7 +18,7 @@ public class GuildBossRewardsPanel : MonoBehaviour
 
     public bool Populate(GuildBossBaseEntry entry)
     {
-        bool value = true;
+        bool hasSpaceAvailable = true;
 
         if (entry != null)
         {
@@ -58,9 +58,9 @@ public class GuildBossRewardsPanel : MonoBehaviour
                 if (lootRolls != null)
                 {
                     int totalRolls = 0;
-                    foreach (int value2 in lootRolls.Values)
+                    foreach (int rollCount in lootRolls.Values)
                     {
-                        totalRolls += value2;
+                        totalRolls += rollCount;
                     }
 
                     GameObject gridItem = UIUtil.AddChild(rewardsLayout.gameObject, rewardsGridItemPrefab);
@@ -90,11 +90,11 @@ public class GuildBossRewardsPanel : MonoBehaviour
                     }
 
                     // Do we have space available for the rewards?
-                    value = ResourceHelper.instance.HasSpaceAvailable(resources);
+                    hasSpaceAvailable = ResourceHelper.instance.HasSpaceAvailable(resources);
                 }
             }
         }
 
-        return value;
+        return hasSpaceAvailable;
     }
 }
