@@ -10,16 +10,16 @@ namespace Jallatro.Data.Idle
   {
     public override bool CanExecute()
     {
-      bool flag = base.CanExecute();
+      bool canExecute = base.CanExecute();
 
-      if (flag)
+      if (canExecute)
       {
         // Waits until the purchase, event and tournament managers have all initialized before the
         // campaign dialog can open.
-        flag = MonoBehaviourSingleton<IAPManager>.instance.initialized && MonoBehaviourSingleton<UserEventManager>.instance.initialized && MonoBehaviourSingleton<UserTournamentManager>.instance.initialized;
+        canExecute = MonoBehaviourSingleton<IAPManager>.instance.initialized && MonoBehaviourSingleton<UserEventManager>.instance.initialized && MonoBehaviourSingleton<UserTournamentManager>.instance.initialized;
       }
 
-      return flag;
+      return canExecute;
     }
 
     public override void Execute()
