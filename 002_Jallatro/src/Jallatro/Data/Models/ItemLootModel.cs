@@ -31,20 +31,20 @@ namespace Jallatro.Data.Models
 		/// </summary>
 		public override int CompareTo(object obj)
         {
-			int num = 0;
+			int result = 0;
 			ItemLootModel itemLootModel = obj as ItemLootModel;
 			if (itemLootModel != null)
             {
-				if (num == 0)
+				if (result == 0)
 				{
-					num = item.CompareTo(itemLootModel.item);
+					result = item.CompareTo(itemLootModel.item);
 				}
 			}
 			else
 			{
-				num = base.CompareTo(obj);
+				result = base.CompareTo(obj);
 			}
-			return num;
+			return result;
 		}
 
 		public override string ToString()

@@ -41,12 +41,12 @@ namespace Jallatro.Data.Models
 		/// </summary>
 		public virtual int CompareTo(object obj)
         {
-			int num = 0;
+			int result = 0;
 			if (obj is ItemModel)
             {
-				num = name.CompareTo((obj as ItemModel).name);
+				result = name.CompareTo((obj as ItemModel).name);
 			}
-			return num;
+			return result;
 		}
 
 		public override string ToString()
