@@ -70,20 +70,20 @@ namespace Jallatro.Helpers
 
 		public void SetStarsEarnedOnLevel(string campaignName, int level, int stars)
 		{
-			int num = CalculateProgress(campaignName, level, stars);
+			int eventProgress = CalculateProgress(campaignName, level, stars);
 			string campaignUserEventTemplateName = GetCampaignUserEventTemplateName(campaignName);
 			string activeScheduleNameByTemplateName = UserEventHelper.instance.GetActiveScheduleNameByTemplateName(campaignUserEventTemplateName);
 			if (!string.IsNullOrEmpty(activeScheduleNameByTemplateName))
 			{
-				UserEventHelper.instance.SetEventProgress(activeScheduleNameByTemplateName, num);
+				UserEventHelper.instance.SetEventProgress(activeScheduleNameByTemplateName, eventProgress);
 			}
 		}
 
 		public bool IsCampaignLevelUnlocked(string campaignName, int level, int stars)
 		{
 			bool result = false;
-			int num = ((level <= 0) ? 0 : GetStarsEarnedOnLevel(campaignName, level));
-			if (num >= stars - 1)
+			int starsEarned = ((level <= 0) ? 0 : GetStarsEarnedOnLevel(campaignName, level));
+			if (starsEarned >= stars - 1)
 			{
 				if (level > 1)
 				{
