@@ -171,8 +171,8 @@ namespace Jallatro.Helpers
 				return false;
 			}
 
-			bool flag = UserHelper.instance.GetMetadataFlag(key);
-			return (toggle == flag);
+			bool isFlagSet = UserHelper.instance.GetMetadataFlag(key);
+			return (toggle == isFlagSet);
 		}
 
 		bool CheckMinPlayerLevelPrerequisite(Dictionary<string, object> prereq) {
