@@ -307,8 +307,8 @@ namespace Jallatro.Utils
 		{
 			bool b = false;
 
-			BoxCollider col1 = go1.GetComponent<BoxCollider>() as BoxCollider;
-			BoxCollider col2 = go2.GetComponent<BoxCollider>() as BoxCollider;
+			BoxCollider col1 = go1.GetComponent<BoxCollider>();
+			BoxCollider col2 = go2.GetComponent<BoxCollider>();
 
 			if (col1 != null && col2 != null) 
 			{
