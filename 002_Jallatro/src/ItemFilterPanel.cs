@@ -139,10 +139,10 @@ public class ItemFilterPanel : MonoBehaviour {
   /// </summary>
   /// <param name="icon">Icon.</param>
   private void AddFilterIcon(Sprite icon) {
-    GameObject obj = new GameObject();
-    Image objImg = obj.AddComponent<Image>();
-    objImg.sprite = icon;
-    UIUtil.AttachChild(filterLayoutGroup.gameObject, obj, false);
+    GameObject iconObject = new GameObject();
+    Image iconImage = iconObject.AddComponent<Image>();
+    iconImage.sprite = icon;
+    UIUtil.AttachChild(filterLayoutGroup.gameObject, iconObject, false);
   }
 
   /// <summary>
