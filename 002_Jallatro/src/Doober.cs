@@ -261,11 +261,9 @@ public class Doober : GameBehaviour
 									// it.
 									UnityEngine.Random.seed = UnityEngine.Random.Range(0, 1000);
 									float angleDegrees = (!isFlyoff) ? (UnityEngine.Random.value * 360f) : 90f;
-									// Multiplying by 0.017453292 turns the angle from degrees into
-									// the radians that Mathf.Sin and Cos take.
-									float x = center.x + radius * Mathf.Sin(angleDegrees * 0.017453292f);
+									float x = center.x + radius * Mathf.Sin(angleDegrees * Mathf.Deg2Rad);
 									float y = height;
-									float z = center.z + radius * Mathf.Cos(angleDegrees * 0.017453292f);
+									float z = center.z + radius * Mathf.Cos(angleDegrees * Mathf.Deg2Rad);
 									point = new Vector3(x, y, z);
 									RaycastHit raycastHit;
 									LayerMask layerMask = 262401;
