@@ -83,46 +83,46 @@ namespace Jallatro.Helpers
 
 		public Dictionary<string, int> GetCampaignLevelLootRolls(string campaignName, int level, int stars, bool isReplay)
 		{
-			Dictionary<string, int> dictionary = null;
+			Dictionary<string, int> lootRolls = null;
 			CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
 			if (campaignConfig != null && campaignConfig.lootRolls != null && campaignConfig.lootRolls.Length > 0 && stars > 0 && (!isReplay || campaignConfig.grantLootOnReplay))
 			{
-				int num = stars - 1;
-				if (num < campaignConfig.lootRolls.Length)
+				int starIndex = stars - 1;
+				if (starIndex < campaignConfig.lootRolls.Length)
 				{
-					dictionary = campaignConfig.lootRolls[num];
+					lootRolls = campaignConfig.lootRolls[starIndex];
 				}
 				else
 				{
-					dictionary = campaignConfig.lootRolls[campaignConfig.lootRolls.Length - 1];
+					lootRolls = campaignConfig.lootRolls[campaignConfig.lootRolls.Length - 1];
 				}
 			}
-			Dictionary<string, int> dictionary2 = new Dictionary<string, int>();
-			bool flag = AdHelper.instance.isCooldownActive();
-			int num2 = (!flag) ? 1 : AdHelper.instance.getRewardVideoBonusMultiplier();
-			if (dictionary != null)
+			Dictionary<string, int> lootRollsWithBonus = new Dictionary<string, int>();
+			bool isAdCooldownActive = AdHelper.instance.isCooldownActive();
+			int rewardMultiplier = (!isAdCooldownActive) ? 1 : AdHelper.instance.getRewardVideoBonusMultiplier();
+			if (lootRolls != null)
 			{
-				foreach (KeyValuePair<string, int> item in dictionary)
+				foreach (KeyValuePair<string, int> item in lootRolls)
 				{
-					dictionary2.Add(item.Key, item.Value * num2);
+					lootRollsWithBonus.Add(item.Key, item.Value * rewardMultiplier);
 				}
 			}
-			return dictionary2;
+			return lootRollsWithBonus;
 		}
 
 		public int GetNumberOfCampaignLevelLootRolls(string campaignName, int level, int stars, bool isReplay)
 		{
-			int num = 0;
+			int lootRollCount = 0;
 			Dictionary<string, int> campaignLevelLootRolls = GetCampaignLevelLootRolls(campaignName, level, stars, isReplay);
 			if (campaignLevelLootRolls != null)
 			{
 				foreach (KeyValuePair<string, int> item in campaignLevelLootRolls)
 				{
-					num += item.Value;
+					lootRollCount += item.Value;
 				}
-				return num;
+				return lootRollCount;
 			}
-			return num;
+			return lootRollCount;
 		}
 
 		public List<LootModel> GetCampaignLevelLoots(string campaignName, int level, int stars, bool isReplay)
@@ -151,18 +151,18 @@ namespace Jallatro.Helpers
 			CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
 			if (campaignConfig != null && campaignConfig.levelSegments != null && campaignConfig.resourceRewards != null)
 			{
-				foreach (string item in campaignConfig.resourceRewards.Keys)
+				foreach (string resourceType in campaignConfig.resourceRewards.Keys)
 				{
-					int[][] array = campaignConfig.resourceRewards[item];
-					int num = Math.Max(stars - 1, 0);
-					if (array.Length > 0 && num < array.Length)
+					int[][] rewardsByStars = campaignConfig.resourceRewards[resourceType];
+					int starIndex = Math.Max(stars - 1, 0);
+					if (rewardsByStars.Length > 0 && starIndex < rewardsByStars.Length)
 					{
-						int[] yValues = array[num];
-						int num2 = InterpolationUtil.InterpolateIntArrays(campaignConfig.levelSegments, yValues, level);
-						num2 = ((!isReplay) ? num2 : Mathf.CeilToInt((float)num2 * campaignConfig.resourceRewardsReplayMultiplier));
-						if (num2 > 0)
+						int[] yValues = rewardsByStars[starIndex];
+						int rewardAmount = InterpolationUtil.InterpolateIntArrays(campaignConfig.levelSegments, yValues, level);
+						rewardAmount = ((!isReplay) ? rewardAmount : Mathf.CeilToInt((float)rewardAmount * campaignConfig.resourceRewardsReplayMultiplier));
+						if (rewardAmount > 0)
 						{
-							dictionary[item] = num2;
+							dictionary[resourceType] = rewardAmount;
 						}
 					}
 				}
@@ -188,38 +188,38 @@ namespace Jallatro.Helpers
 
 		public string GetLevelTheme(string campaignName, int campaignLevel)
 		{
-			string text = BattleHelper.instance.GetTheme();
+			string theme = BattleHelper.instance.GetTheme();
 			CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
 			if (campaignConfig != null)
 			{
 				if (campaignConfig.themeOverrides != null && campaignConfig.themeOverrides.ContainsKey(campaignLevel))
 				{
-					text = campaignConfig.themeOverrides[campaignLevel];
+					theme = campaignConfig.themeOverrides[campaignLevel];
 				}
 				else if (!string.IsNullOrEmpty(campaignConfig.themeDefault))
 				{
-					text = campaignConfig.themeDefault;
+					theme = campaignConfig.themeDefault;
 				}
 			}
-			return text;
+			return theme;
 		}
 
 		public int GetKeepBossLevelBuff(string campaignName, int campaignLevel)
 		{
-			int num = BattleHelper.instance.GetKeepBossLevelBuff();
+			int keepBossLevelBuff = BattleHelper.instance.GetKeepBossLevelBuff();
 			CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
 			if (campaignConfig != null)
 			{
 				if (campaignConfig.keepBossLevelBuffOverrides != null && campaignConfig.keepBossLevelBuffOverrides.ContainsKey(campaignLevel))
 				{
-					num = campaignConfig.keepBossLevelBuffOverrides[campaignLevel];
+					keepBossLevelBuff = campaignConfig.keepBossLevelBuffOverrides[campaignLevel];
 				}
 				else if (campaignConfig.keepBossLevelBuffDefault >= 0)
 				{
-					num = campaignConfig.keepBossLevelBuffDefault;
+					keepBossLevelBuff = campaignConfig.keepBossLevelBuffDefault;
 				}
 			}
-			return num;
+			return keepBossLevelBuff;
 		}
 
 		public int GetMaxEnemyLevel(string campaignName)
@@ -239,9 +239,9 @@ namespace Jallatro.Helpers
 			CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
 			if (campaignConfig != null && campaignConfig.unitLevels != null && campaignConfig.unitLevels.Length > 0)
 			{
-				int num = Math.Min(stars, campaignConfig.unitLevels.Length) - 1;
-				num = Math.Max(num, 0);
-				result = campaignConfig.unitLevels[num];
+				int starIndex = Math.Min(stars, campaignConfig.unitLevels.Length) - 1;
+				starIndex = Math.Max(starIndex, 0);
+				result = campaignConfig.unitLevels[starIndex];
 			}
 			return result;
 		}
@@ -252,68 +252,68 @@ namespace Jallatro.Helpers
 			CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
 			if (campaignConfig != null && campaignConfig.unitRanks != null && campaignConfig.unitRanks.Length > 0)
 			{
-				int num = Math.Min(stars, campaignConfig.unitRanks.Length) - 1;
-				num = Math.Max(num, 0);
-				result = campaignConfig.unitRanks[num];
+				int starIndex = Math.Min(stars, campaignConfig.unitRanks.Length) - 1;
+				starIndex = Math.Max(starIndex, 0);
+				result = campaignConfig.unitRanks[starIndex];
 			}
 			return result;
 		}
 
 		public float GetChanceOfHealthPotion(string campaignName, int campaignLevel)
 		{
-			float num = BattleHelper.instance.GetChanceOfHealthPotion();
+			float chanceOfHealthPotion = BattleHelper.instance.GetChanceOfHealthPotion();
 			CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
 			if (campaignConfig != null)
 			{
 				if (campaignConfig.chanceOfHealthPotionOverrides != null && campaignConfig.chanceOfHealthPotionOverrides.ContainsKey(campaignLevel))
 				{
-					num = campaignConfig.chanceOfHealthPotionOverrides[campaignLevel];
+					chanceOfHealthPotion = campaignConfig.chanceOfHealthPotionOverrides[campaignLevel];
 				}
 				else if (campaignConfig.chanceOfHealthPotionDefault >= 0f)
 				{
-					num = campaignConfig.chanceOfHealthPotionDefault;
+					chanceOfHealthPotion = campaignConfig.chanceOfHealthPotionDefault;
 				}
 			}
-			return num;
+			return chanceOfHealthPotion;
 		}
 
 		public float GetChanceOfCritPotion(string campaignName, int campaignLevel)
 		{
-			float num = BattleHelper.instance.GetChanceOfCritPotion();
+			float chanceOfCritPotion = BattleHelper.instance.GetChanceOfCritPotion();
 			CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
 			if (campaignConfig != null)
 			{
 				if (campaignConfig.chanceOfCritPotionOverrides != null && campaignConfig.chanceOfCritPotionOverrides.ContainsKey(campaignLevel))
 				{
-					num = campaignConfig.chanceOfCritPotionOverrides[campaignLevel];
+					chanceOfCritPotion = campaignConfig.chanceOfCritPotionOverrides[campaignLevel];
 				}
 				else if (campaignConfig.chanceOfCritPotionDefault >= 0f)
 				{
-					num = campaignConfig.chanceOfCritPotionDefault;
+					chanceOfCritPotion = campaignConfig.chanceOfCritPotionDefault;
 				}
 			}
-			return num;
+			return chanceOfCritPotion;
 		}
 
 		public int GetCampaignLevelXPPerUnit(string campaignName, int level, int stars, bool isReplay)
 		{
-			int num = 0;
+			int xpPerUnit = 0;
 			CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
 			if (campaignConfig != null && campaignConfig.levelSegments != null && campaignConfig.xpPerUnit != null)
 			{
-				int num2 = Math.Max(stars - 1, 0);
-				if (campaignConfig.xpPerUnit.Length > 0 && num2 < campaignConfig.xpPerUnit.Length)
+				int starIndex = Math.Max(stars - 1, 0);
+				if (campaignConfig.xpPerUnit.Length > 0 && starIndex < campaignConfig.xpPerUnit.Length)
 				{
-					int[] yValues = campaignConfig.xpPerUnit[num2];
-					int num3 = InterpolationUtil.InterpolateIntArrays(campaignConfig.levelSegments, yValues, level);
-					num3 = ((!isReplay) ? num3 : Mathf.CeilToInt((float)num3 * campaignConfig.xpPerUnitReplayMultiplier));
-					if (num3 > 0)
+					int[] yValues = campaignConfig.xpPerUnit[starIndex];
+					int xp = InterpolationUtil.InterpolateIntArrays(campaignConfig.levelSegments, yValues, level);
+					xp = ((!isReplay) ? xp : Mathf.CeilToInt((float)xp * campaignConfig.xpPerUnitReplayMultiplier));
+					if (xp > 0)
 					{
-						num = num3;
+						xpPerUnit = xp;
 					}
 				}
 			}
-			return num;
+			return xpPerUnit;
 		}
 
 		public string GetCampaignLevelConfigPath(string campaignName, int level)
@@ -336,11 +336,11 @@ namespace Jallatro.Helpers
 					if (buildingLevelAddedByAscension > 0)
 					{
 						int itemLevelFromName = BuildingItemUtil.GetItemLevelFromName(buildingItemModel.name);
-						int num = itemLevelFromName + buildingLevelAddedByAscension;
-						num = Mathf.Clamp(num, 0, 20);
-						if (num != itemLevelFromName)
+						int upgradedItemLevel = itemLevelFromName + buildingLevelAddedByAscension;
+						upgradedItemLevel = Mathf.Clamp(upgradedItemLevel, 0, 20);
+						if (upgradedItemLevel != itemLevelFromName)
 						{
-							buildingItemModel.name = BuildingItemUtil.GetItemNameForLevel(buildingItemModel.name, num);
+							buildingItemModel.name = BuildingItemUtil.GetItemNameForLevel(buildingItemModel.name, upgradedItemLevel);
 						}
 					}
 				}
@@ -378,8 +378,8 @@ namespace Jallatro.Helpers
 		public ItemModelList GetCampaignLevelItems(string campaignName, int level, int stars, bool applyUpgrades = true)
 		{
 			ItemModelList result = null;
-			string text = GetCampaignLevelConfigPath(campaignName, level);
-			TextAsset textAsset = UltraAssetManager.LoadConfig(text, false);
+			string configPath = GetCampaignLevelConfigPath(campaignName, level);
+			TextAsset textAsset = UltraAssetManager.LoadConfig(configPath, false);
 			if (textAsset != null)
 			{
 				result = new ItemModelList(ItemUtil.DeserializeItemModels(textAsset.text));
@@ -415,24 +415,24 @@ namespace Jallatro.Helpers
 		public int GetRecommendedLevelBasedOnProgress(string campaignName)
 		{
 			CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
-			int num = GetLastLevelCompleted(campaignName);
-			if (num < campaignConfig.levelCount)
+			int lastLevelCompleted = GetLastLevelCompleted(campaignName);
+			if (lastLevelCompleted < campaignConfig.levelCount)
 			{
-				return num + 1;
+				return lastLevelCompleted + 1;
 			}
 			int starsPerLevel = GetStarsPerLevel(campaignName);
-			for (int num2 = 1; num2 <= starsPerLevel; num2++)
+			for (int stars = 1; stars <= starsPerLevel; stars++)
 			{
 				for (int i = 1; i < campaignConfig.levelCount + 1; i++)
 				{
 					int starsEarnedOnLevel = GetStarsEarnedOnLevel(campaignName, i);
-					if (starsEarnedOnLevel < num2)
+					if (starsEarnedOnLevel < stars)
 					{
 						return i;
 					}
 				}
 			}
-			return num;
+			return lastLevelCompleted;
 		}
 
 		public int GetLastLevelCompleted(string campaignName)
@@ -480,13 +480,13 @@ namespace Jallatro.Helpers
 
 		public int GetTotalStarsEarned(string campaignName)
 		{
-			int num = 0;
+			int totalStarsEarned = 0;
 			CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
 			if (campaignConfig != null)
 			{
 				if (!string.IsNullOrEmpty(campaignConfig.userEventName))
 				{
-					num = CampaignUserEventHelper.instance.GetTotalStarsEarned(campaignName);
+					totalStarsEarned = CampaignUserEventHelper.instance.GetTotalStarsEarned(campaignName);
 				}
 				else
 				{
@@ -495,12 +495,12 @@ namespace Jallatro.Helpers
 					{
 						for (int i = 0; i < campaign.progress.Count; i++)
 						{
-							num += campaign.progress[i];
+							totalStarsEarned += campaign.progress[i];
 						}
 					}
 				}
 			}
-			return num;
+			return totalStarsEarned;
 		}
 
 		public int GetRecommendedStarOnLevel(string campaignName, int level)
@@ -605,21 +605,21 @@ namespace Jallatro.Helpers
 
 		public string GetCampaignLevelDisplayName(string campaignName, int level, int stars)
 		{
-			string text = string.Empty;
-			int level2 = level;
+			string levelNameKey = string.Empty;
+			int displayLevel = level;
 			CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
 			if (campaignConfig != null)
 			{
 				if (!string.IsNullOrEmpty(campaignConfig.userEventName))
 				{
-					level2 = CampaignUserEventHelper.instance.CalculateProgress(campaignName, level, stars);
+					displayLevel = CampaignUserEventHelper.instance.CalculateProgress(campaignName, level, stars);
 				}
-				text = campaignName + "_LevelName_" + level2;
+				levelNameKey = campaignName + "_LevelName_" + displayLevel;
 			}
 			string result = null;
-			if (!string.IsNullOrEmpty(text) && Localization.Exists(text))
+			if (!string.IsNullOrEmpty(levelNameKey) && Localization.Exists(levelNameKey))
 			{
-				result = LocalizationHelper.Instance.GetText(text);
+				result = LocalizationHelper.Instance.GetText(levelNameKey);
 			}
 			else
 			{
@@ -627,7 +627,7 @@ namespace Jallatro.Helpers
 				{
 					{
 						"level_num",
-						level2.ToString()
+						displayLevel.ToString()
 					}
 				};
 				result = LocalizationHelper.Instance.GetText("campaign_level_name_not_specified", pairs);
@@ -654,12 +654,12 @@ namespace Jallatro.Helpers
 				CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
 				if (campaignConfig != null && campaignConfig.ascensionTiers != null)
 				{
-					List<CampaignAscensionTierConfig> array = campaignConfig.ascensionTiers;
-					foreach (CampaignAscensionTierConfig campaignAscensionTierConfig2 in array)
+					List<CampaignAscensionTierConfig> ascensionTiers = campaignConfig.ascensionTiers;
+					foreach (CampaignAscensionTierConfig tierConfig in ascensionTiers)
 					{
-						if (ascension >= campaignAscensionTierConfig2.ascension && (campaignAscensionTierConfig == null || campaignAscensionTierConfig2.ascension > campaignAscensionTierConfig.ascension))
+						if (ascension >= tierConfig.ascension && (campaignAscensionTierConfig == null || tierConfig.ascension > campaignAscensionTierConfig.ascension))
 						{
-							campaignAscensionTierConfig = campaignAscensionTierConfig2;
+							campaignAscensionTierConfig = tierConfig;
 						}
 					}
 				}
