@@ -136,8 +136,8 @@ public class SpawnPoint : MonoBehaviour, IObjectPoolable
 			{
 				// Unlike the path in SpawnUnit, this sets the level on an existing unit without
 				// checking for minion or setHeroLevelFromPlotLevel.
-				UnitStats component = spawnedUnit.GetComponent<UnitStats>();
-				(component.model as ExperientialItemModel).level = overrideLevel;
+				UnitStats unitStats = spawnedUnit.GetComponent<UnitStats>();
+				(unitStats.model as ExperientialItemModel).level = overrideLevel;
 			}
 		}
 	}
@@ -155,34 +155,34 @@ public class SpawnPoint : MonoBehaviour, IObjectPoolable
 
 	public static int GetUnitLevelBasedOnPlotLevel(int plotFixedLevel)
 	{
-		int num = 1;
+		int unitLevel = 1;
 		if (plotFixedLevel > 1)
 		{
 			// Truncates toward zero. Plot level 4 gives 2.63 × 3 = 7.89, so 7. Plot level 2 gives
 			// 2. Level 1 or lower gives 1.
-			num = (int)(2.630000114440918f * (float)(plotFixedLevel - 1));
+			unitLevel = (int)(2.630000114440918f * (float)(plotFixedLevel - 1));
 		}
-		return num;
+		return unitLevel;
 	}
 
 	public void SpawnUnit()
 	{
 		// Keeps the previous unit so that, in a keep, it can be removed from BossBattleEnemyGroup
 		// before the new unit is added.
-		GameObject gameObject = spawnedUnit;
+		GameObject previousUnit = spawnedUnit;
 		DestroySpawn();
 		// This is set even when the requirement below fails and no unit is created.
 		hasSpawned = true;
-		PlotLevelRequirement component = GetComponent<PlotLevelRequirement>();
+		PlotLevelRequirement plotLevelRequirement = GetComponent<PlotLevelRequirement>();
 		// If the requirement is not met, the old unit is already destroyed and no new one takes
 		// its place.
-		if (component != null && !component.MeetsRequirements())
+		if (plotLevelRequirement != null && !plotLevelRequirement.MeetsRequirements())
 		{
 			return;
 		}
 		// Marks the case where neither unitModel nor Prefab was given, so no failure warning is
 		// logged.
-		bool flag = false;
+		bool hasNoUnitSource = false;
 		if (unitModel != null && !string.IsNullOrEmpty(unitModel.name))
 		{
 			spawnedUnit = ItemUtil.InstantiateItem(unitModel);
@@ -198,27 +198,27 @@ public class SpawnPoint : MonoBehaviour, IObjectPoolable
 		}
 		else if ((bool)Prefab)
 		{
-			string text = Prefab.name;
+			string unitName = Prefab.name;
 			EnvironmentTheme theme = MonoBehaviourSingleton<GridDecoratorManager>.instance.theme;
 			// An environment theme can swap the prefab name for a different minion name.
-			if (theme != null && theme.minionReplacements != null && theme.minionReplacements.ContainsKey(text))
+			if (theme != null && theme.minionReplacements != null && theme.minionReplacements.ContainsKey(unitName))
 			{
-				text = theme.minionReplacements[text];
+				unitName = theme.minionReplacements[unitName];
 			}
-			spawnedUnit = ItemUtil.InstantiateItem(text);
+			spawnedUnit = ItemUtil.InstantiateItem(unitName);
 			if (BattleManager.instance != null)
 			{
-				UnitItemModel unitItemModel2 = ItemUtil.GetItemModel(spawnedUnit) as UnitItemModel;
-				if (unitItemModel2 != null)
+				UnitItemModel unitItemModel = ItemUtil.GetItemModel(spawnedUnit) as UnitItemModel;
+				if (unitItemModel != null)
 				{
-					BattleManager.instance.ApplyCampaignLevelUpgrades(unitItemModel2);
+					BattleManager.instance.ApplyCampaignLevelUpgrades(unitItemModel);
 				}
 			}
-			SpriteHelper.instance.GetItemIcon(text);
+			SpriteHelper.instance.GetItemIcon(unitName);
 		}
 		else
 		{
-			flag = true;
+			hasNoUnitSource = true;
 		}
 		if (gate != null)
 		{
@@ -239,56 +239,56 @@ public class SpawnPoint : MonoBehaviour, IObjectPoolable
 			spawnedUnit.layer = gameLayer;
 			spawnedUnit.transform.position = new Vector3(base.transform.position.x, base.transform.position.y, base.transform.position.z);
 			UnitStats unitStats = ItemUtil.GetItemStats(spawnedUnit) as UnitStats;
-			UnitStats componentInParent = GetComponentInParent<UnitStats>();
-			bool flag2 = UnitUtil.IsMinion(spawnedUnit);
+			UnitStats parentStats = GetComponentInParent<UnitStats>();
+			bool isMinion = UnitUtil.IsMinion(spawnedUnit);
 			// The level comes from the plot only for minions or flagged heroes, and only when the
 			// parent FixedLevel is above 1.
-			if ((flag2 || setHeroLevelFromPlotLevel) && componentInParent != null && componentInParent.FixedLevel > 1)
+			if ((isMinion || setHeroLevelFromPlotLevel) && parentStats != null && parentStats.FixedLevel > 1)
 			{
-				int fixedLevel = componentInParent.FixedLevel;
+				int fixedLevel = parentStats.FixedLevel;
 				int unitLevelBasedOnPlotLevel = GetUnitLevelBasedOnPlotLevel(fixedLevel);
 				ChangeOverrideLevel(unitLevelBasedOnPlotLevel);
 			}
 			int abilitySpellPointCost = ActiveAbilityUtil.GetAbilitySpellPointCost(spawnedUnit);
 			unitStats.SpellPoints = abilitySpellPointCost;
 			unitStats.StartingSpellPoints = abilitySpellPointCost;
-			bool flag3 = false;
-			if (componentInParent != null)
+			bool isInKeep = false;
+			if (parentStats != null)
 			{
-				flag3 = BuildingItemUtil.IsKeep(componentInParent.model);
+				isInKeep = BuildingItemUtil.IsKeep(parentStats.model);
 			}
 			// Also applies an overrideLevel set in the inspector, even when the plot-level step
 			// above did not run.
-			if (overrideLevel > 0 && (flag2 || setHeroLevelFromPlotLevel))
+			if (overrideLevel > 0 && (isMinion || setHeroLevelFromPlotLevel))
 			{
 				(unitStats.model as ExperientialItemModel).level = overrideLevel;
 			}
 			// These are the default head sizes and boss scale. A SpecificBossScale on this object
 			// replaces them for bosses only.
-			float num = 1.44f;
-			float num2 = 1.44f;
-			float num3 = 1.58f;
-			SpecificBossScale component2 = base.gameObject.GetComponent<SpecificBossScale>();
-			if (IsBoss && component2 != null)
+			float unscaledHeadSizeY = 1.44f;
+			float unscaledHeadSizeXZ = 1.44f;
+			float bossScale = 1.58f;
+			SpecificBossScale specificBossScale = base.gameObject.GetComponent<SpecificBossScale>();
+			if (IsBoss && specificBossScale != null)
 			{
-				num3 = component2.bossScale;
-				num = component2.unscaledHeadSizeY;
-				num2 = component2.unscaledHeadSizeXZ;
+				bossScale = specificBossScale.bossScale;
+				unscaledHeadSizeY = specificBossScale.unscaledHeadSizeY;
+				unscaledHeadSizeXZ = specificBossScale.unscaledHeadSizeXZ;
 			}
-			bool flag4 = GameHelper.GetSceneController() is AssaultSceneController;
-			if (flag4)
+			bool isAssaultScene = GameHelper.GetSceneController() is AssaultSceneController;
+			if (isAssaultScene)
 			{
-				GridFootprint componentInParent2 = base.gameObject.GetComponentInParent<GridFootprint>();
-				GameObject gameObject2 = null;
-				if (componentInParent2 != null)
+				GridFootprint gridFootprint = base.gameObject.GetComponentInParent<GridFootprint>();
+				GameObject plot = null;
+				if (gridFootprint != null)
 				{
-					gameObject2 = componentInParent2.gameObject;
+					plot = gridFootprint.gameObject;
 				}
-				if (gameObject2 != null)
+				if (plot != null)
 				{
-					SpawnedFromPlot orCreateComponent = spawnedUnit.GetOrCreateComponent<SpawnedFromPlot>();
-					orCreateComponent.plot = gameObject2;
-					orCreateComponent.spawnPoint = this;
+					SpawnedFromPlot spawnedFromPlot = spawnedUnit.GetOrCreateComponent<SpawnedFromPlot>();
+					spawnedFromPlot.plot = plot;
+					spawnedFromPlot.spawnPoint = this;
 				}
 				spawnedUnit.transform.parent = GameHelper.GetCityGameObject().transform;
 				if (IsBoss)
@@ -298,7 +298,7 @@ public class SpawnPoint : MonoBehaviour, IObjectPoolable
 					{
 						// The modifier is the inverse of the body scale. With the default 1.58 it
 						// is about 0.633.
-						unitStats.SetMoveSpeedModifier(1f / num3);
+						unitStats.SetMoveSpeedModifier(1f / bossScale);
 						unitStats.BaseMass *= bossStatBoost;
 						unitStats.BaseAggroRadius *= 2f;
 					}
@@ -310,14 +310,14 @@ public class SpawnPoint : MonoBehaviour, IObjectPoolable
 				}
 				// Units spawned inside a keep are tracked by BossBattleEnemyGroup on the game
 				// manager.
-				if (flag3)
+				if (isInKeep)
 				{
-					BossBattleEnemyGroup orCreateComponent2 = GameHelper.GetGameManager().GetOrCreateComponent<BossBattleEnemyGroup>();
-					if ((bool)gameObject)
+					BossBattleEnemyGroup bossBattleEnemyGroup = GameHelper.GetGameManager().GetOrCreateComponent<BossBattleEnemyGroup>();
+					if ((bool)previousUnit)
 					{
-						orCreateComponent2.RemoveEnemy(gameObject);
+						bossBattleEnemyGroup.RemoveEnemy(previousUnit);
 					}
-					orCreateComponent2.AddEnemy(spawnedUnit);
+					bossBattleEnemyGroup.AddEnemy(spawnedUnit);
 				}
 				if (IsAmbush)
 				{
@@ -331,34 +331,34 @@ public class SpawnPoint : MonoBehaviour, IObjectPoolable
 			}
 			if (IsBoss)
 			{
-				spawnedUnit.transform.localScale = new Vector3(num3, num3, num3);
-				Transform transform = spawnedUnit.transform.FindInChildren("mixamorig:Head");
-				if (transform != null)
+				spawnedUnit.transform.localScale = new Vector3(bossScale, bossScale, bossScale);
+				Transform headTransform = spawnedUnit.transform.FindInChildren("mixamorig:Head");
+				if (headTransform != null)
 				{
-					GameObject gameObject3 = transform.gameObject;
-					if (gameObject3 != null)
+					GameObject head = headTransform.gameObject;
+					if (head != null)
 					{
 						// Each head axis is divided by the body scale, so the head's final size is
 						// the unscaled value. For example, 1.44 / 1.58 ≈ 0.911 locally, and 0.911
 						// × 1.58 gives back 1.44.
-						gameObject3.transform.localScale = new Vector3(num2 / num3, num / num3, num2 / num3);
+						head.transform.localScale = new Vector3(unscaledHeadSizeXZ / bossScale, unscaledHeadSizeY / bossScale, unscaledHeadSizeXZ / bossScale);
 					}
 				}
 			}
-			Attack component3 = spawnedUnit.GetComponent<Attack>();
-			if ((bool)component3)
+			Attack attack = spawnedUnit.GetComponent<Attack>();
+			if ((bool)attack)
 			{
-				component3.TargetMask = targetLayerMask;
+				attack.TargetMask = targetLayerMask;
 			}
-			Animator component4 = spawnedUnit.GetComponent<Animator>();
+			Animator animator = spawnedUnit.GetComponent<Animator>();
 			// This call assumes every spawned unit has an Animator.
-			component4.Play(AnimatorState);
+			animator.Play(AnimatorState);
 			spawnedUnit.transform.rotation = base.gameObject.transform.rotation;
 			if (unitModel != null && !string.IsNullOrEmpty(unitModel.name))
 			{
 				// Defender items from the battle manifest are used only in assault scenes.
 				// Elsewhere, or when there is no manifest, null is passed.
-				ItemModelList defenderItems = ((!flag4 || MonoBehaviourSingleton<UserManager>.instance.battleManifest == null) ? null : MonoBehaviourSingleton<UserManager>.instance.battleManifest.defenderItems);
+				ItemModelList defenderItems = ((!isAssaultScene || MonoBehaviourSingleton<UserManager>.instance.battleManifest == null) ? null : MonoBehaviourSingleton<UserManager>.instance.battleManifest.defenderItems);
 				Provision.AttachEquipment(spawnedUnit, defenderItems);
 			}
 			else if (!string.IsNullOrEmpty(Weapon))
@@ -376,7 +376,7 @@ public class SpawnPoint : MonoBehaviour, IObjectPoolable
 				BattleManager.instance.RegisterUnitForBattle(spawnedUnit);
 			}
 		}
-		else if (!flag)
+		else if (!hasNoUnitSource)
 		{
 			Debug.LogWarning("Failed to instantiate unit.");
 		}
