@@ -171,15 +171,15 @@ namespace Jallatro.Data.Models
 				};
 
 				IList<IList<string>> serverAttackers = parseObject.Get<IList<IList<string>>>("arenaAttackers");
-				int num = 0;
+				int listIndex = 0;
 				foreach (IList<string> serverAttacker in serverAttackers)
 				{
 					foreach (string objectId in serverAttacker)
 					{
-						arenaAttackers[num].Add(objectId);
+						arenaAttackers[listIndex].Add(objectId);
 					}
 
-					num++;
+					listIndex++;
 				}
 			}
 
@@ -194,15 +194,15 @@ namespace Jallatro.Data.Models
 				};
 
 				IList<IList<string>> serverDefenders = parseObject.Get<IList<IList<string>>>("arenaDefenders");
-				int num = 0;
+				int listIndex = 0;
 				foreach (IList<string> serverDefender in serverDefenders)
 				{
 					foreach (string objectId in serverDefender)
 					{
-						arenaDefenders[num].Add(objectId);
+						arenaDefenders[listIndex].Add(objectId);
 					}
 
-					num++;
+					listIndex++;
 				}
 			}
 
