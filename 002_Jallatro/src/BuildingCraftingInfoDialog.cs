@@ -195,24 +195,24 @@ public class BuildingCraftingInfoDialog : BaseDialog
 	/// </summary>
 	private void DisplayPayToCompleteDialog()
 	{
-		Dictionary<string, int> dictionary = this.GetCompletionCost();
-		string text = LocalizationHelper.Instance.GetText("BuildingCraftingTitle_" + this.recipeConfig.name, null);
-		string text2 = LocalizationHelper.Instance.GetText("Finish_SpeedUp_Recipe_Title", null);
-		string text3 = LocalizationHelper.Instance.GetText("Finish_SpeedUp_Recipe_Message", new Dictionary<string, string>
+		Dictionary<string, int> completionCost = this.GetCompletionCost();
+		string recipeName = LocalizationHelper.Instance.GetText("BuildingCraftingTitle_" + this.recipeConfig.name, null);
+		string title = LocalizationHelper.Instance.GetText("Finish_SpeedUp_Recipe_Title", null);
+		string message = LocalizationHelper.Instance.GetText("Finish_SpeedUp_Recipe_Message", new Dictionary<string, string>
 		{
 			{
 				"amount",
-				dictionary["Premium"].ToString()
+				completionCost["Premium"].ToString()
 			},
 			{
 				"recipeName",
-				text
+				recipeName
 			}
 		});
 		PurchaseConfirmDialog purchaseConfirmDialog = DialogManager.instance.StackDialog<PurchaseConfirmDialog>(true);
-		purchaseConfirmDialog.purchaseCost = dictionary["Premium"];
-		purchaseConfirmDialog.purchaseMessageString = text3;
-		purchaseConfirmDialog.SetTitleText(text2);
+		purchaseConfirmDialog.purchaseCost = completionCost["Premium"];
+		purchaseConfirmDialog.purchaseMessageString = message;
+		purchaseConfirmDialog.SetTitleText(title);
 		purchaseConfirmDialog.onAccept = new UnityAction(this.OnPayToCompleteAccept);
 		purchaseConfirmDialog.onCancel = new UnityAction(this.OnPayToCompleteCancel);
 	}
@@ -251,13 +251,13 @@ public class BuildingCraftingInfoDialog : BaseDialog
 	/// </summary>
 	public void ClaimCraftedGoods(bool payToComplete, int costToComplete = 0)
 	{
-		bool flag = false;
+		bool isStorageFull = false;
 		Dictionary<string, int> resourcesReward = RewardHelper.instance.GetResourcesReward(this.recipeConfig.output);
 		if (resourcesReward != null && resourcesReward.Count > 0)
 		{
-			flag = !ResourceHelper.instance.HasSpaceAvailable(resourcesReward);
+			isStorageFull = !ResourceHelper.instance.HasSpaceAvailable(resourcesReward);
 		}
-		if (flag)
+		if (isStorageFull)
 		{
 			DialogHelper.DisplayConfirm(LocalizationHelper.Instance.GetPrefixedText("ResourcesNotEnoughSpaceAvailable", "ConfirmTitle_", null), LocalizationHelper.Instance.GetPrefixedText("ResourcesNotEnoughSpaceAvailable", "ConfirmMessage_", null), delegate
 			{
@@ -296,10 +296,10 @@ public class BuildingCraftingInfoDialog : BaseDialog
 		this.DisplayRevealDialog();
 		this.buildingModel.craftingRecipe = null;
 		this.buildingModel.craftingStartTime = 0;
-		string text = BuildingItemUtil.StripItemLevel(this.buildingModel.name);
+		string buildingType = BuildingItemUtil.StripItemLevel(this.buildingModel.name);
 		// For a level-stripped name "forge" this produces the trigger key "ClaimedForgeCraft".
-		string arg = "Claimed" + StringUtil.FirstLetterToUpper(text) + "Craft";
-		ObjectiveHelper.instance.IncrementTriggerObjectives(arg, 1);
+		string triggerKey = "Claimed" + StringUtil.FirstLetterToUpper(buildingType) + "Craft";
+		ObjectiveHelper.instance.IncrementTriggerObjectives(triggerKey, 1);
 	}
 
 	/// <summary>
@@ -341,8 +341,8 @@ public class BuildingCraftingInfoDialog : BaseDialog
 			// analytics below.
 			this.buildingModel.craftingStartTime = TimeHelper.instance.serverTime;
 			this.buildingModel.craftingRecipe = this.recipeConfig.name;
-			string text = BuildingItemUtil.StripItemLevel(this.buildingModel.name);
-			AnalyticsHelper.TrackEconomyEventStart("Crafting", text, this.recipeConfig.name, null, this.transactionId);
+			string buildingType = BuildingItemUtil.StripItemLevel(this.buildingModel.name);
+			AnalyticsHelper.TrackEconomyEventStart("Crafting", buildingType, this.recipeConfig.name, null, this.transactionId);
 			// Deducts the input resources; the success callback is empty.
 			PurchaseHelper.Purchase(RewardHelper.instance.GetResourcesReward(this.recipeConfig.input), delegate
 			{
@@ -400,33 +400,33 @@ public class BuildingCraftingInfoDialog : BaseDialog
 	/// </summary>
 	private void OnClaimCraftedGoods(TransactionResult result)
 	{
-		Dictionary<string, object> dictionary = result.data as Dictionary<string, object>;
-		List<LootModel> list = new List<LootModel>();
-		if (dictionary.ContainsKey("loots"))
+		Dictionary<string, object> data = result.data as Dictionary<string, object>;
+		List<LootModel> loots = new List<LootModel>();
+		if (data.ContainsKey("loots"))
 		{
-			List<object> list2 = dictionary["loots"] as List<object>;
-			if (list2 != null && list2.Count > 0)
+			List<object> lootObjects = data["loots"] as List<object>;
+			if (lootObjects != null && lootObjects.Count > 0)
 			{
-				foreach (object obj in list2)
+				foreach (object lootObject in lootObjects)
 				{
-					Dictionary<string, object> dictionary2 = obj as Dictionary<string, object>;
-					if (dictionary2 != null)
+					Dictionary<string, object> lootData = lootObject as Dictionary<string, object>;
+					if (lootData != null)
 					{
-						LootModel lootModel = LootUtil.ConvertLoot(dictionary2);
+						LootModel lootModel = LootUtil.ConvertLoot(lootData);
 						if (lootModel != null)
 						{
-							list.Add(lootModel);
+							loots.Add(lootModel);
 						}
 					}
 				}
-				LootHelper.instance.ApplyLoots(list, true);
+				LootHelper.instance.ApplyLoots(loots, true);
 			}
 			HUDManager.instance.RefreshResources(true);
 		}
 		if (this.m_revealFlowStartDialog != null)
 		{
 			this.m_revealFlowStartDialog.RefreshDialogOnBack(true);
-			this.m_revealFlowStartDialog.Populate(list);
+			this.m_revealFlowStartDialog.Populate(loots);
 		}
 	}
 
