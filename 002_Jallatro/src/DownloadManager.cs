@@ -376,18 +376,18 @@ public class DownloadManager : MonoBehaviourSingleton<DownloadManager> {
 		return null;
 	}
 
-	static string[] PrioritizeBundles( string[] array)
+	static string[] PrioritizeBundles( string[] bundleNames)
 	{
-		var list = new List<string>();
+		var lowpri = new List<string>();
 		var highpri = new List<string>();
-		foreach (var item in array)
+		foreach (var item in bundleNames)
 		{
 			if (item.Contains("gacha"))
 				highpri.Add(item);
 			else
-				list.Add(item);
+				lowpri.Add(item);
 		}
-		highpri.AddRange(list);
+		highpri.AddRange(lowpri);
 		return highpri.ToArray();
 	}
 
@@ -501,10 +501,10 @@ public class DownloadManager : MonoBehaviourSingleton<DownloadManager> {
 		var bundles = new HashSet<string>();
 		foreach (var item in requests)
 		{
-			foreach (var item2 in m_manifest.GetAllDependencies(item))
+			foreach (var dependItem in m_manifest.GetAllDependencies(item))
 			{
-				if (!bundles.Contains(item2))
-					bundles.Add(item2);
+				if (!bundles.Contains(dependItem))
+					bundles.Add(dependItem);
 			}
 
 			if (!bundles.Contains(item))
