@@ -37,8 +37,8 @@ namespace Jallatro.Serialization
                     foreach (KeyValuePair<string, object> kv in dictionary)
                     {
                         T1 key = (T1)Convert.ChangeType(kv.Key, typeof(T1));
-						T2 p = (T2)Convert.ChangeType(kv.Value, typeof(T2));
-                        result[key] = p;
+						T2 convertedValue = (T2)Convert.ChangeType(kv.Value, typeof(T2));
+                        result[key] = convertedValue;
                     }
                 }
             }
@@ -55,8 +55,8 @@ namespace Jallatro.Serialization
                 foreach (KeyValuePair<T1, T2> kv in dictionary)
                 {
 					string key = kv.Key.ToString();
-					object value2 = (T2)Convert.ChangeType(kv.Value, typeof(object));
-                    newDictionary[key] = value2;
+					object convertedValue = (T2)Convert.ChangeType(kv.Value, typeof(object));
+                    newDictionary[key] = convertedValue;
                 }
                 return newDictionary;
             }

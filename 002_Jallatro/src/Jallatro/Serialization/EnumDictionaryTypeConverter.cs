@@ -38,8 +38,8 @@ namespace Jallatro.Serialization
                 {
                     if (dicObject.ContainsKey(key.ToString()))
                     {
-                        T2 value2 = (T2)Convert.ChangeType(dicObject[key.ToString()], typeof(T2));
-                        result[key] = value2;
+                        T2 convertedValue = (T2)Convert.ChangeType(dicObject[key.ToString()], typeof(T2));
+                        result[key] = convertedValue;
                     }
                 }
                 return result;
@@ -57,8 +57,8 @@ namespace Jallatro.Serialization
                 foreach (KeyValuePair<T1, T2> kv in dictionary)
                 {
 					string key = kv.Key.ToString();
-					object value2 = (T2)Convert.ChangeType(kv.Value, typeof(object));
-                    newDictionary[key] = value2;
+					object convertedValue = (T2)Convert.ChangeType(kv.Value, typeof(object));
+                    newDictionary[key] = convertedValue;
                 }
                 return newDictionary;
             }
