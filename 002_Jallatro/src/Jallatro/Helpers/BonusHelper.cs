@@ -105,10 +105,10 @@ namespace Jallatro.Helpers
                 foreach (KeyValuePair<string, object> pair in bonuses1)
                 {
                     string bonusType = pair.Key;
-                    object value2 = null;
-                    if (bonuses2.TryGetValue(bonusType, out value2))
+                    object bonusValue2 = null;
+                    if (bonuses2.TryGetValue(bonusType, out bonusValue2))
                     {
-                        bonuses.Add(bonusType, CombineBonus(bonusType, pair.Value, value2));
+                        bonuses.Add(bonusType, CombineBonus(bonusType, pair.Value, bonusValue2));
                     }
                     else
                     {
