@@ -34,20 +34,20 @@ public class QuestGridItem : MonoBehaviour
 		
 		foreach (QuestGridItemWidget widget in childWidgets)
 		{
-			bool flag = true;
+			bool shouldShow = true;
 			
 			// The widget's own settings determine if it should be visible
 			if (isClaimable)
 			{
-				flag = widget.showIfClaimable;
+				shouldShow = widget.showIfClaimable;
 			}
 			else
 			{
-				flag = widget.showIfNotClaimable;
+				shouldShow = widget.showIfNotClaimable;
 			}
 			
 			// Hide or show
-			widget.gameObject.SetActive(flag);
+			widget.gameObject.SetActive(shouldShow);
 			
 			
 		}
