@@ -74,7 +74,7 @@ namespace Jallatro.Helpers
 		public int GetEnergyCost(string campaignName)
 		{
 			int result = 1;
-			if (campaignName == "campaign_default" && !MonoBehaviourSingleton<FTUEManager>.instance.AreFTUEBattlesDone())
+			if (campaignName == DEFAULT_CAMPAIGN_NAME && !MonoBehaviourSingleton<FTUEManager>.instance.AreFTUEBattlesDone())
 			{
 				result = 0;
 			}
@@ -455,7 +455,7 @@ namespace Jallatro.Helpers
 
 		public int GetStarsPerLevel(string campaignName)
 		{
-			int result = 3;
+			int result = DEFAULT_STARS_PER_LEVEL;
 			CampaignConfig campaignConfig = GetCampaignConfig(campaignName);
 			if (campaignConfig != null && campaignConfig.starsPerLevel > 0)
 			{
