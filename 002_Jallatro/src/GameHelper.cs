@@ -52,14 +52,14 @@ public class GameHelper
 	*/
 	public static T GetGameManagerComponent<T>() where T : UnityEngine.Component
 	{
-		T component = (T)null;
+		T component = null;
 		
 		//Get the game manager off the scene and get the component off of it (should be the only one)
 		GameObject gameManager = GetGameManager();
 		
 		if(gameManager != null)
 		{
-			component = (T)gameManager.GetComponent<T>();
+			component = gameManager.GetComponent<T>();
 		}
 		
 		return component;
