@@ -79,7 +79,7 @@ public class MaterialManager : MonoBehaviourSingleton<MaterialManager>
 
                     string textureKey = textureName + corePostfix;
 
-                    Texture texture = (Texture)(object)MonoBehaviourSingleton<UltraAssetManager>.instance.GetResource(textureKey);
+                    Texture texture = (Texture)MonoBehaviourSingleton<UltraAssetManager>.instance.GetResource(textureKey);
 
                     if (texture != null)
                     {
@@ -110,7 +110,7 @@ public class MaterialManager : MonoBehaviourSingleton<MaterialManager>
 
                             string textureKey = textureName + corePostfix;
 
-                            Texture texture = (Texture)(object)MonoBehaviourSingleton<UltraAssetManager>.instance.GetResource(textureKey);
+                            Texture texture = (Texture)MonoBehaviourSingleton<UltraAssetManager>.instance.GetResource(textureKey);
 
                             if (texture != null)
                             {
