@@ -562,7 +562,7 @@ public class BuildingInfoDialog : BaseDialog
 
             // Apply user xp boots
             int xpReward = upgradeComponent.XPReward;
-            xpReward = (int)BonusHelper.instance.ApplyActiveBonus("UserXP", (object)xpReward);
+            xpReward = (int)BonusHelper.instance.ApplyActiveBonus("UserXP", xpReward);
 
             model.upgradeValueText = "+" + xpReward;
         }
