@@ -196,11 +196,7 @@ namespace Jallatro
                     }
                     else
                     {
-                        foreach (BecomeUserCallback callback in callbacks)
-                        {
-                            callback(ParseUser.CurrentUser);
-                        }
-                        callbacks.Clear();
+                        NotifyCallbacks(ParseUser.CurrentUser);
                     }
                 });
             });
@@ -369,11 +365,7 @@ namespace Jallatro
                     }
                     else
                     {
-                        foreach (BecomeUserCallback callback in callbacks)
-                        {
-                            callback(ParseUser.CurrentUser);
-                        }
-                        callbacks.Clear();
+                        NotifyCallbacks(ParseUser.CurrentUser);
                     }
                 });
             });
@@ -418,11 +410,7 @@ namespace Jallatro
                     }
                     else
                     {
-                        foreach (BecomeUserCallback callback in callbacks)
-                        {
-                            callback(ParseUser.CurrentUser);
-                        }
-                        callbacks.Clear();
+                        NotifyCallbacks(ParseUser.CurrentUser);
                     }
                 });
             });
@@ -469,11 +457,7 @@ namespace Jallatro
                     }
                     else
                     {
-                        foreach (BecomeUserCallback callback in callbacks)
-                        {
-                            callback(ParseUser.CurrentUser);
-                        }
-                        callbacks.Clear();
+                        NotifyCallbacks(ParseUser.CurrentUser);
                     }
                 });
             });
@@ -496,11 +480,7 @@ namespace Jallatro
                             NotifyCallbacks(null);
                             return;
                         }
-                        foreach (BecomeUserCallback callback in callbacks)
-                        {
-                            callback(ParseUser.CurrentUser);
-                        }
-                        callbacks.Clear();
+                        NotifyCallbacks(ParseUser.CurrentUser);
                     });
                 });
             } else
