@@ -660,14 +660,7 @@ public class QuestManager : MonoBehaviourSingleton<QuestManager> {
 				m_revealFlowDialog.Populate(lootList);
 			}
 
-			// Enable all actions again.
-			if (activeQuestDialog != null) {
-				activeQuestDialog.ReenableSelectableComponents();
-			}
-
-			// Release pending claim.
-			pendingClaim = null;
-			m_revealFlowDialog = null;
+			ReleasePendingClaim();
 		}
 	}
 
