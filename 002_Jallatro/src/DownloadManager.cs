@@ -337,10 +337,9 @@ public class DownloadManager : MonoBehaviourSingleton<DownloadManager> {
 			processingRequest.Remove(item);
 		}
 
-		var i = 0;
-		while (processingRequest.Count < concurrentDownloadsAllowed && i < waitingRequests.Count)
+		while (processingRequest.Count < concurrentDownloadsAllowed && waitingRequests.Count > 0)
 		{
-			var item = waitingRequests[i];
+			var item = waitingRequests[0];
 			waitingRequests.Remove(item);
 			item.Send();
 			processingRequest.Add(item.bundleName, item);
