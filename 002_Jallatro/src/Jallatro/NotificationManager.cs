@@ -76,8 +76,6 @@ namespace Jallatro {
 
     public IEnumerator FlushAndScheduleNotifications()
     {
-      StopCoroutine("ProcessSessionNotifications");
-      StopCoroutine("ScheduleNotifications");
       if (m_processCoroutine != null)
       {
         StopCoroutine(m_processCoroutine);
