@@ -419,14 +419,7 @@ public class GuildJobTests
     [Fact]
     public void KickOffAndFightTheGuildBoss()
     {
-        BootCity("Officer", state => Guild("guild-1")["bossBattles"] = new List<object> { new Dictionary<string, object> { ["objectId"] = "battle-1", ["name"] = "boss_tr1_lv1" } });
-        OpenMenu();
-        Row("GuildsItemGuildBoss");
-        var menu = Current<GuildBossMenuDialog>();
-        RunUntil(() => menu.itemLayout.GetComponentsInChildren<GuildBossMenuItem>().Length == 1);
-        Engine.Do(() => menu.itemLayout.GetComponentsInChildren<GuildBossMenuItem>().Single().OnClick());
-        Engine.Run(5);
-        var select = Current<GuildBossBattleSelectDialog>();
+        var select = OpenTheBossLevel();
         Assert.Equal("100", Assert.Single(select.bossRewards.rewardsLayout.GetComponentsInChildren<IconAndLabelBehaviour>()).labelText);   // the level's first rewards: 100 Gold
         Engine.Do(() => select.OnAcceptButtonClick());
         Engine.Run(10);
@@ -442,11 +435,7 @@ public class GuildJobTests
         var boss = BattleManager.instance.guildBoss.leader.GetComponent<UnitStats>();
         CampaignJobTests.FellByTheHero(boss.GetComponent<DestroyableObject>(), taps: 2);
         Assert.True(boss.HitPoints < boss.MaxHitPoints);
-        Engine.Do(() => BattleManager.instance.PauseBattle());
-        Engine.Step();
-        Engine.Do(() => Current<PauseDialog>().surrenderButton.onClick.Invoke());
-        Engine.Do(() => Current<ConfirmDialog>().OnAcceptButtonClick());
-        RunUntil(() => ParseServer.Calls.Any(c => c.Name == "OnGuildBossBattleComplete"), 600);
+        SurrenderTheBossBattle();
         Assert.True(GuildBossHelper.instance.levelInProgress.progressToAdd > 0);   // the progress the call carries (encrypted)
         Engine.Run(10);
         Engine.Do(() => UnityEngine.Object.FindObjectOfType<BattleResultsStampWidget>().OnClick());
@@ -471,9 +460,8 @@ public class GuildJobTests
         Assert.Equal(1 - sent / 100, BattleManager.instance.guildBoss.leader.GetComponent<UnitStats>().StartingHitPointsPercent, 4);
     }
 
-    // The boss battle's complete dialog: its back-to-city button tapped twice brings the player back to the city.
-    [Fact]
-    public void BackToCityTappedTwiceAfterABossBattleLoadsTheCity()
+    // An officer of a guild with the boss level boss_tr1_lv1 opens that level from the boss menu.
+    GuildBossBattleSelectDialog OpenTheBossLevel()
     {
         BootCity("Officer", state => Guild("guild-1")["bossBattles"] = new List<object> { new Dictionary<string, object> { ["objectId"] = "battle-1", ["name"] = "boss_tr1_lv1" } });
         OpenMenu();
@@ -482,16 +470,29 @@ public class GuildJobTests
         RunUntil(() => menu.itemLayout.GetComponentsInChildren<GuildBossMenuItem>().Length == 1);
         Engine.Do(() => menu.itemLayout.GetComponentsInChildren<GuildBossMenuItem>().Single().OnClick());
         Engine.Run(5);
-        var select = Current<GuildBossBattleSelectDialog>();
-        Engine.Do(() => select.OnAcceptButtonClick());
-        Engine.Run(10);
-        Engine.Do(() => select.OnAcceptButtonClick());
-        RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance?.isBattleReady == true, 3000);
+        return Current<GuildBossBattleSelectDialog>();
+    }
+
+    // The boss battle is surrendered from the pause dialog, and its end goes out.
+    static void SurrenderTheBossBattle()
+    {
         Engine.Do(() => BattleManager.instance.PauseBattle());
         Engine.Step();
         Engine.Do(() => Current<PauseDialog>().surrenderButton.onClick.Invoke());
         Engine.Do(() => Current<ConfirmDialog>().OnAcceptButtonClick());
         RunUntil(() => ParseServer.Calls.Any(c => c.Name == "OnGuildBossBattleComplete"), 600);
+    }
+
+    // The boss battle's complete dialog: its back-to-city button tapped twice brings the player back to the city.
+    [Fact]
+    public void BackToCityTappedTwiceAfterABossBattleLoadsTheCity()
+    {
+        var select = OpenTheBossLevel();
+        Engine.Do(() => select.OnAcceptButtonClick());
+        Engine.Run(10);
+        Engine.Do(() => select.OnAcceptButtonClick());
+        RunUntil(() => Host.ActiveScene == "assault" && BattleManager.instance?.isBattleReady == true, 3000);
+        SurrenderTheBossBattle();
         Engine.Run(10);
         Engine.Do(() => UnityEngine.Object.FindObjectOfType<BattleResultsStampWidget>().OnClick());
         RunUntil(() => DialogManager.instance.currentDialog is GuildBossCompleteDialog complete && complete.buttonPanel.activeSelf);
