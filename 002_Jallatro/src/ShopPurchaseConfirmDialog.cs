@@ -45,21 +45,15 @@ public class ShopPurchaseConfirmDialog : BaseDialog
         {
             StopCoroutine(m_refreshRoutine);
         }
-        ClearGrid(previewGrid);
-        ClearGrid(pullTypesGrid);
+        if (previewGrid)
+        {
+            GameObjectUtil.DestroyChildren(previewGrid.gameObject);
+        }
+        if (pullTypesGrid)
+        {
+            GameObjectUtil.DestroyChildren(pullTypesGrid.gameObject);
+        }
         m_refreshRoutine = StartCoroutine(Refresh());
-    }
-
-    private void ClearGrid(GridLayoutGroup grid)
-    {
-        if (grid == null)
-        {
-            return;
-        }
-        foreach (Transform child in grid.transform)
-        {
-            Destroy(child.gameObject);
-        }
     }
 
     private IEnumerator Refresh()
