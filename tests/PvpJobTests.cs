@@ -289,8 +289,13 @@ public class PvpJobTests : IDisposable
         Engine.Do(() => fight.OnSpeedUpClick());
         // The user's paladin deploys alive beside its other heroes.
         RunUntil(() => fight.playerDeployedHeroesLayout.GetComponentsInChildren<ArmyHeroItem>().Any(h => h.experientialGridItemInstance.model.name == "Order_Paladin" && h.hitpointsTextfield.text != "0"), 5000);
-        // The deploy slots and summon delays are random: either side may win, or all heroes fall (a draw, lost).
-        RunUntil(() => CallsOf("OnCampaignLevelVictory") + CallsOf("OnCampaignLevelDefeat") == 1, 20000);
+        // The deploy slots and summon delays are random: either side may win, or all heroes fall (a draw, lost). An attacker
+        // bumps toward its foe and back: between its moves no deployed hero rests off its slots' row.
+        bool OffTheRow(GameObject layout) => layout.GetComponentsInChildren<ArmyHeroItem>().Any(h => !LeanTween.isTweening(h.gameObject)
+            && h.transform.localPosition.y != layout.transform.GetChild(0).GetComponent<RectTransform>().anchoredPosition.y);
+        bool strayed = false;
+        RunUntil(() => (strayed |= OffTheRow(fight.playerDeployedHeroesLayout) || OffTheRow(fight.enemyDeployedHeroesLayout)) || CallsOf("OnCampaignLevelVictory") + CallsOf("OnCampaignLevelDefeat") == 1, 20000);
+        Assert.False(strayed);
         bool won = CallsOf("OnCampaignLevelVictory") == 1;
         Assert.Equal("brawl", LastCall("StartCampaignLevel")["campaign"]);
         Assert.Equal(UserManager.instance.battleManifest.battleId, LastCall(won ? "OnCampaignLevelVictory" : "OnCampaignLevelDefeat")["objectId"]);

@@ -596,7 +596,7 @@ using Jallatro.Utils;
             }
             else {
                 float offset = 80;
-                float attackerYPosition = attacker.transform.position.y;
+                float attackerYPosition = attacker.transform.localPosition.y;
                 float attackerBumpLocation;
                 if (isEnemy)
                 {
