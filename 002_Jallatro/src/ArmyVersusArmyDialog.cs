@@ -120,8 +120,6 @@ using Jallatro.Utils;
             }
 
             StartCoroutine(CreateArmies(playerUnits, enemyUnits));
-
-            m_isResolvingLastRound = false;
         }
         
         void Update()
@@ -748,6 +746,8 @@ using Jallatro.Utils;
             RenderHand(m_enemyArmy, enemyHandLayout);
 
             UpdateDeckCounts();
+
+            m_isResolvingLastRound = false;
         }
 
         List<Jallatro.Data.Models.UnitItemModel> CreatePlayerUnitModels()
