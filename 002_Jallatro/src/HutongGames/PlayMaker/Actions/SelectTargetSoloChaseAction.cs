@@ -48,11 +48,11 @@ namespace HutongGames.PlayMaker.Actions
 						newTarget = null;
 					}
 				}
+			}
 				
-				if(newTarget != null) 
-				{
-					storeResult.Value = newTarget;
-				}
+			if(newTarget != null) 
+			{
+				storeResult.Value = newTarget;
 			}
 		}
 	}
