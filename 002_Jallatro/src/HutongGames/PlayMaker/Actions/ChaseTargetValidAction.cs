@@ -80,13 +80,13 @@ namespace HutongGames.PlayMaker.Actions
 
       if (valid)
       {
-        Fsm.Event(ifValid);
         storeResult.Value = targetObj;
+        Fsm.Event(ifValid);
       }
       else
       {
-        Fsm.Event(ifInvalid);
         storeResult.Value = null;
+        Fsm.Event(ifInvalid);
       }
     }
   }
