@@ -406,6 +406,17 @@ public class CityJobTests
         Assert.Empty(Calls("Harvest"));
     }
 
+    // HarvestHelper's harvest of every full producer returns the sum of what each gave: the mill's and the gold mine's.
+    [Fact]
+    public void HarvestHelperCountsEveryHarvest()
+    {
+        BootCity(FullMill);
+        RunUntil(() => UnityEngine.Object.FindObjectsOfType<HarvestIndicator>().Length == 2);
+        int harvested = 0;
+        Engine.Do(() => harvested = HarvestHelper.instance.HarvestAll());
+        Assert.Equal((700, 800, 600), (Resource("Wood"), Resource("Gold"), harvested));
+    }
+
     // The player's long press (EasyTouch's long tap: UserCityControls) on the full mill harvests it and every other full
     // building (HarvestManager.HarvestAll: the gold mine), each once; held on a building when nothing is full, it harvests
     // and selects nothing; on the road, it selects the road.

@@ -41,7 +41,8 @@ namespace Jallatro.Helpers
 			m_isHarvestingAll = true;
 			m_harvestAllAmount = 0;
 
-			StartCoroutine(DoHarvestAll(harvestList));
+			IEnumerator harvestAll = DoHarvestAll(harvestList);
+			while(harvestAll.MoveNext()) { }
 
 			m_isHarvestingAll = false;
 
