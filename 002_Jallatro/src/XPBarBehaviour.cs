@@ -220,12 +220,12 @@ public class XPBarBehaviour : MonoBehaviour
         {
           if (m_tweenLevelsGained > 0)
           {
+            string tweenGainedText = m_tweenLevelsGained == 1 ? " " + LocalizationHelper.Instance.GetText("LevelUp_Level") : " " + LocalizationHelper.Instance.GetText("LevelUp_Levels");
+            levelUpLabel.text = "+" + m_tweenLevelsGained.ToString() + tweenGainedText;
             if (!levelUpLabel.gameObject.activeInHierarchy)
             {
               levelUpLabel.gameObject.SetActive(true);
 
-              string tweenGainedText = m_tweenLevelsGained == 1 ? " " + LocalizationHelper.Instance.GetText("LevelUp_Level") : " " + LocalizationHelper.Instance.GetText("LevelUp_Levels");
-              levelUpLabel.text = "+" + m_tweenLevelsGained.ToString() + tweenGainedText;
               if (!LeanTween.isTweening(levelUpLabel.gameObject))
               {
                 RectTransform rectTransform = (RectTransform)(levelUpLabel.gameObject.transform);
