@@ -204,6 +204,20 @@ public class AchievementManager : MonoBehaviourSingleton<AchievementManager>
 
 	private void UpdateUserAchievement(string updateType, string stat, int value)
 	{
+		if (!this.initialized)
+		{
+			CachedAchievementEntry entry = new CachedAchievementEntry ();
+			entry.update = updateType;
+			entry.stat = stat;
+			entry.value = value;
+			m_cachedAchievements.Add (entry);
+
+
+            _debug ("AchievementManager is not initialized, caching achievement update: " + entry.ToString ());
+			return;
+		}
+
+
 		if (updateType == UPDATE_INCREMENT)
 		{
 			ObjectiveHelper.instance.IncrementTriggerObjectives (stat, value);
@@ -217,20 +231,6 @@ public class AchievementManager : MonoBehaviourSingleton<AchievementManager>
 		{
 			ObjectiveHelper.instance.SetMaxTriggerObjectives(stat, value);
 			ObjectiveHelper.instance.SetMaxLifetimeObjectives(stat, value);
-		}
-
-
-		if (!this.initialized)
-		{
-			CachedAchievementEntry entry = new CachedAchievementEntry ();
-			entry.update = updateType;
-			entry.stat = stat;
-			entry.value = value;
-			m_cachedAchievements.Add (entry);
-
-
-            _debug ("AchievementManager is not initialized, caching achievement update: " + entry.ToString ());
-			return;
 		}
 
 
