@@ -59,13 +59,13 @@ public class SpawnEnemiesOnDeath : GameBehaviour
                 enemy.transform.position = spawnPosition;
 
                 int checkSpawnablCound = 5;
+                int probe = i;
                 // Post-decrement from 5 allows up to six probes. Each probe turns the guard a
-                // further angle times i and casts a 0.5 radius sphere four units ahead, stopping
-                // at the first clear direction. A blocked probe advances i, which also uses up
-                // outer loop iterations.
+                // further angle times probe (from i) and casts a 0.5 radius sphere four units ahead,
+                // stopping at the first clear direction. A blocked probe advances probe, not i.
                 while(checkSpawnablCound-- >= 0)
                 {
-                    enemy.transform.Rotate(Vector3.up * angle * i);
+                    enemy.transform.Rotate(Vector3.up * angle * probe);
                     RaycastHit hit;
                     LayerMask raycastMask = 262401;
                     if (!Physics.SphereCast(spawnPosition, 0.5f, enemy.transform.forward, out hit, 4, raycastMask))
@@ -74,7 +74,7 @@ public class SpawnEnemiesOnDeath : GameBehaviour
                     }
                     else
                     {
-                        ++i;
+                        ++probe;
                     }
                 }
                
