@@ -325,10 +325,8 @@ namespace Jallatro
             }
         }
 
-        private static void LoginCSharpUser()
+        private static void LoginCSharpUser(string username)
         {
-            string username = null;
-
             if (ParseUser.CurrentUser != null)
             {
                 username = ParseUser.CurrentUser.Username;
@@ -404,7 +402,7 @@ namespace Jallatro
                                     Debug.LogError("CreateCSharpAnonUser Message: " + e.Message);
                                 }
                             }
-                            PlatformBindings.LoginCSharpUser();
+                            PlatformBindings.LoginCSharpUser(user.Username);
                         }
 
                     }
@@ -452,7 +450,7 @@ namespace Jallatro
                                     Debug.LogError("CreateCSharpKongUser Message: " + e.Message);
                                 }
                             }
-                            PlatformBindings.LoginCSharpUser();
+                            PlatformBindings.LoginCSharpUser(user.Username);
                         }
                     }
                     else
